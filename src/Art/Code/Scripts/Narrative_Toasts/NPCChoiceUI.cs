@@ -1,0 +1,13 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.Events;
+using Rewired;
+using TMPro;
+using UnityEngine.SceneManagement;
+
+namespace GALDALIA
+{
+  public class NPCChoiceUI : ChoiceOptionUI
+  {
+  }
+}

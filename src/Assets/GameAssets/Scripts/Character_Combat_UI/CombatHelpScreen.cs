@@ -1,0 +1,6 @@
+namespace BC
+{
+    public class CombatHelpScreen : HelpScreenBase<CombatHelpScreen>
+    {
+    }
+}

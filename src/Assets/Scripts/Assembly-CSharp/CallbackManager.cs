@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+
+namespace BC
+{
+    /// <summary>
+    /// 
+    /// A manager class meant for delaying calls until the next 
+    /// update. Callbacks added are kept pending and are all run, 
+    /// then cleared, each time DoUpdate is called.
+    /// 
+    /// </summary>
+    public class CallbackManager : Singleton<CallbackManager>
+    {
+        public delegate void Callback();
+        
+        public CallbackManager()
+        {
+            pendingCallbacks = new List<Callback>();
+        }
+        
+        private List<Callback> pendingCallbacks { get; set; }
+
+        public void Add(Callback cb)
+        {
+            pendingCallbacks.Add(cb);
+        }
+        
+        public void DoUpdate()
+        {
+            foreach (var cb in pendingCallbacks)
+            {
+                cb();
+            }
+            
+            pendingCallbacks.Clear();
+        }
+    }
+}

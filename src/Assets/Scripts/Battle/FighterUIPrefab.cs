@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class FighterUIPrefab : MonoBehaviour
+{
+	public Color goodEffectColor;
+	public Color goodEffectMouseOverColor;
+	public Color badEffectColor;
+	public Color badEffectMouseOverColor;
+
+}

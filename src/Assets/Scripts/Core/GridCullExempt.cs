@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace BC
+{
+	public class GridCullExempt : MonoBehaviour
+	{
+		public GridCullExempt()
+		{
+		}
+
+	}
+}

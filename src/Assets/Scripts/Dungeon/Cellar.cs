@@ -1,0 +1,9 @@
+using UnityEngine;
+using BC;
+
+namespace BCDungeon
+{
+    public class Cellar : MonoBehaviour
+    {
+    }
+}

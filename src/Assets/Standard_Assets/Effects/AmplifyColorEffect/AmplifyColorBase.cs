@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace AmplifyColor
+{
+	public enum Quality
+	{
+		Mobile = 0,
+		Standard = 1
+	}
+}

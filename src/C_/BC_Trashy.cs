@@ -1,0 +1,10 @@
+namespace BC
+{
+    public class BCInlineSpriteManager
+    {
+        public static string SpriteStringFor(BCInlineSprite sprite)
+        {
+            return "<sprite=" + ((int)sprite) + ">";
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+using DynamicFogAndMist;
+
+namespace BC
+{
+    public enum ECameraTargetState
+    {
+        Tracking,
+        Holding,
+        Returning,
+        Offset,
+        Resetting,
+        None,
+    }
+}

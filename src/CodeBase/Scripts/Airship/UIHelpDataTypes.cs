@@ -1,0 +1,18 @@
+using UnityEngine;
+
+namespace BC
+{
+    internal enum WorldAltInteractType
+    {
+        Dungeon,
+        NPC,
+        Encounter,
+        Loot,
+        Event,
+        BlinkStation,
+        Lore,
+        SpawnedDungeon,
+        FSM,
+        Other
+    }
+}

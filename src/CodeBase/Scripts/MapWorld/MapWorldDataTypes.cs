@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace BC
+{
+    public enum ELoreState
+    {
+        Locked,
+        Active,
+        Complete
+    }
+}

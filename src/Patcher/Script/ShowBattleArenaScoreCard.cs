@@ -1,0 +1,16 @@
+using Logic.Airship;
+using BC;
+
+namespace HutongGames.PlayMaker.Actions
+{
+    [ActionCategory("Airship")]
+    [Tooltip("Show Score Card for Battle Arena")]
+    public class ShowBattleArenaScoreCard : FsmStateAction
+    {
+        public override void OnEnter()
+        {
+            ArenaUI.Instance.GoScoreOnly();
+            Finish();
+        }
+    }
+}

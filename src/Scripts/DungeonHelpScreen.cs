@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace GALDALIA {
+	public class DungeonHelpScreen : HelpScreenBase<DungeonHelpScreen> {
+	}
+}

@@ -1,0 +1,18 @@
+using UnityEngine;
+
+namespace GALDALIA
+{
+    [RequireComponent( typeof( Collider ) )]
+    public class FishingExit : MonoBehaviour {
+
+        void OnTriggerEnter( Collider other ) 
+        {
+            if( FishingPlayer.current != null &&
+                other.gameObject == FishingPlayer.current.gameObject &&
+                FishingManager.current != null )
+            {
+                FishingManager.current.EndFishing();
+            }
+        }
+    }
+}

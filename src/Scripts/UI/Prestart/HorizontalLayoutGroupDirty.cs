@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class HorizontalLayoutGroupDirty : HorizontalLayoutGroup
+{
+    public void SetDirty()
+    {
+        base.SetDirty();
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+namespace BC
+{
+	public class ListBoxItem : MonoBehaviour
+	{
+
+		public int listIndex
+		{
+			get;
+			set;
+		}
+	}
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+
+public class BehaviourSingleton<T> : MonoBehaviour where T : MonoBehaviour
+{
+	protected static T mInstance;
+
+	public static bool Exists { get { return mInstance != null; } }
+
+	protected static void RegisterSingletonInstance( T self )
+	{
+		mInstance = self;
+	}
+
+	protected static void DeregisterSingletonInstance( T self )
+	{
+		mInstance = null;
+	}
+
+	public static T InstanceNoCreate { get { return mInstance; } }
+	public static T Instance { get { return mInstance; } }
+}

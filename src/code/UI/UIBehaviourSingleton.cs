@@ -1,0 +1,27 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+public class UIBehaviourSingleton<T> : UIBehaviour where T : UIBehaviour {
+    protected static T mInstance;
+
+    public static bool Exists {
+        get { return ( InstanceNoCreate != null ); }
+    }
+
+    protected static void RegisterSingletonInstance( T self ) {
+        mInstance = self;
+    }
+
+    protected static void DeregisterSingletonInstance( T self ) {
+        mInstance = null;
+    }
+
+    public static T InstanceNoCreate {
+        get { return ( mInstance ); }
+    }
+
+    public static T Instance {
+        get { return ( mInstance ); }
+    }
+
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace BC
+{
+	public class DungeonEventPreserveRotation : MonoBehaviour
+	{
+	}
+}
