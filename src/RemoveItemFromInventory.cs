@@ -1,5 +1,4 @@
 using UnityEngine;
-using BC.Serialization;
 
 namespace HutongGames.PlayMaker.Actions
 {

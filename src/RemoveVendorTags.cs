@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using BC;
-using BC.Serialization;
 
 namespace HutongGames.PlayMaker.Actions
 {

@@ -1,3 +1,4 @@
+using BC;
 using UnityEngine;
 using Corale.Colore.Annotations;
 

@@ -1,3 +1,4 @@
+using BC;
 using System.Collections.Generic;
 using UnityEngine;
 

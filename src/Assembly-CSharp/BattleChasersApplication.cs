@@ -8,7 +8,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using BC;
-using BCCombat;
 using BCDungeon;
 using AssetBundles;
 using Rewired;

@@ -3,9 +3,9 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
-using GALDALIA;
+using BC;
 
-namespace GALDALIA {
+namespace BC {
 	[AddComponentMenu("Airship/AirshipUIFocusableItem")]
 	[DisallowMultipleComponent]
 	public class AirshipUIFocusableItem : AirshipUIComponent, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler {

@@ -1,8 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
-using GALDALIA;
+using BC;
 
-namespace GALDALIA {
+namespace BC {
 	public class AirshipUIInputField : InputField {
 		private void Update () {
 			if (isFocused) {

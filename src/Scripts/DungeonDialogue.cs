@@ -3,7 +3,7 @@ using UnityEngine;
 
 //util to contain extra information to identify what this line is all about
 //related to the playLineAtPosition function, takes a dungeonai and offsets the position
-namespace GALDALIA 
+namespace BC 
 {
 	public class DungeonDialogueBubbleLine : DialogueBubbleLine 
 	{

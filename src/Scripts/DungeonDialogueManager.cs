@@ -1,7 +1,7 @@
 using Rewired;
 using UnityEngine;
 
-namespace GALDALIA 
+namespace BC 
 {
 	public class DungeonDialogueManager : DialogueManagerBase<DungeonDialogueManager, DungeonDialogueBubbleLine, DungeonSpeechBubble>
 	{

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using GALDALIA;
+using BC;
 
 public class DungeonHeroUI : MonoBehaviour {
 	List<BuffUI> buffUIs { get; set; }

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 
-namespace GALDALIA
+namespace BC
 {
 	public class FishingPlayer : MonoBehaviour
 	{
@@ -268,8 +268,8 @@ namespace GALDALIA
 				{
 					if( playerInput.GetButtonDown((int)RBXAction.Menu_Submit) || 
 						( playerInput.GetButtonDown((int)RBXAction.Menu_Cancel) && (
-						Singleton<AirshipUIManager>.Instance.GetCurrentControllerType() == ControllerType.Joystick
-						|| Singleton<AirshipUIManager>.Instance.GetCurrentControllerType() == ControllerType.Custom) )
+						Singleton<AirshipUIManager>.Instance.GetCurrentControllerType() == Rewired.ControllerType.Joystick
+						|| Singleton<AirshipUIManager>.Instance.GetCurrentControllerType() == Rewired.ControllerType.Custom) )
 						|| playerInput.GetButtonDown((int)RBXAction.Movement_ClickToMove))
 					{
 						this.showingResult = false;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using BC;
 using BCDungeon;
-using BCSpawnerVisuals;
 using I2.Loc;
 
 namespace BCDungeon

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using BCDungeon;
 
-namespace GALDALIA
+namespace BC
 {
     public class DungeonInfoUI : UIBehaviour
     {

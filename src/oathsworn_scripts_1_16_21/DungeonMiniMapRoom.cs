@@ -39,12 +39,12 @@ namespace BCDungeon
             }
         }
 
-        public GALDALIA.AirshipButton button { get; private set; }
+        public BC.AirshipButton button { get; private set; }
 
         protected override void Awake()
         {
             base.Awake();
-            button = gameObject.GetComponent<GALDALIA.AirshipButton>();
+            button = gameObject.GetComponent<BC.AirshipButton>();
 
             rectTransform = GetComponent<RectTransform>();
 

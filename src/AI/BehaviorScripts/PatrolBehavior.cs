@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace GALDALIA.AI {
+namespace BC.AI {
 	/// Dungeon AI Behavior that makes a creature follow a specific pre-defined path of nodes;
 	/// Derived from `MoveBehavior`;
 	/// Uses `PatrolPath` and `PatrolNode` components for defining the path the creature will take;

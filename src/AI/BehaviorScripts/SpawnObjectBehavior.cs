@@ -1,8 +1,8 @@
 using UnityEngine;
-using GALDALIA;
+using BC;
 using Pathfinding;
 
-namespace GALDALIA.AI {
+namespace BC.AI {
     /////////////////////////
     //
     /// <summary>

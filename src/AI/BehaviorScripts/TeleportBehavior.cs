@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 
-namespace GALDALIA.AI {
+namespace BC.AI {
 	/// <summary>
 	/// Dungeon AI Behavior that teleports a creature to a random position around the Dungeon Player;
 	/// Supports away/arrive animation triggers and effects, with a cooldown after arriving;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace GALDALIA
+namespace BC
 {
     public class MapWeatherManager : BehaviourSingleton<MapWeatherManager>
     {

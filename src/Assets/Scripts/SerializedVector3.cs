@@ -3,7 +3,7 @@ using UnityEngine;
 /**
  * Convert a Vector3 into an XYZ three-float system, that can be converted back into a Vector3 when deserilized.
  */
-namespace GALDALIA
+namespace BC
 {
     [System.Serializable]
     public class SerializedVector3 

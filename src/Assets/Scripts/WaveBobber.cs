@@ -1,5 +1,5 @@
 using UnityEngine;
-namespace GALDALIA
+namespace BC
 {
     public class WaveBobber : MonoBehaviour
     {

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Tilde;
 
-namespace GALDALIA
+namespace BC
 {
 	//////////////////////////////////////
 	public class GlobalVarsConsoleCommands

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using TMPro;
-using GALDALIA;
+using BC;
 
 namespace BCDungeon
 {

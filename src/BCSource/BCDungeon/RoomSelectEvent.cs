@@ -1,5 +1,5 @@
 using System;
-using GALDALIA;
+using BC;
 using UnityEngine;
 
 namespace BCDungeon

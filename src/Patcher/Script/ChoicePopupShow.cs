@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Events;
 
-using Logic.Airship;
 
 namespace HutongGames.PlayMaker.Actions
 {

@@ -1,4 +1,3 @@
-using Logic.Airship;
 using BC;
 using UnityEngine;
 using UnityEngine.Events;

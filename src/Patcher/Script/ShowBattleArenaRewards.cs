@@ -1,4 +1,3 @@
-using Logic.Airship;
 using BC;
 
 namespace HutongGames.PlayMaker.Actions

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Logic.Airship;
 
 namespace HutongGames.PlayMaker.Actions
 {

@@ -1,4 +1,3 @@
-using Logic.Airship;
 
 namespace HutongGames.PlayMaker.Actions
 {

@@ -1,6 +1,5 @@
 using BC;
 
-using Logic.Airship;
 
 namespace HutongGames.PlayMaker.Actions
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using BC;
-using Logic.Airship;
 
 namespace HutongGames.PlayMaker.Actions
 {

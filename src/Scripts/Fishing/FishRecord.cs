@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
-namespace GALDALIA
+namespace BC
 {
     public class FishRecord : BaseRecord<FishRecord>
     {

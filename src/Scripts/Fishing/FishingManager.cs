@@ -1,11 +1,9 @@
 using System.Collections;
 using Corale.Colore.Razer.Keyboard;
-using DungeonVR;
 using I2.Loc;
 using UnityEngine;
-using UnityExtension;
 
-namespace GALDALIA
+namespace BC
 {
 	public class FishingManager : MonoBehaviour 
 	{  

@@ -1,4 +1,4 @@
-using GALDALIA;
+using BC;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -7,7 +7,7 @@ using UnityEngine;
  Attach this object to the root of an object you want to set material values on.
   If you wish to omit specific objects then move them out of the root object.
 */
-namespace GALDALIA
+namespace BC
 {
 	public class AirshipRenderMaterialsManager : MonoBehaviour {
 		public static Shader DefaultStandardShader { get; set; }

@@ -1,7 +1,7 @@
-using GALDALIA;
+using BC;
 using UnityEngine;
 
-namespace GALDALIA
+namespace BC
 {
 	public class AirshipRenderMaterialsTriggers : MonoBehaviour
 	{

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace GALDALIA
+namespace BC
 {
     public class Fish : MonoBehaviour {
         

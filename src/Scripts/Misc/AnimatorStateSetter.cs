@@ -1,4 +1,4 @@
-using GALDALIA;
+using BC;
 using System.Linq;
 using UnityEngine;
 

@@ -1,7 +1,7 @@
 using UnityEngine;
-using GALDALIA;
+using BC;
 
-namespace GALDALIA
+namespace BC
 {
 	public class AnimatedTileTexture : MonoBehaviour 
 	{

@@ -1,8 +1,8 @@
-using GALDALIA;
+using BC;
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace GALDALIA
+namespace BC
 {
 	[ExecuteInEditMode()]
 	public class AnimationProximityTrigger : MonoBehaviour 

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace GALDALIA
+namespace BC
 {
     [RequireComponent( typeof( Collider ) )]
     public class FishingExit : MonoBehaviour {

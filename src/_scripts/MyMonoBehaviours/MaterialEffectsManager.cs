@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using BCDungeon;
 
-namespace GALDALIA
+namespace BC
 {
     public class MaterialEffectsManager : MonoBehaviour
     {

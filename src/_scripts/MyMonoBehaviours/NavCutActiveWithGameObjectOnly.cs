@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Linq;               // using LINQ functionality
 using Pathfinding;
 
-namespace GALDALIA
+namespace BC
 {
 	public class NavCutActiveWithGameObjectOnly : MonoBehaviour 
 	{

@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace GALDALIA
+namespace BC
 {
     public class Pool<T> : Singleton<Pool<T>> where T: Poolable, new()
     {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.Events;
 
-namespace GALDALIA
+namespace BC
 {
     [RequireComponent(typeof(Collider))]
     public class ProximityTrigger : MonoBehaviour

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using TMPro;
 
-namespace GALDALIA
+namespace BC
 {
     [ExecuteInEditMode]
     public class DialogueSpeechBubble : UIBehaviour

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-namespace GALDALIA {
+namespace BC {
 	[RequireComponent( typeof( AirshipUIComponent ) )]
 	[RequireComponent( typeof( Animator ) )]
 	[AddComponentMenu( "Airship/AirshipButtonAnimate" )]

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
-namespace GALDALIA {
+namespace BC {
 	public class AirshipButtonClickableArea : UIBehaviour,
 		IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler {
 

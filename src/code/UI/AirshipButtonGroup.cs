@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace GALDALIA {
+namespace BC {
 	[AddComponentMenu( "Airship/AirshipButtonGroup" )]
 	[DisallowMultipleComponent]
 	public class AirshipButtonGroup : AirshipUIContainerBase<AirshipButton> {

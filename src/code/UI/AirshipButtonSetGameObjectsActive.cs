@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-namespace GALDALIA {
+namespace BC {
 	[RequireComponent( typeof( AirshipUIComponent ) )]
 	[AddComponentMenu( "Airship/AirshipButtonSetGameObjectsActive" )]
 	[ExecuteInEditMode]

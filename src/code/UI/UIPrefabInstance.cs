@@ -22,7 +22,7 @@ public class UIPrefabInstance : MonoBehaviour {
 
 		GameObject go = GameObject.Instantiate( pi.prefab );
 		if ( go == null ) {
-			GALDALIA.FatalError.Halt( "UIPrefabInstance: Couldn't instantiate prefab " + pi.prefab );
+			BC.FatalError.Halt( "UIPrefabInstance: Couldn't instantiate prefab " + pi.prefab );
 			return;
 		}
 

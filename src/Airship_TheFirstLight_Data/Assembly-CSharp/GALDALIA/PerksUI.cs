@@ -5,7 +5,7 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-namespace GALDALIA
+namespace BC
 {
     public class PerksUI : UIBehaviourSingleton<PerksUI>
     {

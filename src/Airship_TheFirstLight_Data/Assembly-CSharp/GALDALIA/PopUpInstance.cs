@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using TMPro;
 
-namespace GALDALIA
+namespace BC
 {
     public class PopUpInstance
     {

@@ -7,7 +7,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.Rendering;
 using TMPro;
 
-namespace GALDALIA
+namespace BC
 {
     public class PopUpManager : UIBehaviourSingleton<PopUpManager>
     {

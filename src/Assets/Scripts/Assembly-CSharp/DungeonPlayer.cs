@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BC;
-using BCCoreData;
 using BCDungeon;
 using Rewired;
 using UnityEngine;

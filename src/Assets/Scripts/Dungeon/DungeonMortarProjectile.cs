@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using BC.AI;
-using CustomTypes;
 using UnityEngine;
 using BC;
 

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace GALDALIA
+namespace BC
 {
     //////////////////////////////////////
     public class LanguageGameObjectHelper: MonoBehaviour

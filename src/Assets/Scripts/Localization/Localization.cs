@@ -10,7 +10,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using AssetBundles;
 
-namespace GALDALIA
+namespace BC
 {
 	//////////////////////////////////////
 	public class Localization : Singleton<Localization>

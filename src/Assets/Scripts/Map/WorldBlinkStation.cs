@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace GALDALIA
+namespace BC
 {
     class WorldBlinkStation : MonoBehaviour
     {

@@ -1,5 +1,4 @@
 using System;
-using BCSimplerSaveGames;
 using UnityEngine;
 using System.Collections.Generic;
 using BCDungeon;

@@ -3,13 +3,6 @@ using UnityEngine;
 
 namespace BC
 {
-    public enum ELoreState
-    {
-        Locked,
-        Unlocked,
-        Discovered
-    }
-
     public class LoreRecord : BaseRecord<LoreRecord>
     {
         public LocString name;

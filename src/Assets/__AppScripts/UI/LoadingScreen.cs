@@ -50,8 +50,8 @@ public class LoadingScreen : BehaviourSingleton<LoadingScreen>
 
 	private IEnumerator Start()
 	{
-		progressBarParent.SetActive(BC.Singleton<BC.GlobalVars>.Instance.showLoadingBar);
-		spinner.SetActive(!BC.Singleton<BC.GlobalVars>.Instance.showLoadingBar);
+		progressBarParent.SetActive(Singleton<BC.GlobalVars>.Instance.showLoadingBar);
+		spinner.SetActive(!Singleton<BC.GlobalVars>.Instance.showLoadingBar);
 
 		var dummy = LoadingScreen.Instance;
 		if (timerText != null)
@@ -73,7 +73,7 @@ public class LoadingScreen : BehaviourSingleton<LoadingScreen>
 		{
 		    var path = "loading" + "|" + file;
 
-		    var resource = BC.Singleton<BC.ResourceSystem>.Instance.Load<Sprite>(path);
+		    var resource = Singleton<BC.ResourceSystem>.Instance.Load<Sprite>(path);
 		    loadingBGRefs.Add(resource);
 		}
 
@@ -89,7 +89,7 @@ public class LoadingScreen : BehaviourSingleton<LoadingScreen>
 	private void StartLoadNextLoadingBG()
 	{
 
-		if (BC.Singleton<BC.GlobalVars>.Instance.debugDontCycleLoadingScreens) return;
+		if (Singleton<BC.GlobalVars>.Instance.debugDontCycleLoadingScreens) return;
 		
 
 		if (nextLoadingBG == null && loadingBGRefs.Count > 0)
@@ -108,7 +108,7 @@ public class LoadingScreen : BehaviourSingleton<LoadingScreen>
 	// Once the BG is loaded lets swap it in.
 	private void CheckForNextLoadingBG()
 	{
-		if (BC.Singleton<BC.GlobalVars>.Instance.debugDontCycleLoadingScreens) return;
+		if (Singleton<BC.GlobalVars>.Instance.debugDontCycleLoadingScreens) return;
 
 		// Just in case
 		if (nextLoadingBG == null)
@@ -143,7 +143,7 @@ public class LoadingScreen : BehaviourSingleton<LoadingScreen>
 				gameObject.SetActive(true);
 				timer.Reset();
 
-				BC.Singleton<BC.InputSchemeManager>.Instance.SuppressAllSchemesExcept(BC.InputSchemeType.None);
+				Singleton<BC.InputSchemeManager>.Instance.SuppressAllSchemesExcept(BC.InputSchemeType.None);
 				spinnerAnimator.SetBool("Show", true);
 			}
 		}
@@ -167,7 +167,7 @@ public class LoadingScreen : BehaviourSingleton<LoadingScreen>
 
 		if (loadingText != null)
 		{
-			if (BC.Singleton<BC.GlobalVars>.Instance.showLoadDetails)
+			if (Singleton<BC.GlobalVars>.Instance.showLoadDetails)
 			{
 				loadingText.text = debugMsg;
 			}
@@ -180,8 +180,8 @@ public class LoadingScreen : BehaviourSingleton<LoadingScreen>
 
 	public void SetResourceLoadStatus(float percent)
 	{
-		string name = BC.Singleton<BC.ResourceSystem>.Instance.loadingFromAssetBundle;
-		string path = BC.Singleton<BC.ResourceSystem>.Instance.loadingAsset;
+		string name = Singleton<BC.ResourceSystem>.Instance.loadingFromAssetBundle;
+		string path = Singleton<BC.ResourceSystem>.Instance.loadingAsset;
 		string msg;
 		if (name.Blank())
 		{
@@ -196,11 +196,11 @@ public class LoadingScreen : BehaviourSingleton<LoadingScreen>
 
 	private void Update()
 	{
-		BC.Singleton<BC.InputSchemeManager>.Instance.SuppressAllSchemesExcept(BC.InputSchemeType.None);
+		Singleton<BC.InputSchemeManager>.Instance.SuppressAllSchemesExcept(BC.InputSchemeType.None);
 		
 		if (timerText != null)
 		{
-			if (timer != null && BC.Singleton<BC.GlobalVars>.Instance.showLoadingTime)
+			if (timer != null && Singleton<BC.GlobalVars>.Instance.showLoadingTime)
 			{
 				int seconds = (int)timer.elapsedSeconds % 60;
 				int minutes = (int)timer.elapsedSeconds / 60;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using BCDungeon;
-using BCHelper;
 using UnityEngine.SceneManagement;
 using Tilde;
 using System.Collections.Generic;
@@ -144,10 +143,10 @@ namespace BC
 			
 				if (!string.IsNullOrEmpty(dname))
 				{
-					AssetBundleLoadAssetOperation dungeonTemplateBundleOperation = AssetBundleManager.LoadAssetAsync("dn_templates", dname, typeof(BCDungeon.Dungeon));
+					AssetBundleLoadAssetOperation dungeonTemplateBundleOperation = AssetBundleManager.LoadAssetAsync("dn_templates", dname, typeof(Dungeon));
 					if(dungeonTemplateBundleOperation.IsDone())
 					{
-						BCDungeon.Dungeon dungeonTarget = dungeonTemplateBundleOperation.GetAsset<BCDungeon.Dungeon>();
+						Dungeon dungeonTarget = dungeonTemplateBundleOperation.GetAsset<Dungeon>();
 						BehaviourSingleton<StartDungeonTransition>.Instance.EnterDungeon(dungeonTarget, 1, DungeonDifficulty.Difficulty1, false);
 					}
 					else

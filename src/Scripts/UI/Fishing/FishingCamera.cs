@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.PostProcessing;
-using GALDALIA;
+using BC;
 
 public class FishingCamera : MonoBehaviour {
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.Events;
-using GALDALIA;
+using BC;
 
 public class DungeonBehavior : MonoBehaviour 
 {

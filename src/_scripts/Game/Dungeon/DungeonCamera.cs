@@ -1,5 +1,5 @@
 using System.Collections;
-using GALDALIA;
+using BC;
 using UnityEngine;
 using PostProcessing = UnityEngine.PostProcessing;
 using UnityStandardAssets.ImageEffects;

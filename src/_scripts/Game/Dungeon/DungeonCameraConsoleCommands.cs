@@ -1,7 +1,7 @@
 using UnityEngine;
 using Tilde;
 
-namespace GALDALIA
+namespace BC
 {
 	internal class DungeonCameraConsoleCommands
 	{

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace GALDALIA {
+namespace BC {
     public class TitleSafeAreaDisplay : BehaviourSingleton<TitleSafeAreaDisplay> {
         private void Awake() {
             RegisterSingletonInstance( this );

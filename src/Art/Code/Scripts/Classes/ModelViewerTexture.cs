@@ -1,4 +1,4 @@
-namespace GALDALIA
+namespace BC
 {
     using UnityEngine;
     using UnityEngine.UI;

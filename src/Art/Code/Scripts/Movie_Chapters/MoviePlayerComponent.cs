@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using GALDALIA;
+using BC;
 
 public class MoviePlayerComponent : MonoBehaviour
 {

@@ -1,6 +1,6 @@
 using RenderHeads.Media.AVProVideo;
 using UnityEngine;
-using GALDALIA;
+using BC;
 
 internal class MoviePlayerComponent_PC : MoviePlayerComponent
 {

@@ -5,7 +5,7 @@ using Rewired;
 using TMPro;
 using UnityEngine.SceneManagement;
 
-namespace GALDALIA
+namespace BC
 {
   public class NPCChoicesUI : ChoiceUIBase<NPCChoicesUI> 
   {

@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using TMPro;
 
-namespace GALDALIA
+namespace BC
 {
   public class NarrativeToastUI : UIBehaviour
   {

@@ -7,7 +7,7 @@ using TMPro;
 
 using Random = UnityEngine.Random;
 
-namespace GALDALIA
+namespace BC
 {
   public class NarrativeToastsManager : UIBehaviourSingleton<NarrativeToastsManager> 
   {

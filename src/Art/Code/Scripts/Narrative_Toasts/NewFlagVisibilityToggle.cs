@@ -3,7 +3,7 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-namespace GALDALIA
+namespace BC
 {
   public class NewFlagVisibilityToggle : UIBehaviour 
   {

@@ -3,10 +3,9 @@ namespace BC{
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using CoroutineUtil;
 using BCDungeon;
 using HutongGames.PlayMaker;
-using ItemLoot;
+using Tooltip = UnityEngine.TooltipAttribute;
 using Rewired;
 
 public class MapNode : MonoBehaviour, IComparable<MapNode>, ISaveState {

@@ -1,10 +1,10 @@
-using GALDALIA;
+using BC;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-namespace GALDALIA
+namespace BC
 {
 	public class DungeonAbilitySlotUI : UIBehaviour
 	{

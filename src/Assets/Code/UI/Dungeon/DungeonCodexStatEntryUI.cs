@@ -2,7 +2,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
-namespace GALDALIA
+namespace BC
 {
 	public class DungeonCodexStatEntryUI : UIBehaviour
 	{

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
-namespace GALDALIA
+namespace BC
 {
 	public class FishBookUI : InventoryUIBase<FishBookUI>
 	{

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-namespace GALDALIA
+namespace BC
 {
 	public class FishTileUI : UIBehaviour
 	{

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-namespace GALDALIA
+namespace BC
 {
 	public class FlaskSlotDetailUI : UIBehaviour
 	{

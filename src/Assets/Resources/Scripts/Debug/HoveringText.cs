@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Tilde;
 
-namespace GALDALIA
+namespace BC
 {
 	//////////////////////////////////////
 	public class HoveringText : MonoBehaviour

@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 using UnityEngine.Assertions;
 using Tilde;
 
-namespace GALDALIA
+namespace BC
 {
 	// the central report system:
 	// it tracks instances of registered objects so their counts can be reported

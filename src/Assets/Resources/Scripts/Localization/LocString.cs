@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-namespace GALDALIA
+namespace BC
 {
 	//////////////////////////////////////
 	public class LocString

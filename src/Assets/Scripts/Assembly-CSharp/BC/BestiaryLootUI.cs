@@ -1,4 +1,3 @@
-using BC.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

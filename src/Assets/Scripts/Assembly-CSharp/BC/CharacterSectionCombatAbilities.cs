@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using BC.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -151,7 +151,7 @@ namespace BC
             GameObject toSpawn = entry != null ? entry.effectPrefab : null;
             if (toSpawn != null)
             {
-                Transform playerTransform = BC.BehaviourSingleton<DungeonPlayer>.InstanceNoCreate.cachedTransform;
+                Transform playerTransform = BehaviourSingleton<DungeonPlayer>.InstanceNoCreate.cachedTransform;
                 GameObject effectObj = GameObject.Instantiate(toSpawn, playerTransform.position, playerTransform.rotation) as GameObject;
                 effectObj.transform.SetParent(playerTransform);
             }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using BC;
 using HutongGames.PlayMaker;
+using Tooltip = UnityEngine.TooltipAttribute;
 using UnityEngine;
 using UnityEngine.Serialization;
 

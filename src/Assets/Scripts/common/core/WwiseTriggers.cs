@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Events;
-using EnumerableExtension;
 
 public class WwiseTriggers : MonoBehaviour
 {

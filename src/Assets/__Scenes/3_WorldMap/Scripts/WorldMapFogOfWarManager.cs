@@ -16,7 +16,7 @@ public class WorldMapFogOfWarManager : MonoBehaviour
 
 	private bool					m_enabled = true;
 	private float					m_posY;
-	private GALDALIA.WorldMapCamera 		worldMapCamera	{ get; set; }
+	private BC.WorldMapCamera 		worldMapCamera	{ get; set; }
 	private DynamicFog 				fog				{ get; set; }
 	private FogOfWarNode[][] 		fogGrid			{ get; set; }
 	private Dictionary<string, FogOfWarNode> fogNodes { get; set; }
@@ -33,13 +33,13 @@ public class WorldMapFogOfWarManager : MonoBehaviour
 
 	void Awake()
 	{
-		worldMapCamera	= GetComponent<GALDALIA.WorldMapCamera>();
+		worldMapCamera	= GetComponent<BC.WorldMapCamera>();
 		fog				= GetComponent<DynamicFogAndMist.DynamicFog>();
 		hiddenNodes		= new List<FogOfWarNode>();
 		showingNodes	= new List<FogOfWarNode>();
 		shownNodes		= new List<FogOfWarNode>();
 
-		m_enabled		= Singleton<GALDALIA.GlobalVars>.Instance.fogOfWarEnabled;
+		m_enabled		= Singleton<BC.GlobalVars>.Instance.fogOfWarEnabled;
 		fog.enabled		= m_enabled;
 	}
 	
@@ -78,9 +78,9 @@ public class WorldMapFogOfWarManager : MonoBehaviour
 
 	void Update()
 	{
-		if( m_enabled != Singleton<GALDALIA.GlobalVars>.Instance.fogOfWarEnabled )
+		if( m_enabled != Singleton<BC.GlobalVars>.Instance.fogOfWarEnabled )
 		{
-			m_enabled = Singleton<GALDALIA.GlobalVars>.Instance.fogOfWarEnabled;
+			m_enabled = Singleton<BC.GlobalVars>.Instance.fogOfWarEnabled;
 			fog.enabled = m_enabled;
 
 			if( m_enabled )

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 
-namespace GALDALIA
+namespace BC
 {
     internal class NodeOptionData
     {

@@ -3,6 +3,7 @@ using HutongGames.PlayMaker;
 using BCPlayMaker;
 using System;
 using System.Linq;
+using BC;
 
 namespace HutongGames.PlayMaker.Actions
 {

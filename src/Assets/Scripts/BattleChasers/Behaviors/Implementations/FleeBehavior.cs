@@ -1,3 +1,4 @@
+using Pathfinding;
 namespace BC.AI
 {
 	public class FleeBehavior : ChaseBehavior

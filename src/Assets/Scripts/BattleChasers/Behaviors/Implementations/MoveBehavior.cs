@@ -1,4 +1,4 @@
-using BC.BCDungeon;
+using BCDungeon;
 using UnityEngine;
 
 namespace BC.AI

@@ -5,7 +5,7 @@
 using UnityEngine;
 using Pathfinding;
 
-namespace GALDALIA.AI
+namespace BC.AI
 {
 	public class DungeonAIPath : Pathfinding.RichAI
 	{

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using BCDungeon;
 
-namespace GALDALIA.AI
+namespace BC.AI
 {
 	public class DungeonStealth : Stealth
 	{

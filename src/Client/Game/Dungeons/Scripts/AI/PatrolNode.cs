@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace GALDALIA.AI
+namespace BC.AI
 {
 	/// <summary>
 	/// Waypoint for an AI to traverse as they follow their PatrolPath

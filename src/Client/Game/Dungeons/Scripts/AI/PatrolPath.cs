@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace GALDALIA.AI
+namespace BC.AI
 {
 	[ExecuteInEditMode]
 	public class PatrolPath : MonoBehaviour 

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace GALDALIA.AI
+namespace BC.AI
 {
 	public class Stealth : MonoBehaviour
 	{

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace GALDALIA.AI
+namespace BC.AI
 {
 	/// <summary>
 	/// Specifies where an enemy is allowed to wander

@@ -1,9 +1,7 @@
-namespace GALDALIA
+namespace BC
 {
 	using UnityEngine;
 
-	using GALDALIA.Pools;
-	using GALDALIA.Engine;
 
 	public class WorldMapTileRenderer : MonoBehaviour
 	{
@@ -16,4 +14,4 @@ namespace GALDALIA
 
 	} // end class WorldMapTileRenderer
 
-} // end namespace GALDALIA
+} // end namespace BC

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace GALDALIA
+namespace BC
 {
     /**
      * Attach this to a game object you want to scale to make the particles scale with it

@@ -1,4 +1,4 @@
-namespace GALDALIA
+namespace BC
 {
     using TMPro;
     using UnityEngine;
@@ -326,4 +326,4 @@ namespace GALDALIA
 
     } // end class WorldMapUI
 
-} // end namespace GALDALIA
+} // end namespace BC

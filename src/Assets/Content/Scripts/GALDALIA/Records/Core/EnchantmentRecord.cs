@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
-namespace GALDALIA
+namespace BC
 {
     public class EnchantmentRecord : BaseRecord<EnchantmentRecord>, IStatRecord
     {

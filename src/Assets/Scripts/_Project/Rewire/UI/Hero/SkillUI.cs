@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using GALDALIA;
+using BC;
 using TMPro;
 
 public class SkillUI : MonoBehaviour {

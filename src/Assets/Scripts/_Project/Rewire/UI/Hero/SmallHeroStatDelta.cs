@@ -1,9 +1,9 @@
-using GALDALIA;
+using BC;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 
-namespace GALDALIA {
+namespace BC {
     public class SmallHeroStatDelta : HeroStatDeltaBase
     {
         private Image arrowUp { get; set; }

@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using TMPro;
 
-namespace GALDALIA {
+namespace BC {
     [AddComponentMenu("StatItemDeltaUI")]
     public class StatItemDeltaUI : UIBehaviour
     {

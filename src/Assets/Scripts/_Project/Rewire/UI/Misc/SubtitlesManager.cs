@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using GALDALIA;
+using BC;
 using TMPro;
 
 public class SubtitlesManager : MonoBehaviour

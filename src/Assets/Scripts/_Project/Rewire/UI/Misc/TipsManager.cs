@@ -2,11 +2,11 @@ using System.Collections.Generic;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using GALDALIA;
+using BC;
 using TMPro;
 using System.Linq;
 
-namespace GALDALIA
+namespace BC
 {
 	public class TipsManager : MonoBehaviour
 	{

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using GALDALIA;
+using BC;
 using TMPro;
 
 public class ToastManager : UIBehaviourSingleton<ToastManager>

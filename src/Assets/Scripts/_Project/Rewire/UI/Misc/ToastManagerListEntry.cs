@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using System.Collections;
-using GALDALIA;
+using BC;
 using TMPro;
 
 public class ToastManagerListEntry : UIBehaviour

@@ -1,7 +1,8 @@
 using UnityEngine;
 using BCDungeon;
+using Pathfinding;
 
-namespace GALDALIA.AI
+namespace BC.AI
 {
 	/// <summary>
 	/// Wander behavior. 
@@ -99,7 +100,7 @@ namespace GALDALIA.AI
 
 		public override void EndBehavior()
 		{
-			behaviorController.controlledDungeonAI.aiPath.pathType = GALDALIA.AI.EPathType.Normal;
+			behaviorController.controlledDungeonAI.aiPath.pathType = BC.AI.EPathType.Normal;
 
 			if(!isYielding)
 			{
@@ -112,7 +113,7 @@ namespace GALDALIA.AI
 			this.isYielding = false;
 			
 			behaviorController.controlledDungeonAI.aiPath.pathSearchLength = 3000;
-			behaviorController.controlledDungeonAI.aiPath.pathType = GALDALIA.AI.EPathType.Random;
+			behaviorController.controlledDungeonAI.aiPath.pathType = BC.AI.EPathType.Random;
 		}
 
 		public override EBehaviorUpdateStatus UpdateBehavior()

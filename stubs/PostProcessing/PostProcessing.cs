@@ -1,0 +1,17 @@
+// Stand-in for Unity's Post-processing Stack v1 (UnityEngine.PostProcessing): the PostProcessingBehaviour camera component
+// and its PostProcessingProfile asset. Nothing is drawn; the component keeps what is set on it.
+using UnityEngine;
+
+namespace UnityEngine.PostProcessing
+{
+    /// <summary>A post-processing settings asset.</summary>
+    public class PostProcessingProfile : ScriptableObject
+    {
+    }
+
+    [RequireComponent(typeof(Camera))]
+    public class PostProcessingBehaviour : MonoBehaviour
+    {
+        public PostProcessingProfile profile;
+    }
+}

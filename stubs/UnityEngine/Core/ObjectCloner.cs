@@ -1,0 +1,174 @@
+// Stand-in for Unity's Instantiate copy (Unity engine core): clones a GameObject hierarchy and its components' serialized fields, remapping references inside the copy.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+
+namespace UnityEngine
+{
+    internal static class ObjectCloner
+    {
+        const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+        static readonly Assembly s_Engine = typeof(Object).Assembly;
+        static readonly HashSet<Type> s_CoreBases = new HashSet<Type> { typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(ScriptableObject), typeof(Transform), typeof(RectTransform), typeof(object) };
+
+        internal static bool IsEngineType(Type t) => t.Assembly == s_Engine;
+
+        internal static Component NewComponent(Type t)
+        {
+            try { return (Component)Activator.CreateInstance(t, true); }
+            catch (MissingMethodException) { return (Component)RuntimeHelpers.GetUninitializedObject(t); }
+        }
+        static object NewInstance(Type t)
+        {
+            if (t.IsValueType) return Activator.CreateInstance(t);
+            try { return Activator.CreateInstance(t, true); }
+            catch (MissingMethodException) { return RuntimeHelpers.GetUninitializedObject(t); }
+        }
+
+        // Instantiate of a non-GameObject asset (ScriptableObject, Material, ...)
+        internal static Object CloneStandalone(Object original)
+        {
+            var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
+            Object copy;
+            if (original is ScriptableObject && !IsEngineType(original.GetType())) copy = (Object)NewInstance(original.GetType());
+            else { copy = original.ShallowCopy(); if (copy is ScriptableObject so) lock (ScriptableObject.s_Live) ScriptableObject.s_Live.Add(so); }
+            map[original] = copy;
+            CopyFields(original, copy, map);
+            return copy;
+        }
+
+        internal static GameObject CloneHierarchy(GameObject src, Dictionary<object, object> map)
+        {
+            var pairs = new List<(GameObject s, GameObject d)>();
+            GameObject root = CloneNode(src, null, map, pairs);
+            // components first (so references between them can be remapped), then their fields
+            var comps = new List<(Component s, Component d)>();
+            foreach (var (s, d) in pairs)
+                foreach (var c in s.m_Components)
+                {
+                    if (c is Transform || !Object.IsAlive(c)) continue;
+                    var nc = NewComponent(c.GetType());
+                    d.AttachComponent(nc);
+                    if (c is Behaviour b) ((Behaviour)nc).SetEnabledRaw(b.enabled);
+                    nc.hideFlags = c.hideFlags;
+                    map[c] = nc;
+                    comps.Add((c, nc));
+                }
+            foreach (var (s, d) in comps) CopyFields(s, d, map);
+            return root;
+        }
+
+        static GameObject CloneNode(GameObject s, Transform parent, Dictionary<object, object> map, List<(GameObject, GameObject)> pairs)
+        {
+            var types = s.transform is RectTransform ? new[] { typeof(RectTransform) } : new Type[0];
+            var d = new GameObject(s.name, null, types);
+            d.CopyStateFrom(s);
+            var st = s.transform; var dt = d.transform;
+            dt.m_LocalPosition = st.m_LocalPosition; dt.m_LocalRotation = st.m_LocalRotation; dt.m_LocalScale = st.m_LocalScale;
+            if (st is RectTransform srt && dt is RectTransform drt) drt.CopyRectFrom(srt);
+            if (parent != null) dt.SetParentNoNotify(parent, false);
+            map[s] = d; map[st] = dt;
+            pairs.Add((s, d));
+            foreach (var child in st.m_Children) CloneNode(child.gameObject, dt, map, pairs);
+            return d;
+        }
+
+        // copies the serialized state of `src` into `dst` (game types: public/[SerializeField] fields; engine stand-in types: all fields)
+        internal static void CopyFields(object src, object dst, Dictionary<object, object> map)
+        {
+            for (Type t = src.GetType(); t != null && !s_CoreBases.Contains(t); t = t.BaseType)
+            {
+                bool engine = IsEngineType(t);
+                foreach (var f in t.GetFields(Fields))
+                {
+                    if (f.IsLiteral) continue;
+                    if (!engine && (!IsSerializedField(f) || !IsSerializableType(f.FieldType))) continue;
+                    object v = f.GetValue(src);
+                    try { f.SetValue(dst, CloneValue(v, map, engine)); }
+                    catch (FieldAccessException) { }
+                }
+            }
+        }
+
+        static bool IsSerializedField(FieldInfo f)
+        {
+            if (f.IsStatic || f.IsInitOnly || f.IsNotSerialized) return false;
+            return f.IsPublic || f.IsDefined(typeof(SerializeField), true);
+        }
+
+        static bool IsSerializableType(Type t)
+        {
+            if (t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal)) return true;
+            if (typeof(Object).IsAssignableFrom(t)) return true;
+            if (typeof(Delegate).IsAssignableFrom(t)) return false;
+            if (t.IsArray) return t.GetArrayRank() == 1 && IsSerializableElement(t.GetElementType());
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return IsSerializableElement(t.GetGenericArguments()[0]);
+            if (t.IsInterface || t.IsAbstract || t == typeof(object)) return false;
+            if (t.Assembly == typeof(object).Assembly) return false;   // other .NET types are not serialized by Unity
+            if (IsEngineType(t)) return true;
+            if (t.IsGenericType && !t.IsValueType && typeof(IEnumerable).IsAssignableFrom(t)) return false;
+            return t.IsDefined(typeof(SerializableAttribute), false);
+        }
+        static bool IsSerializableElement(Type t) =>
+            !t.IsArray && !(t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) && IsSerializableType(t);
+
+        static object CloneValue(object v, Dictionary<object, object> map, bool engine)
+        {
+            if (v == null) return null;
+            if (v is Object uo) return map.TryGetValue(uo, out var m) ? m : uo;
+            Type t = v.GetType();
+            if (t.IsPrimitive || t.IsEnum || v is string || v is decimal || v is Type) return v;
+            if (v is Delegate) return null;      // runtime listeners are not part of the serialized state
+            if (t.IsValueType)
+            {
+                if (IsEngineType(t) || t.Namespace != null && t.Namespace.StartsWith("System")) return v;
+                object box = v;     // already a boxed copy
+                CopyReferenceFieldsOfStruct(box, map, engine);
+                return box;
+            }
+            if (map.TryGetValue(v, out var done)) return done;
+            if (v is Array arr)
+            {
+                var na = Array.CreateInstance(t.GetElementType(), arr.Length);
+                map[v] = na;
+                for (int i = 0; i < arr.Length; i++) na.SetValue(CloneValue(arr.GetValue(i), map, engine), i);
+                return na;
+            }
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var nl = (IList)Activator.CreateInstance(t);
+                map[v] = nl;
+                foreach (var e in (IList)v) { if (e is Delegate) continue; nl.Add(CloneValue(e, map, engine)); }
+                return nl;
+            }
+            if (v is IDictionary dict && t.GetConstructor(Type.EmptyTypes) != null)
+            {
+                var nd = (IDictionary)Activator.CreateInstance(t);
+                map[v] = nd;
+                foreach (DictionaryEntry e in dict) nd[CloneValue(e.Key, map, engine) ?? e.Key] = CloneValue(e.Value, map, engine);
+                return nd;
+            }
+            if (t.Assembly == typeof(object).Assembly) return v;   // other .NET objects are shared, not copied
+            bool deep = IsEngineType(t) ? !(v is IEnumerable) || t.IsDefined(typeof(SerializableAttribute), false) : t.IsDefined(typeof(SerializableAttribute), false);
+            if (!deep) return v;     // shared: not part of Unity's serialized copy
+            var copy = NewInstance(t);
+            map[v] = copy;
+            CopyFields(v, copy, map);
+            return copy;
+        }
+
+        static void CopyReferenceFieldsOfStruct(object box, Dictionary<object, object> map, bool engine)
+        {
+            foreach (var f in box.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (f.FieldType.IsPrimitive || f.FieldType.IsEnum) continue;
+                object fv = f.GetValue(box);
+                if (fv == null) continue;
+                try { f.SetValue(box, CloneValue(fv, map, engine)); } catch (FieldAccessException) { }
+            }
+        }
+    }
+}
