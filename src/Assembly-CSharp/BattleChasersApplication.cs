@@ -97,7 +97,7 @@ public class BattleChasersApplication : MonoBehaviour
         try
         {
             // Load in shared config file if it exists.
-            GlobalVars.Instance.RunTextAsset("Config/SharedConfig", runOnceOnly: false);
+            GlobalVars.Instance.RunTextAsset("Config/SharedConfig");
 
             // Also load in Windows shared config file
             GlobalVars.Instance.RunTextAsset("Config/SharedConfig-Windows");
@@ -1131,7 +1131,7 @@ public class BattleChasersApplication : MonoBehaviour
         UIBehaviourSingleton<PopUpManager>.Instance.ShowOKPopup(
             "Popup/SaveErrorHeader", 
             "Popup/SaveErrorBody",
-            OnSaveFailedOK, fromLocalizationTable:true);
+            OnSaveFailedOK);
     }
 
     private void OnSaveFailedOK()

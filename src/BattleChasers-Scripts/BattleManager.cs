@@ -382,7 +382,7 @@ public class BattleManager : BehaviourSingleton<BattleManager> {
 		return true;
 	}
 	
-	public void ReplaceFighter ( CombatFighter oldFighter, FighterRecord newFighterRecord, int level, bool destroyOldFighter, bool deathFadeOldFighter ) {
+	public void ReplaceFighter ( CombatFighter oldFighter, FighterRecord newFighterRecord, int level, bool destroyOldFighter, bool deathFadeOldFighter = false ) {
 		oldFighter.ui.SetFighter (null);
 		oldFighter.ui = null;
 		

@@ -110,7 +110,7 @@ namespace BC
             rewardEntryUIs = new List<ArenaRewardListEntry>();
             
             uiRoot = gameObject.GetComponent<AirshipUIRoot>();
-            uiRoot.AddInputCallback(PlayerInputAction.LeftClick, UIKeyState.Pressed, OnBackPressed);
+            uiRoot.AddInputCallback(RewiredConsts.Action.Back, UIKeyState.Pressed, OnBackPressed);
             
             GameObject difficultyAnimatorGO = gameObject.FindChildByName("DifficultyAnimator", true);
             if (difficultyAnimatorGO != null) difficultyAnimator = difficultyAnimatorGO.GetComponent<Animator>();
@@ -127,7 +127,7 @@ namespace BC
             {
                 beginBattleButton = confirmButtonGO.GetComponent<AirshipButton>();
                 beginBattleButton.onSelected.AddListener(OnBeginBattle);
-                beginBattleButton.AddInputCallback(PlayerInputAction.LeftClick, UIKeyState.Pressed, delegate { difficultiesButtonGroup.TakeFocus(); });
+                beginBattleButton.AddInputCallback(RewiredConsts.Action.Back, UIKeyState.Pressed, delegate { difficultiesButtonGroup.TakeFocus(); });
             }
 
             GameObject backButtonGO = gameObject.FindChildByName("BackButton", true);
@@ -237,7 +237,7 @@ namespace BC
 
             if (state != ArenaState.Closed)
             {
-                Singleton<InputSchemeManager>.Instance.SuppressAllSchemesExcept(InputSchemeType.Default, PlayerInputAction.LeftClick);
+                Singleton<InputSchemeManager>.Instance.SuppressAllSchemesExcept(InputSchemeType.Default, RewiredConsts.Action.Back);
             }
         }
 
@@ -405,7 +405,7 @@ namespace BC
                 else if (state == ArenaState.Rewards)
                 {
                     rewardsCommandBar.Clear();
-                    rewardsCommandBar.AddOption(PlayerInputAction.LeftClick, "Menus/Back", OnBackPressed);
+                    rewardsCommandBar.AddOption(RewiredConsts.Action.Back, "Menus/Back", OnBackPressed);
 
                     int numBonus = 0;
                     int i = 0;

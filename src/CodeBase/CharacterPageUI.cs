@@ -185,9 +185,9 @@ public class CharacterPageUI : UIBehaviourSingleton<CharacterPageUI>
 			sectionButtons.Add(sectionButton);
 		}
 
-		uiContainer.AddInputCallback (RewiredConsts.Action.Cancel, UIKeyState.Pressed, OnBackPressed);
-		uiContainer.AddInputCallback (RewiredConsts.Action.GUICharacterPrev, UIKeyState.Pressed, OnPrevHero );
-		uiContainer.AddInputCallback (RewiredConsts.Action.GUICharacterNext, UIKeyState.Pressed, OnNextHero );
+		uiContainer.AddInputCallback (RewiredConsts.Action.Back, UIKeyState.Pressed, OnBackPressed);
+		uiContainer.AddInputCallback (RewiredConsts.Action.Prev_Hero, UIKeyState.Pressed, OnPrevHero );
+		uiContainer.AddInputCallback (RewiredConsts.Action.Next_Hero, UIKeyState.Pressed, OnNextHero );
 
 		isInitialized = true;
 		OnEnable ();
@@ -298,10 +298,10 @@ public class CharacterPageUI : UIBehaviourSingleton<CharacterPageUI>
 			backButtonText = "BookUI/CloseBook";
 
 		BigBookUI.Instance.ClearBookLabels ();
-		BigBookUI.Instance.AddBookLabel (RewiredConsts.Action.Cancel, backButtonText, OnBackPressed );
+		BigBookUI.Instance.AddBookLabel (RewiredConsts.Action.Back, backButtonText, OnBackPressed );
 		BigBookUI.Instance.AddBookLabel (2, "BookUI/Select",null );
-		BigBookUI.Instance.AddBookLabel (RewiredConsts.Action.GUICharacterPrev, "BookUI/PrevCharacter", OnPrevHero );
-		BigBookUI.Instance.AddBookLabel (RewiredConsts.Action.GUICharacterNext, "BookUI/NextCharacter", OnNextHero );
+		BigBookUI.Instance.AddBookLabel (RewiredConsts.Action.Prev_Hero, "BookUI/PrevCharacter", OnPrevHero );
+		BigBookUI.Instance.AddBookLabel (RewiredConsts.Action.Next_Hero, "BookUI/NextCharacter", OnNextHero );
 
 	}
 

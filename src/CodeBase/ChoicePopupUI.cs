@@ -78,7 +78,7 @@ namespace BC
 			if( m_suppressInput )
 			{
 				if(m_state == ChoicePopupState.Shown || m_showOnNextHidden )
-					InputSchemeManager.Instance.SuppressAllSchemesExcept( InputSchemeType.Default, RewiredConsts.Action.Cancel );
+					InputSchemeManager.Instance.SuppressAllSchemesExcept( InputSchemeType.Default, RewiredConsts.Action.Back );
 			}
 		}
 

@@ -229,7 +229,7 @@ public class Inventory : ISaveState
         return newItem;
     }
 
-    public virtual int AddItem(ItemInstance itemInstance, bool showToast, bool flagAsNew = true)
+    public virtual int AddItem(ItemInstance itemInstance, bool showToast = false, bool flagAsNew = true)
     {
         int prevQuantity = itemInstance.quantity;
         ItemInstance otherInstance = FindItem(itemInstance, EStackState.Lowest);

@@ -234,11 +234,11 @@ namespace BC
 			}
 
 			//Toggle book
-			if(playerInput.GetButtonDown((int)RBXAction.DG_ToggleBook))
+			if(playerInput.GetButtonDown((int)RewiredConsts.Action.Fishing_Toggle_Book))
 			{
 				fishBookOpen = !fishBookOpen;
 			}
-			else if(fishBookOpen && playerInput.GetButtonDown((int)RBXAction.Menu_Cancel))
+			else if(fishBookOpen && playerInput.GetButtonDown((int)RewiredConsts.Action.Back))
 			{
 				fishBookOpen = false;
 			}
@@ -266,11 +266,11 @@ namespace BC
 				//Check if return to cast is available
 				if(!Singleton<AirshipUIManager>.Instance.IsUIActive())
 				{
-					if( playerInput.GetButtonDown((int)RBXAction.Menu_Submit) || 
-						( playerInput.GetButtonDown((int)RBXAction.Menu_Cancel) && (
+					if( playerInput.GetButtonDown((int)RewiredConsts.Action.Select) || 
+						( playerInput.GetButtonDown((int)RewiredConsts.Action.Back) && (
 						Singleton<AirshipUIManager>.Instance.GetCurrentControllerType() == Rewired.ControllerType.Joystick
 						|| Singleton<AirshipUIManager>.Instance.GetCurrentControllerType() == Rewired.ControllerType.Custom) )
-						|| playerInput.GetButtonDown((int)RBXAction.Movement_ClickToMove))
+						|| playerInput.GetButtonDown((int)RewiredConsts.Action.Movement_ClickToMove))
 					{
 						this.showingResult = false;
 						FishingManager.current.ShowDefeat(false);
@@ -281,11 +281,11 @@ namespace BC
 				return;
 			}
 
-			float horizInput = playerInput.GetAxis((int)RBXMovementAxes.WALK_HORIZONTAL);
-			float vertInput = playerInput.GetAxis((int)RBXMovementAxes.WALK_VERTICAL);
+			float horizInput = playerInput.GetAxis((int)RewiredConsts.Action.Move_Horizontal);
+			float vertInput = playerInput.GetAxis((int)RewiredConsts.Action.Move_Vertical);
 
 			if(GlobalVars.Instance.clickHoldToMove && !Singleton<AirshipUIManager>.Instance.IsUIActive() &&
-			   playerInput.GetButtonTimePressed((int)RBXAction.Movement_ClickToMove) > 0)
+			   playerInput.GetButtonTimePressed((int)RewiredConsts.Action.Movement_ClickToMove) > 0)
 			{
 				Vector2 cursorPos = GameKey.GetCursorScreenPos(playerInput);
 				Vector3 screenPos = FishingCamera.current.mCamera.WorldToScreenPoint(cachedTransform.position);
@@ -402,7 +402,7 @@ namespace BC
 			if(this.withinCastDistance && this.canCast && Singleton<GameState>.Instance.fishingGear.rod != null
 				&& Singleton<GameState>.Instance.fishingGear.lure != null)
 			{
-				if(playerInput.GetButtonDown((int)RBXAction.DG_Cast))
+				if(playerInput.GetButtonDown((int)RewiredConsts.Action.Fishing_Cast))
 				{
 					this.doCast = true;
 				}
@@ -437,7 +437,7 @@ namespace BC
 					}
 					doCast = false;
 				}
-				else if(fishingState != EFishingState.Idle && playerInput.GetButtonDown((int)RBXAction.Menu_Cancel))
+				else if(fishingState != EFishingState.Idle && playerInput.GetButtonDown((int)RewiredConsts.Action.Back))
 				{
 					AkSoundEngine.PostEvent("fish_no_bite", this.gameObject);
 					stopFishing();

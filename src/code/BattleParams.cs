@@ -14,6 +14,8 @@ public class BattleParams : Singleton<BattleParams>
 		Defeat,
 		Flee,
 		BattleArena,
+		INCOMPLETE = None,
+		Unfinished = None,
 	}
 
     public struct BattleRewards

@@ -80,7 +80,7 @@ public class FlyingTextManager : MonoBehaviour
 		}
 	}
 
-	public void SpawnText(CombatCalloutRecord combatCalloutRecord, int amount, bool isCrit)
+	public void SpawnText(CombatCalloutRecord combatCalloutRecord, int amount = 0, bool isCrit = false)
 	{
 		if (!Singleton<GlobalVars>.Instance.combatShowDamageNumbers)
 		{
@@ -136,7 +136,7 @@ public class FlyingTextManager : MonoBehaviour
 		this.queue.Enqueue(queuedText3);
 	}
 
-	public void SpawnText(string combatCalloutRecordID, int amount, bool isCrit)
+	public void SpawnText(string combatCalloutRecordID, int amount = 0, bool isCrit = false)
 	{
 		CombatCalloutRecord combatCalloutRecord = BaseRecord<CombatCalloutRecord>.Find(combatCalloutRecordID);
 		this.SpawnText(combatCalloutRecord, amount, isCrit);

@@ -134,7 +134,7 @@ public class GameManual : BehaviourSingleton<GameManual>
 
 	private void Update()
 	{
-		Singleton<InputSchemeManager>.Instance.SuppressAllSchemesExcept(InputSchemeType.Default, InputSchemeType.WorldMap);
+		Singleton<InputSchemeManager>.Instance.SuppressAllSchemesExcept(InputSchemeType.Default | InputSchemeType.WorldMap);
 		if (!UIBehaviourSingleton<PauseMenu>.Instance.IsShown())
 		{
 			this.OnBackClicked();

@@ -193,9 +193,9 @@ namespace BC
 
             m_rewardTemplateItem.gameObject.SetActive (false);
 
-            uiRoot.AddInputCallback ((int)FFInputs.UI_Cancel, UIKeyState.Pressed, Hide);
+            uiRoot.AddInputCallback ((int)RewiredConsts.Action.Back, UIKeyState.Pressed, Hide);
 
-            uiRoot.AddInputCallback ((int)FFInputs.UI_Action_Misc, UIKeyState.Pressed, ChangeParty);
+            uiRoot.AddInputCallback ((int)RewiredConsts.Action.UI_Action_Misc, UIKeyState.Pressed, ChangeParty);
 
             SimpleEventSystem.Instance.RegisterEventListener ("caughtUIInputBlock", OnCaughtUIInputBlock);
 
@@ -431,7 +431,7 @@ namespace BC
             if (data.Get("actionId", out actionId) && data.Get("axis", out axis) && data.Get("componentPath", out componentPath)) {
                 switch(m_state) {
                     case DungeonInfoState.SelectDifficulty:
-                        if (actionId == (int)FFInputs.UI_Action_MoveLeftRight) {
+                        if (actionId == (int)RewiredConsts.Action.Menu_Horizontal) {
                             int deltaAxis = axis == UIAxisDirection.Negative ? -1 : 1;
                             SetDifficultyByDelta (deltaAxis);
                         }

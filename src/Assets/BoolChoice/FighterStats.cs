@@ -1343,7 +1343,7 @@ public class FighterStats
 		OnEquipmentChanged();
 	}
 
-    public ItemInstance GetEquipped(ItemRecord.Type equipSlotType, int index)
+    public ItemInstance GetEquipped(ItemRecord.Type equipSlotType, int index = 0)
     {
 		foreach (EquippedItem equipped in m_equipped)
 		{

@@ -1,7 +1,8 @@
 #pragma warning disable 0078
 #pragma warning disable 1591
 
-public static class RewiredActions {
+namespace RewiredConsts {
+public static partial class Action {
 	[Rewired.Dev.ActionIdFieldInfo(categoryName = "Default", friendlyName = "Move Horizontal")]
 	public const int Move_Horizontal = 0;
 	[Rewired.Dev.ActionIdFieldInfo(categoryName = "Default", friendlyName = "Move Vertical")]
@@ -164,6 +165,32 @@ public static class RewiredActions {
 	public const int Game_Manual_Left = 102;
 	[Rewired.Dev.ActionIdFieldInfo(categoryName = "Default", friendlyName = "Game Manual Right")]
 	public const int Game_Manual_Right = 103;
+	[Rewired.Dev.ActionIdFieldInfo(categoryName = "Default", friendlyName = "Dungeon Skill 1")]
+	public const int Dungeon_Skill_1 = 104;
+	[Rewired.Dev.ActionIdFieldInfo(categoryName = "Default", friendlyName = "Dungeon Skill 2")]
+	public const int Dungeon_Skill_2 = 105;
+	[Rewired.Dev.ActionIdFieldInfo(categoryName = "Default", friendlyName = "Quick Inventory Menu")]
+	public const int Quick_Inventory_Menu = 106;
+	[Rewired.Dev.ActionIdFieldInfo(categoryName = "Default", friendlyName = "Switch To Inventory")]
+	public const int Switch_To_Inventory = 107;
+	[Rewired.Dev.ActionIdFieldInfo(categoryName = "Default", friendlyName = "Switch To Crafting")]
+	public const int Switch_To_Crafting = 108;
+	[Rewired.Dev.ActionIdFieldInfo(categoryName = "Default", friendlyName = "Click To Move")]
+	public const int Movement_ClickToMove = 109;
+	[Rewired.Dev.ActionIdFieldInfo(categoryName = "Default", friendlyName = "Restart Checkpoint")]
+	public const int Restart_Checkpoint = 110;
+	[Rewired.Dev.ActionIdFieldInfo(categoryName = "Default", friendlyName = "UI Fast Scroll")]
+	public const int UI_Fast_Scroll = 111;
+	[Rewired.Dev.ActionIdFieldInfo(categoryName = "Default", friendlyName = "UI Fast Scroll 2")]
+	public const int UI_Fast_Scroll_2 = 112;
+	[Rewired.Dev.ActionIdFieldInfo(categoryName = "Default", friendlyName = "Camera Zoom")]
+	public const int Camera_Zoom = 113;
+	[Rewired.Dev.ActionIdFieldInfo(categoryName = "Default", friendlyName = "UI Action Misc")]
+	public const int UI_Action_Misc = 114;
+	[Rewired.Dev.ActionIdFieldInfo(categoryName = "Default", friendlyName = "Inventory Open Results")]
+	public const int Inventory_OpenResults = 115;
+	[Rewired.Dev.ActionIdFieldInfo(categoryName = "Default", friendlyName = "Bestiary Perk Screen")]
+	public const int UI_Bestiary_Perk_Screen = 116;
 	[Rewired.Dev.ActionIdFieldInfo(categoryName = "Debug", friendlyName = "Quit Dungeon")]
 	public const int Quit_Dungeon = 26;
 	[Rewired.Dev.ActionIdFieldInfo(categoryName = "Debug", friendlyName = "Debug Teleport")]
@@ -200,4 +227,5 @@ public static class RewiredActions {
 	public const int Debug_Toggle_Camera_Pan = 92;
 	[Rewired.Dev.ActionIdFieldInfo(categoryName = "Debug", friendlyName = "Toggle Debug Menu")]
 	public const int Toggle_Debug_Menu = 100;
+}
 }

@@ -997,7 +997,7 @@ public class GameState : Singleton<GameState> {
 		Singleton<SimpleEventSystem>.Instance.NotifyEvent("gameplayStatSet", container2);
 	}
 
-	public void IncreaseGameplayStat(string eventName, string objectID, string secondObjectID, int count) {
+	public void IncreaseGameplayStat(string eventName, string objectID, string secondObjectID, int count = 1) {
 		if (!startupComplete) {
 			return;
 		}
@@ -1007,12 +1007,12 @@ public class GameState : Singleton<GameState> {
 		DispatchIncreaseGameplayStatEvent(eventName, objectID, secondObjectID, count, GetFlag(key));
 	}
 	
-	public void IncreaseGameplayStat(string eventName, string objectID, int count) 
+	public void IncreaseGameplayStat(string eventName, string objectID, int count = 1) 
 	{
 		IncreaseGameplayStat(eventName, objectID, String.Empty, count);
 	}
 	
-	public void IncreaseGameplayStat(string eventName, int count)
+	public void IncreaseGameplayStat(string eventName, int count = 1)
 	{
 		IncreaseGameplayStat(eventName, String.Empty, count);
 	}

@@ -296,7 +296,7 @@ namespace BC
                 }
             }
 
-            if (recipeRecord.requiredItemType != EItemType.None)
+            if (recipeRecord.requiredItemType != ItemRecord.Type.None)
             {
                 if (specialItem == null || specialItem.record.type != recipeRecord.requiredItemType)
                 {

@@ -283,21 +283,21 @@ namespace BC.AI
 
             controlledDungeonAI.SetSpeedScaling(0, Time.deltaTime * 3.0f);
             controlledDungeonAI.SetTurnSpeedScaling(0, Time.deltaTime * 3.0f);
-            controlledDungeonAI.visualAnimator.SetInteger("MovementState", (int)EAIMovementState.Idle);
+            controlledDungeonAI.visualAnimator.SetInteger("MovementState", (int)EMovementState.Idle);
         }
 
         public void UseRunSpeed()
         {
             targetMoveSpeed = runSpeed * moveSpeedScaling;
             turnSpeed = defaultTurnSpeed * turnSpeedScaling;
-            controlledDungeonAI.visualAnimator.SetInteger("MovementState", (int)EAIMovementState.Running);
+            controlledDungeonAI.visualAnimator.SetInteger("MovementState", (int)EMovementState.Running);
         }
 
         public void UseWalkSpeed()
         {
             targetMoveSpeed = walkSpeed * moveSpeedScaling;
             turnSpeed = defaultTurnSpeed * turnSpeedScaling;
-            controlledDungeonAI.visualAnimator.SetInteger("MovementState", (int)EAIMovementState.Walking);
+            controlledDungeonAI.visualAnimator.SetInteger("MovementState", (int)EMovementState.Walking);
         }
 
         float GetMoveSpeedLerpFactor(float currSpeed, float desiredSpeed)
@@ -313,7 +313,7 @@ namespace BC.AI
         {
             moveTargetTransform.position = controlledDungeonAI.cachedTransform.position;
             targetMoveSpeed = 0;
-            controlledDungeonAI.visualAnimator.SetInteger("MovementState", (int)EAIMovementState.Idle);
+            controlledDungeonAI.visualAnimator.SetInteger("MovementState", (int)EMovementState.Idle);
         }
 
         void UpdateMoveSpeed()

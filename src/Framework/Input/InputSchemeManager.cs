@@ -5,6 +5,12 @@ namespace BC
 
     public class InputSchemeManager : Singleton<InputSchemeManager>
     {
+        // suppression priorities (SuppressSchemes / SuppressAllSchemesExcept): a higher layer wins for the frame
+        public static class Layer
+        {
+            public const int Debug = 100;
+        }
+
         private InputSchemeType m_currentActiveSchemes = ((InputSchemeType) (-1));
         private InputSchemeType m_disabledSchemes;
         private bool m_forceRefresh;

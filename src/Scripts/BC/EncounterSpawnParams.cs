@@ -439,18 +439,18 @@ namespace BC
             }
         }
 
-        public bool Validate(GameObject sourceGameObject)
+        public bool Validate(GameObject sourceGameObject = null)
         {
             if (selectedFighterIDs.Count == 0)
             {
-                FatalError.Halt("There are no fighters that can be spawned from " + sourceGameObject.name +
+                FatalError.Halt("There are no fighters that can be spawned from " + (sourceGameObject != null ? sourceGameObject.name : name) +
                                 " using spawn params: " + name + ". Please edit encounter " +
                                 "template or add additional tags to fighter record entry.");
                 return false;
             }
             if (selectedFighterIDs.Count > 3)
             {
-                FatalError.Halt("Too many fighters on " + sourceGameObject.name + " using spawn params: " +
+                FatalError.Halt("Too many fighters on " + (sourceGameObject != null ? sourceGameObject.name : name) + " using spawn params: " +
                                 name + ". Current gameplay rules limits encounters between 1-3 enemies.");
                 return false;
             }

@@ -98,8 +98,8 @@ namespace BC
             }
             else if(a.resultingEnchantmentRecord != null && b.resultingEnchantmentRecord != null)
             {
-                a_val = a.resultingEnchantmentRecord.type == EnchantmentRecord.Type.Failure ? 0 : 1;
-                b_val = b.resultingEnchantmentRecord.type == EnchantmentRecord.Type.Failure ? 0 : 1;
+                a_val = a.resultingEnchantmentRecord.type == EnchantmentRecord.EEnchantmentType.Failure ? 0 : 1;
+                b_val = b.resultingEnchantmentRecord.type == EnchantmentRecord.EEnchantmentType.Failure ? 0 : 1;
             }
             else
             {

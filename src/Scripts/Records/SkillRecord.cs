@@ -18,7 +18,8 @@ public class SkillRecord : BaseRecord<SkillRecord>
         Trap,
         Lock,
         Ground,
-        Breakable
+        Breakable,
+        Point
     }
 
     public enum AnimTrigger

@@ -948,7 +948,7 @@ namespace BC
 				worldMapGrid.Insert(uvScroller.gameObject);
 			}
 
-			ObjectiveRecord[] objectives = Singleton<GameState>.Instance.GetActiveObjectives();
+			ObjectiveRecord[] objectives = Singleton<GameState>.Instance.GetActiveObjectives().ToArray();
 			foreach (ObjectiveRecord objective in objectives)
 			{
 				if (objective.mapNode != null)

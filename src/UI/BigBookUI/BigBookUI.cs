@@ -40,7 +40,16 @@ public class BigBookUI : UIBehaviourSingleton<BigBookUI>
 		Journal,
 		Lore,
         Codex,
-		Fishing
+		Fishing,
+		Unlocked
+	}
+
+	// action ids shown by the book legends (AddBookLabel); Invalid shows a legend with no button art
+	public static class InputFlags
+	{
+		public const int Invalid = -1;
+		public const int Click = 2;
+		public const int Back = 3;
 	}
 	
 	private ScreenFreeze screenFreeze
@@ -418,7 +427,7 @@ public class BigBookUI : UIBehaviourSingleton<BigBookUI>
             _aButton.onSelectedClicked.AddListener(() => { _aButton.selected = false; this.nextPage = Page.Closed; });
         }
 
-        m_uiRoot.AddInputEvent((int)UIRootInput.InputEvents.CloseScreenById, UIKeyState.Pressed, "closeBook");
+        m_uiRoot.AddInputEvent((int)RewiredConsts.Action.Back, UIKeyState.Pressed, "closeBook");
         
         Singleton<SimpleEventSystem>.Instance.RegisterEventListener("closeBook", OnBackPressed);
         Singleton<SimpleEventSystem>.Instance.RegisterEventListener("cancelSelectGearForSlot", OnCancelSelectGearForSlot);
@@ -457,7 +466,7 @@ public class BigBookUI : UIBehaviourSingleton<BigBookUI>
 			return false;
 		}
 
-		if (this.playerInput.GetButtonDown((int)GameInput.ActionID.SwitchToCharacter) && this.IsPageUnlocked(Page.Character))
+		if (this.playerInput.GetButtonDown((int)RewiredConsts.Action.Book_Open) && this.IsPageUnlocked(Page.Character))
 		{
 			if (this.currentPage != Page.Character)
 			{
@@ -534,11 +543,11 @@ public class BigBookUI : UIBehaviourSingleton<BigBookUI>
 
             if (currentPage != Page.Closed && !suppressed) // allow extra input to cycle through pages without leaving the book open
             {
-                if (playerInput.GetButtonDown((int)GameInput.ActionID.RBumper) && !m_lockBookOnPage)
+                if (playerInput.GetButtonDown((int)RewiredConsts.Action.Toggle_Menu_Right) && !m_lockBookOnPage)
                 {
                     navButtonsGroup.SelectButtonByDelta(1);
                 }
-                else if (playerInput.GetButtonDown((int)GameInput.ActionID.LBumper) && !m_lockBookOnPage)
+                else if (playerInput.GetButtonDown((int)RewiredConsts.Action.Toggle_Menu_Left) && !m_lockBookOnPage)
                 {
                     navButtonsGroup.SelectButtonByDelta(-1);
                 }
@@ -549,9 +558,9 @@ public class BigBookUI : UIBehaviourSingleton<BigBookUI>
                 BehaviourSingleton<BattleManager>.Exists && BehaviourSingleton<BattleManager>.Instance.usingCustomCamera == false &&
                 !suppressed)
             {
-                if (CheckForPage((int)GameInput.ActionID.SwitchToCharacter, Page.Bestiary, false) ||
-                    CheckForPage((int)GameInput.ActionID.SwitchToInventory, Page.Bestiary, false) ||
-                    CheckForPage((int)GameInput.ActionID.SwitchToCrafting, Page.Bestiary, false))
+                if (CheckForPage((int)RewiredConsts.Action.Book_Open, Page.Bestiary, false) ||
+                    CheckForPage((int)RewiredConsts.Action.Switch_To_Inventory, Page.Bestiary, false) ||
+                    CheckForPage((int)RewiredConsts.Action.Switch_To_Crafting, Page.Bestiary, false))
                 {
                     if (currentPage != Page.Bestiary)
                     {
@@ -566,40 +575,40 @@ public class BigBookUI : UIBehaviourSingleton<BigBookUI>
                 {
                     m_lockBookOnPage = false;
                 }
-                else if (CheckForPage((int)GameInput.ActionID.SwitchToInventory, Page.Character))
+                else if (CheckForPage((int)RewiredConsts.Action.Switch_To_Inventory, Page.Character))
                 {
                     m_lockBookOnPage = false;
                 }
-                else if (CheckForPage((int)GameInput.ActionID.ToggleCharacter, Page.Character))
+                else if (CheckForPage((int)RewiredConsts.Action.Toggle_Character_Info, Page.Character))
                 {
                     m_lockBookOnPage = false;
                 }
-                else if (CheckForPage((int)GameInput.ActionID.ToggleInventory, Page.Inventory))
+                else if (CheckForPage((int)RewiredConsts.Action.Toggle_Inventory_Info, Page.Inventory))
                 {
                     m_lockBookOnPage = false;
                 }
-                else if (CheckForPage((int)GameInput.ActionID.SwitchToBestiary, Page.Bestiary))
+                else if (CheckForPage((int)RewiredConsts.Action.Toggle_Bestiary_UI, Page.Bestiary))
                 {
                     m_bestiaryUI.GoBrowsing();
                     m_lockBookOnPage = false;
                 }
-                else if (CheckForPage((int)GameInput.ActionID.SwitchToFishing, Page.Fishing))
+                else if (CheckForPage((int)RewiredConsts.Action.Toggle_Fish_Book, Page.Fishing))
                 {
                     m_lockBookOnPage = false;
                 }
-                else if (CheckForPage((int)GameInput.ActionID.SwitchToJournal, Page.Journal))
+                else if (CheckForPage((int)RewiredConsts.Action.Toggle_Journal_UI, Page.Journal))
                 {
                     m_lockBookOnPage = false;
                 }
-                else if (CheckForPage((int)GameInput.ActionID.SwitchToLore, Page.Lore))
+                else if (CheckForPage((int)RewiredConsts.Action.Toggle_Lore_UI, Page.Lore))
                 {
                     m_lockBookOnPage = false;
                 }
-                else if (CheckForPage((int)GameInput.ActionID.SwitchToCodex, Page.Codex))
+                else if (CheckForPage((int)RewiredConsts.Action.Toggle_Codex_UI, Page.Codex))
                 {
                     m_lockBookOnPage = false;
                 }
-                else if (CheckForCrafting((int)GameInput.ActionID.ToggleCrafting, Page.Crafting))
+                else if (CheckForCrafting((int)RewiredConsts.Action.Toggle_Crafting_UI, Page.Crafting))
                 {
 
                 }

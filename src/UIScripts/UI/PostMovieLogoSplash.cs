@@ -85,7 +85,7 @@ namespace BC
 
         public void Update()
         {
-            Singleton<AirshipUIManager>.Instance.SuppressUIInput(AirshipUIManager.eUIInputSuppressionReason.LogoSplash);
+            Singleton<AirshipUIManager>.Instance.SuppressUIInput((int)AirshipUIManager.eUIInputSuppressionReason.LogoSplash);
         }
     }
 }

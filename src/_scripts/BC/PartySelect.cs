@@ -206,7 +206,7 @@ namespace BC {
 			GameObject gameObject = MyExtensionMethods.FindChildByName(this.gameObject, "PartySelectUI", true);
 			if(gameObject != null) {
 				uiRoot = gameObject.GetComponent<AirshipUIRoot>();
-				this.uiRoot.AddInputCallback(AirshipInputSchemeManager.InputAction.Pause, UIKeyState.Pressed, new UnityAction(this.OnBackOutOfPartySelect));
+				this.uiRoot.AddInputCallback(RewiredConsts.Action.Back, UIKeyState.Pressed, new UnityAction(this.OnBackOutOfPartySelect));
 				animator = gameObject.GetComponent<Animator>();
 			}
 			gameObject = MyExtensionMethods.FindChildByName(this.gameObject, "HeroesButtonGroup", true);
@@ -316,7 +316,7 @@ namespace BC {
 				csui.button.onSelectedUpdateViaJoypad.AddListener(() => {
 					HeroSelectUpdate(csui);
 				});
-				csui.button.AddInputCallback(AirshipInputSchemeManager.InputAction.SecondaryClick, UIKeyState.Pressed, () => {
+				csui.button.AddInputCallback(RewiredConsts.Action.Special_Menu_Option_2, UIKeyState.Pressed, () => {
 					OnHeroSkinToggle(csui);
 				});
 			}
@@ -678,7 +678,7 @@ namespace BC {
 			if(m_isHiding) {
 				Singleton<InputSchemeManager>.Instance.SuppressSchemes(InputSchemeType.All);
 			} else if(m_isShown) {
-				Singleton<InputSchemeManager>.Instance.SuppressAllSchemesExcept(InputSchemeType.Default, AirshipInputSchemeManager.InputAction.Pause);
+				Singleton<InputSchemeManager>.Instance.SuppressAllSchemesExcept(InputSchemeType.Default, RewiredConsts.Action.Back);
 			}
 		}
 	}

@@ -110,7 +110,7 @@ namespace BC {
 			if ( evt.state == UIKeyState.Pressed ) {
 				if ( IsUIEnabled() ) {
 
-					if ( evt.actionId == (int)( UIStandardAction.Activate ) ) {
+					if ( evt.actionId == (int)( RewiredConsts.Action.Select ) ) {
 						bool oldValue = selected;
 
 						switch ( m_toggleType ) {
@@ -139,7 +139,7 @@ namespace BC {
 					}
 				}
 			} else if ( evt.state == UIKeyState.Released ) {
-				if ( isJoypadSelectDown && evt.actionId == (int)( UIStandardAction.Activate ) ) {
+				if ( isJoypadSelectDown && evt.actionId == (int)( RewiredConsts.Action.Select ) ) {
 					isJoypadSelectDown = false;
 				}
 			}

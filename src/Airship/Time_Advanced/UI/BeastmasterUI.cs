@@ -76,13 +76,13 @@ public class BeastmasterUI : UIBehaviourSingleton<BeastmasterUI>
                                 m_beastsEntryGroup.DeselectButtons();
 
                                 m_commandBar.Clear();
-                                m_commandBar.AddOption(AuxButton.K, "Menus/Back", OnBackPressed, false);
+                                m_commandBar.AddOption(RewiredConsts.Action.Back, "Menus/Back", OnBackPressed, false);
                                 break;
                             case BeastmasterUIState.Details:
                                 m_detailsContainer.TakeFocus();
 
                                 m_commandBar.Clear();
-                                m_commandBar.AddOption(AuxButton.K, "Menus/Back", OnBackPressed, false);
+                                m_commandBar.AddOption(RewiredConsts.Action.Back, "Menus/Back", OnBackPressed, false);
                                 break;
                         }
                     }
@@ -152,7 +152,7 @@ public class BeastmasterUI : UIBehaviourSingleton<BeastmasterUI>
         base.Start();
 
         {
-            this.uiRoot.AddInputCallback(AuxButton.K, UIKeyState.Pressed, OnBackPressed);
+            this.uiRoot.AddInputCallback(RewiredConsts.Action.Back, UIKeyState.Pressed, OnBackPressed);
             m_completeButton.onSelected.AddListener(OnCompleteButton);
         }
         this.gameObject.SetActive(false);

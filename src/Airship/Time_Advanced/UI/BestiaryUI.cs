@@ -86,8 +86,8 @@ public class BestiaryUI : UIBehaviourSingleton<BestiaryUI>
             break;
         case BestiaryState.BeastPerks:
             BigBookUI.Instance.ClearBookLabels();
-            BigBookUI.Instance.AddBookLabel(AuxButton.K, "BookUI/Back", OnBackPressed, false);
-            BigBookUI.Instance.AddBookLabel(AuxButton.P, "BookUI/BeastPerks", ToggleBeastPerks, false);
+            BigBookUI.Instance.AddBookLabel(RewiredConsts.Action.Back, "BookUI/Back", OnBackPressed, false);
+            BigBookUI.Instance.AddBookLabel(RewiredConsts.Action.UI_Bestiary_Perk_Screen, "BookUI/BeastPerks", ToggleBeastPerks, false);
             break;
         }
     }
@@ -127,10 +127,10 @@ public class BestiaryUI : UIBehaviourSingleton<BestiaryUI>
         base.Start();
 
         {
-            this.uiContainer.AddInputCallback(AuxButton.K, UIKeyState.Pressed, OnBackPressed);
-            this.uiContainer.AddInputCallback(AuxButton.N, UIKeyState.Pressed, NextEntry);
-            this.uiContainer.AddInputCallback(AuxButton.M, UIKeyState.Pressed, PreviousEntry);
-            this.uiContainer.AddInputCallback(AuxButton.P, UIKeyState.Pressed, ToggleBeastPerks);
+            this.uiContainer.AddInputCallback(RewiredConsts.Action.Back, UIKeyState.Pressed, OnBackPressed);
+            this.uiContainer.AddInputCallback(RewiredConsts.Action.Bestiary_Next_Page, UIKeyState.Pressed, NextEntry);
+            this.uiContainer.AddInputCallback(RewiredConsts.Action.Bestiary_Prev_Page, UIKeyState.Pressed, PreviousEntry);
+            this.uiContainer.AddInputCallback(RewiredConsts.Action.UI_Bestiary_Perk_Screen, UIKeyState.Pressed, ToggleBeastPerks);
         }
 
         SimpleEventSystem.Instance.RegisterEventListener("backFromBestiaryEntry", OnBackFromBestiaryEntry);
@@ -310,7 +310,7 @@ public class BestiaryUI : UIBehaviourSingleton<BestiaryUI>
     {
         this.state = BestiaryState.EntryInCombat;
         m_bestiaryEntry.fighterRecord = visibleBeastList[0];
-        AirshipUIManager.Instance.SuppressUIInput(AirshipUIManager.InputSuppressionMask.BeastInteraction);
+        AirshipUIManager.Instance.SuppressUIInput((int)AirshipUIManager.InputSuppressionMask.BeastInteraction);
     }
 
     public void GoBeastPerks()

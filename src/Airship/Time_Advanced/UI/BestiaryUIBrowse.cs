@@ -141,8 +141,8 @@ public class BestiaryUIBrowse : UIBehaviourSingleton<BestiaryUIBrowse>
             }
         }
 
-        this.uiContainer.AddInputCallback(AuxButton.N, UIKeyState.Pressed, OnNextPage);
-        this.uiContainer.AddInputCallback(AuxButton.M, UIKeyState.Pressed, OnPrevPage);
+        this.uiContainer.AddInputCallback(RewiredConsts.Action.Bestiary_Next_Page, UIKeyState.Pressed, OnNextPage);
+        this.uiContainer.AddInputCallback(RewiredConsts.Action.Bestiary_Prev_Page, UIKeyState.Pressed, OnPrevPage);
 
         m_initialized = true;
 
@@ -185,10 +185,10 @@ public class BestiaryUIBrowse : UIBehaviourSingleton<BestiaryUIBrowse>
     public void PopulateBookLabels(UnityAction backCallback, UnityAction perksScreenCallback)
     {
         BigBookUI.Instance.ClearBookLabels();
-        BigBookUI.Instance.AddBookLabel(AuxButton.K, "BookUI/CloseBook", backCallback, false);
-        BigBookUI.Instance.AddBookLabel(AuxButton.P, "BookUI/BeastPerks", perksScreenCallback, false);
-        BigBookUI.Instance.AddBookLabel(AuxButton.M, "BookUI/PrevPage", OnPrevPage, false);
-        BigBookUI.Instance.AddBookLabel(AuxButton.N, "BookUI/NextPage", OnNextPage, false);
+        BigBookUI.Instance.AddBookLabel(RewiredConsts.Action.Back, "BookUI/CloseBook", backCallback, false);
+        BigBookUI.Instance.AddBookLabel(RewiredConsts.Action.UI_Bestiary_Perk_Screen, "BookUI/BeastPerks", perksScreenCallback, false);
+        BigBookUI.Instance.AddBookLabel(RewiredConsts.Action.Bestiary_Prev_Page, "BookUI/PrevPage", OnPrevPage, false);
+        BigBookUI.Instance.AddBookLabel(RewiredConsts.Action.Bestiary_Next_Page, "BookUI/NextPage", OnNextPage, false);
     }
     #endregion
 

@@ -138,6 +138,18 @@ namespace BC
             ShowPopup(popUp, force);
         }
 
+        /// <summary>
+        /// A popup without buttons that cancels itself (calling cancelCallback) when the countdown runs out or on back.
+        /// </summary>
+        public void ShowCountdownPopup(string title, string body, float timeToCancel, UnityAction cancelCallback, bool force = false)
+        {
+            PopUpInstance popUp = CreatePopUpInstance(title, body);
+            popUp.onCancel = cancelCallback;
+            popUp.SetCancelCountdown(timeToCancel);
+
+            ShowPopup(popUp, force);
+        }
+
         public void ShowOKPopup(string title, string body, bool force = false)
         {
             PopUpInstance popUp = CreatePopUpInstance(title, body);
@@ -378,7 +390,7 @@ namespace BC
                     }
 
                     //Suppress all but Default scheme, which is basically normal keyboard and mouse input (ALT TAB compatible) in addition to Modals, which we have
-                    Singleton<InputSchemeManager>.Instance.SuppressAllSchemesExcept(InputSchemeType.Default, InputSchemeType.Modal);
+                    Singleton<InputSchemeManager>.Instance.SuppressAllSchemesExcept(InputSchemeType.Default | InputSchemeType.Modal);
 
                     //Check if need to steal focus; i.e. First time since being hidden
                     if (!UIBehaviourSingleton<AirshipDebugMenu>.Instance.isVisible && !m_buttons.ContainsCurrentFocus())

@@ -29,6 +29,11 @@ namespace BC
         private const float TimeBufferScrollStage3 = 0.05f;
         private const float TimeScrollHeldStage2 = 0.5f;
         private const float TimeScrollHeldStage3 = 1.0f;
+        // UI input suppression sources; the value is the number of frames each suppresses UI input for (SuppressUIInput( (int)... ))
+        public enum AirShipUILayers { CraftingUI = 1 }
+        public enum InputSuppressionMask { BeastInteraction = 1 }
+        public enum eUIInputSuppressionReason { LogoSplash = 1 }
+
         private bool m_enabled = true;
         public Texture2D cursorTexture;
         public Vector2 cursorHotSpot = Vector2.zero;
@@ -40,6 +45,8 @@ namespace BC
         protected List<AirshipUIRoot> m_uiRoots = new List<AirshipUIRoot>();
 
         private float m_suppressInputUntilFrame = 0;
+        private UIKeyState m_suppressedKeyState = UIKeyState.Pressed;
+        private float m_suppressKeyStateUntilFrame = -1;
         private bool m_pauseSuppressed = false;
         private bool m_backToPauseSuppressed = false;
 
@@ -95,7 +102,7 @@ namespace BC
         
         public static bool IsDirection(int actionId)
         {
-            return (actionId == Action.UINavVertical || actionId == Action.UINavHorizontal);
+            return (actionId == Action.Menu_Vertical || actionId == Action.Menu_Horizontal);
         }
 
         public static UIDirection GetDirection( int actionId, UIAxisDirection axis)
@@ -107,14 +114,14 @@ namespace BC
             return UIDirection.None;
         }
 
-        public static bool IsUp( int actionId, UIAxisDirection axis ) { return actionId == Action.UINavVertical && axis == UIAxisDirection.Positive; }
-        public static bool IsDown( int actionId, UIAxisDirection axis ) { return actionId == Action.UINavVertical && axis == UIAxisDirection.Negative; }
-        public static bool IsLeft( int actionId, UIAxisDirection axis ) { return actionId == Action.UINavHorizontal && axis == UIAxisDirection.Negative; }
-        public static bool IsRight( int actionId, UIAxisDirection axis ) { return actionId == Action.UINavHorizontal && axis == UIAxisDirection.Positive; }
+        public static bool IsUp( int actionId, UIAxisDirection axis ) { return actionId == Action.Menu_Vertical && axis == UIAxisDirection.Positive; }
+        public static bool IsDown( int actionId, UIAxisDirection axis ) { return actionId == Action.Menu_Vertical && axis == UIAxisDirection.Negative; }
+        public static bool IsLeft( int actionId, UIAxisDirection axis ) { return actionId == Action.Menu_Horizontal && axis == UIAxisDirection.Negative; }
+        public static bool IsRight( int actionId, UIAxisDirection axis ) { return actionId == Action.Menu_Horizontal && axis == UIAxisDirection.Positive; }
 
         public static bool IsScroll( int actionId )
         {
-            return (actionId == Action.UIScrollVertical || actionId == Action.UIScrollHorizontal);
+            return (actionId == Action.Menu_Scroll_Vertical || actionId == Action.Menu_Scroll_Horizontal);
         }
 
         public static UIDirection GetScrollDirection( int actionId, UIAxisDirection axis )
@@ -126,10 +133,10 @@ namespace BC
             return UIDirection.None;
         }
 
-        public static bool IsScrollUp( int actionId, UIAxisDirection axis ) { return actionId == Action.UIScrollVertical && axis == UIAxisDirection.Positive; }
-        public static bool IsScrollDown( int actionId, UIAxisDirection axis ) { return actionId == Action.UIScrollVertical && axis == UIAxisDirection.Negative; }
-        public static bool IsScrollLeft( int actionId, UIAxisDirection axis ) { return actionId == Action.UIScrollHorizontal && axis == UIAxisDirection.Negative; }
-        public static bool IsScrollRight( int actionId, UIAxisDirection axis ) { return actionId == Action.UIScrollHorizontal && axis == UIAxisDirection.Positive; }
+        public static bool IsScrollUp( int actionId, UIAxisDirection axis ) { return actionId == Action.Menu_Scroll_Vertical && axis == UIAxisDirection.Positive; }
+        public static bool IsScrollDown( int actionId, UIAxisDirection axis ) { return actionId == Action.Menu_Scroll_Vertical && axis == UIAxisDirection.Negative; }
+        public static bool IsScrollLeft( int actionId, UIAxisDirection axis ) { return actionId == Action.Menu_Scroll_Horizontal && axis == UIAxisDirection.Negative; }
+        public static bool IsScrollRight( int actionId, UIAxisDirection axis ) { return actionId == Action.Menu_Scroll_Horizontal && axis == UIAxisDirection.Positive; }
 
         public static IAirshipUIComponent ReturnCloserToTarget( UIInputEvent evt, IAirshipUIComponent target, IAirshipUIComponent obj1, IAirshipUIComponent obj2, bool hardFocusDirection = false )
         {
@@ -151,7 +158,7 @@ namespace BC
             float x_dist_2 = 0;
             float y_dist_2 = 0;
 
-            if ( evt.actionId == Action.UINavHorizontal )
+            if ( evt.actionId == Action.Menu_Horizontal )
             {
                 float multiplier = evt.axis == UIAxisDirection.Negative ? 1 : -1;
 
@@ -169,7 +176,7 @@ namespace BC
                     y_dist_2 = Math.Abs(obj2.cachedTransform.position.y - t_y);
                 }
             }
-            else if ( evt.actionId == Action.UINavVertical )
+            else if ( evt.actionId == Action.Menu_Vertical )
             {
                 float multiplier = evt.axis == UIAxisDirection.Negative ? 1 : -1;
 
@@ -256,11 +263,11 @@ namespace BC
             }
             else if ( m_enabled && !IsInputSuppressed() && !IsPauseSuppressed() )
             {
-                if ( data.actionId == Action.TogglePauseFromWorld )
+                if ( data.actionId == Action.Pause )
                 {
                     TogglePause();
                 }
-                else if ( data.actionId == Action.UINavBack && !m_backToPauseSuppressed )
+                else if ( data.actionId == Action.Back && !m_backToPauseSuppressed )
                 {
                     ControllerType type = ReInput.controllers.GetLastActiveController().type;
                     if ( type == ControllerType.Keyboard || type == ControllerType.Mouse )
@@ -399,6 +406,7 @@ namespace BC
 
         private void CreateSingleInputEvent( int actionId, UIKeyState state, UIAxisDirection axis = UIAxisDirection.Positive )
         {
+            if ( state == m_suppressedKeyState && Time.frameCount <= m_suppressKeyStateUntilFrame ) return;
             if ( m_queuedInputEvents.Count < MaxQueuedInputEvents && TimeBufferPassed( actionId, state, axis ) )
             {
                 m_queuedInputEvents.Add( new UIInputEvent( actionId, state, axis ) );
@@ -431,8 +439,8 @@ namespace BC
             if (IsUIActive() && playerInput != null)
             {
                 // has any input changed, and if so, should we put it in the input queue?
-                float x = playerInput.GetAxis( Action.UINavHorizontal );
-                float y = playerInput.GetAxis( Action.UINavVertical );
+                float x = playerInput.GetAxis( Action.Menu_Horizontal );
+                float y = playerInput.GetAxis( Action.Menu_Vertical );
 
 
                 // This system generates unique events if the input is different and the deadzone is exited. This way if you are holding down a direction and quickly release the stick to the opposite direction,
@@ -442,7 +450,7 @@ namespace BC
                 {
                     if ( x > Singleton<GlobalVars>.Instance.menuControlsDeadZone )
                     {
-                        CreateSingleInputEvent( Action.UINavHorizontal, UIKeyState.Pressed, UIAxisDirection.Positive );
+                        CreateSingleInputEvent( Action.Menu_Horizontal, UIKeyState.Pressed, UIAxisDirection.Positive );
                         AddDirectionHeld( UIDirection.Right );
                     }
                     else
@@ -452,7 +460,7 @@ namespace BC
 
                     if ( x < -Singleton<GlobalVars>.Instance.menuControlsDeadZone )
                     {
-                        CreateSingleInputEvent( Action.UINavHorizontal, UIKeyState.Pressed, UIAxisDirection.Negative ) ;
+                        CreateSingleInputEvent( Action.Menu_Horizontal, UIKeyState.Pressed, UIAxisDirection.Negative ) ;
                         AddDirectionHeld( UIDirection.Left );
                     }
                     else
@@ -465,7 +473,7 @@ namespace BC
                 {
                     if( y < -Singleton<GlobalVars>.Instance.menuControlsDeadZone )
                     {
-                        CreateSingleInputEvent( Action.UINavVertical, UIKeyState.Pressed, UIAxisDirection.Negative );
+                        CreateSingleInputEvent( Action.Menu_Vertical, UIKeyState.Pressed, UIAxisDirection.Negative );
                         AddDirectionHeld( UIDirection.Down );
                     }
                     else
@@ -475,7 +483,7 @@ namespace BC
 
                     if ( y > Singleton<GlobalVars>.Instance.menuControlsDeadZone )
                     {
-                        CreateSingleInputEvent( Action.UINavVertical, UIKeyState.Pressed, UIAxisDirection.Positive );
+                        CreateSingleInputEvent( Action.Menu_Vertical, UIKeyState.Pressed, UIAxisDirection.Positive );
                         AddDirectionHeld( UIDirection.Up );
                     }
                     else
@@ -484,14 +492,14 @@ namespace BC
                     }
                 }
 
-                x = playerInput.GetAxis( Action.UIScrollHorizontal );
-                y = playerInput.GetAxis( Action.UIScrollVertical );
+                x = playerInput.GetAxis( Action.Menu_Scroll_Horizontal );
+                y = playerInput.GetAxis( Action.Menu_Scroll_Vertical );
 
                 if ( Math.Abs( x ) >= Math.Abs( y ) )
                 {
                     if ( x > Singleton<GlobalVars>.Instance.menuControlsDeadZone )
                     {
-                        CreateSingleInputEvent( Action.UIScrollHorizontal, UIKeyState.Pressed, UIAxisDirection.Positive );
+                        CreateSingleInputEvent( Action.Menu_Scroll_Horizontal, UIKeyState.Pressed, UIAxisDirection.Positive );
                         AddScrollHeld( UIDirection.Right );
                     }
                     else
@@ -501,7 +509,7 @@ namespace BC
 
                     if ( x < -Singleton<GlobalVars>.Instance.menuControlsDeadZone )
                     {
-                        CreateSingleInputEvent( Action.UIScrollHorizontal, UIKeyState.Pressed, UIAxisDirection.Negative );
+                        CreateSingleInputEvent( Action.Menu_Scroll_Horizontal, UIKeyState.Pressed, UIAxisDirection.Negative );
                         AddScrollHeld( UIDirection.Left );
                     }
                     else
@@ -514,7 +522,7 @@ namespace BC
                 {
                     if ( y < -Singleton<GlobalVars>.Instance.menuControlsDeadZone )
                     {
-                        CreateSingleInputEvent( Action.UIScrollVertical, UIKeyState.Pressed, UIAxisDirection.Negative );
+                        CreateSingleInputEvent( Action.Menu_Scroll_Vertical, UIKeyState.Pressed, UIAxisDirection.Negative );
                         AddScrollHeld( UIDirection.Down );
                     }
                     else
@@ -524,7 +532,7 @@ namespace BC
 
                     if ( y > Singleton<GlobalVars>.Instance.menuControlsDeadZone )
                     {
-                        CreateSingleInputEvent( Action.UIScrollVertical, UIKeyState.Pressed, UIAxisDirection.Positive );
+                        CreateSingleInputEvent( Action.Menu_Scroll_Vertical, UIKeyState.Pressed, UIAxisDirection.Positive );
                         AddScrollHeld( UIDirection.Up );
                     }
                     else
@@ -539,11 +547,11 @@ namespace BC
         {
             if ( m_currentUIFocus != null && !m_currentUIFocus.HandleUIInputEvent( evt ) && evt.state == UIKeyState.Pressed && !IsPauseSuppressed() )
             {
-                if ( evt.actionId == Action.TogglePauseFromWorld )
+                if ( evt.actionId == Action.Pause )
                 {
                     TogglePause();
                 }
-                else if ( evt.actionId == Action.UINavBack )
+                else if ( evt.actionId == Action.Back )
                 {
                     if ( m_lastController.type == ControllerType.Keyboard || m_lastController.type == ControllerType.Mouse )
                     {
@@ -621,6 +629,22 @@ namespace BC
                 ClearInputQueue();
                 m_suppressInputUntilFrame = Time.frameCount + frames;
             }
+        }
+
+        // suppresses only the UI input events of one key state (e.g. the presses or releases of a key being rebound) for this frame
+        public void SuppressUIInput( UIKeyState state, bool suppress )
+        {
+            if ( suppress )
+            {
+                m_suppressedKeyState = state;
+                m_suppressKeyStateUntilFrame = Time.frameCount + 1;
+            }
+        }
+
+        // suppresses the given input schemes for this frame
+        public void SuppressUIInput( InputSchemeType schemes )
+        {
+            Singleton<InputSchemeManager>.Instance.SuppressSchemes( schemes );
         }
 
         public void ResetFocus( bool destroying = false )
@@ -774,7 +798,7 @@ namespace BC
 
         private void UpdateCursorArt()
         {
-            if ( playerInput.GetButton( Action.UINavSelect ) )
+            if ( playerInput.GetButton( Action.Select ) )
                 Singleton<AirshipUICursor>.Instance.SetCursor( cursorClickTexture, cursorClickHotSpot );
             else if ( IsMouseHovering() )
                 Singleton<AirshipUICursor>.Instance.SetCursor( cursorTargetTexture, cursorTargetHotSpot );

@@ -258,7 +258,7 @@ public class DungeonPlayer : BehaviourSingleton<DungeonPlayer>, ICombatBuffObjec
         this.frozenTimerSeconds = timeSeconds;
     }
 
-    public void SetSpeedScaling(float speedScaling, float durationSeconds)
+    public void SetSpeedScaling(float speedScaling, float durationSeconds = 0f)
     {
         this.speedChangeDurationTimeSeconds = durationSeconds;
         this.moveSpeedScaling = speedScaling;
@@ -936,7 +936,7 @@ public class DungeonPlayer : BehaviourSingleton<DungeonPlayer>, ICombatBuffObjec
                     UseStealthSettings();
                 }
             }
-            if (skillRecord.animTrigger != SkillRecord.AnimationTrigger.Invalid)
+            if (skillRecord.animTrigger != SkillRecord.AnimTrigger.None)
             {
                 this.performingTrigger = string.Format("Start{0}", skillRecord.animTrigger.ToString());
                 this.visualAnimator.SetTrigger(this.performingTrigger);

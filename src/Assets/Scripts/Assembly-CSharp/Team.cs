@@ -6,14 +6,16 @@ using UnityEngine;
 public class Team {
 	public enum Control {
 		AI,
-		LOCAL_PLAYER
+		LOCAL_PLAYER,
+		PLAYER = LOCAL_PLAYER
 	}
 	
 	public enum Faction {
 		EITHER,
 		LEFT,
 		RIGHT,
-        NONE
+        NONE,
+		None = NONE
 	}
 
 	private List<CombatFighter> mFighters;

@@ -157,6 +157,35 @@ namespace BC
             return isdone;
         }
 
+        //finish the load now: take the result of a request in flight, or load the asset synchronously
+        public void CompleteRequest()
+        {
+            if (this.isLoaded)
+            {
+                return;
+            }
+
+            if (this.resourceRequest != null)
+            {
+                this.assetObject = this.resourceRequest.asset;
+                this.resourceRequest = null;
+            }
+            else if (this.loadOperation != null && this.loadOperation.IsDone())
+            {
+                this.assetObject = this.loadOperation.GetAsset<UnityEngine.Object>();
+                this.loadOperation = null;
+            }
+
+            if (this.assetObject == null)
+            {
+                this.loadOperation = null;
+                this.LoadSync();
+            }
+
+            this.endLoadTime = SimpleTimer.GetTimestampSeconds();
+            this.endFrame = Time.frameCount;
+        }
+
         public bool UnloadIfUnwanted()
         {
             if (this.refCount == 0 && this.assetObject != null)

@@ -949,7 +949,7 @@ public class ItemInstance : IStatRecord
         return foundItem;
     }
 
-    public static void MergeItemLists(List<ItemInstance> destList, List<ItemInstance> addItems, bool canOverrideMaxStack)
+    public static void MergeItemLists(List<ItemInstance> destList, List<ItemInstance> addItems, bool canOverrideMaxStack = false)
     {
         foreach (ItemInstance addItem in addItems)
         {

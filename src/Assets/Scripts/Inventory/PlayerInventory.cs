@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class PlayerInventory : Inventory {
     
-	public override int AddItem(ItemInstance itemInstance, bool showToast, bool flagAsNew = true)
+	public override int AddItem(ItemInstance itemInstance, bool showToast = false, bool flagAsNew = true)
 	{
 		int numAdded = base.AddItem( itemInstance, showToast, flagAsNew );
 

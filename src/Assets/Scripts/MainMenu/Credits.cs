@@ -118,11 +118,11 @@ namespace BC
 
             if (canInteract)
             {
-                if (playerInput.GetButtonDown((int)AirshipActions.Cancel))
+                if (playerInput.GetButtonDown((int)RewiredConsts.Action.Back))
                 {
                     StartCoroutine(Quit());
                 }
-                else if (playerInput.GetButton((int)AirshipActions.UIFastScroll) || playerInput.GetButton((int)AirshipActions.UIFastScroll2))
+                else if (playerInput.GetButton((int)RewiredConsts.Action.UI_Fast_Scroll) || playerInput.GetButton((int)RewiredConsts.Action.UI_Fast_Scroll_2))
                 {
                     scrollSpeed = m_defaultSpeed * 5;
                 }

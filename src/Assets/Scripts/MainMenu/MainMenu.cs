@@ -193,7 +193,7 @@ public class MainMenu : UIBehaviourSingleton<MainMenu> {
 
 				m_state = value;
 
-				uiRoot.RemoveInputCallback( UIKey.Back, UIKeyState.Pressed, OnBackPressed );
+				uiRoot.RemoveInputCallback( RewiredConsts.Action.Back, UIKeyState.Pressed, OnBackPressed );
 
 				animator.SetInteger( "menustate", (int) m_state );
 				bgAnimator.SetInteger( "menustate", (int) m_state );
@@ -202,7 +202,7 @@ public class MainMenu : UIBehaviourSingleton<MainMenu> {
 				UIBehaviourSingleton<MapSelectUI>.Instance.Show( state == MainMenuState.MapSelect );
 
 				xboxProfile.gameObject.SetActive( state == MainMenuState.SaveLoad || state == MainMenuState.GameScreen );
-				if( state != MainMenuState.StartScreen ) uiRoot.AddInputCallback( UIKey.Back, UIKeyState.Pressed, OnBackPressed );
+				if( state != MainMenuState.StartScreen ) uiRoot.AddInputCallback( RewiredConsts.Action.Back, UIKeyState.Pressed, OnBackPressed );
 				commandBar.Clear();
 				switch( state )
 				{
@@ -244,15 +244,15 @@ public class MainMenu : UIBehaviourSingleton<MainMenu> {
 						break;
 					case MainMenuState.GameScreen:
 						newGamePlusButton.gameObject.SetActive( Singleton<GameState>.Instance.IsStoryCompleted() );
-						commandBar.AddOption( UIKey.Back, "Menus/Back", OnBackPressed );
+						commandBar.AddOption( RewiredConsts.Action.Back, "Menus/Back", OnBackPressed );
 						break;
 					case MainMenuState.SaveLoad:
 						Singleton<GameState>.Instance.UnloadSave();
-						commandBar.AddOption( UIKey.Back, "Menus/Back", OnBackPressed );
-						commandBar.AddOption( UIKey.Delete, "SaveLoadUI/Delete", OnDeleteSelectedSlot );
+						commandBar.AddOption( RewiredConsts.Action.Back, "Menus/Back", OnBackPressed );
+						commandBar.AddOption( RewiredConsts.Action.Special_Menu_Option, "SaveLoadUI/Delete", OnDeleteSelectedSlot );
 						break;
 					case MainMenuState.Extras:
-						commandBar.AddOption( UIKey.Back, "Menus/Back", OnBackPressed );
+						commandBar.AddOption( RewiredConsts.Action.Back, "Menus/Back", OnBackPressed );
 						creditsButton.gameObject.SetActive( Singleton<GlobalVars>.Instance.debugShowCredits );
 						break;
 					case MainMenuState.Credits:
@@ -271,7 +271,7 @@ public class MainMenu : UIBehaviourSingleton<MainMenu> {
 						m_optionsMenu.languageMenu.Refresh();
 						break;
 					default:
-						commandBar.AddOption( UIKey.Back, "Menus/Back", OnBackPressed );
+						commandBar.AddOption( RewiredConsts.Action.Back, "Menus/Back", OnBackPressed );
 						break;
 				}
 				TakeFocus();
@@ -487,7 +487,7 @@ public class MainMenu : UIBehaviourSingleton<MainMenu> {
 			count++;
 		}
 
-		m_savesContainer.AddInputCallback( UIKey.Delete, UIKeyState.Pressed, OnDeleteSelectedSlot );
+		m_savesContainer.AddInputCallback( RewiredConsts.Action.Special_Menu_Option, UIKeyState.Pressed, OnDeleteSelectedSlot );
 
 		Singleton<SimpleEventSystem>.Instance.RegisterEventListener( "onFontsChanged", OnFontsUpdated );
 

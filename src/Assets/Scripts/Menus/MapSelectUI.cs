@@ -122,7 +122,7 @@ namespace BC
 				}
 			}
 
-			uiContainer.AddInputCallback (ActionIDs.MENU_BACK, UIKeyState.Pressed, OnBack);
+			uiContainer.AddInputCallback (RewiredConsts.Action.Back, UIKeyState.Pressed, OnBack);
 
 			configItemsGroup.TakeFocus ();
 		}

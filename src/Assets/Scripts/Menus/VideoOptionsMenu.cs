@@ -86,7 +86,7 @@ namespace BC
 			m_fullscreenSelector.Populate (offOnNames, 0);
 			m_vsyncSelector.Populate (offOnNames, 0);
 
-			uiContainer.AddInputCallback( ActionIDs.MENU_APPLY_CHANGES, UIKeyState.Pressed, ApplyChanges );
+			uiContainer.AddInputCallback( RewiredConsts.Action.Special_Menu_Option, UIKeyState.Pressed, ApplyChanges );
 
 			m_currentSettings.Clone (VideoSettings.GetCurrentSettings());
 			PopulateVideoOptions( m_currentSettings );
@@ -124,8 +124,8 @@ namespace BC
 		public void PopulateCommands(UnityAction backCallback) {
 			m_backCallback = backCallback;
 			m_commandBar.Clear ();
-			m_commandBar.AddOption (ActionIDs.MENU_BACK, "Menus/Back", m_backCallback, false);
-			m_commandBar.AddOption (ActionIDs.MENU_APPLY_CHANGES, "Menus/ApplyChanges", ApplyChanges, !pendingChanges);
+			m_commandBar.AddOption (RewiredConsts.Action.Back, "Menus/Back", m_backCallback, false);
+			m_commandBar.AddOption (RewiredConsts.Action.Special_Menu_Option, "Menus/ApplyChanges", ApplyChanges, !pendingChanges);
 		}
 
 		private VideoSettings GetSelectedVideoSettings() {
@@ -282,8 +282,8 @@ namespace BC
 
 			if (m_titleSafeSetter != null) {
 				m_commandBar.Clear ();
-				m_commandBar.AddOption(ActionIDs.MENU_BACK, "Menus/Back", m_titleSafeSetter.OnCancel, false );
-				m_commandBar.AddOption(ActionIDs.MENU_CONFIRM, "Menus/Confirm", m_titleSafeSetter.OnConfirm, false );
+				m_commandBar.AddOption(RewiredConsts.Action.Back, "Menus/Back", m_titleSafeSetter.OnCancel, false );
+				m_commandBar.AddOption(RewiredConsts.Action.Select, "Menus/Confirm", m_titleSafeSetter.OnConfirm, false );
 				m_titleSafeSetter.onCancelTitleSafe.AddListener( OnBackFromTitleSafe );
 				m_titleSafeSetter.onConfirmTitleSafe.AddListener( OnConfirmNewTitleSafe );
 

@@ -208,10 +208,10 @@ namespace BC
             this.SetFilter(ItemFilter.AllItems);
             this.inventory = GameState.Instance.inventory;
 
-            this.m_inventoryItemsGroup.AddInputCallback((int)AirshipInputAction.Back, UIKeyState.Pressed, BackFromInventorySelect);
-            this.m_gearButtonGroup.AddInputCallback((int)AirshipInputAction.Back, UIKeyState.Pressed, BackFromGearSlots);
-            this.m_gearButtonGroup.AddInputCallback((int)AirshipInputAction.Delete, UIKeyState.Pressed, ClearCurrentGearSlot);
-            this.uiContainer.AddInputCallback((int)AirshipInputAction.Warn, UIKeyState.Pressed, SortOrderToggle);
+            this.m_inventoryItemsGroup.AddInputCallback((int)RewiredConsts.Action.Back, UIKeyState.Pressed, BackFromInventorySelect);
+            this.m_gearButtonGroup.AddInputCallback((int)RewiredConsts.Action.Back, UIKeyState.Pressed, BackFromGearSlots);
+            this.m_gearButtonGroup.AddInputCallback((int)RewiredConsts.Action.Clear_Gear_Slot, UIKeyState.Pressed, ClearCurrentGearSlot);
+            this.uiContainer.AddInputCallback((int)RewiredConsts.Action.Special_Menu_Option_2, UIKeyState.Pressed, SortOrderToggle);
             SimpleEventSystem.Instance.RegisterEventListener("characterUICharacterSelect", OnCharacterChanged);
             SimpleEventSystem.Instance.RegisterEventListener("onSlotUnequip", OnGearSlotUnequip);
         }

@@ -62,7 +62,7 @@ public class DungeonPauseMenu : UIBehaviourSingleton<DungeonPauseMenu>
             OnContinue();
         });
 
-        buttons.AddInputEvent(BC.XboxCtrlrInput.XboxInputActions.Start, BC.UIKeyState.Pressed, "closePauseMenu");
+        buttons.AddInputEvent(RewiredConsts.Action.Pause, BC.UIKeyState.Pressed, "closePauseMenu");
 
         Singleton<BC.SimpleEventSystem>.Instance.RegisterEventListener("closePauseMenu", ShowMenu);
         dialog.SetActive(false);

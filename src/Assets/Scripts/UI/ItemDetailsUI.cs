@@ -132,7 +132,7 @@ public class ItemDetailsUI : UIBehaviour
 		}
 	}
 
-	private ItemRarity m_itemRarityPreview = null;
+	private ItemRarity m_itemRarityPreview = ItemRarity.Rarity0;
 	public ItemRarity itemRarityPreview
 	{
 		get
@@ -306,7 +306,7 @@ public class ItemDetailsUI : UIBehaviour
 		}
 		else
 		{
-			FighterStats[] heroes = GameState.Instance.GetUnlockedHeroes();
+			FighterStats[] heroes = GameState.Instance.GetUnlockedHeroes().ToArray();
 			foreach (FighterStats stats in heroes)
 			{
 				if (item.CanFighterEquip(stats.record, stats.level))

@@ -7,7 +7,8 @@ public class ObjectiveRecord : BaseRecord<ObjectiveRecord>
         Major,
         Minor,
         Dungeon,
-		Hidden
+		Hidden,
+		Daily
     }
     
     public enum State

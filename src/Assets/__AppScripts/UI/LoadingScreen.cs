@@ -132,7 +132,7 @@ public class LoadingScreen : BehaviourSingleton<LoadingScreen>
 		}
 	}
 
-	public void Show(bool show)
+	public void Show(bool show = true)
 	{
 		if (show)
 		{

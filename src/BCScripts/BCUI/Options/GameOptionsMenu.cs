@@ -86,7 +86,7 @@ namespace BC
             // Not hooked-up on PC.
             m_hudEnabledSelector.gameObject.SetActive(false);
 
-            uiContainer.AddInputCallback(UIControl.Back, UIKeyState.Pressed, OnBack);
+            uiContainer.AddInputCallback(RewiredConsts.Action.Back, UIKeyState.Pressed, OnBack);
 
             // Initialize to sane values.
             m_currentSettings.Clone(GameSettings.GetCurrentSettings());
@@ -131,7 +131,7 @@ namespace BC
             m_backCallback = backCallback;
 
             m_commandBar.Clear();
-            m_commandBar.AddOption(UIControl.Back, "Menus/Back", OnBack);
+            m_commandBar.AddOption(RewiredConsts.Action.Back, "Menus/Back", OnBack);
         }
 
         private GameSettings GetSelectedSettings()

@@ -86,7 +86,7 @@ namespace BC
             SetListeners(m_qualitySelector, OnQualityUpdate);
             SetListeners(m_postFXQualitySelector, OnPostFXQualityUpdate);
 
-            uiContainer.AddInputCallback(UIControl.Action1, UIKeyState.Pressed, ApplyChanges);
+            uiContainer.AddInputCallback(RewiredConsts.Action.Special_Menu_Option, UIKeyState.Pressed, ApplyChanges);
 
             // Initialize to sane values.
             m_currentSettings.Clone(GraphicsSettings.GetCurrentSettings());
@@ -120,8 +120,8 @@ namespace BC
             m_backCallback = backCallback;
 
             m_commandBar.Clear();
-            m_commandBar.AddOption(UIControl.Back, "Menus/Back", m_backCallback);
-            m_commandBar.AddOption(UIControl.Action1, "Menus/ApplyChanges", ApplyChanges, !pendingChanges);
+            m_commandBar.AddOption(RewiredConsts.Action.Back, "Menus/Back", m_backCallback);
+            m_commandBar.AddOption(RewiredConsts.Action.Special_Menu_Option, "Menus/ApplyChanges", ApplyChanges, !pendingChanges);
         }
 
         private GraphicsSettings GetSelectedGraphicsSettings()

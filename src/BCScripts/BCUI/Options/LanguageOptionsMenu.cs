@@ -122,7 +122,7 @@ namespace BC
             SetListeners(m_textLanguageSelector, OnTextLanguageUpdated);
             SetListeners(m_audioLanguageSelector, OnAudioLanguageUpdated);
 
-            uiContainer.AddInputCallback(UIControl.Back, UIKeyState.Pressed, OnBackPressed);
+            uiContainer.AddInputCallback(RewiredConsts.Action.Back, UIKeyState.Pressed, OnBackPressed);
 
             Singleton<SimpleEventSystem>.Instance.RegisterEventListener("onFontsChanged", OnFontsChanged);
 
@@ -206,7 +206,7 @@ namespace BC
             m_commandBar.Clear();
             if (!BCPlayerSettings.Instance.needInitializeSettings)
             {
-                m_commandBar.AddOption(UIControl.Back, "Menus/Back", OnBackPressed);
+                m_commandBar.AddOption(RewiredConsts.Action.Back, "Menus/Back", OnBackPressed);
             }
         }
 

@@ -26,7 +26,8 @@ namespace BC
         public enum EYieldType
         {
             NORMAL,
-            FINISH_ON_CHANGE
+            FINISH_ON_CHANGE,
+            YIELD = NORMAL
         }
 
         public enum EBehaviorUpdateStatus

@@ -61,9 +61,10 @@ namespace BC
         Hover       = 1 << 4,
 
         Value       = 1 << 5,
+        ValueAndVisibility = Value | State,
     }
 
-    public enum UIKeyState { Pressed = 0, Released = 1 }
+    public enum UIKeyState { Pressed = 0, Released = 1, Held = 2, Down = Pressed, Up = Released }
     
     public enum UIDirection
     {
@@ -130,13 +131,15 @@ namespace BC
     public enum ECombatEffectTargetType
     {
         ActiveFighter,
-        Party
+        Party,
+        Self = ActiveFighter
     }
 
     public enum ECombatEffectRecipient
     {
         Self,
-        Target
+        Target,
+        Caster = Self
     }
 
     public enum EArenaWaveType
@@ -209,7 +212,8 @@ namespace BC
         None,
         Locked,
         Unlocked,
-        Learned
+        Learned,
+        Evolved = Unlocked
     }
     
     public enum ECraftingStationType
@@ -265,6 +269,18 @@ namespace BC
         Fishing = 16,
         BookMenu = 32,
         VendorMenu = 64,
+        UI = 128,
+        CINEMATIC = 256,
+        IGMController = 512,
+        Menus = 1024,
+        Menu = Menus,
+        Misc = 2048,
+        Modal = 4096,
+        ShopUIController = 8192,
+        StandardMouseKeyboard = 16384,
+        WorldMap = 32768,
+        ALL = -1,
+        All = ALL,
     }
     
     public enum ControlArtType

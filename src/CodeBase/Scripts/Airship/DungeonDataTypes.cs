@@ -9,7 +9,12 @@ namespace BCDungeon
         Difficulty1,
         Difficulty2,
         Difficulty3,
-        Difficulty4
+        Difficulty4,
+        None = -1,
+        Normal = Difficulty1,
+        Daunting = Difficulty2,
+        ChillyWilds = Difficulty3,
+        Omega = Difficulty3
     }
     
     [Serializable] public struct SDungeonEntry
@@ -43,6 +48,7 @@ namespace BCDungeon
         Normal,
         High,
         Required,
+        Optional = Low,
     }
     
     public interface IDirectedNode
@@ -61,7 +67,8 @@ namespace BCDungeon
         Small,
         Medium,
         Large,
-        Minor
+        Minor,
+        NONE = None
     }
     
     public enum EEncounterType
@@ -69,6 +76,7 @@ namespace BCDungeon
         Normal,
         MiniBoss,
         Boss,
+        NONE = -1,
     }
     
     // NOTE!!!! - Adding new icon enums will not work since data was already authored with existing enumberation numbers

@@ -32,7 +32,8 @@ public class AbilityRecord : BaseRecord<AbilityRecord>
 		Random,
 		RandomEnemyIncludingDead,
 		All,
-		AllNotSelf
+		AllNotSelf,
+		None = Unchanged
 	}
 
 	public enum AnimTrigger

@@ -141,7 +141,7 @@ namespace BC
                 {
                     if (Slomo.HasTimePassedUnscaled(lastValueUpdateTime, TimeBetweenSelectorValueUpdate))
                     {
-                        if (evt.axis == UIInputAxis.Horizontal)
+                        if (evt.axis == UIAxisDirection.Positive)
                             {
                                 OnMoveRight();
                             }

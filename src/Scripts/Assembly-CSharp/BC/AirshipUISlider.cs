@@ -151,7 +151,7 @@ namespace BC
             {                              
                 if (IsUIEnabled() && evt.actionId == HoldLeftRightActionId)
                 {
-                    if (evt.axis == UIInputAxis.Horizontal)
+                    if (evt.axis == UIAxisDirection.Positive)
                             {
                                 OnMoveRight();
                             }

@@ -522,6 +522,12 @@ public class FighterRecord : BaseRecord<FighterRecord>
         DungeonAbilities,   // Dungeon abilities unlocked (Z1 Lady)
     }
 
+    // how many sightings a beast needs before it is known to a part of the game (HasBeastBeenSeen's times)
+    public enum BeastBeenSeenFlags
+    {
+        BESTIARY = 1,
+    }
+
     public bool HasBeastBeenSeen(int times = 1)
     {
         if (Singleton<GlobalVars>.Instance.enableHiddenBestiaryEntries)

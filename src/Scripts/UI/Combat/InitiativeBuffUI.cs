@@ -38,7 +38,7 @@ public class InitiativeBuffUI : MonoBehaviour
 		{
 			mIsDirty = false;
 
-			if ( mBuff == null || mBuff.info.type == InitiativeBuffInfo.BuffType.Neutral )
+			if ( mBuff == null || mBuff.info.type == InitiativeBuffInfo.Type.None )
 			{
 				mIconImage.color = new Color( 0f, 0f, 0f, 0f );
 				mBorderImage.color = new Color( 0f, 0f, 0f, 0f );

@@ -51,9 +51,9 @@ namespace BC
 			foreach( Stats.StatType stat in Stats.DisplayedStats )
 			{
 				if ( stat == Stats.StatType.ReqLevel )
-					AddStatDelta( m_heroLevelReqRowTemplate, stat, stat.GetStatLocString( false ) );
+					AddStatDelta( m_heroLevelReqRowTemplate, stat, Stats.GetStatLocString( stat, false ) );
 				else
-					AddStatDelta( m_heroStatRowTemplate, stat, stat.GetStatLocString( false ) );
+					AddStatDelta( m_heroStatRowTemplate, stat, Stats.GetStatLocString( stat, false ) );
 			}
 
 			// foreach hero, create it.

@@ -188,7 +188,7 @@ public class HeroStatUI : UIBehaviour
 		UpdateVisual();
 	}
 
-	public void Set( string _title, int _value, int _delta )
+	public void Set( string _title, int _value, int _delta = 0 )
 	{
 		title = _title;
 		intValue = _value;
@@ -197,7 +197,7 @@ public class HeroStatUI : UIBehaviour
 		UpdateVisual();
 	}
 
-	public void SetPercent( string _title, float _percentValue, float _percentDelta, int _intValue, int _delta )
+	public void SetPercent( string _title, float _percentValue, float _percentDelta, int _intValue, int _delta = 0 )
 	{
 		title = _title;
 		percentValue = _percentValue;

@@ -87,7 +87,7 @@ namespace BC
         {
             base.Start();
 
-            heroButtonGroup.AddInputCallback(RewiredConsts.Action.UIMenuCancel, UIKeyState.Pressed, OnCancelSelectHero);
+            heroButtonGroup.AddInputCallback(RewiredConsts.Action.Back, UIKeyState.Pressed, OnCancelSelectHero);
 
             heroButtonGroup.gameObject.SetActive(false);
 
@@ -359,7 +359,7 @@ namespace BC
         {
             base.Update();
 
-            InputSchemeManager.Instance.SuppressAllSchemesExcept( InputSchemeType.Default, InputSchemeType.UI );
+            InputSchemeManager.Instance.SuppressAllSchemesExcept( InputSchemeType.Default | InputSchemeType.UI );
         }
     }
 }

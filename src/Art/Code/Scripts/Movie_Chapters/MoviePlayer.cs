@@ -144,17 +144,17 @@ public class MoviePlayer : BehaviourSingleton<MoviePlayer>
     }
     
     
-    time = playerInput.GetButtonTimePressed((int) MenuAction.RestartCheckpoint);
+    time = playerInput.GetButtonTimePressed((int) RewiredConsts.Action.Restart_Checkpoint);
     if (time > 0)
     {
-      action = (int) MenuAction.RestartCheckpoint;
+      action = (int) RewiredConsts.Action.Restart_Checkpoint;
       return;
     }
 
-    time = playerInput.GetButtonTimePressed((int) MenuAction.Pause);
+    time = playerInput.GetButtonTimePressed((int) RewiredConsts.Action.Pause);
     if (time > 0)
     {
-      action = (int) MenuAction.Pause;
+      action = (int) RewiredConsts.Action.Pause;
       return;
     }
 

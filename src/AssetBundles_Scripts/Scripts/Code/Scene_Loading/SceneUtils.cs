@@ -65,7 +65,7 @@ namespace BC
 
         static public bool loadInProgress { get; private set; }
 
-        public IEnumerator LoadScene(LoadSceneMode loadMode)
+        public IEnumerator LoadScene(LoadSceneMode loadMode = LoadSceneMode.Single)
         {
             if (this.sceneName.Blank())
             {

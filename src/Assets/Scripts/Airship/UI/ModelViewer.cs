@@ -252,7 +252,7 @@ namespace BC
 
 				// Move the visual and its children onto this object's layer
 				visual.layer = gameObject.layer;
-				foreach (var child in visual.GetChildren())
+				foreach (GameObject child in visual.GetChildren())
 				{
 					child.layer = gameObject.layer;
 				}

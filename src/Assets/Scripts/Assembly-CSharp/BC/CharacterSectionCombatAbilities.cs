@@ -84,8 +84,8 @@ namespace BC
 		{
 			base.Start();
 
-			uiContainer.AddInputCallback((int)AirshipControls.Gameplay.ScrollCombatText, UIKeyState.Pressed, UIAxisDirection.Positive, OnScrollUp);
-			uiContainer.AddInputCallback((int)AirshipControls.Gameplay.ScrollCombatText, UIKeyState.Pressed, UIAxisDirection.Negative, OnScrollDown);
+			uiContainer.AddInputCallback((int)RewiredConsts.Action.Menu_Scroll_Vertical, UIKeyState.Pressed, UIAxisDirection.Positive, OnScrollUp);
+			uiContainer.AddInputCallback((int)RewiredConsts.Action.Menu_Scroll_Vertical, UIKeyState.Pressed, UIAxisDirection.Negative, OnScrollDown);
 
 			Singleton<SimpleEventSystem>.Instance.RegisterEventListener("characterUICharacterSelect", OnCharacterChanged);
 		}

@@ -189,7 +189,7 @@ namespace BC
 					title: Localization.Instance.Get("SaveLoadUI/DeleteConfirmTitle"),
 					body: Localization.Instance.Get("SaveLoadUI/DeleteConfirmText"),
 					yesCallback: ConfirmDelete,
-					noCallback: CancelDelete);
+					noCallBack: CancelDelete);
 			}
 		}
 		private void ConfirmDelete()

@@ -12,7 +12,7 @@ namespace BC
 [AddComponentMenu("Airship/AirshipUIControlArtToggle")]
 public class AirshipUIControlArtToggle : UnityEngine.EventSystems.UIBehaviour
 {
-	[SerializeField][ActionIdProperty(typeof(RewiredActions))]
+	[SerializeField][ActionIdProperty(typeof(RewiredConsts.Action))]
 	private int 				m_actionId;
 	[SerializeField]
 	private Pole 				m_axis;

@@ -10,7 +10,7 @@ namespace BC
 public class AirshipUIEventOnInput : UnityEngine.EventSystems.UIBehaviour 
 {
 
-	[SerializeField][ActionIdProperty(typeof(RewiredActions))]
+	[SerializeField][ActionIdProperty(typeof(RewiredConsts.Action))]
 	private int m_actionId;
 	
 	[SerializeField]

@@ -74,7 +74,7 @@ public class CombatRewardsScreenCharacter : UIBehaviour
         if (multiplePerkPointsUnlockedLocStr == null) multiplePerkPointsUnlockedLocStr = new LocString("Toast/HeroMultiplePerkPointsUnlocked");
         if (xpLocStr == null) xpLocStr = new LocString("Stats/xp");
         if (maxLevelLocStr == null) maxLevelLocStr = new LocString("Global/maxLevel");
-        heroBlock = gameObject.FindChildByName("HeroBlock");
+        heroBlock = this.gameObject.FindChildByName("HeroBlock");
         if (heroBlock != null)
         {
             animator = heroBlock.GetComponent<Animator>();

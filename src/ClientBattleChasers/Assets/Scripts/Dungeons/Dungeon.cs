@@ -589,9 +589,9 @@ public class Dungeon : MonoBehaviour {
             {
                 foreach (EncounterNode node in tileData.usedEncounterNodes)
                 {
-                    EncounterNode.EEncounterType encounterType = node.encounterType;
+                    EEncounterType encounterType = node.encounterType;
                     if (DungeonMaster.Instance.random.NextDouble() <= Singleton<GlobalVars>.Instance.dungeonEncounterRespawnProbability &&
-                        encounterType == EncounterNode.EEncounterType.NORMAL && !node.hasOverride && node.Respawn())
+                        encounterType == EEncounterType.Normal && !node.hasOverride && node.Respawn())
                     {
                         tileData.numActiveNormalEncounters++;
                         ++numRespawns;

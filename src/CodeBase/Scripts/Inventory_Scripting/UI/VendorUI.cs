@@ -37,6 +37,7 @@ namespace BC
         NEVER = 0,
         DAILY = 1,
         EVERY_OTHER_DAY = 2,
-        EVERY_THIRD_DAY = 3
+        EVERY_THIRD_DAY = 3,
+        NONE = NEVER
     }
 }

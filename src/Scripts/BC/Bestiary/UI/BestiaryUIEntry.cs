@@ -186,7 +186,7 @@ namespace BC {
 			perksObj = gameObject.FindChildByName("PerksList");
 
 			/* Input Events */
-			uiContainer.AddInputEvent(RewiredConsts.Action.UI_Back, UIKeyState.Pressed, "backFromBestiaryEntry");
+			uiContainer.AddInputEvent(RewiredConsts.Action.Back, UIKeyState.Pressed, "backFromBestiaryEntry");
 		}
 		protected override void OnDestroy() {
 			DeregisterSingletonInstance(this);
@@ -199,10 +199,10 @@ namespace BC {
 
 		public void PopulateBookLabels(UnityEngine.Events.UnityAction backCallback, UnityEngine.Events.UnityAction perksScreenCallback, UnityEngine.Events.UnityAction nextPageCallback, UnityEngine.Events.UnityAction prevPageCallback) {
 			UIBehaviourSingleton<BigBookUI>.Instance.ClearBookLabels();
-			UIBehaviourSingleton<BigBookUI>.Instance.AddBookLabel(RewiredConsts.Action.UI_Back, "BookUI/Back", backCallback, false);
+			UIBehaviourSingleton<BigBookUI>.Instance.AddBookLabel(RewiredConsts.Action.Back, "BookUI/Back", backCallback, false);
 			UIBehaviourSingleton<BigBookUI>.Instance.AddBookLabel(RewiredConsts.Action.UI_Bestiary_Perk_Screen, "BookUI/BeastPerks", perksScreenCallback, false);
-			UIBehaviourSingleton<BigBookUI>.Instance.AddBookLabel(RewiredConsts.Action.UI_Bestiary_Page_Prev, "BookUI/PrevPage", prevPageCallback, UIBehaviourSingleton<BestiaryUI>.Instance.visibleBeastList.Count <= 1);
-			UIBehaviourSingleton<BigBookUI>.Instance.AddBookLabel(RewiredConsts.Action.UI_Bestiary_Page_Next, "BookUI/NextPage", nextPageCallback, UIBehaviourSingleton<BestiaryUI>.Instance.visibleBeastList.Count <= 1);
+			UIBehaviourSingleton<BigBookUI>.Instance.AddBookLabel(RewiredConsts.Action.Bestiary_Prev_Page, "BookUI/PrevPage", prevPageCallback, UIBehaviourSingleton<BestiaryUI>.Instance.visibleBeastList.Count <= 1);
+			UIBehaviourSingleton<BigBookUI>.Instance.AddBookLabel(RewiredConsts.Action.Bestiary_Next_Page, "BookUI/NextPage", nextPageCallback, UIBehaviourSingleton<BestiaryUI>.Instance.visibleBeastList.Count <= 1);
 		}
 
 		void SetDirty() {

@@ -247,7 +247,7 @@ namespace BC
                 specialItemIngredientUI.button.selected = false;
                 OnTrySelectSpecialItemIngredient();
             });
-            specialItemIngredientUI.button.AddInputCallback((int)Rewired.Action.UI_Secondary, UIKeyState.Pressed, OnTrySelectSpecialItemIngredient);
+            specialItemIngredientUI.button.AddInputCallback((int)RewiredConsts.Action.Special_Menu_Option_2, UIKeyState.Pressed, OnTrySelectSpecialItemIngredient);
             specialItemIngredientUI.showBagCount = false;
 
             recipeIngredientUIs = new List<RecipeIngredientUI>();
@@ -318,12 +318,12 @@ namespace BC
             SetRecipeSelected(null);
             m_recipesDirty = false;
 
-            m_ingredientsButtonGroup.AddInputCallback((int)Rewired.Action.UI_BackButton, UIKeyState.Pressed, OnBackFromIngredients);
-            uiContainer.AddInputCallback((int)Rewired.Action.Inventory_Stats, UIKeyState.Pressed, OnToggleStats);
-            uiContainer.AddInputCallback((int)Rewired.Action.UI_Secondary, UIKeyState.Pressed, SortOrderToggle);
-            uiContainer.AddInputCallback((int)Rewired.Action.Inventory_OpenResults, UIKeyState.Pressed, OnSelectHaveMaterials);
-            uiContainer.AddInputCallback((int)Rewired.Action.Inventory_OpenSalvageFilters, UIKeyState.Pressed, OnFilterLeft);
-            uiContainer.AddInputCallback((int)Rewired.Action.Inventory_OpenResultsFilters, UIKeyState.Pressed, OnFilterRight);
+            m_ingredientsButtonGroup.AddInputCallback((int)RewiredConsts.Action.Back, UIKeyState.Pressed, OnBackFromIngredients);
+            uiContainer.AddInputCallback((int)RewiredConsts.Action.Special_Menu_Option, UIKeyState.Pressed, OnToggleStats);
+            uiContainer.AddInputCallback((int)RewiredConsts.Action.Special_Menu_Option_2, UIKeyState.Pressed, SortOrderToggle);
+            uiContainer.AddInputCallback((int)RewiredConsts.Action.Inventory_OpenResults, UIKeyState.Pressed, OnSelectHaveMaterials);
+            uiContainer.AddInputCallback((int)RewiredConsts.Action.Inventory_Filter_Left, UIKeyState.Pressed, OnFilterLeft);
+            uiContainer.AddInputCallback((int)RewiredConsts.Action.Inventory_Filter_Right, UIKeyState.Pressed, OnFilterRight);
         }
 
         protected override void OnDestroy()
@@ -387,7 +387,7 @@ namespace BC
                 {
                     ClearCraftingResult();
 
-                    if (playerInput.GetButtonDown((int)Rewired.Action.UI_Click))
+                    if (playerInput.GetButtonDown((int)RewiredConsts.Action.Select))
                     {
                         m_justClearedResults = true;
                     }
@@ -396,7 +396,7 @@ namespace BC
           
             if (m_justClearedResults)
             {
-                if (playerInput.GetButtonUp((int)Rewired.Action.UI_Click))
+                if (playerInput.GetButtonUp((int)RewiredConsts.Action.Select))
                 {
                     m_justClearedResults = false;
                 }
@@ -412,7 +412,7 @@ namespace BC
                 Singleton<AirshipUIManager>.Instance.SuppressUIInput((int)AirshipUIManager.AirShipUILayers.CraftingUI);
 
                 float secsHolding = GetTimeCraftButtonHeld();
-                if ((secsHolding == 0.0f && !craftButton.IsPressed()) || playerInput.GetButtonUp((int)Rewired.Action.Pause_TilteCardBackButton))
+                if ((secsHolding == 0.0f && !craftButton.IsPressed()) || playerInput.GetButtonUp((int)RewiredConsts.Action.Back))
                 {
                     ClearCrafting();
                 }
@@ -541,7 +541,7 @@ namespace BC
 
         float GetTimeCraftButtonHeld()
         {
-            float input = playerInput.GetButtonDown((int)Rewired.Action.UI_Click) || craftButton.IsPressed() ? 0.01f : playerInput.GetButtonTimePressed((int)Rewired.Action.UI_Click);
+            float input = playerInput.GetButtonDown((int)RewiredConsts.Action.Select) || craftButton.IsPressed() ? 0.01f : playerInput.GetButtonTimePressed((int)RewiredConsts.Action.Select);
             input -= m_waitToActivateCraftingTime;
             if (input > 0f)
             {

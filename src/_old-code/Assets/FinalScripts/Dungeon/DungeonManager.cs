@@ -46,7 +46,7 @@ public class DungeonManager : BehaviourSingleton<DungeonManager> {
 		DeregisterSingletonInstance(this);
 	}
 
-	public void LaunchEncounter(bool isComboFight, List<DungeonAI> deleteTheseAIs){
+	public void LaunchEncounter(bool isComboFight, List<DungeonAI> deleteTheseAIs = null){
 		Debug.Log("LaunchEncounter");
 
         AkSoundEngine.PostEvent("dungeon_pause_audio",gameObject);

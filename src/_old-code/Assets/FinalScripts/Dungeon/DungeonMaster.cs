@@ -58,8 +58,8 @@ namespace BCDungeon {
 			var dng = DungeonMaster.Instance.currentDungeon;
 			if(dng != null && dng.currentRoom != null) {
 				if(GameKey.GetDebugButtonDown(playerInput, GameKey.ToggleCrumble)) {
-					float axisX = playerInput.GetAxis(PlayerAction.MenuNavHori);
-					float axisY = playerInput.GetAxis(PlayerAction.MenuNavVert);
+					float axisX = playerInput.GetAxis(RewiredConsts.Action.Menu_Horizontal);
+					float axisY = playerInput.GetAxis(RewiredConsts.Action.Menu_Vertical);
 					if(axisY > 0) {
 						forceRoomExitFromDir(ECardinalDirection.North);
 					} else if(axisY < 0) {

@@ -110,7 +110,7 @@ public class PauseMenu : UIBehaviourSingleton<PauseMenu>
 		if (active)
 		{
 			if (GameState.Instance.inGameSession)
-				THQNordic.MutliplatformLib.PlatformManager.Instance.PlayerSessionPause();
+				SybeNix.MutliplatformLib.PlatformManager.Instance.PlayerSessionPause();
 
 			AkSoundEngine.PostEvent("pause", gameObject);
 			m_closeOnBackToMenu = false;
@@ -197,7 +197,7 @@ public class PauseMenu : UIBehaviourSingleton<PauseMenu>
 		else
 		{
 			if (GameState.Instance.inGameSession)
-				THQNordic.MutliplatformLib.PlatformManager.Instance.PlayerSessionResume();
+				SybeNix.MutliplatformLib.PlatformManager.Instance.PlayerSessionResume();
 
 			// unpause the slomo
 			Slomo.Instance.SetPaused(m_lastPausedState);
@@ -292,7 +292,7 @@ public class PauseMenu : UIBehaviourSingleton<PauseMenu>
 			.onClick.AddListener(OnToggleAI);
 
 		// set in correct state
-		uiRoot.AddInputCallback( InputActionType.UIPlayer.UICancel, UIKeyState.Pressed, OnBackOnPauseMenu );
+		uiRoot.AddInputCallback( RewiredConsts.Action.Back, UIKeyState.Pressed, OnBackOnPauseMenu );
 
 		gameObject.SetActive(false);
 		content.SetActive(false);
@@ -317,7 +317,7 @@ public class PauseMenu : UIBehaviourSingleton<PauseMenu>
 		BigBookUI.Instance.Suppress();
 
 		// suppress all scheme, except mine.
-		InputSchemeManager.Instance.SuppressAllSchemesExcept( InputSchemeType.Default, PlayerActionCategory.UIPlayer );
+		InputSchemeManager.Instance.SuppressAllSchemesExcept( InputSchemeType.Default, (int)MenuLevel.PauseMenu );
 	}
 
 	void OnExitDungeon()

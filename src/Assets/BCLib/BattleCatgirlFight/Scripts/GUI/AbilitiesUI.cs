@@ -23,7 +23,8 @@ public class AbilitiesUI : UIBehaviourSingleton<AbilitiesUI>
         Ability,
         Item,
         Burst,
-        Flee
+        Flee,
+        Special
     }
 
     private CombatAbilitiesState m_state;
@@ -170,9 +171,9 @@ public class AbilitiesUI : UIBehaviourSingleton<AbilitiesUI>
         UIBehaviourSingleton<CombatUI>.Instance.onSelectedFighterChanged.AddListener(() => { OnSelectedFighterChanged(); });
         UIBehaviourSingleton<CombatUI>.Instance.onSkillInvoked.AddListener(() => { state = CombatAbilitiesState.Hidden; });
 
-        actionsGroup.AddInputCallback((int)BC.CONTROLLER_INPUT_IDS.Cancel, BC.UIKeyState.Pressed, OnCancelCombatAction);
-        actionsGroup.AddInputCallback((int)BC.CONTROLLER_INPUT_IDS.CameraZoom, BC.UIKeyState.Pressed, BC.UIAxisDirection.Positive, OnScrollUp);
-        actionsGroup.AddInputCallback((int)BC.CONTROLLER_INPUT_IDS.CameraZoom, BC.UIKeyState.Pressed, BC.UIAxisDirection.Negative, OnScrollDown);
+        actionsGroup.AddInputCallback((int)RewiredConsts.Action.Back, BC.UIKeyState.Pressed, OnCancelCombatAction);
+        actionsGroup.AddInputCallback((int)RewiredConsts.Action.Camera_Zoom, BC.UIKeyState.Pressed, BC.UIAxisDirection.Positive, OnScrollUp);
+        actionsGroup.AddInputCallback((int)RewiredConsts.Action.Camera_Zoom, BC.UIKeyState.Pressed, BC.UIAxisDirection.Negative, OnScrollDown);
 
         foreach (BC.AirshipButton btn in categoriesGroup.GetChildren())
         {
@@ -313,7 +314,7 @@ public class AbilitiesUI : UIBehaviourSingleton<AbilitiesUI>
         {
             if (m_state == CombatAbilitiesState.Hidden && !UIBehaviourSingleton<CombatUI>.Instance.buffInfoMode)
             {
-                Singleton<BC.AirshipUIManager>.Instance.SuppressUIInput((int)BC.CONTROLLER_INPUT_IDS.UICancel);
+                Singleton<BC.AirshipUIManager>.Instance.SuppressUIInput((int)RewiredConsts.Action.Back);
             }
 
             if (!Slomo.HasTimePassedUnscaled(m_selectStartTime, 0.1f))
@@ -321,8 +322,8 @@ public class AbilitiesUI : UIBehaviourSingleton<AbilitiesUI>
 
             if (m_selectedAbilityUI != null && !UIBehaviourSingleton<CombatUI>.Instance.buffInfoMode)
             {
-                var axisHor = playerInput.GetAxis((int)BC.CONTROLLER_INPUT_IDS.UINavigateHorizontal);
-                var axisVert = playerInput.GetAxis((int)BC.CONTROLLER_INPUT_IDS.UINavigateVertical);
+                var axisHor = playerInput.GetAxis((int)RewiredConsts.Action.Menu_Horizontal);
+                var axisVert = playerInput.GetAxis((int)RewiredConsts.Action.Menu_Vertical);
                 var absHor = Mathf.Abs(axisHor);
                 var absVert = Mathf.Abs(axisVert);
                 var usingHor = absHor > absVert;
@@ -371,7 +372,7 @@ public class AbilitiesUI : UIBehaviourSingleton<AbilitiesUI>
                         m_controllerIsMoving = true;
                     }
                 }
-                else if (playerInput.GetButtonDown((int)BC.CONTROLLER_INPUT_IDS.UINavigateSubmit))
+                else if (playerInput.GetButtonDown((int)RewiredConsts.Action.Select))
                 {
                     AkSoundEngine.PostEvent("button_main", gameObject);
                     if (m_selectedAbilityTargetFighter != null)

@@ -325,7 +325,7 @@ namespace BC
             // give gold
             if (loreChainRecord.goldReward > 0)
             {
-                Singleton<GameState>.Instance.inventory.AddGold(loreChainRecord.goldReward, addGoldStat: true);
+                Singleton<GameState>.Instance.inventory.AddGold(loreChainRecord.goldReward);
             }
 
             // give xp
@@ -412,7 +412,7 @@ namespace BC
             if (dataLoader == null)
             {
                 GameObject go = new GameObject("LoreSystemDataLoader");
-                DontDestroyOnLoad(go);
+                UnityEngine.Object.DontDestroyOnLoad(go);
                 dataLoader = go.AddComponent<DataLoader>();
             }
 

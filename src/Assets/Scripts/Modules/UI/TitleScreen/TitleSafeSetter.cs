@@ -33,10 +33,10 @@ namespace BC
         private void Awake()
         {
             button = GetComponentInChildren<AirshipButton>();
-            button.AddInputCallback(UISystemInputState.Primary, UIKeyState.Pressed, UIAxisDirection.Negative, OnNegativeInput);
-            button.AddInputCallback(UISystemInputState.Primary, UIKeyState.Pressed, UIAxisDirection.Positive, OnPositiveInput);
-            button.AddInputCallback(UISystemInputState.Confirm, UIKeyState.Pressed, OnConfirm);
-            button.AddInputCallback(UISystemInputState.Cancel, UIKeyState.Pressed, OnCancel);
+            button.AddInputCallback(RewiredConsts.Action.Menu_Horizontal, UIKeyState.Pressed, UIAxisDirection.Negative, OnNegativeInput);
+            button.AddInputCallback(RewiredConsts.Action.Menu_Horizontal, UIKeyState.Pressed, UIAxisDirection.Positive, OnPositiveInput);
+            button.AddInputCallback(RewiredConsts.Action.Select, UIKeyState.Pressed, OnConfirm);
+            button.AddInputCallback(RewiredConsts.Action.Back, UIKeyState.Pressed, OnCancel);
         }
 
         private void Update()

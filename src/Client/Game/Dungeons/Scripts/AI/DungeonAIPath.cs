@@ -15,6 +15,49 @@ namespace BC.AI
 
 		public bool targetReached { get; private set; }
 
+		// kind of path UpdatePath searches for
+		public EPathType pathType { get; set; }
+
+		private Vector3 m_lookDirOverride = Vector3.zero;
+		// direction the AI faces while it stands still (it turns to it at once when set)
+		public Vector3 lookDirOverride
+		{
+			get { return m_lookDirOverride; }
+			set
+			{
+				m_lookDirOverride = value;
+				Vector3 flatDir = new Vector3(value.x, 0f, value.z);
+				if(tr != null && flatDir.sqrMagnitude > 0.0001f && velocity.sqrMagnitude < 0.0001f)
+				{
+					tr.rotation = Quaternion.LookRotation(flatDir);
+				}
+			}
+		}
+
+		private bool m_noClampSpeed = false;
+		private float m_clampedMaxSpeed = 0f;
+		// while set, the AI's speed along its path is not clamped to maxSpeed but follows its animation's movement
+		public bool noClampSpeed
+		{
+			get { return m_noClampSpeed; }
+			set
+			{
+				if(value && !m_noClampSpeed)
+				{
+					m_clampedMaxSpeed = maxSpeed;
+				}
+				else if(!value && m_noClampSpeed)
+				{
+					maxSpeed = m_clampedMaxSpeed;
+				}
+				m_noClampSpeed = value;
+				if(value && controlledAI != null)
+				{
+					maxSpeed = Mathf.Max(m_clampedMaxSpeed, controlledAI.animationMovement.magnitude);
+				}
+			}
+		}
+
 		protected override void Start ()
 		{
 			this.pathType = EPathType.Normal;

@@ -36,7 +36,7 @@ namespace BC
             newFlagToggle = GetComponent<NewFlagVisibilityToggle>();
             button = GetComponent<AirshipButton>();
             button.onSelectedUpdateViaClick.AddListener(OnButtonToggleUpdate);
-            button.AddInputCallback(UISystemInputState.Confirm, UIKeyState.Pressed, OnButtonToggleUpdate);
+            button.AddInputCallback(RewiredConsts.Action.Select, UIKeyState.Pressed, OnButtonToggleUpdate);
 
             //  Locked perk UI visual
             disabledLabel = gameObject.FindChildByName("PerkTextUnknown");

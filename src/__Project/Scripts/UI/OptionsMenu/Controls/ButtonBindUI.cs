@@ -47,79 +47,79 @@ namespace BC
         {
             switch (action)
             {
-                case (int)ActionId.UI_MOVE_VERTICAL:
+                case (int)RewiredConsts.Action.Menu_Vertical:
                     return (axisContribution == Pole.Negative) ? "Keybinding/Action/Menu_Down" : "Keybinding/Action/Menu_Up";
-                case (int)ActionId.UI_MOVE_HORIZONTAL:
+                case (int)RewiredConsts.Action.Menu_Horizontal:
                     return (axisContribution == Pole.Negative) ? "Keybinding/Action/Menu_Left" : "Keybinding/Action/Menu_Right";
-                case (int)ActionId.UI_ACCEPT:
+                case (int)RewiredConsts.Action.Select:
                     return "Keybinding/Action/Select";
-                case (int)ActionId.UI_BACK:
+                case (int)RewiredConsts.Action.Back:
                     return "Keybinding/Action/Back";
-                case (int)ActionId.UI_PAUSE:
+                case (int)RewiredConsts.Action.Special_Menu_Option:
                     return "Keybinding/Action/Special_Action_1";
-                case (int)ActionId.UI_SPECIAL_LEFT:
+                case (int)RewiredConsts.Action.Special_Menu_Option_2:
                     return "Keybinding/Action/Special_Action_2";
-                case (int)ActionId.UI_SPECIAL_RIGHT:
+                case (int)RewiredConsts.Action.Special_Menu_Option_3:
                     return "Keybinding/Action/Special_Action_3";
-                case (int)ActionId.UI_MENU_LEFT_SHOULDER:
+                case (int)RewiredConsts.Action.Toggle_Menu_Left:
                     return "Keybinding/Action/Menu_Special_Left";
-                case (int)ActionId.UI_MENU_RIGHT_SHOULDER:
+                case (int)RewiredConsts.Action.Toggle_Menu_Right:
                     return "Keybinding/Action/Menu_Special_Right";
-                case (int)ActionId.MOVE_VERTICAL:
+                case (int)RewiredConsts.Action.Move_Vertical:
                     return (axisContribution == Pole.Negative) ? "Keybinding/Action/Move_Down" : "Keybinding/Action/Move_Up";
-                case (int)ActionId.MOVE_HORIZONTAL:
+                case (int)RewiredConsts.Action.Move_Horizontal:
                     return (axisContribution == Pole.Negative) ? "Keybinding/Action/Move_Left" : "Keybinding/Action/Move_Right";
-                case (int)ActionId.INTERACT:
+                case (int)RewiredConsts.Action.Interact:
                     return "Keybinding/Action/Interact";
-                case (int)ActionId.SKILL_1:
+                case (int)RewiredConsts.Action.Dungeon_Skill_1:
                     return "Keybinding/Action/Dungeon_Skill_1";
-                case (int)ActionId.SKILL_2:
+                case (int)RewiredConsts.Action.Dungeon_Skill_2:
                     return "Keybinding/Action/Dungeon_Skill_2";
-                case (int)ActionId.NEXT_HERO:
+                case (int)RewiredConsts.Action.Next_Hero:
                     return "Keybinding/Action/Next_Hero";
-                case (int)ActionId.PREV_HERO:
+                case (int)RewiredConsts.Action.Prev_Hero:
                     return "Keybinding/Action/Prev_Hero";
-                case (int)ActionId.MINIMAP:
+                case (int)RewiredConsts.Action.Toggle_Minimap:
                     return "Keybinding/Action/Toggle_Minimap";
-                case (int)ActionId.QUICK_INVENTORY:
+                case (int)RewiredConsts.Action.Quick_Inventory_Menu:
                     return "Keybinding/Action/Quick_Inventory_Menu";
-                case (int)ActionId.BOOK:
+                case (int)RewiredConsts.Action.Book_Open:
                     return "Keybinding/Action/Book_Open";
-                case (int)ActionId.MENU_CHARACTER:
+                case (int)RewiredConsts.Action.Toggle_Character_Info:
                     return "Keybinding/Action/Party";
-                case (int)ActionId.MENU_INVENTORY:
+                case (int)RewiredConsts.Action.Toggle_Inventory_Info:
                     return "Keybinding/Action/Inventory";
-                case (int)ActionId.MENU_CRAFTING:
+                case (int)RewiredConsts.Action.Toggle_Crafting_UI:
                     return "Keybinding/Action/Crafting";
-                case (int)ActionId.MENU_BESTIARY:
+                case (int)RewiredConsts.Action.Toggle_Bestiary_UI:
                     return "Keybinding/Action/Bestiary";
-                case (int)ActionId.MENU_FISHING:
+                case (int)RewiredConsts.Action.Toggle_Fish_Book:
                     return "Keybinding/Action/Fishing";
-                case (int)ActionId.MENU_QUESTS:
+                case (int)RewiredConsts.Action.Toggle_Journal_UI:
                     return "Keybinding/Action/Journal";
-                case (int)ActionId.MENU_VILLAGE_EVENT:
+                case (int)RewiredConsts.Action.Toggle_Codex_UI:
                     return "Keybinding/Action/Codex";
-                case (int)ActionId.MENU_LORE:
+                case (int)RewiredConsts.Action.Toggle_Lore_UI:
                     return "Keybinding/Action/Lore";
-                case (int)ActionId.CHARACTER_MENU_CHANGE_TAB_RIGHT:
+                case (int)RewiredConsts.Action.Book_Next_Page:
                     return "Keybinding/Action/Next_Page";
-                case (int)ActionId.CHARACTER_MENU_CHANGE_TAB_LEFT:
+                case (int)RewiredConsts.Action.Book_Previous_Page:
                     return "Keybinding/Action/Previous_Page";
-                case (int)ActionId.CHARACTER_MENU_CLEAR_GEAR:
+                case (int)RewiredConsts.Action.Clear_Gear_Slot:
                     return "Keybinding/Action/Clear_Gear";
-                case (int)ActionId.CHARACTER_MENU_ROTATE_HORIZONTAL:
+                case (int)RewiredConsts.Action.Rotate_Model_Horizontal:
                     return (axisContribution == Pole.Negative) ? "Keybinding/Action/Rotate_Model_Left" : "Keybinding/Action/Rotate_Model_Right";
-                case (int)ActionId.COMBAT_PLANNER_MOVE_VERTICAL:
+                case (int)RewiredConsts.Action.Combat_Vertical:
                     return (axisContribution == Pole.Negative) ? "Keybinding/Action/Menu_Down" : "Keybinding/Action/Menu_Up";
-                case (int)ActionId.COMBAT_PLANNER_MOVE_HORIZONTAL:
+                case (int)RewiredConsts.Action.Combat_Horizontal:
                     return (axisContribution == Pole.Negative) ? "Keybinding/Action/Menu_Left" : "Keybinding/Action/Menu_Right";
-                case (int)ActionId.COMBAT_PLANNER_ACCEPT:
+                case (int)RewiredConsts.Action.Combat_Select:
                     return "Keybinding/Action/Select";
-                case (int)ActionId.COMBAT_PLANNER_BACK:
+                case (int)RewiredConsts.Action.Combat_Back:
                     return "Keybinding/Action/Back";
-                case (int)ActionId.COMBAT_PLANNER_BESTIARY:
+                case (int)RewiredConsts.Action.Toggle_Bestiary_Combat:
                     return "Keybinding/Action/Bestiary";
-                case (int)ActionId.FISH_BOBBER_CAST:
+                case (int)RewiredConsts.Action.Fishing_Cast:
                     return "Keybinding/Action/Fishing_Cast";
                 default:
                     return string.Empty;

@@ -51,66 +51,66 @@ namespace BC
             controllerType = ControllerType.Keyboard;
             controller = playerInput.controllers.GetController(controllerType, 0);
             var controllerMap = playerInput.controllers.maps.GetMap(controllerType, 0, "Default", "Default");
-            CreateRemapUI(controllerMap, (int)ActionId.UI_MOVE_VERTICAL, InputActionType.Axis);
-            CreateRemapUI(controllerMap, (int)ActionId.UI_MOVE_VERTICAL, InputActionType.Axis, Pole.Negative, AxisRange.Negative);
-            CreateRemapUI(controllerMap, (int)ActionId.UI_MOVE_HORIZONTAL, InputActionType.Axis);
-            CreateRemapUI(controllerMap, (int)ActionId.UI_MOVE_HORIZONTAL, InputActionType.Axis, Pole.Negative, AxisRange.Negative);
-            CreateRemapUI(controllerMap, (int)ActionId.UI_ACCEPT, InputActionType.Button);
-            CreateRemapUI(controllerMap, (int)ActionId.UI_BACK, InputActionType.Button);
-            CreateRemapUI(controllerMap, (int)ActionId.UI_PAUSE, InputActionType.Button);
-            CreateRemapUI(controllerMap, (int)ActionId.UI_SPECIAL_LEFT, InputActionType.Button);
-            CreateRemapUI(controllerMap, (int)ActionId.UI_SPECIAL_RIGHT, InputActionType.Button);
-            CreateRemapUI(controllerMap, (int)ActionId.UI_MENU_LEFT_SHOULDER, InputActionType.Button);
-            CreateRemapUI(controllerMap, (int)ActionId.UI_MENU_RIGHT_SHOULDER, InputActionType.Button);
+            CreateRemapUI(controllerMap, (int)RewiredConsts.Action.Menu_Vertical, InputActionType.Axis);
+            CreateRemapUI(controllerMap, (int)RewiredConsts.Action.Menu_Vertical, InputActionType.Axis, Pole.Negative, AxisRange.Negative);
+            CreateRemapUI(controllerMap, (int)RewiredConsts.Action.Menu_Horizontal, InputActionType.Axis);
+            CreateRemapUI(controllerMap, (int)RewiredConsts.Action.Menu_Horizontal, InputActionType.Axis, Pole.Negative, AxisRange.Negative);
+            CreateRemapUI(controllerMap, (int)RewiredConsts.Action.Select, InputActionType.Button);
+            CreateRemapUI(controllerMap, (int)RewiredConsts.Action.Back, InputActionType.Button);
+            CreateRemapUI(controllerMap, (int)RewiredConsts.Action.Special_Menu_Option, InputActionType.Button);
+            CreateRemapUI(controllerMap, (int)RewiredConsts.Action.Special_Menu_Option_2, InputActionType.Button);
+            CreateRemapUI(controllerMap, (int)RewiredConsts.Action.Special_Menu_Option_3, InputActionType.Button);
+            CreateRemapUI(controllerMap, (int)RewiredConsts.Action.Toggle_Menu_Left, InputActionType.Button);
+            CreateRemapUI(controllerMap, (int)RewiredConsts.Action.Toggle_Menu_Right, InputActionType.Button);
 
             CreateTitle("Keybinding/Category/Dungeon");
             var dungeonMap = playerInput.controllers.maps.GetMap(controllerType, 0, "Dungeon", "Default");
-            CreateRemapUI(dungeonMap, (int)ActionId.MOVE_VERTICAL, InputActionType.Axis);
-            CreateRemapUI(dungeonMap, (int)ActionId.MOVE_VERTICAL, InputActionType.Axis, Pole.Negative, AxisRange.Negative);
-            CreateRemapUI(dungeonMap, (int)ActionId.MOVE_HORIZONTAL, InputActionType.Axis);
-            CreateRemapUI(dungeonMap, (int)ActionId.MOVE_HORIZONTAL, InputActionType.Axis, Pole.Negative, AxisRange.Negative);
-            CreateRemapUI(dungeonMap, (int)ActionId.INTERACT, InputActionType.Button);
-            CreateRemapUI(dungeonMap, (int)ActionId.SKILL_1, InputActionType.Button);
-            CreateRemapUI(dungeonMap, (int)ActionId.SKILL_2, InputActionType.Button);
-            CreateRemapUI(dungeonMap, (int)ActionId.NEXT_HERO, InputActionType.Button);
-            CreateRemapUI(dungeonMap, (int)ActionId.PREV_HERO, InputActionType.Button);
-            CreateRemapUI(controllerMap, (int)ActionId.MINIMAP, InputActionType.Button);
-            CreateRemapUI(dungeonMap, (int)ActionId.QUICK_INVENTORY, InputActionType.Button);
+            CreateRemapUI(dungeonMap, (int)RewiredConsts.Action.Move_Vertical, InputActionType.Axis);
+            CreateRemapUI(dungeonMap, (int)RewiredConsts.Action.Move_Vertical, InputActionType.Axis, Pole.Negative, AxisRange.Negative);
+            CreateRemapUI(dungeonMap, (int)RewiredConsts.Action.Move_Horizontal, InputActionType.Axis);
+            CreateRemapUI(dungeonMap, (int)RewiredConsts.Action.Move_Horizontal, InputActionType.Axis, Pole.Negative, AxisRange.Negative);
+            CreateRemapUI(dungeonMap, (int)RewiredConsts.Action.Interact, InputActionType.Button);
+            CreateRemapUI(dungeonMap, (int)RewiredConsts.Action.Dungeon_Skill_1, InputActionType.Button);
+            CreateRemapUI(dungeonMap, (int)RewiredConsts.Action.Dungeon_Skill_2, InputActionType.Button);
+            CreateRemapUI(dungeonMap, (int)RewiredConsts.Action.Next_Hero, InputActionType.Button);
+            CreateRemapUI(dungeonMap, (int)RewiredConsts.Action.Prev_Hero, InputActionType.Button);
+            CreateRemapUI(controllerMap, (int)RewiredConsts.Action.Toggle_Minimap, InputActionType.Button);
+            CreateRemapUI(dungeonMap, (int)RewiredConsts.Action.Quick_Inventory_Menu, InputActionType.Button);
 
             CreateTitle("Keybinding/Category/Compendium");
             var bookMap = playerInput.controllers.maps.GetMap(controllerType, 0, "BookMenu", "Default");
-            CreateRemapUI(bookMap, (int)ActionId.BOOK, InputActionType.Button);
-            CreateRemapUI(bookMap, (int)ActionId.MENU_CHARACTER, InputActionType.Button);
-            CreateRemapUI(bookMap, (int)ActionId.MENU_INVENTORY, InputActionType.Button);
-            CreateRemapUI(bookMap, (int)ActionId.MENU_CRAFTING, InputActionType.Button);
-            CreateRemapUI(bookMap, (int)ActionId.MENU_BESTIARY, InputActionType.Button);
-            CreateRemapUI(bookMap, (int)ActionId.MENU_FISHING, InputActionType.Button);
-            CreateRemapUI(bookMap, (int)ActionId.MENU_QUESTS, InputActionType.Button);
-            CreateRemapUI(bookMap, (int)ActionId.MENU_LORE, InputActionType.Button);
-            CreateRemapUI(bookMap, (int)ActionId.MENU_VILLAGE_EVENT, InputActionType.Button);
+            CreateRemapUI(bookMap, (int)RewiredConsts.Action.Book_Open, InputActionType.Button);
+            CreateRemapUI(bookMap, (int)RewiredConsts.Action.Toggle_Character_Info, InputActionType.Button);
+            CreateRemapUI(bookMap, (int)RewiredConsts.Action.Toggle_Inventory_Info, InputActionType.Button);
+            CreateRemapUI(bookMap, (int)RewiredConsts.Action.Toggle_Crafting_UI, InputActionType.Button);
+            CreateRemapUI(bookMap, (int)RewiredConsts.Action.Toggle_Bestiary_UI, InputActionType.Button);
+            CreateRemapUI(bookMap, (int)RewiredConsts.Action.Toggle_Fish_Book, InputActionType.Button);
+            CreateRemapUI(bookMap, (int)RewiredConsts.Action.Toggle_Journal_UI, InputActionType.Button);
+            CreateRemapUI(bookMap, (int)RewiredConsts.Action.Toggle_Lore_UI, InputActionType.Button);
+            CreateRemapUI(bookMap, (int)RewiredConsts.Action.Toggle_Codex_UI, InputActionType.Button);
 
-            CreateRemapUI(bookMap, (int)ActionId.CHARACTER_MENU_CHANGE_TAB_RIGHT, InputActionType.Button);
-            CreateRemapUI(bookMap, (int)ActionId.CHARACTER_MENU_CHANGE_TAB_LEFT, InputActionType.Button);
-            CreateRemapUI(bookMap, (int)ActionId.CHARACTER_MENU_CLEAR_GEAR, InputActionType.Button);
-            CreateRemapUI(bookMap, (int)ActionId.CHARACTER_MENU_ROTATE_HORIZONTAL, InputActionType.Axis);
-            CreateRemapUI(bookMap, (int)ActionId.CHARACTER_MENU_ROTATE_HORIZONTAL, InputActionType.Axis, Pole.Negative, AxisRange.Negative);
+            CreateRemapUI(bookMap, (int)RewiredConsts.Action.Book_Next_Page, InputActionType.Button);
+            CreateRemapUI(bookMap, (int)RewiredConsts.Action.Book_Previous_Page, InputActionType.Button);
+            CreateRemapUI(bookMap, (int)RewiredConsts.Action.Clear_Gear_Slot, InputActionType.Button);
+            CreateRemapUI(bookMap, (int)RewiredConsts.Action.Rotate_Model_Horizontal, InputActionType.Axis);
+            CreateRemapUI(bookMap, (int)RewiredConsts.Action.Rotate_Model_Horizontal, InputActionType.Axis, Pole.Negative, AxisRange.Negative);
 
             CreateTitle("Keybinding/Category/Combat");
             var combatMap = playerInput.controllers.maps.GetMap(controllerType, 0, "Combat", "Default");
-            CreateRemapUI(combatMap, (int)ActionId.COMBAT_PLANNER_MOVE_VERTICAL, InputActionType.Axis);
-            CreateRemapUI(combatMap, (int)ActionId.COMBAT_PLANNER_MOVE_VERTICAL, InputActionType.Axis, Pole.Negative, AxisRange.Negative);
-            CreateRemapUI(combatMap, (int)ActionId.COMBAT_PLANNER_MOVE_HORIZONTAL, InputActionType.Axis);
-            CreateRemapUI(combatMap, (int)ActionId.COMBAT_PLANNER_MOVE_HORIZONTAL, InputActionType.Axis, Pole.Negative, AxisRange.Negative);
-            CreateRemapUI(combatMap, (int)ActionId.COMBAT_PLANNER_ACCEPT, InputActionType.Button);
-            CreateRemapUI(combatMap, (int)ActionId.COMBAT_PLANNER_BACK, InputActionType.Button);
-            CreateRemapUI(combatMap, (int)ActionId.COMBAT_PLANNER_BESTIARY, InputActionType.Button);
+            CreateRemapUI(combatMap, (int)RewiredConsts.Action.Combat_Vertical, InputActionType.Axis);
+            CreateRemapUI(combatMap, (int)RewiredConsts.Action.Combat_Vertical, InputActionType.Axis, Pole.Negative, AxisRange.Negative);
+            CreateRemapUI(combatMap, (int)RewiredConsts.Action.Combat_Horizontal, InputActionType.Axis);
+            CreateRemapUI(combatMap, (int)RewiredConsts.Action.Combat_Horizontal, InputActionType.Axis, Pole.Negative, AxisRange.Negative);
+            CreateRemapUI(combatMap, (int)RewiredConsts.Action.Combat_Select, InputActionType.Button);
+            CreateRemapUI(combatMap, (int)RewiredConsts.Action.Combat_Back, InputActionType.Button);
+            CreateRemapUI(combatMap, (int)RewiredConsts.Action.Toggle_Bestiary_Combat, InputActionType.Button);
 
             CreateTitle("Keybinding/Category/Fishing");
             var fishingMap = playerInput.controllers.maps.GetMap(controllerType, 0, "Fishing", "Default");
-            CreateRemapUI(fishingMap, (int)ActionId.FISH_BOBBER_CAST, InputActionType.Button);
+            CreateRemapUI(fishingMap, (int)RewiredConsts.Action.Fishing_Cast, InputActionType.Button);
 
-            uiContainer.AddInputCallback((int)ActionId.UI_BACK, UIKeyState.Pressed, OnBack);
-            uiContainer.AddInputCallback((int)ActionId.UI_PAUSE, UIKeyState.Pressed, ResetToDefaults);
+            uiContainer.AddInputCallback((int)RewiredConsts.Action.Back, UIKeyState.Pressed, OnBack);
+            uiContainer.AddInputCallback((int)RewiredConsts.Action.Special_Menu_Option, UIKeyState.Pressed, ResetToDefaults);
 
             Singleton<SimpleEventSystem>.Instance.RegisterEventListener("bindingsResetUpdate", OnBindingsUpdated);
             Singleton<SimpleEventSystem>.Instance.RegisterEventListener("keyboardAssignUpdate", OnBindingsUpdated);
@@ -155,8 +155,8 @@ namespace BC
         {
             m_backCallback = backCallback;
             m_commandBar.Clear();
-            m_commandBar.AddOption((int)ActionId.UI_BACK, "Menus/Back", OnBack, false);
-            m_commandBar.AddOption((int)ActionId.UI_PAUSE, "Binding/ResetDefaults", ResetToDefaults, false);
+            m_commandBar.AddOption((int)RewiredConsts.Action.Back, "Menus/Back", OnBack, false);
+            m_commandBar.AddOption((int)RewiredConsts.Action.Special_Menu_Option, "Binding/ResetDefaults", ResetToDefaults, false);
         }
 
         void OnBack()

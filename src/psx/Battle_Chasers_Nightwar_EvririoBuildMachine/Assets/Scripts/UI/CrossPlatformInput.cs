@@ -22,7 +22,7 @@ namespace BC
         private void Start()
         {
             m_pcButton.onSelected.AddListener(OnTextConfirmed);
-            m_pcButton.AddInputCallback((int)AirshipActions.Cancel, UIKeyState.Pressed, CatchBack);
+            m_pcButton.AddInputCallback((int)RewiredConsts.Action.Back, UIKeyState.Pressed, CatchBack);
 
             gameObject.SetActive(false);
         }

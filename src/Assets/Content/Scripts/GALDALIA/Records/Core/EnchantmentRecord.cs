@@ -10,6 +10,7 @@ namespace BC
         {
             WeaponEnchantment,
             ArmorEnchantment,
+            Failure,
         }
 
         public LocString name = null;

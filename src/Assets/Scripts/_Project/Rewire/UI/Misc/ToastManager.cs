@@ -163,7 +163,7 @@ public class ToastManager : UIBehaviourSingleton<ToastManager>
         {
             color = ColorManager.Instance.GetColor("questitemcolor");
         }
-        else if (itemInstance.rarity != ItemInstance.Rarity.Common)
+        else if (itemInstance.rarity != ItemRarity.Rarity0)
         {
             color = itemInstance.GetRarityLevelColor();
         }
@@ -181,7 +181,7 @@ public class ToastManager : UIBehaviourSingleton<ToastManager>
         t.bgColor = color != Color.clear ? color : defaultToastColor;
         t.rimColor = color != Color.clear ? color : defaultToastRimColor;
         t.sound = itemInstance.record.itemSound;
-        t.showRarity = itemInstance.rarity >= ItemInstance.Rarity.Epic;
+        t.showRarity = itemInstance.rarity >= ItemRarity.Rarity3;
         AddEntryInternal(t);
     }
 

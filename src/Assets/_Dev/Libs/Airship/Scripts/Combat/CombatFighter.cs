@@ -964,7 +964,7 @@ public class CombatFighter : BaseFighter
         return false;
     }
 
-    public bool CanCast(AbilityInstance abilityInstance, CombatFighter target)
+    public bool CanCast(AbilityInstance abilityInstance, CombatFighter target = null)
     {
         if (IsReady() &&
               abilityInstance.cooldownTimeLeft == 0.0f &&
@@ -2273,7 +2273,7 @@ public class CombatFighter : BaseFighter
         return damage;
     }
 
-    public void OnDamageDealt(CombatFighter target, float amount, bool isCrit, bool isKill, bool isFromBuff)
+    public void OnDamageDealt(CombatFighter target, float amount, bool isCrit, bool isKill, bool isFromBuff = false)
     {
         bool isFromCastedAbility = casting == null || casting.record.limitCost == 0.0f;
         stats.OnDamageDealt(target, amount, casting != null, isCrit, isKill, isFromBuff, isFromCastedAbility);

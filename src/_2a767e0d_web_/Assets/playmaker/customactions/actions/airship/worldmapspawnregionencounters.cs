@@ -159,7 +159,7 @@ namespace HutongGames.PlayMaker.Actions
 					var prefabIndex = region.encounterPrefabs.FindIndex((ScriptableObject x) => { return x == encounterPrefab; });
 					pointsLeft -= encounterPrefab.encounterPointValue;
 
-					node.SpawnEncounter(applyTag, region.encounterPrefabPaths[prefabIndex], level, lifespanTurns, alwaysVisible: true);
+					node.SpawnEncounter(applyTag, region.encounterPrefabPaths[prefabIndex], level, lifespanTurns, useRegionTags: true);
 
 					node.encounterDensity = Mathf.Min(0, Mathf.RoundToInt(node.encounters.Count - 1) / 3);
 
