@@ -567,7 +567,7 @@ public class BattleChasersApplication : MonoBehaviour
 
         InputSchemeManager.Instance.EndSuppressAllSchemes();
 
-        while (MoviePlayer.Instance.IsPlaying())
+        while (MoviePlayer.isPlaying)
         {
             yield return null;
         }
@@ -922,6 +922,7 @@ public class BattleChasersApplication : MonoBehaviour
                 timer.Reset();
                 var loadFromData = recClass.GetMethod("LoadFromData", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy);
                 loadFromData.Invoke(null, new object[] { ELoadRecordFlag.All });
+                Debug.LogFormat("Loaded {0} {1}s - {2}ms", recClass.GetProperty("Count", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy).GetValue(null), recClass.Name, timer.elapsedMS);
             }
             catch (TargetInvocationException tie)
             {

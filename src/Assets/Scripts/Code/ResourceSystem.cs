@@ -179,7 +179,9 @@ namespace BC
             if (this.assetObject == null)
             {
                 this.loadOperation = null;
-                this.LoadSync();
+                // the bundle is not loaded yet: load it and the asset now
+                if (!this.LoadSync())
+                    this.assetObject = AssetBundleManager.LoadAssetSync(this.assetBundle, this.assetPath, this.type);
             }
 
             this.endLoadTime = SimpleTimer.GetTimestampSeconds();
