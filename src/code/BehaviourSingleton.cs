@@ -17,5 +17,6 @@ public class BehaviourSingleton<T> : MonoBehaviour where T : MonoBehaviour
 	}
 
 	public static T InstanceNoCreate { get { return mInstance; } }
-	public static T Instance { get { return mInstance; } }
+	// no instance yet (none placed in a loaded scene): make one
+	public static T Instance { get { if (mInstance == null) mInstance = new GameObject(typeof(T).Name).AddComponent<T>(); return mInstance; } }
 }

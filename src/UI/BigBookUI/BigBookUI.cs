@@ -44,12 +44,10 @@ public class BigBookUI : UIBehaviourSingleton<BigBookUI>
 		Unlocked
 	}
 
-	// action ids shown by the book legends (AddBookLabel); Invalid shows a legend with no button art
+	// the action id of a book legend (AddBookLabel) with no button art
 	public static class InputFlags
 	{
 		public const int Invalid = -1;
-		public const int Click = 2;
-		public const int Back = 3;
 	}
 	
 	private ScreenFreeze screenFreeze

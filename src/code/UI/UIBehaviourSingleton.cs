@@ -20,8 +20,12 @@ public class UIBehaviourSingleton<T> : UIBehaviour where T : UIBehaviour {
         get { return ( mInstance ); }
     }
 
+    // no instance yet (none placed in a loaded scene): make one
     public static T Instance {
-        get { return ( mInstance ); }
+        get {
+            if ( mInstance == null ) mInstance = new GameObject( typeof( T ).Name ).AddComponent<T>();
+            return ( mInstance );
+        }
     }
 
 }

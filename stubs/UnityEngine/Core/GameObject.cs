@@ -146,6 +146,7 @@ namespace UnityEngine
                     if (rt != null && GetComponent(rt) == null && !rt.IsAbstract) AddComponent(rt);
             Component c = ObjectCloner.NewComponent(componentType);
             AttachComponent(c);
+            ObjectCloner.FillSceneReferences(c);
             if (c is Behaviour b && activeInHierarchy) b.OnOwnerActivated();
             return c;
         }

@@ -93,6 +93,34 @@ namespace UnityEngine
             }
         }
 
+        // A game component made outside a scene (AddComponent) stands in for one the engine would load from a scene or
+        // prefab, which are engine content here: its serialized references to objects, transforms and components that
+        // are still unset get blank placeholders, a child object named after the field (an inactive one holding the
+        // component, for a component reference), two levels deep.
+        [ThreadStatic] static int s_FillDepth;
+        internal static void FillSceneReferences(Component c)
+        {
+            if (s_FillDepth >= 2) return;
+            s_FillDepth++;
+            try
+            {
+                for (Type t = c.GetType(); t != null && !s_CoreBases.Contains(t) && !IsEngineType(t); t = t.BaseType)
+                    foreach (var f in t.GetFields(Fields))
+                    {
+                        Type ft = f.FieldType;
+                        bool component = typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract;
+                        if (!IsSerializedField(f) || (ft != typeof(GameObject) && !component) || f.GetValue(c) != null) continue;
+                        var child = new GameObject(f.Name);
+                        child.transform.SetParent(c.transform, false);
+                        if (ft == typeof(GameObject)) { f.SetValue(c, child); continue; }
+                        if (typeof(Transform).IsAssignableFrom(ft)) { if (ft == typeof(RectTransform)) child.AddComponent<RectTransform>(); f.SetValue(c, child.transform); continue; }
+                        child.SetActive(false);
+                        f.SetValue(c, child.AddComponent(ft));
+                    }
+            }
+            finally { s_FillDepth--; }
+        }
+
         static bool IsSerializedField(FieldInfo f)
         {
             if (f.IsStatic || f.IsInitOnly || f.IsNotSerialized) return false;

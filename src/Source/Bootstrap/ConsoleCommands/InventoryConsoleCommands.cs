@@ -75,6 +75,7 @@ class InventoryConsoleCommands
     [Tilde.ConsoleCommand ("inv", "List inventory")]
     public static void Command_Inv(string[] vals)
     {
+        Debug.LogFormat("{0} gold", Singleton<GameState>.Instance.inventory.gold);
         foreach (ItemInstance item in Singleton<GameState>.Instance.inventory.items)
         {
             Debug.LogFormat("{0}x {1} ({2})", item.quantity, item.record.name, item.record.id);

@@ -145,11 +145,11 @@ namespace BC
 
             if (Singleton<CraftingManager>.Instance.currentCraftingStationOpen == ECraftingStationType.None)
             {
-                UIBehaviourSingleton<BigBookUI>.Instance.AddBookLabel(BigBookUI.InputFlags.Back, "BookUI/CloseBook", backCallback, false);
+                UIBehaviourSingleton<BigBookUI>.Instance.AddBookLabel(RewiredConsts.Action.Back, "BookUI/CloseBook", backCallback, false);
             }
             else
             {
-                UIBehaviourSingleton<BigBookUI>.Instance.AddBookLabel(BigBookUI.InputFlags.Back, "BookUI/Back", backCallback, false);
+                UIBehaviourSingleton<BigBookUI>.Instance.AddBookLabel(RewiredConsts.Action.Back, "BookUI/Back", backCallback, false);
             }
         }
 
@@ -767,7 +767,7 @@ namespace BC
             UIBehaviourSingleton<BigBookUI>.Instance.AddBookLabel(BigBookUI.InputFlags.Invalid, string.Empty, null, false);
             UIBehaviourSingleton<BigBookUI>.Instance.AddBookLabel(BigBookUI.InputFlags.Invalid, string.Empty, null, false);
             UIBehaviourSingleton<BigBookUI>.Instance.AddBookLabel(BigBookUI.InputFlags.Invalid, string.Empty, null, false);
-            UIBehaviourSingleton<BigBookUI>.Instance.AddBookLabel(BigBookUI.InputFlags.Click, "Menus/Confirm", null, false);
+            UIBehaviourSingleton<BigBookUI>.Instance.AddBookLabel(RewiredConsts.Action.Select, "Menus/Confirm", null, false);
 
             
         }

@@ -57,7 +57,7 @@ namespace BCDungeon {
 
 			var dng = DungeonMaster.Instance.currentDungeon;
 			if(dng != null && dng.currentRoom != null) {
-				if(GameKey.GetDebugButtonDown(playerInput, GameKey.ToggleCrumble)) {
+				if(GameKey.GetDebugButtonDown(playerInput, RewiredConsts.Action.Debug_Auto_Walls)) {
 					float axisX = playerInput.GetAxis(RewiredConsts.Action.Menu_Horizontal);
 					float axisY = playerInput.GetAxis(RewiredConsts.Action.Menu_Vertical);
 					if(axisY > 0) {

@@ -765,7 +765,7 @@ public abstract class BaseRecord<T> : BaseRecordType where T : BaseRecord<T>
 
 			else if (elementType.IsSubclassOf(typeof(BaseRecordType)) && !value.Blank())
 			{
-				MethodInfo referenceLoader = elementType.GetMethod("FindReferencedRecord", (BindingFlags.Static | BindingFlags.Public));
+				MethodInfo referenceLoader = elementType.GetMethod("FindReferencedRecord", (BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy));
 				
 				if (referenceLoader != null)
 				{
@@ -799,7 +799,7 @@ public abstract class BaseRecord<T> : BaseRecordType where T : BaseRecord<T>
             }
             if (value != string.Empty)
 			{
-				MethodInfo referenceLoader = member.FieldType.GetMethod("FindReferencedRecord", (BindingFlags.Static | BindingFlags.Public));
+				MethodInfo referenceLoader = member.FieldType.GetMethod("FindReferencedRecord", (BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy));
 				
 				if (referenceLoader != null)
 				{

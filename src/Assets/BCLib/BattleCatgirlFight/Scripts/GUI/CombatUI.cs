@@ -324,7 +324,7 @@ public class CombatUI : UIBehaviourSingleton<CombatUI>
             playerInput = Rewired.ReInput.players.GetPlayer(Singleton<GlobalVars>.Instance.currentPlayerId);
         }
 
-        bool shouldEnter = m_visible && playerInput != null && playerInput.GetButton(GameKey.viewBuffInfo);
+        bool shouldEnter = m_visible && playerInput != null && playerInput.GetButton(RewiredConsts.Action.Buff_Info_Mode);
         SetBuffInfoMode(shouldEnter);
     }
 

@@ -627,7 +627,7 @@ public class DungeonCombatUI:BehaviourSingleton<DungeonCombatUI>
         }
         
         // check if buff info mode should be entered or exited
-        bool shouldEnter = playerInput.GetButtonTimePressed(GameKey.viewBuffInfo) > 0;
+        bool shouldEnter = playerInput.GetButtonTimePressed(RewiredConsts.Action.Buff_Info_Mode) > 0;
         if (PauseMenu.Instance.IsShown())
         {
             shouldEnter = false;
@@ -688,7 +688,7 @@ public class DungeonCombatUI:BehaviourSingleton<DungeonCombatUI>
             {
                 cursorOver = rayCastHit.collider.gameObject;
 
-                if (GameKey.GetDebugButtonDown(playerInput, GameKey.debugTeleport))
+                if (GameKey.GetDebugButtonDown(playerInput, RewiredConsts.Action.Debug_Teleport))
                 {
                     if (dungeonPlayer != null)
                     {
@@ -712,13 +712,13 @@ public class DungeonCombatUI:BehaviourSingleton<DungeonCombatUI>
             CursorUpdate(cursorOver);
         }
 
-        if (playerInput.GetButton(GameKey.debugControl))
+        if (playerInput.GetButton(RewiredConsts.Action.Toggle_Debug))
         {
-            if (GameKey.GetDebugButtonDown(playerInput, GameKey.debugHideUI))
+            if (GameKey.GetDebugButtonDown(playerInput, RewiredConsts.Action.Toggle_UI))
             {
                 GlobalVars.Instance.hideUI = !GlobalVars.Instance.hideUI;
             }
-            if (GameKey.GetDebugButtonDown(playerInput, GameKey.debugSuicide))
+            if (GameKey.GetDebugButtonDown(playerInput, RewiredConsts.Action.Debug_Kill))
             {
                 DungeonAI targetAI = GetAIFromObject(cursorOver);
                 if (targetAI != null && targetAI.gameObject.activeInHierarchy)
@@ -733,7 +733,7 @@ public class DungeonCombatUI:BehaviourSingleton<DungeonCombatUI>
                 }
 
             }
-            if (GameKey.GetDebugButtonDown(playerInput, GameKey.debugDamage))
+            if (GameKey.GetDebugButtonDown(playerInput, RewiredConsts.Action.Debug_Hit_Light))
             {
                 DungeonAI targetAI = GetAIFromObject(cursorOver);
                 if (targetAI != null && targetAI.gameObject.activeInHierarchy)
@@ -747,7 +747,7 @@ public class DungeonCombatUI:BehaviourSingleton<DungeonCombatUI>
                     targetPlayer.AttemptApplyPercentageDamageCurrentFighter(5, 5, 0f, false);
                 }
             }
-            if (GameKey.GetDebugButtonDown(playerInput, GameKey.debugDamageLarge))
+            if (GameKey.GetDebugButtonDown(playerInput, RewiredConsts.Action.Debug_Hit_Heavy))
             {
                 DungeonAI targetAI = GetAIFromObject(cursorOver);
                 if (targetAI != null && targetAI.gameObject.activeInHierarchy)
@@ -764,15 +764,15 @@ public class DungeonCombatUI:BehaviourSingleton<DungeonCombatUI>
         }
         else
         {
-            if (playerInput.GetButtonDown(GameKey.useItem1))
+            if (playerInput.GetButtonDown(RewiredConsts.Action.Use_Item))
             {
                 BC.UniversalItemSelectorUI.Instance.SelectItemToUse();
             }
-            if (playerInput.GetButtonDown(GameKey.switchHeroNext))
+            if (playerInput.GetButtonDown(RewiredConsts.Action.Next_Hero))
             {
                 SetNextHero();
             }
-            else if (playerInput.GetButtonDown(GameKey.switchHeroPrevious))
+            else if (playerInput.GetButtonDown(RewiredConsts.Action.Prev_Hero))
             {
                 SetPrevHero();
             }
@@ -804,7 +804,7 @@ public class DungeonCombatUI:BehaviourSingleton<DungeonCombatUI>
 
                         mGroundTarget.gameObject.SetActive(true);
 
-                        if (dungeonPlayer != null && playerInput.GetButton(GameKey.lockDirection))
+                        if (dungeonPlayer != null && playerInput.GetButton(RewiredConsts.Action.Cursor_Select))
                         {
                             Vector3 skillshotDir = mTargetPos - dungeonPlayer.cachedTransform.position;
                             skillshotDir.y = 0;
@@ -842,18 +842,18 @@ public class DungeonCombatUI:BehaviourSingleton<DungeonCombatUI>
         {
             dungeonPlayer.UpdateNearestInteractable(m_selectedFighter, skillInstance);
 
-            if (playerInput.GetButtonDown(GameKey.interact))
+            if (playerInput.GetButtonDown(RewiredConsts.Action.Interact))
             {
                 dungeonPlayer.AttemptInteract(m_selectedFighter, skillInstance);
             }
-            else if (playerInput.GetButtonUp(GameKey.interact))
+            else if (playerInput.GetButtonUp(RewiredConsts.Action.Interact))
             {
                 dungeonPlayer.AttemptStopInteract();
             }
         }
         if (DungeonMaster.Instance.currentDungeon != null && !DungeonMaster.Instance.currentDungeon.isMicroDungeon)
         {
-            if (playerInput.GetButtonDown(GameKey.dungeonMap))
+            if (playerInput.GetButtonDown(RewiredConsts.Action.Toggle_Minimap))
             {
                 bool wasMapOpen = dungeonMapUI.IsShown();
                 if (wasMapOpen || InputSchemeManager.Instance.AreSchemesOn(InputSchemeType.Dungeon))
