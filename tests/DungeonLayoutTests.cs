@@ -40,7 +40,7 @@ public class DungeonLayoutTests
 		p.branchingProbability = 0.5f;
 		p.allowExtraRoomConnections = true;
 		p.allowExtraRoomConnectionProbability = 0.5f;
-		p.maxExtraRoomDist = 2;
+		p.maxExtraRoomDist = 4;
 		p.startRoom = Room("entrance", All);
 		p.endRoom = Room("boss", All);
 		DungeonRoomParams vault = Room("vault", All, maxUses: 1);
@@ -59,7 +59,7 @@ public class DungeonLayoutTests
 	[Fact]
 	public void LayoutIsConnectedWithCriticalPathAndFittingRooms()
 	{
-		Dungeon dungeon = Generate(4);
+		Dungeon dungeon = Generate(17); // a seed with corridors, a shortcut to refuse and a branch room farther than the end
 		DungeonLayout layout = dungeon.dungeonLayout;
 		List<LayoutTile> used = layout.GetAllUsedTiles();
 		LayoutTile start = layout.GetStartTile(), end = layout.GetEndTile();
@@ -70,7 +70,8 @@ public class DungeonLayoutTests
 		Assert.Equal("entrance", start.roomName);
 		Assert.Equal("boss", end.roomName);
 
-		// breadth first over neighborTiles: every room is reached, at the distance the layout gives it
+		// breadth first over neighborTiles: every room is reached, at the distance the layout gives it,
+		// and every exit leads to a room with the way back (but the start's entrance)
 		Dictionary<LayoutTile, int> distance = new Dictionary<LayoutTile, int> { [start] = 0 };
 		Queue<LayoutTile> queue = new Queue<LayoutTile>(new[] { start });
 		while (queue.Count > 0)

@@ -55,7 +55,7 @@ public class ItemJobTests
 	{
 		string output = BootTests.RunPlayer("give_gold 500\ngive_shadow 7\nadd_item flask-heal 3\ngive_items ring-test\ninv\n" +
 			"remove_item flask-heal\ninv\nsave_print\nclear_inventory\ninv\n" +
-			"add_hero gully\nset_hero_level gully 3\nadd_enchanted_item ring-test enchant-might\nstats gully\nautoequip\nstats gully\n");
+			"add_hero garrison\nset_hero_level garrison 3\nadd_enchanted_item ring-test enchant-might\nstats garrison\nautoequip\nstats garrison\n");
 
 		Assert.DoesNotContain("Command 'give_gold' failed", output);
 		string inv = Answer(output, "inv");
@@ -66,10 +66,10 @@ public class ItemJobTests
 		Assert.Contains("|shadowCoinCollected: 7", Answer(output, "save_print"));
 		Assert.Equal("0 gold", Answer(output, "inv", 3).Trim());
 
-		// autoequip puts the enchanted ring from the inventory on gully: the ring's level-3 stats
+		// autoequip puts the enchanted ring from the inventory on garrison (who has no test weapon or armour): the ring's level-3 stats
 		// (attackPowerMod 1 -> 2, critMod 3 -> 4) plus enchant-might's (attackPowerMod 5, critMod 4)
 		Assert.Contains("Added ring-test with enchantment enchant-might", output);
-		string before = Answer(output, "stats gully"), after = Answer(output, "stats gully", 2);
+		string before = Answer(output, "stats garrison"), after = Answer(output, "stats garrison", 2);
 		Assert.Equal(Stat(before, "AP") + 2 + 5, Stat(after, "AP"));
 		Assert.Equal(Stat(before, "CritRating") + 4 + 4, Stat(after, "CritRating"));
 	}

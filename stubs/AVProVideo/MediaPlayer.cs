@@ -20,24 +20,12 @@ namespace RenderHeads.Media.AVProVideo
     public interface IMediaControl
     {
         bool CanPlay();
-        bool IsPlaying();
-        bool IsPaused();
         bool IsFinished();
-        bool IsLooping();
-        void Play();
-        void Pause();
-        void Stop();
-        void Rewind();
-        void Seek(float timeMs);
         float GetCurrentTimeMs();
-        ErrorCode GetLastError();
     }
 
     public interface IMediaInfo
     {
-        float GetDurationMs();
-        bool HasVideo();
-        bool HasAudio();
     }
 
     [Serializable]
@@ -75,14 +63,12 @@ namespace RenderHeads.Media.AVProVideo
         public bool m_AutoStart = true;
         public bool m_Loop;
         public float m_Volume = 1f;
-        public bool m_Muted;
 
         MediaPlayerEvent m_events;
 
         SimulatedMedia media;
 
         public IMediaControl Control { get { return media; } }
-        public IMediaInfo Info { get { return media; } }
         public MediaPlayerEvent Events { get { return m_events ?? (m_events = new MediaPlayerEvent()); } }
 
         /// <summary>The full path of the movie last opened.</summary>
@@ -115,7 +101,6 @@ namespace RenderHeads.Media.AVProVideo
         public void Play() { if (media != null) media.Play(); }
         public void Pause() { if (media != null) media.Pause(); }
         public void Stop() { if (media != null) media.Stop(); }
-        public void Rewind(bool pause) { if (media != null) { if (pause) media.Pause(); media.Rewind(); } }
 
         protected virtual void Start()
         {
@@ -222,10 +207,7 @@ namespace RenderHeads.Media.AVProVideo
             public void Close() { Advance(); closed = true; playing = false; paused = false; finished = false; }
 
             public bool CanPlay() { return !closed; }
-            public bool IsPlaying() { Advance(); return playing; }
-            public bool IsPaused() { return paused; }
             public bool IsFinished() { Advance(); return finished; }
-            public bool IsLooping() { return owner.m_Loop; }
 
             public void Play()
             {
@@ -254,28 +236,12 @@ namespace RenderHeads.Media.AVProVideo
                 paused = false;
             }
 
-            public void Rewind() { Seek(0f); }
-
-            public void Seek(float timeMs)
-            {
-                Advance();
-                positionMs = Mathf.Clamp(timeMs, 0f, durationMs);
-                clockMark = Now;
-                if (positionMs < durationMs && finished) { finished = false; finishedRaised = false; }
-            }
-
             public float GetCurrentTimeMs() { Advance(); return positionMs; }
-            public ErrorCode GetLastError() { return ErrorCode.None; }
-
-            public float GetDurationMs() { return durationMs; }
-            public bool HasVideo() { return !closed; }
-            public bool HasAudio() { return !closed; }
         }
     }
 
     /// <summary>Shows a MediaPlayer's video in a uGUI canvas (no drawing here).</summary>
     public class DisplayUGUI : UnityEngine.UI.MaskableGraphic
     {
-        public MediaPlayer _mediaPlayer;
     }
 }

@@ -38,8 +38,6 @@ namespace AssetBundles
             m_AssetBundleName = bundleName; m_AssetName = assetName; m_Type = type;
         }
 
-        public string error { get { return m_DownloadingError; } }
-
         public override T GetAsset<T>() { return m_Done ? m_Asset as T : null; }
 
         public override bool Update()
@@ -103,16 +101,12 @@ namespace AssetBundles
         protected string m_DownloadingError;
         protected AsyncOperation m_Request;
 
-        public AssetBundleLoadLevelOperation(string assetbundleName, string levelName, bool isAdditive)
-            : this(assetbundleName, levelName, isAdditive, true) { }
-
         internal AssetBundleLoadLevelOperation(string assetbundleName, string levelName, bool isAdditive, bool needsBundle)
         {
             m_AssetBundleName = assetbundleName; m_LevelName = levelName; m_IsAdditive = isAdditive; m_NeedsBundle = needsBundle;
         }
 
         public AsyncOperation operation { get { return m_Request; } }
-        public string error { get { return m_DownloadingError; } }
 
         public override bool Update()
         {
@@ -147,7 +141,6 @@ namespace AssetBundles
         }
 
         public string[] assetNames { get; private set; }
-        public string error { get { return m_DownloadingError; } }
 
         public override bool Update()
         {

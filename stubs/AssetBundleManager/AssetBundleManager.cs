@@ -55,7 +55,6 @@ namespace AssetBundles
 
         private static LogMode m_LogMode = LogMode.All;
         private static string m_BaseDownloadingURL = "";
-        private static string[] m_ActiveVariants = { };
         private static string[] m_ManifestBundles;
         private static bool m_SimulateAssetBundleInEditor;
         private static AssetBundleManager s_instance;
@@ -68,19 +67,7 @@ namespace AssetBundles
         public static Dictionary<string, string> m_DownloadingErrors = new Dictionary<string, string>();
         private static readonly List<AssetBundleLoadOperation> m_InProgressOperations = new List<AssetBundleLoadOperation>();
 
-        public static LogMode logMode { get { return m_LogMode; } set { m_LogMode = value; } }
         public static string BaseDownloadingURL { get { return m_BaseDownloadingURL; } set { m_BaseDownloadingURL = value; } }
-        public static string[] ActiveVariants { get { return m_ActiveVariants; } set { m_ActiveVariants = value; } }
-
-        /// <summary>The manifest (read by Initialize): the bundle folders, and their dependencies from "&lt;bundle&gt;/dependencies.txt".</summary>
-        public static AssetBundleManifest AssetBundleManifestObject
-        {
-            get { return m_AssetBundleManifest; }
-            set { m_AssetBundleManifest = value; }
-        }
-
-        /// <summary>The bundle names the manifest lists (the bundle folders), or null before Initialize finished.</summary>
-        public static string[] AssetBundleNames { get { return m_ManifestBundles; } }
 
         /// <summary>Editor simulation mode; off here (bundles are read from their folders), but it can be set.</summary>
         public static bool SimulateAssetBundleInEditor
@@ -97,13 +84,6 @@ namespace AssetBundles
         }
 
         public static void SetSourceAssetBundleDirectory(string relativePath) { BaseDownloadingURL = Application.dataPath + relativePath; }
-        public static void SetSourceAssetBundleURL(string absolutePath)
-        {
-            if (!absolutePath.EndsWith("/", StringComparison.Ordinal)) absolutePath += "/";
-            BaseDownloadingURL = absolutePath + Utility.GetPlatformName() + "/";
-        }
-        /// <summary>No development server here: bundles are read from the data folder.</summary>
-        public static void SetDevelopmentAssetBundleServer() { SetSourceAssetBundleDirectory("/" + Utility.AssetBundlesOutputPath + "/"); }
 
         private static string SourceDirectory
         {

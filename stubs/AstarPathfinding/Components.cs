@@ -67,7 +67,6 @@ namespace Pathfinding
         public bool repeatedlySearchPaths;
         public float repathRate = 0.5f;
         public float maxSpeed = 1f;
-        public float acceleration = 5f;
         public float slowdownTime = 0.5f;
         public float rotationSpeed = 360f;
         public float endReachedDistance = 0.01f;
@@ -84,18 +83,11 @@ namespace Pathfinding
         int waypoint;
         bool targetReachedCalled;
 
-        public Vector3 Velocity { get { return velocity; } }
-
-        /// <summary>True once the agent is within endReachedDistance of the end of its current path.</summary>
-        public bool TargetReached { get { return currentPath != null && RemainingDistance() <= endReachedDistance; } }
-
         /// <summary>True when the agent is on its path's last stretch, within its slowdown distance of the end.</summary>
         public bool ApproachingPathEndpoint
         {
             get { return currentPath != null && RemainingDistance() <= Mathf.Max(endReachedDistance, maxSpeed * slowdownTime); }
         }
-
-        public bool ApproachingPartEndpoint { get { return ApproachingPathEndpoint; } }
 
         /// <summary>Distance to the next point of the path; infinity when there is no path.</summary>
         public float DistanceToNextWaypoint
@@ -105,11 +97,6 @@ namespace Pathfinding
                 if (currentPath == null || waypoint >= currentPath.vectorPath.Count) return float.PositiveInfinity;
                 return Vector3.Distance(Pos, currentPath.vectorPath[waypoint]);
             }
-        }
-
-        public Vector3 TargetPoint
-        {
-            get { return currentPath != null && waypoint < currentPath.vectorPath.Count ? currentPath.vectorPath[waypoint] : Pos; }
         }
 
         Vector3 Pos { get { return (tr != null ? tr : transform).position; } }
@@ -275,16 +262,12 @@ namespace Pathfinding
     /// <summary>Cuts a hole in a navmesh. Its cuts are applied by the TileHandlerHelper.</summary>
     public class NavmeshCut : MonoBehaviour
     {
-        public bool isDual;
-        public bool cutsAddedGeom = true;
-        public bool useRotation;
     }
 
     /// <summary>Applies NavmeshCuts to tiled recast graphs. One per scene; made on first use when the scene holds none.</summary>
     public class TileHandlerHelper : MonoBehaviour
     {
         static TileHandlerHelper currentInstance;
-        public float updateInterval;
 
         /// <summary>The cuts found by the last Init/ForceProcessCuts (enabled ones only).</summary>
         public int processedCutCount { get; private set; }
@@ -324,8 +307,6 @@ namespace Pathfinding.RVO
         public float radius = 0.5f;
         public float height = 2f;
         public Vector3 center;
-        public float maxSpeed = 10f;
-        public bool locked;
 
         public void Teleport(Vector3 pos)
         {

@@ -14,8 +14,6 @@ namespace Pathfinding
         internal Vector3 pos;
         public GraphNode() { }
         internal GraphNode(Vector3 p) { pos = p; }
-        public bool Walkable { get; set; } = true;
-        public static explicit operator Vector3(GraphNode n) { return n == null ? Vector3.zero : n.pos; }
     }
 
     public class NNConstraint
@@ -26,7 +24,6 @@ namespace Pathfinding
         public bool constrainTags = true;
         public bool constrainDistance = true;
 
-        public static NNConstraint Default { get { return new NNConstraint(); } }
         public static NNConstraint None
         {
             get { return new NNConstraint { constrainWalkability = false, constrainTags = false, constrainDistance = false }; }
@@ -47,11 +44,6 @@ namespace Pathfinding
             clampedPosition = clamped;
             constClampedPosition = Vector3.zero;
         }
-
-        /// <summary>The position of the node found (the queried point itself here).</summary>
-        public Vector3 position { get { return clampedPosition; } }
-        public static explicit operator Vector3(NNInfo ob) { return ob.clampedPosition; }
-        public static explicit operator GraphNode(NNInfo ob) { return ob.node; }
     }
 
     public abstract class NavGraph
@@ -69,8 +61,6 @@ namespace Pathfinding
             return new NNInfo(new GraphNode(position), position);
         }
 
-        public virtual NNInfo GetNearestForce(Vector3 position, NNConstraint constraint) { return GetNearest(position, constraint, null); }
-
         internal virtual void Write(BinaryWriter w) { w.Write(name ?? ""); w.Write(drawGizmos); }
         internal virtual void Read(BinaryReader r) { name = r.ReadString(); drawGizmos = r.ReadBoolean(); }
     }
@@ -85,8 +75,6 @@ namespace Pathfinding
         public float characterRadius = 0.5f;
         public bool useTiles;
         public int editorTileSize = 128;
-
-        public Bounds forcedBounds { get { return new Bounds(forcedBoundsCenter, forcedBoundsSize); } }
 
         /// <summary>Fits the forced bounds around the colliders in the loaded scenes (unchanged if there are none).</summary>
         public void SnapForceBoundsToScene()
@@ -128,11 +116,6 @@ namespace Pathfinding.Serialization
     public class SerializeSettings
     {
         public bool nodes = true;
-        public bool prettyPrint;
-        public bool editorSettings;
-
-        public static SerializeSettings Settings { get { return new SerializeSettings { nodes = false }; } }
-        public static SerializeSettings All { get { return new SerializeSettings { nodes = true }; } }
     }
 }
 
@@ -164,8 +147,6 @@ namespace Pathfinding
             if (graphs == null) return;
             foreach (NavGraph g in graphs) if (recastGraph == null && g is RecastGraph) recastGraph = (RecastGraph)g;
         }
-
-        public byte[] SerializeGraphs() { return SerializeGraphs(SerializeSettings.Settings); }
 
         /// <summary>Writes every graph's type and settings to bytes.</summary>
         public byte[] SerializeGraphs(SerializeSettings settings)
@@ -221,7 +202,6 @@ public class AstarPath : MonoBehaviour
     static AstarPath activeInstance;
 
     public Pathfinding.AstarData astarData;
-    public bool scanOnStartup = true;
     public bool isScanning { get; private set; }
     public float lastScanTime { get; private set; }
     public int scanCount { get; private set; }
@@ -246,7 +226,6 @@ public class AstarPath : MonoBehaviour
         set { activeInstance = value; }
     }
 
-    public Pathfinding.AstarData data { get { EnsureData(); return astarData; } }
     public Pathfinding.NavGraph[] graphs { get { EnsureData(); return astarData.graphs; } }
 
     void EnsureData()
@@ -283,10 +262,4 @@ public class AstarPath : MonoBehaviour
 
     /// <summary>Graph updates are applied at once, so there is nothing queued to flush.</summary>
     public void FlushGraphUpdates() { }
-
-    public Pathfinding.NNInfo GetNearest(Vector3 position) { return GetNearest(position, Pathfinding.NNConstraint.None); }
-    public Pathfinding.NNInfo GetNearest(Vector3 position, Pathfinding.NNConstraint constraint)
-    {
-        return new Pathfinding.NNInfo(new Pathfinding.GraphNode(position), position);
-    }
 }

@@ -18,21 +18,14 @@ namespace Pathfinding
         public OnPathDelegate callback;
         public List<Vector3> vectorPath = new List<Vector3>();
         public List<GraphNode> path = new List<GraphNode>();
-        public float duration;
-        public int searchedNodes;
 
         readonly List<object> claimed = new List<object>();
         PathCompleteState completeState = PathCompleteState.NotCalculated;
-        string log = "";
 
-        public PathCompleteState CompleteState { get { return completeState; } protected set { completeState = value; } }
         public bool error { get { return completeState == PathCompleteState.Error; } }
-        public string errorLog { get { return log; } }
-        public bool IsDone() { return completeState != PathCompleteState.NotCalculated; }
 
         /// <summary>Aborts the path: it is marked as failed.</summary>
         public void Error() { completeState = PathCompleteState.Error; }
-        public void FailWithError(string msg) { log += msg; completeState = PathCompleteState.Error; }
 
         public void Claim(object o)
         {
@@ -46,15 +39,6 @@ namespace Pathfinding
             if (o == null) throw new ArgumentNullException("o");
             if (!claimed.Remove(o) && !silent)
                 throw new ArgumentException("You are releasing a path which is not claimed at all (most likely it has been pooled already). Are you releasing the path with the same object (" + o + ") twice?");
-        }
-
-        public int ClaimCount { get { return claimed.Count; } }
-
-        public float GetTotalLength()
-        {
-            float len = 0f;
-            for (int i = 1; i < vectorPath.Count; i++) len += Vector3.Distance(vectorPath[i - 1], vectorPath[i]);
-            return len;
         }
 
         /// <summary>Computes the path (called by the Seeker). Does nothing to a path that already failed.</summary>

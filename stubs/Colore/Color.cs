@@ -17,7 +17,6 @@ namespace Corale.Colore.Core
 
         readonly uint value;
 
-        public Color(uint value) { this.value = value & 0x00FFFFFFu; }
         public Color(byte red, byte green, byte blue) { value = red | ((uint)green << 8) | ((uint)blue << 16); }
         /// <summary>Channels from 0 to 1.</summary>
         public Color(float red, float green, float blue) : this(ToByte(red), ToByte(green), ToByte(blue)) { }
@@ -28,7 +27,6 @@ namespace Corale.Colore.Core
         public byte R { get { return (byte)(value & 0xFF); } }
         public byte G { get { return (byte)((value >> 8) & 0xFF); } }
         public byte B { get { return (byte)((value >> 16) & 0xFF); } }
-        public uint Value { get { return value; } }
 
         public bool Equals(Color other) { return value == other.value; }
         public override bool Equals(object obj) { return obj is Color && Equals((Color)obj); }

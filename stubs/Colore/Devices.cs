@@ -95,7 +95,6 @@ namespace Corale.Colore.Razer.Keyboard.Effects
         }
 
         public void Clear() { Grid.Fill(C, Color.Black); }
-        public void Set(Color color) { Grid.Fill(C, color); }
         public Custom Clone() { var c = new Custom(Color.Black); Array.Copy(C, c.colors, Constants.MaxKeys); return c; }
     }
 }

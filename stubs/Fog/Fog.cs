@@ -27,7 +27,6 @@ namespace DynamicFogAndMist
     [RequireComponent(typeof(Camera))]
     public class DynamicFog : MonoBehaviour
     {
-        public bool fogOfWarEnabled = true;
         /// <summary>World centre of the fog-of-war area.</summary>
         public Vector3 fogOfWarCenter;
         /// <summary>World size of the fog-of-war area (x and z are used).</summary>
@@ -72,25 +71,6 @@ namespace DynamicFogAndMist
                     if (v < alpha[i]) alpha[i] = v;
                 }
             }
-        }
-
-        /// <summary>The fog alpha at a world position (1 = fully fogged, also outside the area).</summary>
-        public float GetFogOfWarAlpha(Vector3 worldPosition)
-        {
-            EnsureGrid();
-            float sx = fogOfWarSize.x, sz = fogOfWarSize.z;
-            if (sx <= 0f || sz <= 0f) return 1f;
-            int x = Mathf.FloorToInt((worldPosition.x - (fogOfWarCenter.x - sx * 0.5f)) / sx * alphaSize);
-            int z = Mathf.FloorToInt((worldPosition.z - (fogOfWarCenter.z - sz * 0.5f)) / sz * alphaSize);
-            if (x < 0 || z < 0 || x >= alphaSize || z >= alphaSize) return 1f;
-            return alpha[z * alphaSize + x];
-        }
-
-        /// <summary>Fogs the whole area again.</summary>
-        public void ResetFogOfWar()
-        {
-            EnsureGrid();
-            for (int i = 0; i < alpha.Length; i++) alpha[i] = 1f;
         }
     }
 }

@@ -58,7 +58,6 @@ namespace HutongGames.PlayMaker
         public Fsm Fsm { get; internal set; }
         public string Name { get; set; }
         public FsmStateAction[] Actions { get { return actions.ToArray(); } }
-        public FsmTransition[] Transitions { get { return transitions.ToArray(); } }
 
         /// <summary>True while this is the FSM's current state.</summary>
         public bool Active { get; internal set; }
@@ -84,14 +83,6 @@ namespace HutongGames.PlayMaker
                 actions.Add(a);
             }
             return this;
-        }
-
-        /// <summary>Stand-in helper (transitions are authored in the editor): when eventName arrives in this state, go to toState.</summary>
-        public FsmTransition AddTransition(string eventName, string toState)
-        {
-            var t = new FsmTransition(FsmEvent.GetFsmEvent(eventName), toState);
-            transitions.Add(t);
-            return t;
         }
 
         internal FsmTransition FindTransition(string eventName)
@@ -148,17 +139,6 @@ namespace HutongGames.PlayMaker
             activeActionIndex = -1;
         }
 
-        internal void ForEachActiveAction(Action<FsmStateAction> call)
-        {
-            int visit = Fsm.StateChangeCount;
-            foreach (FsmStateAction a in actions)
-            {
-                if (!a.Active || a.Finished) continue;
-                call(a);
-                if (Fsm.StateChangeCount != visit) return;
-            }
-        }
-
         /// <summary>After the actions ran: if all have finished, send FINISHED (or mark the FSM finished if nothing leads on).</summary>
         internal void CheckFinished()
         {
@@ -210,14 +190,11 @@ namespace HutongGames.PlayMaker
         public string GameObjectName { get { GameObject go = GameObject; return go != null ? go.name : ""; } }
 
         public FsmState[] States { get { return states.ToArray(); } }
-        public FsmEvent[] Events { get { return events.ToArray(); } }
-        public FsmTransition[] GlobalTransitions { get { return globalTransitions.ToArray(); } }
         public FsmVariables Variables { get { return variables; } set { variables = value ?? new FsmVariables(); } }
 
         /// <summary>Name of the state entered on Start (the first state when empty).</summary>
         public string StartState { get; set; }
 
-        public FsmState ActiveState { get { return activeState; } }
         public string ActiveStateName { get { return activeState != null ? activeState.Name : ""; } }
 
         public bool Started { get; private set; }
@@ -240,41 +217,6 @@ namespace HutongGames.PlayMaker
             foreach (FsmState s in states)
                 if (s.Name == stateName) return s;
             return null;
-        }
-
-        public bool HasEvent(string eventName)
-        {
-            foreach (FsmEvent e in events)
-                if (e.Name == eventName) return true;
-            return false;
-        }
-
-        /// <summary>Stand-in helper (states are authored in the editor): adds a state holding these actions; the first state added is the start state.</summary>
-        public FsmState AddState(string stateName, params FsmStateAction[] stateActions)
-        {
-            if (GetState(stateName) != null) throw new ArgumentException("The FSM already has a state named '" + stateName + "'.");
-            var s = new FsmState(this) { Name = stateName };
-            states.Add(s);
-            if (string.IsNullOrEmpty(StartState)) StartState = stateName;
-            s.AddAction(stateActions);
-            return s;
-        }
-
-        /// <summary>Stand-in helper: adds a global transition (taken from any state) for eventName to toState.</summary>
-        public FsmTransition AddGlobalTransition(string eventName, string toState)
-        {
-            var t = new FsmTransition(FsmEvent.GetFsmEvent(eventName), toState);
-            globalTransitions.Add(t);
-            AddEvent(eventName);
-            return t;
-        }
-
-        /// <summary>Stand-in helper: declares an event of this FSM.</summary>
-        public FsmEvent AddEvent(string eventName)
-        {
-            FsmEvent e = FsmEvent.GetFsmEvent(eventName);
-            if (!events.Contains(e)) events.Add(e);
-            return e;
         }
 
         /// <summary>Runs OnPreprocess and Awake of every action once.</summary>
@@ -315,16 +257,6 @@ namespace HutongGames.PlayMaker
             Finished = true;
         }
 
-        /// <summary>Moves straight to the named state (no transition needed).</summary>
-        public void SetState(string stateName)
-        {
-            FsmState s = GetState(stateName);
-            if (s == null) { Debug.LogWarning("FSM '" + Name + "' has no state '" + stateName + "'."); return; }
-            if (!Started) { Init(null); Started = true; }
-            Finished = false;
-            SwitchState(s);
-        }
-
         /// <summary>Runs OnUpdate of the active state's unfinished actions; called each frame by PlayMakerFSM.</summary>
         public void Update()
         {
@@ -363,11 +295,6 @@ namespace HutongGames.PlayMaker
             }
         }
 
-        public void BroadcastEvent(FsmEvent fsmEvent, bool excludeSelf)
-        {
-            if (fsmEvent != null) BroadcastEvent(fsmEvent.Name, excludeSelf);
-        }
-
         /// <summary>The GameObject an FsmOwnerDefault names: the owner's, or the one it specifies.</summary>
         public GameObject GetOwnerDefaultTarget(FsmOwnerDefault ownerDefault)
         {
@@ -375,10 +302,6 @@ namespace HutongGames.PlayMaker
             if (ownerDefault.OwnerOption == OwnerDefaultOption.UseOwner) return GameObject;
             return ownerDefault.GameObject != null ? ownerDefault.GameObject.Value : null;
         }
-
-        internal void OnTriggerEnter(Collider other) { if (activeState != null) activeState.ForEachActiveAction(a => a.DoTriggerEnter(other)); }
-        internal void OnTriggerStay(Collider other) { if (activeState != null) activeState.ForEachActiveAction(a => a.DoTriggerStay(other)); }
-        internal void OnTriggerExit(Collider other) { if (activeState != null) activeState.ForEachActiveAction(a => a.DoTriggerExit(other)); }
 
         internal void OnStateFinished(FsmState state)
         {

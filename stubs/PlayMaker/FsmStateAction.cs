@@ -63,8 +63,6 @@ namespace HutongGames.PlayMaker
             Finished = true;
         }
 
-        public void Log(string text) { Debug.Log(Prefix() + text); }
-        public void LogWarning(string text) { Debug.LogWarning(Prefix() + text); }
         public void LogError(string text) { Debug.LogError(Prefix() + text); }
 
         private string Prefix()

@@ -12,7 +12,6 @@ namespace HutongGames.PlayMaker
         private string name = "";
 
         protected NamedVariable() { }
-        protected NamedVariable(string name) { Name = name; }
 
         /// <summary>The variable's name; setting a non-empty name makes the field refer to that variable.</summary>
         public string Name
@@ -23,9 +22,6 @@ namespace HutongGames.PlayMaker
 
         /// <summary>True when the field refers to a named FSM variable rather than holding a plain value.</summary>
         public bool UseVariable { get; set; }
-
-        /// <summary>True when the field was set to "use a variable" but no variable was chosen.</summary>
-        public bool IsNone { get { return UseVariable && string.IsNullOrEmpty(name); } }
 
         /// <summary>The value as an object.</summary>
         public abstract object RawValue { get; set; }
@@ -44,7 +40,6 @@ namespace HutongGames.PlayMaker
     public class FsmInt : NamedVariable
     {
         public FsmInt() { }
-        public FsmInt(string name) : base(name) { }
         public FsmInt(FsmInt source) { if (source != null) { Name = source.Name; UseVariable = source.UseVariable; Value = source.Value; } }
 
         public int Value { get; set; }
@@ -58,7 +53,6 @@ namespace HutongGames.PlayMaker
     public class FsmFloat : NamedVariable
     {
         public FsmFloat() { }
-        public FsmFloat(string name) : base(name) { }
         public FsmFloat(FsmFloat source) { if (source != null) { Name = source.Name; UseVariable = source.UseVariable; Value = source.Value; } }
 
         public float Value { get; set; }
@@ -72,7 +66,6 @@ namespace HutongGames.PlayMaker
     public class FsmBool : NamedVariable
     {
         public FsmBool() { }
-        public FsmBool(string name) : base(name) { }
         public FsmBool(FsmBool source) { if (source != null) { Name = source.Name; UseVariable = source.UseVariable; Value = source.Value; } }
 
         public bool Value { get; set; }
@@ -88,7 +81,6 @@ namespace HutongGames.PlayMaker
         private string value = "";
 
         public FsmString() { }
-        public FsmString(string name) : base(name) { }
         public FsmString(FsmString source) { if (source != null) { Name = source.Name; UseVariable = source.UseVariable; Value = source.Value; } }
 
         public string Value { get { return value; } set { this.value = value ?? ""; } }
@@ -102,7 +94,6 @@ namespace HutongGames.PlayMaker
     public class FsmGameObject : NamedVariable
     {
         public FsmGameObject() { }
-        public FsmGameObject(string name) : base(name) { }
         public FsmGameObject(FsmGameObject source) { if (source != null) { Name = source.Name; UseVariable = source.UseVariable; Value = source.Value; } }
 
         public GameObject Value { get; set; }
@@ -118,7 +109,6 @@ namespace HutongGames.PlayMaker
         private Type objectType = typeof(UnityEngine.Object);
 
         public FsmObject() { }
-        public FsmObject(string name) : base(name) { }
         public FsmObject(FsmObject source) { if (source != null) { Name = source.Name; UseVariable = source.UseVariable; ObjectType = source.ObjectType; Value = source.Value; } }
 
         /// <summary>The type of object the variable holds (UnityEngine.Object by default).</summary>
@@ -127,7 +117,6 @@ namespace HutongGames.PlayMaker
         public override object RawValue { get { return Value; } set { Value = value as UnityEngine.Object; } }
         internal override NamedVariable CloneVariable() { return new FsmObject(this); }
         public override string ToString() { return Value == null ? "None" : Value.name; }
-        public static implicit operator FsmObject(UnityEngine.Object value) { return new FsmObject { Value = value }; }
     }
 
     /// <summary>Whether an action targets the FSM's own GameObject or one given explicitly.</summary>
@@ -171,14 +160,8 @@ namespace HutongGames.PlayMaker
             return null;
         }
 
-        public bool Contains(string name) { return GetVariable(name) != null; }
-
         public FsmInt FindFsmInt(string name) { return GetVariable(name) as FsmInt; }
-        public FsmFloat FindFsmFloat(string name) { return GetVariable(name) as FsmFloat; }
-        public FsmBool FindFsmBool(string name) { return GetVariable(name) as FsmBool; }
         public FsmString FindFsmString(string name) { return GetVariable(name) as FsmString; }
-        public FsmGameObject FindFsmGameObject(string name) { return GetVariable(name) as FsmGameObject; }
-        public FsmObject FindFsmObject(string name) { return GetVariable(name) as FsmObject; }
 
         /// <summary>Stand-in helper (the real variables are authored in the editor): adds a named variable, replacing one of the same name, and returns it.</summary>
         public T AddVariable<T>(T variable) where T : NamedVariable

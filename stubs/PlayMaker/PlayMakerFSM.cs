@@ -15,9 +15,6 @@ public class PlayMakerFSM : MonoBehaviour
     private Fsm fsm = new Fsm();
     private bool startCalled;
 
-    /// <summary>Every PlayMakerFSM that has woken and is not destroyed.</summary>
-    public static List<PlayMakerFSM> FsmList { get { return fsmList; } }
-
     public Fsm Fsm
     {
         get
@@ -86,10 +83,6 @@ public class PlayMakerFSM : MonoBehaviour
         fsmList.Remove(this);
         if (fsm.Started) fsm.Stop();
     }
-
-    private void OnTriggerEnter(Collider other) { if (fsm.HandleTriggerEnter) fsm.OnTriggerEnter(other); }
-    private void OnTriggerStay(Collider other) { if (fsm.HandleTriggerStay) fsm.OnTriggerStay(other); }
-    private void OnTriggerExit(Collider other) { if (fsm.HandleTriggerExit) fsm.OnTriggerExit(other); }
 }
 
 /// <summary>Draws FSM state labels in the game view in PlayMaker; here it only keeps its settings (nothing is drawn).</summary>

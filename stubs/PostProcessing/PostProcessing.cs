@@ -4,14 +4,8 @@ using UnityEngine;
 
 namespace UnityEngine.PostProcessing
 {
-    /// <summary>A post-processing settings asset.</summary>
-    public class PostProcessingProfile : ScriptableObject
-    {
-    }
-
     [RequireComponent(typeof(Camera))]
     public class PostProcessingBehaviour : MonoBehaviour
     {
-        public PostProcessingProfile profile;
     }
 }

@@ -21,10 +21,6 @@ namespace Rewired
         public ControllerType type { get; private set; }
         public bool enabled { get; set; }
         public bool isConnected { get; internal set; }
-        public string tag { get; set; }
-
-        /// <summary>Marks this controller as the one that gave input last (ReInput.controllers.GetLastActiveController).</summary>
-        protected void MarkActive() { ReInput.controllers.SetLastActive(this); }
     }
 
     public abstract class ControllerWithAxes : Controller
@@ -39,18 +35,7 @@ namespace Rewired
 
         internal Keyboard() : base(0, "Keyboard", ControllerType.Keyboard) { }
 
-        /// <summary>Stand-in helper: press or release a key. Players owning the keyboard see the actions mapped to it.</summary>
-        public void SetKey(KeyCode key, bool down)
-        {
-            bool changed = down ? m_down.Add(key) : m_down.Remove(key);
-            if (!changed) return;
-            if (down) MarkActive();
-            foreach (var p in ReInput.players.AllPlayers)
-                if (p.controllers.ContainsController(this)) p.controllers.maps.RefreshKeys();
-        }
-
         public bool GetKey(KeyCode key) { return m_down.Contains(key); }
-        public bool GetAnyButton() { return m_down.Count > 0; }
 
         internal bool ModifiersHeld(ModifierKeyFlags flags)
         {
@@ -73,14 +58,6 @@ namespace Rewired
         }
 
         public IEnumerable<ControllerPollingInfo> PollForAllKeysDown() { return PollForAllKeys(); }
-
-        public ControllerPollingInfo PollForFirstKey()
-        {
-            foreach (var k in m_down) return Poll(k);
-            return new ControllerPollingInfo();
-        }
-
-        public ControllerPollingInfo PollForFirstKeyDown() { return PollForFirstKey(); }
 
         private ControllerPollingInfo Poll(KeyCode k)
         {
@@ -112,8 +89,6 @@ namespace Rewired
         internal Mouse() : base(0, "Mouse", ControllerType.Mouse) { }
 
         public Vector2 screenPosition { get { Vector3 p = Input.mousePosition; return new Vector2(p.x, p.y); } }
-        public Vector2 screenPositionPrev { get { return screenPosition; } }
-        public Vector2 screenPositionDelta { get { return new Vector2(0f, 0f); } }
     }
 
     /// <summary>A game pad. None is attached unless ReInput.controllers.StandInConnectJoystick plugs one in.</summary>
@@ -127,7 +102,6 @@ namespace Rewired
 
         public Guid hardwareTypeGuid { get; private set; }
         public bool supportsVibration { get; set; }
-        public int vibrationMotorCount { get { return supportsVibration ? 2 : 0; } }
         public float vibrationLeftMotor { get; set; }
         public float vibrationRightMotor { get; set; }
 
@@ -138,18 +112,7 @@ namespace Rewired
             vibrationRightMotor = Mathf.Clamp01(rightMotorLevel);
         }
 
-        public void SetVibration(int motorIndex, float motorLevel)
-        {
-            if (!supportsVibration) return;
-            if (motorIndex == 0) vibrationLeftMotor = Mathf.Clamp01(motorLevel);
-            else if (motorIndex == 1) vibrationRightMotor = Mathf.Clamp01(motorLevel);
-        }
-
-        public float GetVibration(int motorIndex) { return motorIndex == 0 ? vibrationLeftMotor : motorIndex == 1 ? vibrationRightMotor : 0f; }
         public void StopVibration() { vibrationLeftMotor = 0f; vibrationRightMotor = 0f; }
-
-        /// <summary>Stand-in helper: marks the joystick as the last active controller (as if a button were pressed on it).</summary>
-        public void StandInMarkActive() { MarkActive(); }
     }
 
     /// <summary>One binding in a map: an element of the controller (key, button, axis) to an action.</summary>
@@ -190,13 +153,6 @@ namespace Rewired
         {
             get { return keyCode != KeyCode.None ? Keyboard.GetKeyName(keyCode) : (elementType == ControllerElementType.Axis ? "Axis " : "Button ") + elementIdentifierId; }
         }
-
-        public string actionDescriptiveName
-        {
-            get { var a = ReInput.mapping.GetAction(actionId); return a != null ? a.descriptiveName : string.Empty; }
-        }
-
-        public bool ShowInField(AxisRange fieldAxisRange) { return axisRange == fieldAxisRange || axisRange == AxisRange.Full; }
     }
 
     /// <summary>A player's bindings for one controller in one map category and layout. Kept and returned as assigned.</summary>
@@ -216,8 +172,6 @@ namespace Rewired
         public int controllerId { get; private set; }
         public int categoryId { get; private set; }
         public int layoutId { get; private set; }
-        public int playerId { get { return m_owner != null ? m_owner.player.id : -1; } }
-        public string name { get { var c = ReInput.mapping.GetMapCategory(categoryId); return c != null ? c.name : string.Empty; } }
 
         private bool m_enabled;
         public bool enabled
@@ -226,11 +180,7 @@ namespace Rewired
             set { if (m_enabled == value) return; m_enabled = value; Changed(); }
         }
 
-        public Controller controller { get { return ReInput.controllers.GetController(controllerType, controllerId); } }
-        public int elementMapCount { get { return m_elements.Count; } }
         public IList<ActionElementMap> AllMaps { get { return m_elements.AsReadOnly(); } }
-        public IList<ActionElementMap> ButtonMaps { get { return m_elements.FindAll(e => e.elementType == ControllerElementType.Button).AsReadOnly(); } }
-        public IList<ActionElementMap> AxisMaps { get { return m_elements.FindAll(e => e.elementType == ControllerElementType.Axis).AsReadOnly(); } }
 
         internal void Attach(Player.MapHelper owner, ControllerType type, int controllerId)
         {
@@ -241,25 +191,10 @@ namespace Rewired
         private void Changed() { if (m_owner != null) m_owner.RefreshKeys(); }
 
         public ActionElementMap GetElementMap(int elementMapId) { return m_elements.Find(e => e.id == elementMapId); }
-        public bool ContainsElementMap(int elementMapId) { return GetElementMap(elementMapId) != null; }
-        public bool ContainsAction(int actionId) { return m_elements.Exists(e => e.actionId == actionId); }
 
         public IEnumerable<ActionElementMap> ElementMapsWithAction(int actionId) { return m_elements.FindAll(e => e.actionId == actionId); }
-        public IEnumerable<ActionElementMap> ElementMapsWithAction(string actionName)
-        {
-            var a = ReInput.mapping.GetAction(actionName);
-            return a != null ? ElementMapsWithAction(a.id) : new List<ActionElementMap>();
-        }
-        public ActionElementMap[] GetElementMapsWithAction(int actionId) { return m_elements.FindAll(e => e.actionId == actionId).ToArray(); }
-        public ActionElementMap GetFirstElementMapWithAction(int actionId) { return m_elements.Find(e => e.actionId == actionId); }
-        public IEnumerable<ActionElementMap> ButtonMapsWithAction(int actionId)
-        { return m_elements.FindAll(e => e.actionId == actionId && e.elementType == ControllerElementType.Button); }
         public ActionElementMap[] GetButtonMapsWithAction(int actionId)
         { return m_elements.FindAll(e => e.actionId == actionId && e.elementType == ControllerElementType.Button).ToArray(); }
-        public IEnumerable<ActionElementMap> AxisMapsWithAction(int actionId)
-        { return m_elements.FindAll(e => e.actionId == actionId && e.elementType == ControllerElementType.Axis); }
-        public IEnumerable<ActionElementMap> ElementMapsWithElement(ControllerElementType elementType, int elementIdentifierId)
-        { return m_elements.FindAll(e => e.elementType == elementType && e.elementIdentifierId == elementIdentifierId); }
 
         /// <summary>Adds a new element map from the assignment; returns false if the assignment names no action.</summary>
         public bool CreateElementMap(ElementAssignment elementAssignment)
@@ -296,31 +231,6 @@ namespace Rewired
             return true;
         }
 
-        public bool ReplaceElementMap(ElementAssignment elementAssignment)
-        {
-            var e = GetElementMap(elementAssignment.elementMapId);
-            if (e == null || elementAssignment.actionId < 0) return false;
-            e.Set(elementAssignment);
-            Changed();
-            return true;
-        }
-
-        public bool DeleteElementMap(int elementMapId)
-        {
-            int n = m_elements.RemoveAll(e => e.id == elementMapId);
-            if (n > 0) Changed();
-            return n > 0;
-        }
-
-        public bool DeleteElementMapsWithAction(int actionId)
-        {
-            int n = m_elements.RemoveAll(e => e.actionId == actionId);
-            if (n > 0) Changed();
-            return n > 0;
-        }
-
-        public void ClearElementMaps() { m_elements.Clear(); Changed(); }
-
         private bool Conflicts(ActionElementMap e, ElementAssignmentConflictCheck c)
         {
             if (e.id == c.elementMapId) return false;
@@ -337,11 +247,6 @@ namespace Rewired
         {
             foreach (var e in m_elements) if (Conflicts(e, conflictCheck)) return true;
             return false;
-        }
-
-        public IEnumerable<ActionElementMap> ElementAssignmentConflicts(ElementAssignmentConflictCheck conflictCheck)
-        {
-            return m_elements.FindAll(e => Conflicts(e, conflictCheck));
         }
 
         /// <summary>Deletes the element maps that conflict with the check; true if any was deleted.</summary>
@@ -379,36 +284,6 @@ namespace Rewired
                     new XAttribute("enabled", e.enabled)));
             }
             return root.ToString(SaveOptions.DisableFormatting);
-        }
-
-        internal static ControllerMap FromXml(string xml, int newId)
-        {
-            XElement root;
-            try { root = XElement.Parse(xml); }
-            catch (Exception ex) { Debug.LogError("Rewired: bad controller map XML: " + ex.Message); return null; }
-            if (root.Name.LocalName != "ControllerMap") return null;
-            var type = (ControllerType)Enum.Parse(typeof(ControllerType), (string)root.Attribute("controllerType"));
-            string catName = (string)root.Attribute("categoryName");
-            string layoutName = (string)root.Attribute("layoutName");
-            int cat = !string.IsNullOrEmpty(catName) ? ReInput.mapping.MapCategoryIdOrAdd(catName) : (int)root.Attribute("categoryId");
-            int layout = !string.IsNullOrEmpty(layoutName) ? ReInput.mapping.LayoutIdOrAdd(layoutName) : (int)root.Attribute("layoutId");
-            var map = new ControllerMap(newId, type, cat, layout);
-            map.m_enabled = root.Attribute("enabled") == null || (bool)root.Attribute("enabled");
-            foreach (var el in root.Elements("ActionElementMap"))
-            {
-                var a = new ElementAssignment(type,
-                    (ControllerElementType)Enum.Parse(typeof(ControllerElementType), (string)el.Attribute("elementType")),
-                    (int)el.Attribute("elementIdentifierId"),
-                    (AxisRange)Enum.Parse(typeof(AxisRange), (string)el.Attribute("axisRange")),
-                    (KeyCode)Enum.Parse(typeof(KeyCode), (string)el.Attribute("keyCode")),
-                    (ModifierKeyFlags)int.Parse((string)el.Attribute("modifierKeyFlags"), CultureInfo.InvariantCulture),
-                    (int)el.Attribute("actionId"),
-                    (Pole)Enum.Parse(typeof(Pole), (string)el.Attribute("axisContribution")),
-                    (bool)el.Attribute("invert"), -1);
-                ActionElementMap created;
-                if (map.CreateElementMap(a, out created) && el.Attribute("enabled") != null) created.enabled = (bool)el.Attribute("enabled");
-            }
-            return map;
         }
     }
 }

@@ -41,28 +41,10 @@ namespace Rewired
             this.eventType = eventType;
             this.updateLoop = updateLoop;
         }
-
-        public Player player { get { return ReInput.players.GetPlayer(playerId); } }
-        public string actionName { get { InputAction a = ReInput.mapping.GetAction(actionId); return a != null ? a.name : string.Empty; } }
-        public bool GetButton() { return player != null && player.GetButton(actionId); }
-        public bool GetButtonDown() { return player != null && player.GetButtonDown(actionId); }
-        public bool GetButtonUp() { return player != null && player.GetButtonUp(actionId); }
-        public bool GetNegativeButton() { return player != null && player.GetNegativeButton(actionId); }
-        public float GetAxis() { return player != null ? player.GetAxis(actionId) : 0f; }
-        public float GetAxisPrev() { return player != null ? player.GetAxisPrev(actionId) : 0f; }
-        public float GetButtonTimePressed() { return player != null ? player.GetButtonTimePressed(actionId) : 0f; }
     }
 
     public class ControllerStatusChangedEventArgs : EventArgs
     {
-        public ControllerStatusChangedEventArgs(string name, int controllerId, ControllerType controllerType)
-        {
-            this.name = name; this.controllerId = controllerId; this.controllerType = controllerType;
-        }
-        public string name { get; private set; }
-        public int controllerId { get; private set; }
-        public ControllerType controllerType { get; private set; }
-        public Controller controller { get { return ReInput.controllers.GetController(controllerType, controllerId); } }
     }
 
     /// <summary>An element (key, button, axis) to bind to an action in a ControllerMap.</summary>
@@ -86,17 +68,6 @@ namespace Rewired
             this.keyboardKey = keyboardKey; this.modifierKeyFlags = modifierKeyFlags; this.actionId = actionId;
             this.axisContribution = axisContribution; this.invert = invert; this.elementMapId = elementMapId;
         }
-
-        public ElementAssignment(ControllerType type, ControllerElementType elementType, int elementIdentifierId, AxisRange axisRange,
-            KeyCode keyboardKey, ModifierKeyFlags modifierKeyFlags, int actionId, Pole axisContribution, bool invert)
-            : this(type, elementType, elementIdentifierId, axisRange, keyboardKey, modifierKeyFlags, actionId, axisContribution, invert, -1) { }
-
-        /// <summary>A keyboard key bound as a button.</summary>
-        public ElementAssignment(KeyCode keyboardKey, ModifierKeyFlags modifierKeyFlags, int actionId, Pole axisContribution)
-            : this(ControllerType.Keyboard, ControllerElementType.Button, (int)keyboardKey, AxisRange.Positive, keyboardKey, modifierKeyFlags, actionId, axisContribution, false, -1) { }
-
-        public ElementAssignment(KeyCode keyboardKey, ModifierKeyFlags modifierKeyFlags, int actionId, Pole axisContribution, int elementMapId)
-            : this(ControllerType.Keyboard, ControllerElementType.Button, (int)keyboardKey, AxisRange.Positive, keyboardKey, modifierKeyFlags, actionId, axisContribution, false, elementMapId) { }
     }
 
     /// <summary>A proposed assignment, checked for conflicts with the element maps that are already there.</summary>

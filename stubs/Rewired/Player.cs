@@ -12,8 +12,6 @@ namespace Rewired
     /// </summary>
     public class Player
     {
-        public const float DefaultDoublePressSpeed = 0.3f;
-
         private sealed class ActionState
         {
             public float manual, keys, value, prev;
@@ -92,27 +90,6 @@ namespace Rewired
             return a.id;
         }
 
-        /// <summary>Stand-in helper: press (true) or release (false) an action's button, as a device would.</summary>
-        public void SetButton(int actionId, bool pressed) { SetAxis(actionId, pressed ? 1f : 0f); }
-        public void SetButton(string actionName, bool pressed) { SetButton(Id(actionName), pressed); }
-        /// <summary>Stand-in helper: press (true) or release (false) an action's negative button.</summary>
-        public void SetNegativeButton(int actionId, bool pressed) { SetAxis(actionId, pressed ? -1f : 0f); }
-
-        /// <summary>Stand-in helper: set an action's axis value (-1..1); 0 returns it to idle.</summary>
-        public void SetAxis(int actionId, float value)
-        {
-            var s = GetOrAdd(actionId);
-            s.manual = Mathf.Clamp(value, -1f, 1f);
-            Apply(s);
-        }
-        public void SetAxis(string actionName, float value) { SetAxis(Id(actionName), value); }
-
-        /// <summary>Stand-in helper: release every action.</summary>
-        public void ClearInput()
-        {
-            foreach (var s in m_states.Values) { s.manual = 0f; s.keys = 0f; Apply(s); }
-        }
-
         internal void SetKeyContribution(int actionId, float value)
         {
             var s = GetOrAdd(actionId);
@@ -123,32 +100,14 @@ namespace Rewired
         // ---- reading ----
 
         public bool GetButton(int actionId) { return Value(actionId) > 0f; }
-        public bool GetButton(string actionName) { return GetButton(Id(actionName)); }
         public bool GetButtonDown(int actionId) { return Value(actionId) > 0f && !(Prev(actionId) > 0f); }
         public bool GetButtonDown(string actionName) { return GetButtonDown(Id(actionName)); }
         public bool GetButtonUp(int actionId) { return !(Value(actionId) > 0f) && Prev(actionId) > 0f; }
-        public bool GetButtonUp(string actionName) { return GetButtonUp(Id(actionName)); }
-        public bool GetButtonPrev(int actionId) { return Prev(actionId) > 0f; }
-        public bool GetButtonPrev(string actionName) { return GetButtonPrev(Id(actionName)); }
-
-        public bool GetButtonDoublePressDown(int actionId) { return GetButtonDoublePressDown(actionId, DefaultDoublePressSpeed); }
-        public bool GetButtonDoublePressDown(int actionId, float speed)
-        {
-            if (!GetButtonDown(actionId)) return false;
-            var s = Get(actionId);
-            return s != null && s.pressTime - s.lastPressTime <= speed;
-        }
-        public bool GetButtonDoublePressDown(string actionName) { return GetButtonDoublePressDown(Id(actionName)); }
-        public bool GetButtonDoublePressDown(string actionName, float speed) { return GetButtonDoublePressDown(Id(actionName), speed); }
 
         public bool GetNegativeButton(int actionId) { return Value(actionId) < 0f; }
-        public bool GetNegativeButton(string actionName) { return GetNegativeButton(Id(actionName)); }
         public bool GetNegativeButtonDown(int actionId) { return Value(actionId) < 0f && !(Prev(actionId) < 0f); }
-        public bool GetNegativeButtonDown(string actionName) { return GetNegativeButtonDown(Id(actionName)); }
         public bool GetNegativeButtonUp(int actionId) { return !(Value(actionId) < 0f) && Prev(actionId) < 0f; }
-        public bool GetNegativeButtonUp(string actionName) { return GetNegativeButtonUp(Id(actionName)); }
 
-        public bool GetAnyButton() { Observe(); foreach (var s in m_states.Values) if (s.value > 0f) return true; return false; }
         public bool GetAnyButtonDown()
         {
             Observe();
@@ -156,23 +115,9 @@ namespace Rewired
             foreach (var s in m_states.Values) if (s.value > 0f && s.seenFrame == f && !(s.prev > 0f)) return true;
             return false;
         }
-        public bool GetAnyButtonUp()
-        {
-            Observe();
-            int f = Frame;
-            foreach (var s in m_states.Values) if (!(s.value > 0f) && s.seenFrame == f && s.prev > 0f) return true;
-            return false;
-        }
 
         public float GetAxis(int actionId) { return Value(actionId); }
-        public float GetAxis(string actionName) { return GetAxis(Id(actionName)); }
-        public float GetAxisRaw(int actionId) { float v = Value(actionId); return v > 0f ? 1f : v < 0f ? -1f : 0f; }
-        public float GetAxisRaw(string actionName) { return GetAxisRaw(Id(actionName)); }
         public float GetAxisPrev(int actionId) { return Prev(actionId); }
-        public float GetAxisPrev(string actionName) { return GetAxisPrev(Id(actionName)); }
-        public float GetAxisDelta(int actionId) { return Value(actionId) - Prev(actionId); }
-        public Vector2 GetAxis2D(int xAxisActionId, int yAxisActionId) { return new Vector2(GetAxis(xAxisActionId), GetAxis(yAxisActionId)); }
-        public Vector2 GetAxis2D(string xAxisActionName, string yAxisActionName) { return new Vector2(GetAxis(xAxisActionName), GetAxis(yAxisActionName)); }
 
         /// <summary>Seconds the button has been held (0 when not held). Rewired returns double; the game's code stores a float.</summary>
         public float GetButtonTimePressed(int actionId)
@@ -181,16 +126,11 @@ namespace Rewired
             var s = Get(actionId);
             return Mathf.Max(0f, Time.unscaledTime - s.pressTime);
         }
-        public float GetButtonTimePressed(string actionName) { return GetButtonTimePressed(Id(actionName)); }
 
         // ---- input events ----
 
-        public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop)
-        { AddInputEventDelegate(callback, updateLoop, InputActionEventType.Update, -1); }
         public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType)
         { AddInputEventDelegate(callback, updateLoop, eventType, -1); }
-        public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType, string actionName)
-        { AddInputEventDelegate(callback, updateLoop, eventType, Id(actionName)); }
         public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType, int actionId)
         {
             if (callback == null) return;
@@ -199,9 +139,6 @@ namespace Rewired
         }
 
         public void RemoveInputEventDelegate(Action<InputActionEventData> callback) { m_handlers.RemoveAll(h => h.callback == callback); }
-        public void RemoveInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType)
-        { m_handlers.RemoveAll(h => h.callback == callback && h.loop == updateLoop && h.eventType == eventType); }
-        public void ClearInputEventDelegates() { m_handlers.Clear(); }
 
         private bool Happened(InputActionEventType t, int actionId)
         {
@@ -262,11 +199,7 @@ namespace Rewired
             internal ControllerHelper(Player player) { m_player = player; maps = new MapHelper(player); }
 
             public MapHelper maps { get; private set; }
-            public bool hasKeyboard { get { return Keyboard != null; } }
             public bool hasMouse { get { return Mouse != null; } }
-            public int joystickCount { get { return Joysticks.Count; } }
-            public int controllerCount { get { return m_controllers.Count; } }
-            public bool excludeFromControllerAutoAssignment { get; set; }
 
             public Keyboard Keyboard { get { foreach (var c in m_controllers) if (c is Keyboard) return (Keyboard)c; return null; } }
             public Mouse Mouse { get { foreach (var c in m_controllers) if (c is Mouse) return (Mouse)c; return null; } }
@@ -282,15 +215,6 @@ namespace Rewired
                 return null;
             }
 
-            public Controller GetLastActiveController()
-            {
-                var c = ReInput.controllers.GetLastActiveController();
-                return c != null && m_controllers.Contains(c) ? c : null;
-            }
-
-            public bool ContainsController(Controller controller) { return controller != null && m_controllers.Contains(controller); }
-            public bool ContainsController(ControllerType type, int controllerId) { return GetController(type, controllerId) != null; }
-
             public void AddController(Controller controller, bool removeFromOtherPlayers)
             {
                 if (controller == null || m_controllers.Contains(controller)) return;
@@ -299,8 +223,6 @@ namespace Rewired
                 m_controllers.Add(controller);
                 maps.LoadDefaultMapsFor(controller);
             }
-            public void AddController(ControllerType type, int controllerId, bool removeFromOtherPlayers)
-            { AddController(ReInput.controllers.GetController(type, controllerId), removeFromOtherPlayers); }
 
             public bool RemoveController(Controller controller)
             {
@@ -308,8 +230,6 @@ namespace Rewired
                 maps.ClearMaps(controller.type, controller.id);
                 return true;
             }
-            public bool RemoveController(ControllerType type, int controllerId) { return RemoveController(GetController(type, controllerId)); }
-            public void ClearAllControllers() { foreach (var c in m_controllers.ToArray()) RemoveController(c); }
         }
 
         /// <summary>The player's controller maps: one per (controller, map category, layout).</summary>
@@ -321,24 +241,12 @@ namespace Rewired
 
             internal MapHelper(Player player) { m_player = player; }
 
-            internal Player player { get { return m_player; } }
-
-            public int mapCount { get { return m_maps.Count; } }
-
             public IEnumerable<ControllerMap> GetAllMaps() { return m_maps.ToArray(); }
-            public IEnumerable<ControllerMap> GetAllMaps(ControllerType type) { return m_maps.FindAll(m => m.controllerType == type); }
-            public IEnumerable<ControllerMap> GetMaps(ControllerType type, int controllerId)
-            { return m_maps.FindAll(m => m.controllerType == type && m.controllerId == controllerId); }
-            public IEnumerable<ControllerMap> GetAllMapsInCategory(int categoryId) { return m_maps.FindAll(m => m.categoryId == categoryId); }
             public IEnumerable<ControllerMap> GetAllMapsInCategory(string categoryName)
             {
                 int id = ReInput.mapping.GetMapCategoryId(categoryName);
                 return id < 0 ? new List<ControllerMap>() : m_maps.FindAll(m => m.categoryId == id);
             }
-            public IEnumerable<ControllerMap> GetAllMapsInCategory(int categoryId, ControllerType type)
-            { return m_maps.FindAll(m => m.categoryId == categoryId && m.controllerType == type); }
-
-            public ControllerMap GetMap(int mapId) { return m_maps.Find(m => m.id == mapId); }
 
             public ControllerMap GetMap(ControllerType type, int controllerId, int categoryId, int layoutId)
             { return m_maps.Find(m => m.controllerType == type && m.controllerId == controllerId && m.categoryId == categoryId && m.layoutId == layoutId); }
@@ -357,12 +265,6 @@ namespace Rewired
                 return map;
             }
 
-            public IEnumerable<ActionElementMap> ElementMapsWithAction(int actionId, bool skipDisabledMaps)
-            {
-                var l = new List<ActionElementMap>();
-                foreach (var m in m_maps) if (!skipDisabledMaps || m.enabled) l.AddRange(m.ElementMapsWithAction(actionId));
-                return l;
-            }
             public IEnumerable<ActionElementMap> ElementMapsWithAction(ControllerType type, int actionId, bool skipDisabledMaps)
             {
                 var l = new List<ActionElementMap>();
@@ -370,23 +272,7 @@ namespace Rewired
                     if (m.controllerType == type && (!skipDisabledMaps || m.enabled)) l.AddRange(m.ElementMapsWithAction(actionId));
                 return l;
             }
-            public IEnumerable<ActionElementMap> ButtonMapsWithAction(ControllerType type, int actionId, bool skipDisabledMaps)
-            {
-                var l = new List<ActionElementMap>();
-                foreach (var e in ElementMapsWithAction(type, actionId, skipDisabledMaps)) if (e.elementType == ControllerElementType.Button) l.Add(e);
-                return l;
-            }
 
-            public void SetMapsEnabled(bool state, int categoryId) { foreach (var m in m_maps) if (m.categoryId == categoryId) m.enabled = state; }
-            public void SetMapsEnabled(bool state, string categoryName) { SetMapsEnabled(state, ReInput.mapping.GetMapCategoryId(categoryName)); }
-            public void SetMapsEnabled(bool state, ControllerType type, int categoryId)
-            { foreach (var m in m_maps) if (m.categoryId == categoryId && m.controllerType == type) m.enabled = state; }
-            public void SetMapsEnabled(bool state, ControllerType type, string categoryName)
-            { SetMapsEnabled(state, type, ReInput.mapping.GetMapCategoryId(categoryName)); }
-            public void SetAllMapsEnabled(bool state) { foreach (var m in m_maps) m.enabled = state; }
-
-            /// <summary>Adds a map for a controller of this player, replacing the one of the same category and layout.</summary>
-            public void AddMap(Controller controller, ControllerMap map) { AddMap(controller.type, controller.id, map); }
             public void AddMap(ControllerType type, int controllerId, ControllerMap map)
             {
                 if (map == null) return;
@@ -397,15 +283,6 @@ namespace Rewired
                 RefreshKeys();
             }
 
-            /// <summary>Adds a map read from the text that ControllerMap.ToXmlString wrote. Returns the new map's id, or -1.</summary>
-            public int AddMapFromXml(ControllerType type, int controllerId, string xml)
-            {
-                var map = ControllerMap.FromXml(xml, NextId());
-                if (map == null) return -1;
-                AddMap(type, controllerId, map);
-                return map.id;
-            }
-
             public bool RemoveMap(ControllerMap map)
             {
                 if (map == null || !m_maps.Remove(map)) return false;
@@ -414,11 +291,8 @@ namespace Rewired
                 return true;
             }
 
-            public void ClearMaps(ControllerType type, bool userAssignableOnly)
-            { foreach (var m in m_maps.FindAll(x => x.controllerType == type)) RemoveMap(m); }
             internal void ClearMaps(ControllerType type, int controllerId)
             { foreach (var m in m_maps.FindAll(x => x.controllerType == type && x.controllerId == controllerId)) RemoveMap(m); }
-            public void ClearAllMaps(bool userAssignableOnly) { foreach (var m in m_maps.ToArray()) RemoveMap(m); }
 
             /// <summary>Puts the default maps (stand-in defaults, see ReInput.mapping) back in place of this controller type's maps.</summary>
             public void LoadDefaultMaps(ControllerType type)
@@ -435,17 +309,6 @@ namespace Rewired
                     int cat = k.Value / 100000, layout = k.Value % 100000;
                     if (GetMap(type, k.Key, cat, layout) == null) CreateDefault(type, k.Key, cat, layout);
                 }
-            }
-
-            public void LoadMap(ControllerType type, int controllerId, int categoryId, int layoutId)
-            {
-                var old = GetMap(type, controllerId, categoryId, layoutId);
-                if (old != null) RemoveMap(old);
-                CreateDefault(type, controllerId, categoryId, layoutId);
-            }
-            public void LoadMap(ControllerType type, int controllerId, string categoryName, string layoutName)
-            {
-                LoadMap(type, controllerId, ReInput.mapping.MapCategoryIdOrAdd(categoryName), ReInput.mapping.LayoutIdOrAdd(layoutName));
             }
 
             internal void LoadDefaultMapsFor(Controller c)
@@ -509,18 +372,11 @@ namespace Rewired
         public int playerId { get; private set; }
         public string playerName { get; private set; }
         public IEnumerable<ControllerMapSaveData> AllControllerMapSaveData { get { return m_maps ?? new List<ControllerMapSaveData>(); } }
-        public int controllerMapCount { get { return m_maps != null ? m_maps.Count : 0; } }
     }
 
     public class ControllerMapSaveData
     {
         public ControllerMapSaveData(ControllerMap map) { this.map = map; }
         public ControllerMap map { get; private set; }
-        public ControllerType controllerType { get { return map.controllerType; } }
-        public int controllerId { get { return map.controllerId; } }
-        public string controllerName
-        {
-            get { var c = ReInput.controllers.GetController(map.controllerType, map.controllerId); return c != null ? c.name : string.Empty; }
-        }
     }
 }

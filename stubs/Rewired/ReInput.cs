@@ -24,8 +24,6 @@ namespace Rewired
         public static MappingHelper mapping { get { Initialize(); return s_mapping; } }
 
         public static event Action<ControllerStatusChangedEventArgs> ControllerConnectedEvent;
-        public static event Action<ControllerStatusChangedEventArgs> ControllerPreDisconnectEvent;
-        public static event Action<ControllerStatusChangedEventArgs> ControllerDisconnectedEvent;
 
         private static void Initialize()
         {
@@ -39,29 +37,6 @@ namespace Rewired
             Player p0 = s_players.GetPlayer(0);
             p0.controllers.AddController(s_controllers.Keyboard, false);
             p0.controllers.AddController(s_controllers.Mouse, false);
-        }
-
-        /// <summary>Stand-in helper: forget all players, controllers, maps and actions (for tests).</summary>
-        public static void StandInReset()
-        {
-            s_ready = false;
-            s_players = null; s_controllers = null; s_mapping = null;
-            InputManager.dispatcher = null;
-        }
-
-        internal static void RaiseConnected(Controller c)
-        {
-            var h = ControllerConnectedEvent;
-            if (h != null) h(new ControllerStatusChangedEventArgs(c.name, c.id, c.type));
-        }
-
-        internal static void RaiseDisconnected(Controller c)
-        {
-            var args = new ControllerStatusChangedEventArgs(c.name, c.id, c.type);
-            var pre = ControllerPreDisconnectEvent;
-            if (pre != null) pre(args);
-            var h = ControllerDisconnectedEvent;
-            if (h != null) h(args);
         }
 
         internal static void EnsureDispatcher()
@@ -80,11 +55,7 @@ namespace Rewired
             internal void Add(Player p) { m_players.Add(p); }
             internal void SetSystemPlayer(Player p) { m_system = p; }
 
-            public int playerCount { get { return m_players.Count; } }
-            public IList<Player> Players { get { return m_players.AsReadOnly(); } }
             public IList<Player> AllPlayers { get { var l = new List<Player>(m_players); l.Add(m_system); return l.AsReadOnly(); } }
-            public Player SystemPlayer { get { return m_system; } }
-            public Player GetSystemPlayer() { return m_system; }
 
             public Player GetPlayer(int playerId)
             {
@@ -92,23 +63,6 @@ namespace Rewired
                 foreach (var p in m_players) if (p.id == playerId) return p;
                 Debug.LogError("Rewired: no player with id " + playerId);
                 return null;
-            }
-
-            public Player GetPlayer(string name)
-            {
-                if (m_system.name == name) return m_system;
-                foreach (var p in m_players) if (p.name == name) return p;
-                Debug.LogError("Rewired: no player named " + name);
-                return null;
-            }
-
-            /// <summary>Stand-in helper: add a further player (Rewired's editor data defines them in Unity).</summary>
-            public Player StandInAddPlayer(string name)
-            {
-                int id = m_players.Count;
-                var p = new Player(id, name, name);
-                m_players.Add(p);
-                return p;
             }
         }
 
@@ -122,70 +76,9 @@ namespace Rewired
             public Keyboard Keyboard { get { return m_keyboard; } }
             public Mouse Mouse { get { return m_mouse; } }
             public int joystickCount { get { return m_joysticks.Count; } }
-            public IList<Joystick> Joysticks { get { return m_joysticks.AsReadOnly(); } }
-            public int controllerCount { get { return 2 + m_joysticks.Count; } }
-
-            public IList<Controller> Controllers
-            {
-                get
-                {
-                    var l = new List<Controller> { m_keyboard, m_mouse };
-                    foreach (var j in m_joysticks) l.Add(j);
-                    return l.AsReadOnly();
-                }
-            }
 
             /// <summary>The controller that gave input last; the keyboard until another one is used.</summary>
             public Controller GetLastActiveController() { return m_lastActive ?? m_keyboard; }
-            public Controller GetLastActiveController(ControllerType type)
-            {
-                if (m_lastActive != null && m_lastActive.type == type) return m_lastActive;
-                return type == ControllerType.Keyboard ? m_keyboard : type == ControllerType.Mouse ? (Controller)m_mouse : null;
-            }
-
-            public Controller GetController(ControllerType type, int controllerId)
-            {
-                switch (type)
-                {
-                    case ControllerType.Keyboard: return controllerId == 0 ? m_keyboard : null;
-                    case ControllerType.Mouse: return controllerId == 0 ? m_mouse : null;
-                    case ControllerType.Joystick: foreach (var j in m_joysticks) if (j.id == controllerId) return j; return null;
-                    default: return null;
-                }
-            }
-
-            public Joystick GetJoystick(int joystickId) { return GetController(ControllerType.Joystick, joystickId) as Joystick; }
-            public bool IsControllerAssigned(ControllerType type, int controllerId)
-            {
-                foreach (var p in ReInput.players.Players) if (p.controllers.ContainsController(type, controllerId)) return true;
-                return false;
-            }
-
-            internal void SetLastActive(Controller c) { m_lastActive = c; }
-
-            /// <summary>Stand-in helper: plug in a joystick; it is given to player 0 and ControllerConnectedEvent is raised.</summary>
-            public Joystick StandInConnectJoystick(string name, Guid hardwareTypeGuid)
-            {
-                int id = 0;
-                while (GetController(ControllerType.Joystick, id) != null) id++;
-                var j = new Joystick(id, name, hardwareTypeGuid);
-                m_joysticks.Add(j);
-                Player p0 = ReInput.players.GetPlayer(0);
-                if (p0 != null) p0.controllers.AddController(j, true);
-                ReInput.RaiseConnected(j);
-                return j;
-            }
-
-            /// <summary>Stand-in helper: unplug a joystick; it leaves its player and ControllerDisconnectedEvent is raised.</summary>
-            public void StandInDisconnectJoystick(Joystick joystick)
-            {
-                if (joystick == null || !m_joysticks.Contains(joystick)) return;
-                ReInput.RaiseDisconnected(joystick);
-                foreach (var p in ReInput.players.AllPlayers) p.controllers.RemoveController(joystick);
-                m_joysticks.Remove(joystick);
-                joystick.isConnected = false;
-                if (m_lastActive == joystick) m_lastActive = null;
-            }
         }
 
         /// <summary>Actions and map categories known to the input system.</summary>
@@ -205,17 +98,13 @@ namespace Rewired
             }
 
             public IList<InputAction> Actions { get { return m_actions.AsReadOnly(); } }
-            public IList<InputMapCategory> MapCategories { get { return m_mapCategories.AsReadOnly(); } }
-            public IList<InputCategory> ActionCategories { get { return m_actionCategories.AsReadOnly(); } }
 
-            public InputAction GetAction(int actionId) { foreach (var a in m_actions) if (a.id == actionId) return a; return null; }
             public InputAction GetAction(string actionName) { foreach (var a in m_actions) if (a.name == actionName) return a; return null; }
             public InputMapCategory GetMapCategory(int id) { foreach (var c in m_mapCategories) if (c.id == id) return c; return null; }
             public InputMapCategory GetMapCategory(string name) { foreach (var c in m_mapCategories) if (c.name == name) return c; return null; }
             public int GetMapCategoryId(string name) { var c = GetMapCategory(name); return c != null ? c.id : -1; }
             public InputLayout GetLayout(ControllerType type, int id) { foreach (var l in m_layouts) if (l.id == id) return l; return null; }
             public InputLayout GetLayout(ControllerType type, string name) { foreach (var l in m_layouts) if (l.name == name) return l; return null; }
-            public int GetLayoutId(ControllerType type, string name) { var l = GetLayout(type, name); return l != null ? l.id : -1; }
 
             internal int MapCategoryIdOrAdd(string name)
             {
@@ -229,29 +118,6 @@ namespace Rewired
                 var l = GetLayout(ControllerType.Keyboard, name);
                 if (l == null) { l = new InputLayout(m_layouts.Count, name); m_layouts.Add(l); }
                 return l.id;
-            }
-
-            /// <summary>Stand-in helper: declare an action (Rewired's editor data does it in Unity) so it can be read by name.</summary>
-            public InputAction StandInAddAction(int id, string name, InputActionType type, string categoryName = "Default")
-            {
-                InputCategory cat = null;
-                foreach (var c in m_actionCategories) if (c.name == categoryName) cat = c;
-                if (cat == null) { cat = new InputCategory(m_actionCategories.Count, categoryName); m_actionCategories.Add(cat); }
-                var existing = GetAction(id);
-                if (existing != null) m_actions.Remove(existing);
-                var a = new InputAction(id, name, type, cat.id);
-                m_actions.Add(a);
-                return a;
-            }
-
-            /// <summary>
-            /// Stand-in helper: add a binding to the default map of a controller type and map category (Rewired's editor data
-            /// holds the defaults in Unity). Maps of that category created afterwards, and LoadDefaultMaps, start from these.
-            /// </summary>
-            public void StandInAddDefaultAssignment(string mapCategoryName, ElementAssignment assignment)
-            {
-                MapCategoryIdOrAdd(mapCategoryName);
-                m_defaults.Add(new KeyValuePair<string, ElementAssignment>(mapCategoryName, assignment));
             }
 
             internal IEnumerable<ElementAssignment> DefaultAssignments(ControllerType type, int categoryId)
@@ -271,15 +137,8 @@ namespace Rewired
 
     public class InputAction
     {
-        public InputAction(int id, string name, InputActionType type, int categoryId)
-        {
-            this.id = id; this.name = name; this.type = type; this.categoryId = categoryId; descriptiveName = name;
-        }
         public int id { get; private set; }
         public string name { get; private set; }
-        public string descriptiveName { get; set; }
-        public InputActionType type { get; private set; }
-        public int categoryId { get; private set; }
     }
 
     public class InputCategory
@@ -288,7 +147,6 @@ namespace Rewired
         public int id { get; private set; }
         public string name { get; private set; }
         public string descriptiveName { get; set; }
-        public bool userAssignable { get { return true; } }
     }
 
     public class InputMapCategory : InputCategory

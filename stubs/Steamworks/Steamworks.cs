@@ -36,25 +36,19 @@ namespace Steamworks
         public bool Equals(AppId_t other) { return m_AppId == other.m_AppId; }
         public static bool operator ==(AppId_t x, AppId_t y) { return x.m_AppId == y.m_AppId; }
         public static bool operator !=(AppId_t x, AppId_t y) { return !(x == y); }
-        public static explicit operator AppId_t(uint value) { return new AppId_t(value); }
-        public static explicit operator uint(AppId_t that) { return that.m_AppId; }
     }
 
     /// <summary>A game id: for a plain Steam app it is the app id (type "app", no mod).</summary>
     public struct CGameID : IEquatable<CGameID>
     {
         public ulong m_GameID;
-        public CGameID(ulong GameID) { m_GameID = GameID; }
         public CGameID(AppId_t nAppID) { m_GameID = nAppID.m_AppId & 0xFFFFFFUL; }
-        public AppId_t AppID() { return new AppId_t((uint)(m_GameID & 0xFFFFFFUL)); }
-        public bool IsValid() { return m_GameID != 0; }
         public override string ToString() { return m_GameID.ToString(); }
         public override bool Equals(object other) { return other is CGameID && this == (CGameID)other; }
         public override int GetHashCode() { return m_GameID.GetHashCode(); }
         public bool Equals(CGameID other) { return m_GameID == other.m_GameID; }
         public static bool operator ==(CGameID x, CGameID y) { return x.m_GameID == y.m_GameID; }
         public static bool operator !=(CGameID x, CGameID y) { return !(x == y); }
-        public static explicit operator CGameID(ulong value) { return new CGameID(value); }
         public static explicit operator ulong(CGameID that) { return that.m_GameID; }
     }
 
@@ -73,7 +67,6 @@ namespace Steamworks
     public struct UserAchievementStored_t
     {
         public ulong m_nGameID;
-        public bool m_bGroupAchievement;
         public string m_rgchAchievementName;
         public uint m_nCurProgress;
         public uint m_nMaxProgress;
@@ -94,7 +87,6 @@ namespace Steamworks
         }
 
         public static Callback<T> Create(DispatchDelegate func) { return new Callback<T>(func); }
-        public static Callback<T> CreateGameServer(DispatchDelegate func) { return new Callback<T>(func, true); }
 
         public void Register(DispatchDelegate func)
         {
@@ -116,7 +108,6 @@ namespace Steamworks
         public static bool RestartAppIfNecessary(AppId_t unOwnAppID) { return false; }
         public static void RunCallbacks() { }
         public static void Shutdown() { initialized = false; }
-        public static bool IsSteamRunning() { return false; }
     }
 
     public static class SteamClient

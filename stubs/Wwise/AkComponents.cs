@@ -6,15 +6,12 @@ using UnityEngine;
 /// <summary>Registers its game object with the sound engine and sends its position each frame.</summary>
 public class AkGameObj : MonoBehaviour
 {
-    public bool isEnvironmentAware = true;
     public bool isStaticObject = false;
     public Vector3 m_positionOffset;
     private bool m_sentOnce;
 
     /// <summary>The position sent to the sound engine: the transform's position plus the offset. Overridden by scaled worlds.</summary>
     public virtual Vector3 GetPosition() { return transform.position + m_positionOffset; }
-    public virtual Vector3 GetForward() { return transform.forward; }
-    public virtual Vector3 GetUpward() { return transform.up; }
 
     void Awake() { AkSoundEngine.RegisterGameObj(gameObject, gameObject.name); SendPosition(); }
 

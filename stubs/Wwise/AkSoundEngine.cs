@@ -35,15 +35,10 @@ public static class AkCallbackManager
 public static class AkSoundEngine
 {
     public const uint AK_INVALID_PLAYING_ID = 0;
-    public const uint AK_INVALID_GAME_OBJECT = unchecked((uint)-1);
-    public const float AK_DEFAULT_RTPC_VALUE = 0f;
 
     private static bool s_initialized = true;
     private static uint s_nextPlayingId = 1;
     private static readonly Dictionary<string, float> s_globalRtpc = new Dictionary<string, float>();
-    private static readonly Dictionary<KeyValuePair<string, int>, float> s_objectRtpc = new Dictionary<KeyValuePair<string, int>, float>();
-    private static readonly Dictionary<string, string> s_states = new Dictionary<string, string>();
-    private static readonly Dictionary<KeyValuePair<string, int>, string> s_switches = new Dictionary<KeyValuePair<string, int>, string>();
     private static readonly Dictionary<uint, PlayingEvent> s_playing = new Dictionary<uint, PlayingEvent>();
     private static readonly HashSet<int> s_registered = new HashSet<int>();
     private static readonly List<string> s_postedLog = new List<string>();
@@ -69,9 +64,6 @@ public static class AkSoundEngine
 
     public static bool IsInitialized() { return s_initialized; }
 
-    /// <summary>Stand-in helper: make IsInitialized report false (as when the Wwise plug-in failed to load) or true.</summary>
-    public static void StandInSetInitialized(bool initialized) { s_initialized = initialized; }
-
     /// <summary>The Wwise short id of a name: FNV-1 32-bit hash of the lower-cased name (UTF-8 bytes).</summary>
     public static uint GetIDFromString(string in_pszString)
     {
@@ -88,14 +80,8 @@ public static class AkSoundEngine
     public static uint PostEvent(string in_pszEventName, GameObject in_gameObjectID)
     { return Post(GetIDFromString(in_pszEventName), in_pszEventName, in_gameObjectID, 0, null, null); }
 
-    public static uint PostEvent(string in_pszEventName, GameObject in_gameObjectID, uint in_uFlags, AkCallbackManager.EventCallback in_pfnCallback, object in_pCookie)
-    { return Post(GetIDFromString(in_pszEventName), in_pszEventName, in_gameObjectID, in_uFlags, in_pfnCallback, in_pCookie); }
-
     public static uint PostEvent(uint in_eventID, GameObject in_gameObjectID)
     { return Post(in_eventID, null, in_gameObjectID, 0, null, null); }
-
-    public static uint PostEvent(uint in_eventID, GameObject in_gameObjectID, uint in_uFlags, AkCallbackManager.EventCallback in_pfnCallback, object in_pCookie)
-    { return Post(in_eventID, null, in_gameObjectID, in_uFlags, in_pfnCallback, in_pCookie); }
 
     private static uint Post(uint eventId, string name, GameObject go, uint flags, AkCallbackManager.EventCallback cb, object cookie)
     {
@@ -109,56 +95,14 @@ public static class AkSoundEngine
         return playingId;
     }
 
-    public static void StopPlayingID(uint in_playingID) { s_playing.Remove(in_playingID); }
     public static void StopPlayingID(uint in_playingID, int in_uTransitionDuration) { s_playing.Remove(in_playingID); }
-    public static void StopAll() { s_playing.Clear(); }
-    public static void StopAll(GameObject in_gameObjectID)
-    {
-        var ids = new List<uint>();
-        foreach (var kv in s_playing) if (kv.Value.gameObject == in_gameObjectID) ids.Add(kv.Key);
-        foreach (var id in ids) s_playing.Remove(id);
-    }
-
-    /// <summary>Stand-in helper: the events posted and not stopped.</summary>
-    public static IList<PlayingEvent> StandInPlayingEvents() { return new List<PlayingEvent>(s_playing.Values); }
-    /// <summary>Stand-in helper: the names (or ids) of the last posted events, oldest first (at most 1000).</summary>
-    public static IList<string> StandInPostedEvents() { return s_postedLog.AsReadOnly(); }
 
     public static AKRESULT SetRTPCValue(string in_pszRtpcName, float in_value)
     { s_globalRtpc[in_pszRtpcName] = in_value; return AKRESULT.AK_Success; }
-    public static AKRESULT SetRTPCValue(string in_pszRtpcName, float in_value, GameObject in_gameObjectID)
-    {
-        if (in_gameObjectID == null) return SetRTPCValue(in_pszRtpcName, in_value);
-        s_objectRtpc[new KeyValuePair<string, int>(in_pszRtpcName, Key(in_gameObjectID))] = in_value;
-        return AKRESULT.AK_Success;
-    }
-    public static AKRESULT SetRTPCValue(uint in_rtpcID, float in_value) { return SetRTPCValue("#" + in_rtpcID, in_value); }
-
-    /// <summary>The value last set for the RTPC (on the object, else global); AK_IDNotFound when none was set.</summary>
-    public static AKRESULT GetRTPCValue(string in_pszRtpcName, GameObject in_gameObjectID, out float out_rValue)
-    {
-        if (in_gameObjectID != null && s_objectRtpc.TryGetValue(new KeyValuePair<string, int>(in_pszRtpcName, Key(in_gameObjectID)), out out_rValue))
-            return AKRESULT.AK_Success;
-        if (s_globalRtpc.TryGetValue(in_pszRtpcName, out out_rValue)) return AKRESULT.AK_Success;
-        out_rValue = AK_DEFAULT_RTPC_VALUE;
-        return AKRESULT.AK_IDNotFound;
-    }
-
-    public static AKRESULT SetState(string in_pszStateGroup, string in_pszState) { s_states[in_pszStateGroup] = in_pszState; return AKRESULT.AK_Success; }
-    public static AKRESULT SetState(uint in_stateGroup, uint in_state) { s_states["#" + in_stateGroup] = "#" + in_state; return AKRESULT.AK_Success; }
-    /// <summary>Stand-in helper: the state last set for a group, or null.</summary>
-    public static string StandInGetState(string stateGroup) { string s; return s_states.TryGetValue(stateGroup, out s) ? s : null; }
-
-    public static AKRESULT SetSwitch(string in_pszSwitchGroup, string in_pszSwitchState, GameObject in_gameObjectID)
-    { s_switches[new KeyValuePair<string, int>(in_pszSwitchGroup, Key(in_gameObjectID))] = in_pszSwitchState; return AKRESULT.AK_Success; }
-    /// <summary>Stand-in helper: the switch last set for a group on an object, or null.</summary>
-    public static string StandInGetSwitch(string switchGroup, GameObject gameObject)
-    { string s; return s_switches.TryGetValue(new KeyValuePair<string, int>(switchGroup, Key(gameObject)), out s) ? s : null; }
 
     public static AKRESULT RegisterGameObj(GameObject in_gameObjectID) { s_registered.Add(Key(in_gameObjectID)); return AKRESULT.AK_Success; }
     public static AKRESULT RegisterGameObj(GameObject in_gameObjectID, string in_pszObjName) { return RegisterGameObj(in_gameObjectID); }
     public static AKRESULT UnregisterGameObj(GameObject in_gameObjectID) { s_registered.Remove(Key(in_gameObjectID)); return AKRESULT.AK_Success; }
-    public static bool StandInIsRegistered(GameObject go) { return s_registered.Contains(Key(go)); }
 
     /// <summary>Old (pre-2017) form: orientation front, top, position, listener index.</summary>
     public static AKRESULT SetListenerPosition(float FrontX, float FrontY, float FrontZ, float TopX, float TopY, float TopZ,
@@ -171,14 +115,8 @@ public static class AkSoundEngine
         return AKRESULT.AK_Success;
     }
 
-    /// <summary>Stand-in helper: the position last set for a listener.</summary>
-    public static bool StandInGetListenerPosition(uint listenerIndex, out ListenerPosition position)
-    { return s_listeners.TryGetValue(listenerIndex, out position); }
-
     internal static void SetObjectPosition(GameObject go, Vector3 position) { s_objectPositions[Key(go)] = position; }
     private static readonly Dictionary<int, Vector3> s_objectPositions = new Dictionary<int, Vector3>();
-    /// <summary>Stand-in helper: the position an AkGameObj last sent for its game object.</summary>
-    public static bool StandInGetObjectPosition(GameObject go, out Vector3 position) { return s_objectPositions.TryGetValue(Key(go), out position); }
 }
 
 /// <summary>Loads and unloads sound banks by name; a bank is counted as loaded until unloaded as often as it was loaded.</summary>
@@ -208,9 +146,4 @@ public static class AkBankManager
         if (!s_banks.TryGetValue(name, out n)) return;
         if (n <= 1) s_banks.Remove(name); else s_banks[name] = n - 1;
     }
-
-    /// <summary>Stand-in helper: is the bank loaded.</summary>
-    public static bool StandInIsLoaded(string name) { return s_banks.ContainsKey(name); }
-    /// <summary>Stand-in helper: the names of the loaded banks.</summary>
-    public static IList<string> StandInLoadedBanks() { return new List<string>(s_banks.Keys); }
 }

@@ -20,9 +20,6 @@ namespace UnityEngine
         Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish,
         Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown, Hungarian = 18
     }
-    public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
-    public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
-    public enum ApplicationInstallMode { Unknown = 0, Store = 1, DeveloperBuild = 2, Adhoc = 3, Enterprise = 4, Editor = 5 }
 
     public static class Application
     {
@@ -32,15 +29,9 @@ namespace UnityEngine
         static readonly Dictionary<LogType, StackTraceLogType> s_StackTrace = new Dictionary<LogType, StackTraceLogType>();
 
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
-        public delegate void LowMemoryCallback();
         public static event LogCallback logMessageReceived;
         public static event LogCallback logMessageReceivedThreaded;
-        public static event LowMemoryCallback lowMemory;
-        public static event Action<bool> focusChanged;
-        public static event Func<bool> wantsToQuit;
         public static event Action quitting;
-        [Obsolete] public static void RegisterLogCallback(LogCallback handler) { logMessageReceived += handler; }
-        [Obsolete] public static void RegisterLogCallbackThreaded(LogCallback handler) { logMessageReceivedThreaded += handler; }
 
         [ThreadStatic] static bool t_InLog;
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
@@ -76,48 +67,23 @@ namespace UnityEngine
                 return s_PersistentDataPath;
             }
         }
-        public static string temporaryCachePath
-        {
-            get
-            {
-                string p = Path.Combine(Path.GetTempPath(), companyName, productName);
-                try { Directory.CreateDirectory(p); } catch (Exception) { }
-                return p;
-            }
-        }
 
         public static RuntimePlatform platform => RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? RuntimePlatform.WindowsPlayer
             : RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
         public static bool isEditor => false;
         public static bool isPlaying => true;
-        public static bool isBatchMode => true;
-        public static bool isMobilePlatform => false;
-        public static bool isConsolePlatform => false;
-        public static bool isFocused => true;
-        public static ApplicationInstallMode installMode => ApplicationInstallMode.Unknown;
-        public static string version { get; internal set; } = "1.0";
-        public static string unityVersion => "2017.4.0f1";
         public static string productName { get; internal set; } = "Battle Chasers Nightwar";
         public static string companyName { get; internal set; } = "Airship Syndicate";
-        public static string identifier => "com." + companyName.Replace(" ", "") + "." + productName.Replace(" ", "");
-        [Obsolete] public static string bundleIdentifier => identifier;
         public static SystemLanguage systemLanguage { get; internal set; } = SystemLanguage.English;
-        public static NetworkReachability internetReachability => NetworkReachability.NotReachable;
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; } = true;
-        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
-        public static bool isShowingSplashScreen => false;
 
         public static void Quit() { s_QuitRequested = true; }
-        public static void Quit(int exitCode) { s_QuitRequested = true; }
-        public static void CancelQuit() { s_QuitRequested = false; }
         public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
 
         public static void SetStackTraceLogType(LogType logType, StackTraceLogType stackTraceType) { s_StackTrace[logType] = stackTraceType; }
         public static StackTraceLogType GetStackTraceLogType(LogType logType) => s_StackTrace.TryGetValue(logType, out var t) ? t : StackTraceLogType.ScriptOnly;
 
-        // old (Unity 5.x) screenshot API: no rendering here, so the file is an empty placeholder image
-        [Obsolete] public static void CaptureScreenshot(string filename) => CaptureScreenshot(filename, 1);
         [Obsolete]
         public static void CaptureScreenshot(string filename, int superSize)
         {
@@ -132,27 +98,7 @@ namespace UnityEngine
         }
 
         // ---------------- old level API (Unity 4/5) -> SceneManager ----------------
-        [Obsolete] public static int loadedLevel => SceneManager.GetActiveScene().buildIndex;
-        [Obsolete] public static string loadedLevelName => SceneManager.GetActiveScene().name;
-        [Obsolete] public static bool isLoadingLevel => SceneManager.s_LoadingCount > 0;
-        [Obsolete] public static int levelCount => SceneManager.sceneCountInBuildSettings;
-        [Obsolete] public static void LoadLevel(int index) => SceneManager.LoadScene(index, LoadSceneMode.Single);
-        [Obsolete] public static void LoadLevel(string name) => SceneManager.LoadScene(name, LoadSceneMode.Single);
-        [Obsolete] public static void LoadLevelAdditive(int index) => SceneManager.LoadScene(index, LoadSceneMode.Additive);
-        [Obsolete] public static void LoadLevelAdditive(string name) => SceneManager.LoadScene(name, LoadSceneMode.Additive);
-        [Obsolete] public static AsyncOperation LoadLevelAsync(int index) => SceneManager.LoadSceneAsync(index, LoadSceneMode.Single);
-        [Obsolete] public static AsyncOperation LoadLevelAsync(string name) => SceneManager.LoadSceneAsync(name, LoadSceneMode.Single);
-        [Obsolete] public static AsyncOperation LoadLevelAdditiveAsync(int index) => SceneManager.LoadSceneAsync(index, LoadSceneMode.Additive);
-        [Obsolete] public static AsyncOperation LoadLevelAdditiveAsync(string name) => SceneManager.LoadSceneAsync(name, LoadSceneMode.Additive);
-        [Obsolete] public static bool UnloadLevel(int index) => SceneManager.UnloadScene(index);
-        [Obsolete] public static bool UnloadLevel(string name) => SceneManager.UnloadScene(name);
 
-        internal static bool RaiseWantsToQuit()
-        {
-            if (wantsToQuit == null) return true;
-            foreach (Func<bool> f in wantsToQuit.GetInvocationList()) if (!f()) return false;
-            return true;
-        }
         internal static void RaiseQuitting() { quitting?.Invoke(); }
     }
 }

@@ -13,51 +13,18 @@ namespace UnityEngine
 
         public GameObject gameObject => m_GameObject;
         public Transform transform => m_GameObject?.transform;
-        public string tag { get => m_GameObject.tag; set => m_GameObject.tag = value; }
         internal override string GetNameInternal() => m_GameObject != null ? m_GameObject.name : base.GetNameInternal();
         internal override void SetNameInternal(string v) { if (m_GameObject != null) m_GameObject.name = v; else base.SetNameInternal(v); }
-        public bool CompareTag(string tag) => m_GameObject.CompareTag(tag);
 
-        public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-        public Component GetComponent(string type) => m_GameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
-        public Component[] GetComponents(Type type) => m_GameObject.GetComponents(type);
         public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
-        public void GetComponents(Type type, List<Component> results) => m_GameObject.GetComponents(type, results);
-        public void GetComponents<T>(List<T> results) => m_GameObject.GetComponents(results);
-        public Component GetComponentInChildren(Type t) => m_GameObject.GetComponentInChildren(t);
-        public Component GetComponentInChildren(Type t, bool includeInactive) => m_GameObject.GetComponentInChildren(t, includeInactive);
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
-        public Component[] GetComponentsInChildren(Type t) => m_GameObject.GetComponentsInChildren(t);
-        public Component[] GetComponentsInChildren(Type t, bool includeInactive) => m_GameObject.GetComponentsInChildren(t, includeInactive);
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
-        public void GetComponentsInChildren<T>(List<T> results) => m_GameObject.GetComponentsInChildren(results);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => m_GameObject.GetComponentsInChildren(includeInactive, results);
-        public Component GetComponentInParent(Type t) => m_GameObject.GetComponentInParent(t);
-        public Component GetComponentInParent(Type t, bool includeInactive) => m_GameObject.GetComponentInParent(t, includeInactive);
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
-        public T GetComponentInParent<T>(bool includeInactive) => m_GameObject.GetComponentInParent<T>(includeInactive);
-        public Component[] GetComponentsInParent(Type t) => m_GameObject.GetComponentsInParent(t);
-        public Component[] GetComponentsInParent(Type t, bool includeInactive) => m_GameObject.GetComponentsInParent(t, includeInactive);
         public T[] GetComponentsInParent<T>() => m_GameObject.GetComponentsInParent<T>();
         public T[] GetComponentsInParent<T>(bool includeInactive) => m_GameObject.GetComponentsInParent<T>(includeInactive);
-        public void GetComponentsInParent<T>(bool includeInactive, List<T> results) => m_GameObject.GetComponentsInParent(includeInactive, results);
-
-        public void SendMessage(string methodName) => m_GameObject.SendMessage(methodName);
-        public void SendMessage(string methodName, object value) => m_GameObject.SendMessage(methodName, value);
-        public void SendMessage(string methodName, SendMessageOptions options) => m_GameObject.SendMessage(methodName, options);
-        public void SendMessage(string methodName, object value, SendMessageOptions options) => m_GameObject.SendMessage(methodName, value, options);
-        public void BroadcastMessage(string methodName) => m_GameObject.BroadcastMessage(methodName);
-        public void BroadcastMessage(string methodName, object parameter) => m_GameObject.BroadcastMessage(methodName, parameter);
-        public void BroadcastMessage(string methodName, SendMessageOptions options) => m_GameObject.BroadcastMessage(methodName, options);
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) => m_GameObject.BroadcastMessage(methodName, parameter, options);
-        public void SendMessageUpwards(string methodName) => m_GameObject.SendMessageUpwards(methodName);
-        public void SendMessageUpwards(string methodName, object value) => m_GameObject.SendMessageUpwards(methodName, value);
-        public void SendMessageUpwards(string methodName, SendMessageOptions options) => m_GameObject.SendMessageUpwards(methodName, options);
-        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) => m_GameObject.SendMessageUpwards(methodName, value, options);
 
         // removes this component from its object (Destroy(component))
         bool m_Removing;
@@ -143,16 +110,12 @@ namespace UnityEngine
             catch (Exception e) { Debug.LogException(e, b); return; }
             if (r is IEnumerator en && b is MonoBehaviour mb && Object.IsAlive(mb) && mb.gameObject.activeInHierarchy) mb.StartCoroutine(en);
         }
-        internal static bool Has(Type t, string message) => Messages.FindParameterless(t, message) != null;
     }
 
     public class MonoBehaviour : Behaviour
     {
         internal readonly List<Coroutine> m_Coroutines = new List<Coroutine>();
         internal readonly List<InvokeEntry> m_Invokes = new List<InvokeEntry>();
-
-        public bool useGUILayout { get; set; } = true;
-        public bool runInEditMode { get; set; }
 
         public static void print(object message) => Debug.Log(message);
 
@@ -170,47 +133,17 @@ namespace UnityEngine
             Scheduler.Start(co);
             return co;
         }
-        [Obsolete] public Coroutine StartCoroutine_Auto(IEnumerator routine) => StartCoroutine(routine);
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            var m = Messages.Find(GetType(), methodName).FirstOrDefault(x => typeof(IEnumerator).IsAssignableFrom(x.ReturnType) && x.GetParameters().Length == (value == null ? x.GetParameters().Length : 1) && x.GetParameters().Length <= 1);
-            if (m == null) { Debug.LogError($"Coroutine '{methodName}' couldn't be started!"); return null; }
-            var args = m.GetParameters().Length == 0 ? null : new[] { value };
-            IEnumerator en;
-            try { en = (IEnumerator)m.Invoke(this, args); }
-            catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, this); return null; }
-            var co = StartCoroutine(en);
-            if (co != null) co.m_MethodName = methodName;
-            return co;
-        }
         public void StopCoroutine(IEnumerator routine)
         {
             if (routine == null) return;
             foreach (var c in m_Coroutines.ToArray()) if (c.m_Root == routine) c.Stop();
         }
-        public void StopCoroutine(Coroutine routine) { if (routine != null && routine.m_Owner == this) routine.Stop(); }
-        public void StopCoroutine(string methodName) { foreach (var c in m_Coroutines.ToArray()) if (c.m_MethodName == methodName) c.Stop(); }
         public void StopAllCoroutines() { foreach (var c in m_Coroutines.ToArray()) c.Stop(); }
 
         // ---------------- Invoke ----------------
         internal sealed class InvokeEntry { public string method; public float due; public float rate; }
 
-        public void Invoke(string methodName, float time)
-        {
-            m_Invokes.Add(new InvokeEntry { method = methodName, due = Time.time + Math.Max(0f, time), rate = -1f });
-            EngineLoop.RegisterInvoker(this);
-        }
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            if (repeatRate <= 0.00001f && repeatRate != 0f) throw new UnityException("Invoke repeat rate has to be larger than 0.00001F");
-            m_Invokes.Add(new InvokeEntry { method = methodName, due = Time.time + Math.Max(0f, time), rate = repeatRate <= 0f ? -1f : repeatRate });
-            EngineLoop.RegisterInvoker(this);
-        }
         public void CancelInvoke() => m_Invokes.Clear();
-        public void CancelInvoke(string methodName) => m_Invokes.RemoveAll(e => e.method == methodName);
-        public bool IsInvoking() => m_Invokes.Count > 0;
-        public bool IsInvoking(string methodName) => m_Invokes.Any(e => e.method == methodName);
 
         // runs the Invokes that are due; true while some remain
         internal bool RunInvokes()
@@ -235,11 +168,6 @@ namespace UnityEngine
 
         public ScriptableObject() { lock (s_Live) s_Live.Add(this); }
 
-        public static ScriptableObject CreateInstance(string className)
-        {
-            var t = AppDomain.CurrentDomain.GetAssemblies().Select(a => { try { return a.GetTypes().FirstOrDefault(x => x.Name == className || x.FullName == className); } catch { return null; } }).FirstOrDefault(x => x != null);
-            return t == null ? null : CreateInstance(t);
-        }
         public static ScriptableObject CreateInstance(Type type)
         {
             if (type == null || !typeof(ScriptableObject).IsAssignableFrom(type) || type.IsAbstract) return null;
@@ -259,23 +187,11 @@ namespace UnityEngine
             try { m?.Invoke(this, null); Messages.FindParameterless(GetType(), "OnDestroy")?.Invoke(this, null); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, this); }
         }
-        public void SetDirty() { }
     }
 
     public class UnityException : Exception
     {
         public UnityException() { }
         public UnityException(string message) : base(message) { }
-        public UnityException(string message, Exception inner) : base(message, inner) { }
-    }
-    public class MissingReferenceException : Exception
-    {
-        public MissingReferenceException() { }
-        public MissingReferenceException(string message) : base(message) { }
-    }
-    public class MissingComponentException : Exception
-    {
-        public MissingComponentException() { }
-        public MissingComponentException(string message) : base(message) { }
     }
 }

@@ -23,37 +23,6 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        float m_Until = -1f;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_Until < 0f) m_Until = Time.realtimeSinceStartup + waitTime;
-                bool wait = Time.realtimeSinceStartup < m_Until;
-                if (!wait) m_Until = -1f;
-                return wait;
-            }
-        }
-        public override void Reset() { m_Until = -1f; }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => !m_Predicate();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => m_Predicate();
-    }
-
     // A running coroutine: a stack of enumerators (nested IEnumerators run inside their parent) and what it waits for.
     public sealed class Coroutine : YieldInstruction
     {
@@ -181,21 +150,9 @@ namespace UnityEngine
 
         public bool isDone => m_IsDone;
         public float progress => m_Progress;
-        public int priority { get; set; }
         public bool allowSceneActivation { get; set; } = true;
-        public event Action<AsyncOperation> completed
-        {
-            add { if (m_IsDone) value?.Invoke(this); else m_Completed += value; }
-            remove { m_Completed -= value; }
-        }
 
         internal AsyncOperation() { }
-        internal static AsyncOperation Done()
-        {
-            var op = new AsyncOperation();
-            op.m_IsDone = true; op.m_Progress = 1f;
-            return op;
-        }
         internal void Schedule(int frames = 1)
         {
             m_FramesLeft = frames;

@@ -27,9 +27,6 @@ namespace UnityEngine
             PlayerPrefs.Reload();
         }
 
-        // the scene names in build order (for LoadScene(int) and Scene.buildIndex)
-        public static void SetBuildScenes(params string[] names) { SceneManager.s_BuildScenes = names.ToList(); }
-
         // loads a scene at once (the player's first scene)
         public static Scene OpenScene(string name, LoadSceneMode mode = LoadSceneMode.Single) => SceneManager.LoadNow(name, mode);
 
@@ -49,7 +46,6 @@ namespace UnityEngine
         }
 
         internal static void Register(Behaviour b) { if (!s_Behaviours.Contains(b)) s_Behaviours.Add(b); }
-        internal static void RegisterInvoker(MonoBehaviour mb) { if (!s_Invokers.Contains(mb)) s_Invokers.Add(mb); }
         internal static void RegisterOperation(AsyncOperation op) { if (!s_Operations.Contains(op)) s_Operations.Add(op); }
         internal static void ScheduleDestroy(Object obj, float delay)
         {

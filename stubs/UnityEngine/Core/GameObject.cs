@@ -8,7 +8,6 @@ using UnityEngine.SceneManagement;
 namespace UnityEngine
 {
     public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
-    public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4, Quad = 5 }
 
     public sealed class GameObject : Object
     {
@@ -68,11 +67,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public Scene scene => sceneData != null ? new Scene(sceneData.handle) : default;
 
-        public string tag
-        {
-            get => m_Tag;
-            set => m_Tag = string.IsNullOrEmpty(value) ? "Untagged" : value;
-        }
         public bool CompareTag(string tag) => m_Tag == tag;
         public int layer
         {
@@ -81,7 +75,6 @@ namespace UnityEngine
         }
 
         public bool activeSelf => m_ActiveSelf;
-        [Obsolete] public bool active { get => activeInHierarchy; set => SetActive(value); }
         public bool activeInHierarchy
         {
             get
@@ -102,7 +95,6 @@ namespace UnityEngine
                 foreach (var (go, was) in before)
                     if (was && !go.activeInHierarchy) go.OnDeactivated();
         }
-        [Obsolete] public void SetActiveRecursively(bool state) { foreach (var t in m_Transform.SelfAndDescendants()) t.gameObject.SetActive(state); }
 
         // Awake (first time) then OnEnable for every newly active object of this hierarchy
         internal void RunActivation() => RunActivation(m_Transform.SelfAndDescendants().Select(t => t.gameObject).ToList());
@@ -173,18 +165,8 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) => m_Components.FirstOrDefault(c => IsAlive(c) && type.IsInstanceOfType(c));
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
-        public Component GetComponent(string type) => m_Components.FirstOrDefault(c => IsAlive(c) && TypeNameMatches(c.GetType(), type));
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
-        static bool TypeNameMatches(Type t, string n)
-        {
-            for (; t != null; t = t.BaseType) if (t.Name == n || t.FullName == n) return true;
-            return false;
-        }
 
-        public Component[] GetComponents(Type type) => m_Components.Where(c => IsAlive(c) && type.IsInstanceOfType(c)).ToArray();
         public T[] GetComponents<T>() => m_Components.Where(c => IsAlive(c) && c is T).Cast<T>().ToArray();
-        public void GetComponents(Type type, List<Component> results) { results.Clear(); results.AddRange(GetComponents(type)); }
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 
         IEnumerable<Component> InChildren(Type type, bool includeInactive)
         {
@@ -207,26 +189,16 @@ namespace UnityEngine
             }
         }
 
-        public Component GetComponentInChildren(Type type) => InChildren(type, false).FirstOrDefault();
-        public Component GetComponentInChildren(Type type, bool includeInactive) => InChildren(type, includeInactive).FirstOrDefault();
         public T GetComponentInChildren<T>() => (T)(object)InChildren(typeof(T), false).FirstOrDefault();
         public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)InChildren(typeof(T), includeInactive).FirstOrDefault();
         public Component[] GetComponentsInChildren(Type type) => InChildren(type, false).ToArray();
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive) => InChildren(type, includeInactive).ToArray();
         public T[] GetComponentsInChildren<T>() => InChildren(typeof(T), false).Cast<T>().ToArray();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => InChildren(typeof(T), includeInactive).Cast<T>().ToArray();
-        public void GetComponentsInChildren<T>(List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>()); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
 
         public Component GetComponentInParent(Type type) => InParent(type, false).FirstOrDefault();
-        public Component GetComponentInParent(Type type, bool includeInactive) => InParent(type, includeInactive).FirstOrDefault();
         public T GetComponentInParent<T>() => (T)(object)InParent(typeof(T), false).FirstOrDefault();
-        public T GetComponentInParent<T>(bool includeInactive) => (T)(object)InParent(typeof(T), includeInactive).FirstOrDefault();
-        public Component[] GetComponentsInParent(Type type) => InParent(type, false).ToArray();
-        public Component[] GetComponentsInParent(Type type, bool includeInactive) => InParent(type, includeInactive).ToArray();
         public T[] GetComponentsInParent<T>() => InParent(typeof(T), false).Cast<T>().ToArray();
         public T[] GetComponentsInParent<T>(bool includeInactive) => InParent(typeof(T), includeInactive).Cast<T>().ToArray();
-        public void GetComponentsInParent<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInParent<T>(includeInactive)); }
 
         // ---------------- destruction ----------------
         bool m_Destroying;
@@ -276,44 +248,12 @@ namespace UnityEngine
         public static GameObject FindGameObjectWithTag(string tag) => AllSceneObjects().FirstOrDefault(g => g.activeInHierarchy && g.m_Tag == tag);
         public static GameObject[] FindGameObjectsWithTag(string tag) => AllSceneObjects().Where(g => g.activeInHierarchy && g.m_Tag == tag).ToArray();
 
-        public static GameObject CreatePrimitive(PrimitiveType type)
-        {
-            var go = new GameObject(type.ToString());
-            foreach (var n in new[] { "UnityEngine.MeshFilter", "UnityEngine.MeshRenderer" })
-            {
-                var t = typeof(GameObject).Assembly.GetType(n);
-                if (t != null) go.AddComponent(t);
-            }
-            return go;
-        }
-
         // ---------------- messages ----------------
         public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             if (!Messages.SendToObject(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError($"SendMessage {methodName} has no receiver!");
-        }
-        public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void BroadcastMessage(string methodName, object parameter) => BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
-        public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-        {
-            bool any = false;
-            foreach (var t in m_Transform.SelfAndDescendants(x => x.gameObject.activeInHierarchy).ToList())
-                any |= Messages.SendToObject(t.gameObject, methodName, parameter);
-            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError($"BroadcastMessage {methodName} has no receiver!");
-        }
-        public void SendMessageUpwards(string methodName) => SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver);
-        public void SendMessageUpwards(string methodName, object value) => SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver);
-        public void SendMessageUpwards(string methodName, SendMessageOptions options) => SendMessageUpwards(methodName, null, options);
-        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-        {
-            bool any = false;
-            for (Transform t = m_Transform; t != null; t = t.parent) any |= Messages.SendToObject(t.gameObject, methodName, value);
-            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError($"SendMessageUpwards {methodName} has no receiver!");
         }
     }
 

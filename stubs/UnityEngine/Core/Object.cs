@@ -72,11 +72,7 @@ namespace UnityEngine
         public static implicit operator bool(Object exists) => IsAlive(exists);
 
         // ---------------- Instantiate ----------------
-        public static Object Instantiate(Object original) => InstantiateCore(original, null, false, null, null);
-        public static Object Instantiate(Object original, Transform parent) => InstantiateCore(original, parent, false, null, null);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => InstantiateCore(original, parent, instantiateInWorldSpace, null, null);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => InstantiateCore(original, null, true, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => InstantiateCore(original, parent, true, position, rotation);
         public static T Instantiate<T>(T original) where T : Object => (T)InstantiateCore(original, null, false, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)InstantiateCore(original, parent, false, null, null);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)InstantiateCore(original, parent, worldPositionStays, null, null);
@@ -135,8 +131,6 @@ namespace UnityEngine
             if (obj is Transform) { Debug.LogError("Destroying the transform component is not allowed."); return; }
             DestroyNow(obj);
         }
-        public static void DestroyObject(Object obj) => Destroy(obj);
-        public static void DestroyObject(Object obj, float t) => Destroy(obj, t);
 
         internal static void DestroyNow(Object obj)
         {

@@ -12,7 +12,6 @@ namespace UnityEngine
         byte[] m_Bytes = new byte[0];
         string m_Text;
         public TextAsset() { }
-        public TextAsset(string text) { m_Text = text ?? ""; m_Bytes = Encoding.UTF8.GetBytes(m_Text); }
         internal TextAsset(string name, byte[] bytes) { this.name = name; m_Bytes = bytes ?? new byte[0]; }
 
         public string text
@@ -133,7 +132,6 @@ namespace UnityEngine
 
         internal static void ClearCache() { s_Cache.Clear(); s_Prefabs.Clear(); }
 
-        public static Object Load(string path) => Load(path, typeof(Object));
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
         public static Object Load(string path, Type systemTypeInstance)
         {
@@ -159,7 +157,6 @@ namespace UnityEngine
         }
         internal static TextAsset LoadText(string file) => new TextAsset(Path.GetFileNameWithoutExtension(file), File.ReadAllBytes(file));
 
-        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
         public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
         public static Object[] LoadAll(string path, Type systemTypeInstance)
         {
@@ -182,8 +179,6 @@ namespace UnityEngine
             return result.ToArray();
         }
 
-        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
         public static ResourceRequest LoadAsync(string path, Type type)
         {
             var req = new ResourceRequest();
@@ -208,24 +203,15 @@ namespace UnityEngine
                 throw new ArgumentException("UnloadAsset may only be used on individual assets and can not be used on GameObject's / Components or AssetBundles");
             foreach (var k in s_Cache.Where(p => ReferenceEquals(p.Value, assetToUnload)).Select(p => p.Key).ToList()) s_Cache.Remove(k);
         }
-        public static T GetBuiltinResource<T>(string path) where T : Object => (T)GetBuiltinResource(typeof(T), path);
-        public static Object GetBuiltinResource(Type type, string path) => AssetFiles.Placeholder(type, path, s_Prefabs, "builtin:" + path);
     }
 
     // ---------------- asset bundles: a bundle is a folder of asset files ----------------
-    public class AssetBundleCreateRequest : AsyncOperation
-    {
-        internal AssetBundle m_Bundle;
-        internal AssetBundleCreateRequest() { }
-        public AssetBundle assetBundle => m_Bundle;
-    }
 
     public class AssetBundleRequest : AsyncOperation
     {
         internal Object m_Asset;
         internal Object[] m_All = new Object[0];
         internal AssetBundleRequest() { }
-        public Object asset => m_Asset;
         public Object[] allAssets => m_All;
     }
 
@@ -236,7 +222,6 @@ namespace UnityEngine
         internal AssetBundleManifest() { }
         public string[] GetAllAssetBundles() =>
             Directory.Exists(m_Root) ? Directory.GetDirectories(m_Root).Select(Path.GetFileName).Where(n => n != m_Self).OrderBy(n => n, StringComparer.Ordinal).ToArray() : new string[0];
-        public string[] GetAllAssetBundlesWithVariant() => new string[0];
         // dependencies are listed, one bundle a line, in an optional "<bundle>/dependencies.txt"
         public string[] GetDirectDependencies(string assetBundleName)
         {
@@ -269,7 +254,6 @@ namespace UnityEngine
         AssetBundle(string dir, string name, bool manifest) { m_Dir = dir; this.name = name; m_IsManifest = manifest; }
 
         public static AssetBundle LoadFromFile(string path) => LoadFromFile(path, 0, 0);
-        public static AssetBundle LoadFromFile(string path, uint crc) => LoadFromFile(path, crc, 0);
         public static AssetBundle LoadFromFile(string path, uint crc, ulong offset)
         {
             if (string.IsNullOrEmpty(path)) return null;
@@ -293,30 +277,13 @@ namespace UnityEngine
             s_Loaded.Add(b);
             return b;
         }
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path) => LoadFromFileAsync(path, 0, 0);
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc) => LoadFromFileAsync(path, crc, 0);
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc, ulong offset)
-        {
-            var req = new AssetBundleCreateRequest();
-            req.m_OnFinish = () => req.m_Bundle = LoadFromFile(path, crc, offset);
-            req.Schedule(1);
-            return req;
-        }
-        public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles() => s_Loaded.ToArray();
         public static void UnloadAllAssetBundles(bool unloadAllObjects) { foreach (var b in s_Loaded.ToArray()) b.Unload(unloadAllObjects); }
-
-        public bool isStreamedSceneAssetBundle => GetAllScenePaths().Length > 0;
-        public Object mainAsset => null;
 
         string[] Files() => m_IsManifest || !Directory.Exists(m_Dir) ? new string[0]
             : Directory.GetFiles(m_Dir, "*", SearchOption.AllDirectories)
                 .Where(f => !f.EndsWith(".meta", StringComparison.OrdinalIgnoreCase) && Path.GetFileName(f) != "dependencies.txt")
                 .OrderBy(f => f, StringComparer.Ordinal).ToArray();
         string AssetPath(string file) => ("assets/" + name + "/" + Path.GetRelativePath(m_Dir, file).Replace('\\', '/')).ToLowerInvariant();
-
-        public string[] GetAllAssetNames() => Files().Where(f => !f.EndsWith(".unity", StringComparison.OrdinalIgnoreCase)).Select(AssetPath).ToArray();
-        public string[] GetAllScenePaths() => Files().Where(f => f.EndsWith(".unity", StringComparison.OrdinalIgnoreCase)).Select(AssetPath).ToArray();
-        public bool Contains(string name) => FindFile(name) != null;
 
         string FindFile(string assetName)
         {
@@ -367,24 +334,8 @@ namespace UnityEngine
             return result;
         }
 
-        public Object LoadAsset(string name) => LoadCore(name, typeof(Object));
-        public T LoadAsset<T>(string name) where T : Object => LoadCore(name, typeof(T)) as T;
         public Object LoadAsset(string name, Type type) => LoadCore(name, type);
-        [Obsolete] public Object Load(string name) => LoadAsset(name);
-        [Obsolete] public Object Load(string name, Type type) => LoadAsset(name, type);
 
-        public AssetBundleRequest LoadAssetAsync(string name) => LoadAssetAsync(name, typeof(Object));
-        public AssetBundleRequest LoadAssetAsync<T>(string name) => LoadAssetAsync(name, typeof(T));
-        public AssetBundleRequest LoadAssetAsync(string name, Type type)
-        {
-            var req = new AssetBundleRequest();
-            req.m_OnFinish = () => { req.m_Asset = LoadCore(name, type); req.m_All = req.m_Asset != null ? new[] { req.m_Asset } : new Object[0]; };
-            req.Schedule(1);
-            return req;
-        }
-
-        public Object[] LoadAllAssets() => LoadAllAssets(typeof(Object));
-        public T[] LoadAllAssets<T>() where T : Object => LoadAllAssets(typeof(T)).Cast<T>().ToArray();
         public Object[] LoadAllAssets(Type type)
         {
             var list = new List<Object>();
@@ -399,7 +350,6 @@ namespace UnityEngine
             return list.ToArray();
         }
         public AssetBundleRequest LoadAllAssetsAsync() => LoadAllAssetsAsync(typeof(Object));
-        public AssetBundleRequest LoadAllAssetsAsync<T>() => LoadAllAssetsAsync(typeof(T));
         public AssetBundleRequest LoadAllAssetsAsync(Type type)
         {
             var req = new AssetBundleRequest();
@@ -407,8 +357,6 @@ namespace UnityEngine
             req.Schedule(1);
             return req;
         }
-        public Object[] LoadAssetWithSubAssets(string name) => LoadAssetWithSubAssets(name, typeof(Object));
-        public Object[] LoadAssetWithSubAssets(string name, Type type) { var o = LoadCore(name, type); return o != null ? new[] { o } : new Object[0]; }
 
         public void Unload(bool unloadAllLoadedObjects)
         {

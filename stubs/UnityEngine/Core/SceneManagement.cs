@@ -7,7 +7,6 @@ using UnityEngine.Events;
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single = 0, Additive = 1 }
-    public enum UnloadSceneOptions { None = 0, UnloadAllEmbeddedSceneObjects = 1 }
 
     // the engine-side data of one scene
     internal sealed class SceneData
@@ -38,22 +37,16 @@ namespace UnityEngine.SceneManagement
         internal Scene(int handle) { m_Handle = handle; }
         internal SceneData Data => SceneManager.FindData(m_Handle);
 
-        public int handle => m_Handle;
         public string name { get => Data?.name; set { var d = Data; if (d != null) d.name = value; } }
-        public string path => Data?.path;
         public int buildIndex => Data?.buildIndex ?? -1;
         public bool isLoaded => Data?.isLoaded ?? false;
-        public bool isDirty => false;
         public int rootCount => Data?.Roots().Count ?? 0;
         public bool IsValid() => Data != null;
         public GameObject[] GetRootGameObjects() => Data?.Roots().ToArray() ?? new GameObject[0];
-        public void GetRootGameObjects(List<GameObject> rootGameObjects) { rootGameObjects.Clear(); rootGameObjects.AddRange(GetRootGameObjects()); }
 
         public bool Equals(Scene other) => m_Handle == other.m_Handle;
         public override bool Equals(object other) => other is Scene s && Equals(s);
         public override int GetHashCode() => m_Handle;
-        public static bool operator ==(Scene lhs, Scene rhs) => lhs.m_Handle == rhs.m_Handle;
-        public static bool operator !=(Scene lhs, Scene rhs) => lhs.m_Handle != rhs.m_Handle;
         public override string ToString() => name ?? "";
     }
 
@@ -112,8 +105,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public static int sceneCount => s_Loaded.Count;
-        public static int sceneCountInBuildSettings => s_BuildScenes.Count;
-        [Obsolete] public static Scene[] GetAllScenes() => s_Loaded.Select(d => new Scene(d.handle)).ToArray();
 
         public static Scene GetActiveScene() => new Scene(ActiveSceneData.handle);
         public static bool SetActiveScene(Scene scene)
@@ -136,22 +127,12 @@ namespace UnityEngine.SceneManagement
             var d = s_Loaded.FirstOrDefault(s => string.Equals(s.name, name, StringComparison.OrdinalIgnoreCase) || s.path == name);
             return d != null ? new Scene(d.handle) : default;
         }
-        public static Scene GetSceneByPath(string scenePath) => GetSceneByName(scenePath);
         public static Scene GetSceneByBuildIndex(int buildIndex)
         {
             var d = s_Loaded.FirstOrDefault(s => s.buildIndex == buildIndex && buildIndex >= 0);
             return d != null ? new Scene(d.handle) : default;
         }
 
-        static string NameOf(int index)
-        {
-            if (index < 0 || index >= Math.Max(1, s_BuildScenes.Count) && s_BuildScenes.Count > 0)
-            {
-                Debug.LogError($"Cannot load scene: Invalid scene index {index}.");
-                return null;
-            }
-            return index < s_BuildScenes.Count ? s_BuildScenes[index] : "Scene" + index;
-        }
         static int IndexOf(string name)
         {
             for (int i = 0; i < s_BuildScenes.Count; i++)
@@ -169,24 +150,11 @@ namespace UnityEngine.SceneManagement
 
         // ---------------- loading ----------------
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            string n = NameOf(sceneBuildIndex);
-            if (n != null) LoadScene(n, mode);
-        }
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {
             if (string.IsNullOrEmpty(sceneName)) { Debug.LogError("Cannot load scene: Invalid scene name (empty string) and invalid build index -1"); return; }
             s_LoadingCount++;
             s_Pending.Add(() => { s_LoadingCount--; LoadNow(sceneName, mode); });
-        }
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            string n = NameOf(sceneBuildIndex);
-            return n == null ? null : LoadSceneAsync(n, mode);
         }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
@@ -257,7 +225,6 @@ namespace UnityEngine.SceneManagement
 
         [Obsolete] public static bool UnloadScene(int sceneBuildIndex) => UnloadSync(GetSceneByBuildIndex(sceneBuildIndex).Data);
         [Obsolete] public static bool UnloadScene(string sceneName) => UnloadSync(GetSceneByName(sceneName).Data);
-        [Obsolete] public static bool UnloadScene(Scene scene) => UnloadSync(scene.Data);
         static bool UnloadSync(SceneData d)
         {
             if (d == null || !d.isLoaded || d == s_DontDestroy) return false;
@@ -265,10 +232,7 @@ namespace UnityEngine.SceneManagement
             UnloadNow(d);
             return true;
         }
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadAsync(GetSceneByBuildIndex(sceneBuildIndex).Data);
         public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadAsync(GetSceneByName(sceneName).Data);
-        public static AsyncOperation UnloadSceneAsync(Scene scene) => UnloadAsync(scene.Data);
-        public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options) => UnloadAsync(scene.Data);
         static AsyncOperation UnloadAsync(SceneData d)
         {
             if (d == null || !d.isLoaded || d == s_DontDestroy || s_Loaded.Count <= 1)

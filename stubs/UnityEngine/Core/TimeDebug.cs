@@ -15,23 +15,14 @@ namespace UnityEngine
         public static float deltaTime => s_InFixedStep ? s_FixedDeltaTime : s_DeltaTime;
         public static float unscaledTime => s_UnscaledTime;
         public static float unscaledDeltaTime => s_UnscaledDeltaTime;
-        public static float fixedTime => s_FixedTime;
-        public static float fixedUnscaledTime => s_FixedTime;
         public static float fixedDeltaTime { get => s_FixedDeltaTime; set => s_FixedDeltaTime = Math.Max(0.0001f, value); }
-        public static float fixedUnscaledDeltaTime => s_FixedDeltaTime;
-        public static float maximumDeltaTime { get => s_MaximumDeltaTime; set => s_MaximumDeltaTime = value; }
-        public static float smoothDeltaTime => s_SmoothDelta;
         public static float timeScale
         {
             get => s_TimeScale;
             set { if (value < 0f || float.IsNaN(value)) Debug.LogError("Time.timeScale is out of range. Needs to be between 0 and 100."); else s_TimeScale = Math.Min(100f, value); }
         }
         public static int frameCount => s_FrameCount;
-        public static int renderedFrameCount => s_FrameCount;
         public static float realtimeSinceStartup => s_UnscaledTime;
-        public static float timeSinceLevelLoad => s_Time - s_LevelLoadTime;
-        public static int captureFramerate { get; set; }
-        public static bool inFixedTimeStep => s_InFixedStep;
 
         internal static void Reset()
         {
@@ -54,19 +45,12 @@ namespace UnityEngine
     public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
     public enum StackTraceLogType { None = 0, ScriptOnly = 1, Full = 2 }
 
-    public interface ILogHandler
-    {
-        void LogFormat(LogType logType, Object context, string format, params object[] args);
-        void LogException(Exception exception, Object context);
-    }
-
     public static class Debug
     {
         static readonly object s_Lock = new object();
         // UNITY_STUB_TRACE=1 also prints the stack trace of logged exceptions
         static readonly bool s_PrintTraces = Environment.GetEnvironmentVariable("UNITY_STUB_TRACE") == "1";
         public static bool isDebugBuild => true;
-        public static bool developerConsoleVisible { get; set; }
 
         // the one place every log line goes through
         internal static void Write(LogType type, string message, string stackTrace)
@@ -92,40 +76,21 @@ namespace UnityEngine
         public static void Log(object message) => Write(LogType.Log, Str(message), "");
         public static void Log(object message, Object context) => Write(LogType.Log, Str(message), "");
         public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args), "");
-        public static void LogFormat(Object context, string format, params object[] args) => Write(LogType.Log, string.Format(format, args), "");
         public static void LogWarning(object message) => Write(LogType.Warning, Str(message), "");
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, Str(message), "");
         public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args), "");
         public static void LogWarningFormat(Object context, string format, params object[] args) => Write(LogType.Warning, string.Format(format, args), "");
         public static void LogError(object message) => Write(LogType.Error, Str(message), Trace());
         public static void LogError(object message, Object context) => Write(LogType.Error, Str(message), Trace());
         public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args), Trace());
-        public static void LogErrorFormat(Object context, string format, params object[] args) => Write(LogType.Error, string.Format(format, args), Trace());
         public static void LogException(Exception exception) => LogException(exception, null);
         public static void LogException(Exception exception, Object context)
         {
             if (exception == null) { Write(LogType.Exception, "NullReferenceException: exception is null", ""); return; }
             Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
         }
-        public static void LogAssertion(object message) => Write(LogType.Assert, Str(message), Trace());
-        public static void LogAssertionFormat(string format, params object[] args) => Write(LogType.Assert, string.Format(format, args), Trace());
-
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", Trace()); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, Str(message), Trace()); }
-        public static void Assert(bool condition, string message) { if (!condition) Write(LogType.Assert, message, Trace()); }
-        public static void Assert(bool condition, object message, Object context) { if (!condition) Write(LogType.Assert, Str(message), Trace()); }
-        public static void Assert(bool condition, Object context) { if (!condition) Write(LogType.Assert, "Assertion failed", Trace()); }
-        public static void AssertFormat(bool condition, string format, params object[] args) { if (!condition) Write(LogType.Assert, string.Format(format, args), Trace()); }
 
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
-        public static void Break() { }
-        public static void ClearDeveloperConsole() { }
     }
 }

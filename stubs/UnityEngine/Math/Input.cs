@@ -8,41 +8,14 @@ namespace UnityEngine
     public static class Input
     {
         static readonly Dictionary<KeyCode, bool> keys = new Dictionary<KeyCode, bool>();
-        static readonly Dictionary<KeyCode, int> downFrame = new Dictionary<KeyCode, int>(), upFrame = new Dictionary<KeyCode, int>();
+        static readonly Dictionary<KeyCode, int> downFrame = new Dictionary<KeyCode, int>();
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
-
-        /// <summary>Not in Unity: presses or releases a key; GetKeyDown/Up report it during the current frame.</summary>
-        public static void SetKey(KeyCode key, bool pressed)
-        {
-            keys.TryGetValue(key, out bool was);
-            if (was == pressed) return;
-            keys[key] = pressed;
-            (pressed ? downFrame : upFrame)[key] = Time.frameCount;
-        }
-        /// <summary>Not in Unity: sets the value GetAxis/GetAxisRaw return for a named axis.</summary>
-        public static void SetAxis(string axisName, float value) { axes[axisName] = value; }
 
         public static bool GetKey(KeyCode key) => keys.TryGetValue(key, out bool p) && p;
         public static bool GetKeyDown(KeyCode key) => downFrame.TryGetValue(key, out int f) && f == Time.frameCount;
-        public static bool GetKeyUp(KeyCode key) => upFrame.TryGetValue(key, out int f) && f == Time.frameCount;
-        public static bool GetKey(string name) => GetKey(KeyFromName(name));
-        public static bool GetKeyDown(string name) => GetKeyDown(KeyFromName(name));
-        public static bool GetKeyUp(string name) => GetKeyUp(KeyFromName(name));
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out float v) ? v : 0f;
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
 
-        public static bool anyKey { get { foreach (var kv in keys) if (kv.Value) return true; return false; } }
-        public static bool anyKeyDown { get { foreach (var kv in downFrame) if (kv.Value == Time.frameCount) return true; return false; } }
         public static Vector3 mousePosition { get; set; }
-
-        static KeyCode KeyFromName(string name)
-        {
-            if (string.IsNullOrEmpty(name)) throw new ArgumentException("Input Key named: " + name + " is unknown");
-            string n = name.Replace(" ", "");
-            if (n.Length == 1 && char.IsDigit(n[0])) n = "Alpha" + n;
-            if (Enum.TryParse(n, true, out KeyCode k)) return k;
-            throw new ArgumentException("Input Key named: " + name + " is unknown");
-        }
     }
 
     public enum KeyCode

@@ -30,9 +30,6 @@ namespace UnityEngine
         static float NextFloat() => (Next() & 0x7FFFFF) / 8388607f; // [0, 1] inclusive
 
         public static void InitState(int seed) { st = Seeded(seed); }
-        [Obsolete("Deprecated. Use InitState() function or Random.state property instead.")]
-        public static int seed { get => lastSeed; set => InitState(value); }
-        public static State state { get => st; set => st = value; }
 
         public static float value => NextFloat();
         public static float Range(float min, float max) => min + (max - min) * NextFloat();
@@ -62,15 +59,5 @@ namespace UnityEngine
             }
         }
         public static Vector3 insideUnitSphere => onUnitSphere * (float)Math.Pow(NextFloat(), 1.0 / 3.0);
-        public static Quaternion rotation => rotationUniform;
-        public static Quaternion rotationUniform
-        {
-            get
-            {
-                float u1 = NextFloat(), u2 = NextFloat() * 2f * Mathf.PI, u3 = NextFloat() * 2f * Mathf.PI;
-                float a = Mathf.Sqrt(1f - u1), b = Mathf.Sqrt(u1);
-                return new Quaternion(a * Mathf.Sin(u2), a * Mathf.Cos(u2), b * Mathf.Sin(u3), b * Mathf.Cos(u3));
-            }
-        }
     }
 }

@@ -27,7 +27,6 @@ namespace UnityEngine
         public static int width => current.width;
         public static int height => current.height;
         public static bool fullScreen { get; set; } = true;
-        public static Resolution currentResolution => current;
         public static Resolution[] resolutions => (Resolution[])modes.Clone();
         public static void SetResolution(int width, int height, bool fullscreen) => SetResolution(width, height, fullscreen, 0);
         public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
@@ -40,13 +39,6 @@ namespace UnityEngine
     public class Display
     {
         public static Display[] displays { get; } = { new Display() };
-        public static Display main => displays[0];
-        public bool active { get; private set; } = true;
-        public int systemWidth => Screen.currentResolution.width;
-        public int systemHeight => Screen.currentResolution.height;
-        public int renderingWidth => Screen.width;
-        public int renderingHeight => Screen.height;
-        public void Activate() { active = true; }
     }
 
     public enum DeviceType { Unknown = 0, Handheld = 1, Console = 2, Desktop = 3 }
@@ -102,7 +94,6 @@ namespace UnityEngine
         public static string[] names { get; } = { "Low Quality", "Medium Quality", "Highest Quality" };
         static int level = 2;
         public static int GetQualityLevel() => level;
-        public static void SetQualityLevel(int index) => SetQualityLevel(index, true);
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) { level = Mathf.Clamp(index, 0, names.Length - 1); }
         public static int vSyncCount { get; set; } = 1;
         public static int antiAliasing { get; set; }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine rendering module: Camera, Renderer family, Material, MaterialPropertyBlock, Shader, textures, Sprite, Mesh, Light, RenderSettings, Graphics/GL, Skybox (values kept, no drawing).
+// Stand-in for the Unity engine rendering module: Camera, Renderer family, Material, Shader, textures, Sprite, Mesh, Light, RenderSettings, Graphics (values kept, no drawing).
 using System;
 using System.Collections.Generic;
 using UnityEngine.Rendering;
@@ -8,15 +8,12 @@ namespace UnityEngine
     public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
     public enum TransparencySortMode { Default = 0, Perspective = 1, Orthographic = 2, CustomAxis = 3 }
     public enum RenderingPath { UsePlayerSettings = -1, VertexLit = 0, Forward = 1, DeferredLighting = 2, DeferredShading = 3 }
-    public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
     public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
     public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
     public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14, RHalf = 15, RGHalf = 16, RGBAHalf = 17, RFloat = 18, RGFloat = 19, RGBAFloat = 20 }
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
     public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Shadowmap = 3, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7, ARGB2101010 = 8, DefaultHDR = 9, ARGBFloat = 11, RGFloat = 12, RGHalf = 13, RFloat = 14, RHalf = 15, R8 = 16 }
     public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
-    public enum SpriteMeshType { FullRect = 0, Tight = 1 }
 
     // ---------------- Camera ----------------
     public class Camera : Behaviour
@@ -43,10 +40,6 @@ namespace UnityEngine
         {
             get { foreach (var c in Live()) if (IsOn(c) && c.gameObject.CompareTag("MainCamera")) return c; return null; }
         }
-        public static Camera[] allCameras
-        {
-            get { var l = Live().FindAll(IsOn); l.Sort((a, b) => a.depth.CompareTo(b.depth)); return l.ToArray(); }
-        }
 
         public float fieldOfView = 60f;
         public bool orthographic;
@@ -59,7 +52,6 @@ namespace UnityEngine
         public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
         public RenderTexture targetTexture;
         public TransparencySortMode transparencySortMode;
-        public Vector3 transparencySortAxis = new Vector3(0, 0, 1);
         public RenderingPath renderingPath = RenderingPath.UsePlayerSettings;
         public bool useOcclusionCulling = true;
         public bool allowHDR = true;
@@ -68,7 +60,6 @@ namespace UnityEngine
         float? m_aspect;
 
         public float aspect { get => m_aspect ?? (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f); set => m_aspect = value; }
-        public void ResetAspect() => m_aspect = null;
 
         float FullW => targetTexture != null ? targetTexture.width : Screen.width;
         float FullH => targetTexture != null ? targetTexture.height : Screen.height;
@@ -133,7 +124,6 @@ namespace UnityEngine
             return new Vector3(r.width != 0 ? (p.x - r.x) / r.width : 0f, r.height != 0 ? (p.y - r.y) / r.height : 0f, p.z);
         }
         public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreenPoint(WorldToViewportPoint(position));
-        public Vector3 WorldToScreenPoint(Vector3 position, MonoOrStereoscopicEye eye) => WorldToScreenPoint(position);
         public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
         public Ray ViewportPointToRay(Vector3 position)
         {
@@ -165,10 +155,8 @@ namespace UnityEngine
     {
         bool m_enabled = true;
         public bool enabled { get => m_enabled; set => m_enabled = value; }
-        public bool isVisible => m_enabled && gameObject != null && gameObject.activeInHierarchy;
         Material[] m_shared = new Material[0];
         bool m_instanced;
-        MaterialPropertyBlock m_block;
 
         public Material sharedMaterial
         {
@@ -195,22 +183,14 @@ namespace UnityEngine
             get { Instance(); return sharedMaterials; }
             set { m_instanced = true; sharedMaterials = value; }
         }
-        public void SetPropertyBlock(MaterialPropertyBlock properties) { m_block = properties != null ? properties.Copy() : null; }
-        public void GetPropertyBlock(MaterialPropertyBlock dest) { if (dest != null) dest.CopyFrom(m_block); }
 
         public virtual Bounds bounds
         {
             get { var p = transform.position; return new Bounds(p, Vector3.zero); }
         }
         public int sortingOrder;
-        public int sortingLayerID;
         string m_sortingLayerName = "Default";
         public string sortingLayerName { get => m_sortingLayerName; set => m_sortingLayerName = value ?? "Default"; }
-        public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
-        public bool receiveShadows = true;
-        public bool castShadows { get => shadowCastingMode != ShadowCastingMode.Off; set => shadowCastingMode = value ? ShadowCastingMode.On : ShadowCastingMode.Off; }
-        public Matrix4x4 localToWorldMatrix => transform.localToWorldMatrix;
-        public Matrix4x4 worldToLocalMatrix => transform.worldToLocalMatrix;
     }
 
 
@@ -253,8 +233,6 @@ namespace UnityEngine
     {
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX, flipY;
-        public Vector2 size = Vector2.one;
         public override Bounds bounds => sprite != null ? Geometry.TransformBounds(sprite.bounds, transform) : base.bounds;
     }
 
@@ -263,13 +241,8 @@ namespace UnityEngine
     {
         Vector3[] m_positions = new Vector3[2];
         public bool useWorldSpace = true;
-        public bool loop;
         public float startWidth = 1f, endWidth = 1f;
         public Color startColor = Color.white, endColor = Color.white;
-        public AnimationCurve widthCurve;
-        public float widthMultiplier = 1f;
-        public Gradient colorGradient;
-        public int numCornerVertices, numCapVertices;
 
         public int positionCount
         {
@@ -285,23 +258,6 @@ namespace UnityEngine
             if (index < 0 || index >= m_positions.Length) throw new IndexOutOfRangeException("LineRenderer.SetPosition index out of bounds");
             m_positions[index] = position;
         }
-        public Vector3 GetPosition(int index)
-        {
-            if (index < 0 || index >= m_positions.Length) throw new IndexOutOfRangeException("LineRenderer.GetPosition index out of bounds");
-            return m_positions[index];
-        }
-        public void SetPositions(Vector3[] positions)
-        {
-            if (positions == null) return;
-            Array.Copy(positions, m_positions, Math.Min(positions.Length, m_positions.Length));
-        }
-        public int GetPositions(Vector3[] positions)
-        {
-            if (positions == null) return 0;
-            int n = Math.Min(positions.Length, m_positions.Length);
-            Array.Copy(m_positions, positions, n);
-            return n;
-        }
         public override Bounds bounds
         {
             get
@@ -312,22 +268,6 @@ namespace UnityEngine
                 return Geometry.Encapsulating(pts);
             }
         }
-    }
-
-    public sealed class TrailRenderer : Renderer
-    {
-        public float time = 5f;
-        public float startWidth = 1f, endWidth = 1f;
-        public Color startColor = Color.white, endColor = Color.white;
-        public float widthMultiplier = 1f;
-        public AnimationCurve widthCurve;
-        public Gradient colorGradient;
-        public float minVertexDistance = 0.1f;
-        public bool autodestruct;
-        public bool emitting = true;
-        public int numCornerVertices, numCapVertices;
-        public int positionCount => 0;
-        public void Clear() { }
     }
 
     // ---------------- Materials and shaders ----------------
@@ -343,7 +283,6 @@ namespace UnityEngine
         public readonly Dictionary<int, Vector2> texScales = new Dictionary<int, Vector2>();
         public readonly Dictionary<int, float[]> floatArrays = new Dictionary<int, float[]>();
         public readonly Dictionary<int, Vector4[]> vectorArrays = new Dictionary<int, Vector4[]>();
-        public bool Empty => floats.Count + colors.Count + vectors.Count + matrices.Count + textures.Count + floatArrays.Count + vectorArrays.Count == 0;
         public bool Has(int id) => floats.ContainsKey(id) || colors.ContainsKey(id) || vectors.ContainsKey(id) || matrices.ContainsKey(id) || textures.ContainsKey(id) || floatArrays.ContainsKey(id) || vectorArrays.ContainsKey(id);
         public void Clear() { floats.Clear(); colors.Clear(); vectors.Clear(); matrices.Clear(); textures.Clear(); texOffsets.Clear(); texScales.Clear(); floatArrays.Clear(); vectorArrays.Clear(); }
         public void CopyFrom(PropertyStore o)
@@ -374,13 +313,6 @@ namespace UnityEngine
             if (floats.TryGetValue(id, out var f)) return new Color(f, f, f, f);
             return new Color(0, 0, 0, 0);
         }
-        public Vector4 GetVector(int id)
-        {
-            if (vectors.TryGetValue(id, out var v)) return v;
-            if (colors.TryGetValue(id, out var c)) return new Vector4(c.r, c.g, c.b, c.a);
-            if (floats.TryGetValue(id, out var f)) return new Vector4(f, f, f, f);
-            return Vector4.zero;
-        }
     }
 
     public class Material : Object
@@ -405,21 +337,15 @@ namespace UnityEngine
 
         public Shader shader { get => m_shader; set => m_shader = value; }
         public int renderQueue { get => m_renderQueue >= 0 ? m_renderQueue : (m_shader != null ? m_shader.renderQueue : (int)RenderQueue.Geometry); set => m_renderQueue = value; }
-        public int passCount => 1;
 
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
-        public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
 
-        public string[] shaderKeywords { get => m_keywords.ToArray(); set { m_keywords.Clear(); if (value != null) foreach (var k in value) EnableKeyword(k); } }
         public void EnableKeyword(string keyword) { if (keyword != null && !m_keywords.Contains(keyword)) m_keywords.Add(keyword); }
         public void DisableKeyword(string keyword) { if (keyword != null) m_keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) => keyword != null && m_keywords.Contains(keyword);
 
         public void SetOverrideTag(string tag, string val) { if (string.IsNullOrEmpty(val)) m_tags.Remove(tag); else m_tags[tag] = val; }
-        public string GetTag(string tag, bool searchFallbacks) => GetTag(tag, searchFallbacks, "");
-        public string GetTag(string tag, bool searchFallbacks, string defaultValue) => m_tags.TryGetValue(tag, out var v) ? v : defaultValue;
 
         public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
         public bool HasProperty(int nameID) => props.Has(nameID) || (m_shader != null && m_shader.HasDeclared(nameID));
@@ -429,25 +355,12 @@ namespace UnityEngine
         public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
         public float GetFloat(int nameID) => props.GetFloat(nameID);
         public void SetInt(string name, int value) => SetFloat(name, value);
-        public void SetInt(int nameID, int value) => SetFloat(nameID, value);
-        public int GetInt(string name) => (int)GetFloat(name);
-        public int GetInt(int nameID) => (int)GetFloat(nameID);
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) { props.colors[nameID] = value; }
         public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
         public Color GetColor(int nameID) => props.GetColor(nameID);
         public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
         public void SetVector(int nameID, Vector4 value) { props.vectors[nameID] = value; }
-        public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
-        public Vector4 GetVector(int nameID) => props.GetVector(nameID);
-        public void SetMatrix(string name, Matrix4x4 value) => props.matrices[Shader.PropertyToID(name)] = value;
-        public void SetMatrix(int nameID, Matrix4x4 value) => props.matrices[nameID] = value;
-        public Matrix4x4 GetMatrix(string name) => props.matrices.TryGetValue(Shader.PropertyToID(name), out var m) ? m : Matrix4x4.identity;
-        public void SetFloatArray(string name, float[] values) => props.floatArrays[Shader.PropertyToID(name)] = (float[])values.Clone();
-        public void SetFloatArray(string name, List<float> values) => props.floatArrays[Shader.PropertyToID(name)] = values.ToArray();
-        public float[] GetFloatArray(string name) => props.floatArrays.TryGetValue(Shader.PropertyToID(name), out var a) ? (float[])a.Clone() : null;
-        public void SetVectorArray(string name, Vector4[] values) => props.vectorArrays[Shader.PropertyToID(name)] = (Vector4[])values.Clone();
-        public void SetVectorArray(string name, List<Vector4> values) => props.vectorArrays[Shader.PropertyToID(name)] = values.ToArray();
         public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
         public void SetTexture(int nameID, Texture value) { props.textures[nameID] = value; }
         public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
@@ -455,69 +368,19 @@ namespace UnityEngine
         public void SetTextureOffset(string name, Vector2 value) => props.texOffsets[Shader.PropertyToID(name)] = value;
         public Vector2 GetTextureOffset(string name) => props.texOffsets.TryGetValue(Shader.PropertyToID(name), out var v) ? v : Vector2.zero;
         public void SetTextureScale(string name, Vector2 value) => props.texScales[Shader.PropertyToID(name)] = value;
-        public Vector2 GetTextureScale(string name) => props.texScales.TryGetValue(Shader.PropertyToID(name), out var v) ? v : Vector2.one;
-
-        public void CopyPropertiesFromMaterial(Material mat)
-        {
-            if (mat == null) return;
-            props.CopyFrom(mat.props);
-            m_keywords.Clear(); m_keywords.AddRange(mat.m_keywords);
-        }
-        public void Lerp(Material start, Material end, float t)
-        {
-            if (start == null || end == null) return;
-            foreach (var kv in start.props.floats) if (end.props.floats.TryGetValue(kv.Key, out var e)) props.floats[kv.Key] = Mathf.Lerp(kv.Value, e, t);
-            foreach (var kv in start.props.colors) if (end.props.colors.TryGetValue(kv.Key, out var e)) props.colors[kv.Key] = Color.Lerp(kv.Value, e, t);
-        }
-        public bool SetPass(int pass) => true;
-    }
-
-
-    public sealed class MaterialPropertyBlock
-    {
-        internal readonly PropertyStore props = new PropertyStore();
-        public bool isEmpty => props.Empty;
-        public void Clear() => props.Clear();
-        internal MaterialPropertyBlock Copy() { var b = new MaterialPropertyBlock(); b.props.CopyFrom(props); return b; }
-        internal void CopyFrom(MaterialPropertyBlock other) => props.CopyFrom(other?.props);
-        public void SetFloat(string name, float value) => props.floats[Shader.PropertyToID(name)] = value;
-        public void SetFloat(int nameID, float value) => props.floats[nameID] = value;
-        public float GetFloat(string name) => props.GetFloat(Shader.PropertyToID(name));
-        public float GetFloat(int nameID) => props.GetFloat(nameID);
-        public void SetInt(string name, int value) => SetFloat(name, value);
-        public void SetInt(int nameID, int value) => SetFloat(nameID, value);
-        public int GetInt(string name) => (int)GetFloat(name);
-        public void SetColor(string name, Color value) => props.colors[Shader.PropertyToID(name)] = value;
-        public void SetColor(int nameID, Color value) => props.colors[nameID] = value;
-        public Color GetColor(string name) => props.GetColor(Shader.PropertyToID(name));
-        public Color GetColor(int nameID) => props.GetColor(nameID);
-        public void SetVector(string name, Vector4 value) => props.vectors[Shader.PropertyToID(name)] = value;
-        public void SetVector(int nameID, Vector4 value) => props.vectors[nameID] = value;
-        public Vector4 GetVector(string name) => props.GetVector(Shader.PropertyToID(name));
-        public Vector4 GetVector(int nameID) => props.GetVector(nameID);
-        public void SetMatrix(string name, Matrix4x4 value) => props.matrices[Shader.PropertyToID(name)] = value;
-        public void SetTexture(string name, Texture value) => props.textures[Shader.PropertyToID(name)] = value;
-        public void SetTexture(int nameID, Texture value) => props.textures[nameID] = value;
-        public Texture GetTexture(string name) => props.textures.TryGetValue(Shader.PropertyToID(name), out var t) ? t : null;
-        public void SetFloatArray(string name, float[] values) => props.floatArrays[Shader.PropertyToID(name)] = (float[])values.Clone();
-        public void SetVectorArray(string name, Vector4[] values) => props.vectorArrays[Shader.PropertyToID(name)] = (Vector4[])values.Clone();
     }
 
     public sealed class Shader : Object
     {
         static readonly Dictionary<string, int> s_ids = new Dictionary<string, int>();
         static readonly Dictionary<string, Shader> s_shaders = new Dictionary<string, Shader>();
-        static readonly PropertyStore s_globals = new PropertyStore();
-        static readonly HashSet<string> s_globalKeywords = new HashSet<string>();
         readonly HashSet<int> m_declared = new HashSet<int>();
 
         public Shader() { }
         Shader(string shaderName) { name = shaderName; }
 
         public int renderQueue = (int)RenderQueue.Geometry;
-        public bool isSupported => true;
         internal bool HasDeclared(int id) => m_declared.Contains(id);
-        internal void Declare(string property) => m_declared.Add(PropertyToID(property));
 
         // Shaders are engine content: Find answers with one kept shader object per name.
         public static Shader Find(string name)
@@ -547,28 +410,6 @@ namespace UnityEngine
                 return id;
             }
         }
-
-        public static void SetGlobalFloat(string name, float value) => s_globals.floats[PropertyToID(name)] = value;
-        public static void SetGlobalFloat(int nameID, float value) => s_globals.floats[nameID] = value;
-        public static float GetGlobalFloat(string name) => s_globals.GetFloat(PropertyToID(name));
-        public static float GetGlobalFloat(int nameID) => s_globals.GetFloat(nameID);
-        public static void SetGlobalInt(string name, int value) => SetGlobalFloat(name, value);
-        public static int GetGlobalInt(string name) => (int)GetGlobalFloat(name);
-        public static void SetGlobalColor(string name, Color value) => s_globals.colors[PropertyToID(name)] = value;
-        public static void SetGlobalColor(int nameID, Color value) => s_globals.colors[nameID] = value;
-        public static Color GetGlobalColor(string name) => s_globals.GetColor(PropertyToID(name));
-        public static void SetGlobalVector(string name, Vector4 value) => s_globals.vectors[PropertyToID(name)] = value;
-        public static void SetGlobalVector(int nameID, Vector4 value) => s_globals.vectors[nameID] = value;
-        public static Vector4 GetGlobalVector(string name) => s_globals.GetVector(PropertyToID(name));
-        public static void SetGlobalMatrix(string name, Matrix4x4 value) => s_globals.matrices[PropertyToID(name)] = value;
-        public static void SetGlobalTexture(string name, Texture value) => s_globals.textures[PropertyToID(name)] = value;
-        public static void SetGlobalTexture(int nameID, Texture value) => s_globals.textures[nameID] = value;
-        public static Texture GetGlobalTexture(string name) => s_globals.textures.TryGetValue(PropertyToID(name), out var t) ? t : null;
-        public static void SetGlobalFloatArray(string name, float[] values) => s_globals.floatArrays[PropertyToID(name)] = (float[])values.Clone();
-        public static void SetGlobalVectorArray(string name, Vector4[] values) => s_globals.vectorArrays[PropertyToID(name)] = (Vector4[])values.Clone();
-        public static void EnableKeyword(string keyword) { lock (s_globalKeywords) s_globalKeywords.Add(keyword); }
-        public static void DisableKeyword(string keyword) { lock (s_globalKeywords) s_globalKeywords.Remove(keyword); }
-        public static bool IsKeywordEnabled(string keyword) { lock (s_globalKeywords) return s_globalKeywords.Contains(keyword); }
     }
 
 
@@ -578,10 +419,7 @@ namespace UnityEngine
         protected int m_width, m_height;
         public virtual int width { get => m_width; set => m_width = value; }
         public virtual int height { get => m_height; set => m_height = value; }
-        public FilterMode filterMode = FilterMode.Bilinear;
         public TextureWrapMode wrapMode = TextureWrapMode.Repeat;
-        public virtual int mipmapCount => 1;
-        public Vector2 texelSize => new Vector2(width > 0 ? 1f / width : 0f, height > 0 ? 1f / height : 0f);
     }
 
     public sealed class Texture2D : Texture
@@ -600,17 +438,6 @@ namespace UnityEngine
 
         public override int width { get => m_width; set => throw new NotSupportedException("Texture2D size is set by Resize"); }
         public override int height { get => m_height; set => throw new NotSupportedException("Texture2D size is set by Resize"); }
-        public override int mipmapCount => m_mip ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(m_width, m_height)), 2)) : 1;
-
-        static Texture2D s_white, s_black, s_gray;
-        static Texture2D Solid(ref Texture2D t, Color c, string n)
-        {
-            if (t == null) { t = new Texture2D(4, 4) { name = n }; var px = t.m_pixels; for (int i = 0; i < px.Length; i++) px[i] = c; }
-            return t;
-        }
-        public static Texture2D whiteTexture => Solid(ref s_white, Color.white, "White");
-        public static Texture2D blackTexture => Solid(ref s_black, Color.black, "Black");
-        public static Texture2D grayTexture => Solid(ref s_gray, new Color(0.5f, 0.5f, 0.5f, 0.5f), "Gray");
 
         int Wrap(int v, int n)
         {
@@ -634,31 +461,7 @@ namespace UnityEngine
             var b = Color.Lerp(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), tx);
             return Color.Lerp(a, b, ty);
         }
-        public Color[] GetPixels() => (Color[])m_pixels.Clone();
-        public Color[] GetPixels(int miplevel) => GetPixels();
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            var r = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) r[j * blockWidth + i] = GetPixel(x + i, y + j);
-            return r;
-        }
-        public void SetPixels(Color[] colors)
-        {
-            if (colors == null || colors.Length < m_pixels.Length) throw new ArgumentException("SetPixels: array size does not match the texture");
-            Array.Copy(colors, m_pixels, m_pixels.Length);
-        }
-        public void SetPixels(Color[] colors, int miplevel) => SetPixels(colors);
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
-        }
-        public Color32[] GetPixels32() { var r = new Color32[m_pixels.Length]; for (int i = 0; i < r.Length; i++) r[i] = m_pixels[i]; return r; }
-        public void SetPixels32(Color32[] colors) { for (int i = 0; i < m_pixels.Length && i < colors.Length; i++) m_pixels[i] = colors[i]; }
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-        public bool Resize(int width, int height) { Alloc(width, height); return true; }
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) { Alloc(width, height); this.format = format; m_mip = hasMipMap; return true; }
 
         // Reads the current RenderTexture's kept pixels (the screen has none: it stays as it is).
         public void ReadPixels(Rect source, int destX, int destY) => ReadPixels(source, destX, destY, true);
@@ -670,39 +473,6 @@ namespace UnityEngine
                 for (int i = 0; i < (int)source.width; i++)
                     SetPixel(destX + i, destY + j, rt.Pixel((int)source.x + i, (int)source.y + j));
         }
-
-        // Raw RGBA32 bytes (4 per pixel, row by row from the bottom), as the in-memory form.
-        public byte[] GetRawTextureData()
-        {
-            var b = new byte[m_pixels.Length * 4];
-            for (int i = 0; i < m_pixels.Length; i++) { Color32 c = m_pixels[i]; b[i * 4] = c.r; b[i * 4 + 1] = c.g; b[i * 4 + 2] = c.b; b[i * 4 + 3] = c.a; }
-            return b;
-        }
-        public void LoadRawTextureData(byte[] data)
-        {
-            for (int i = 0; i < m_pixels.Length && i * 4 + 3 < data.Length; i++) m_pixels[i] = new Color32(data[i * 4], data[i * 4 + 1], data[i * 4 + 2], data[i * 4 + 3]);
-        }
-        // Image files: this stand-in reads and writes its own raw form (width, height, RGBA32 bytes).
-        public bool LoadImage(byte[] data) => LoadImage(data, false);
-        public bool LoadImage(byte[] data, bool markNonReadable)
-        {
-            if (data == null || data.Length < 8) return false;
-            int w = BitConverter.ToInt32(data, 0), h = BitConverter.ToInt32(data, 4);
-            if (w < 0 || h < 0 || (long)w * h * 4 + 8 > data.Length) return false;
-            Alloc(w, h);
-            var raw = new byte[w * h * 4]; Array.Copy(data, 8, raw, 0, raw.Length);
-            LoadRawTextureData(raw);
-            return true;
-        }
-        public byte[] EncodeToPNG()
-        {
-            var raw = GetRawTextureData();
-            var b = new byte[8 + raw.Length];
-            BitConverter.GetBytes(m_width).CopyTo(b, 0); BitConverter.GetBytes(m_height).CopyTo(b, 4); raw.CopyTo(b, 8);
-            return b;
-        }
-        public byte[] EncodeToJPG() => EncodeToPNG();
-        public byte[] EncodeToJPG(int quality) => EncodeToPNG();
     }
 
 
@@ -724,7 +494,6 @@ namespace UnityEngine
         public override int width { get => m_width; set { m_width = value; m_pixels = new Color[0]; } }
         public override int height { get => m_height; set { m_height = value; m_pixels = new Color[0]; } }
         internal Color Pixel(int x, int y) => (x >= 0 && y >= 0 && x < m_width && y < m_height && m_pixels.Length == m_width * m_height) ? m_pixels[y * m_width + x] : Color.clear;
-        internal void Fill(Color c) { m_pixels = new Color[m_width * m_height]; for (int i = 0; i < m_pixels.Length; i++) m_pixels[i] = c; }
         internal void CopyPixels(Texture src)
         {
             m_pixels = new Color[m_width * m_height];
@@ -732,11 +501,8 @@ namespace UnityEngine
             else if (src is RenderTexture r) { for (int y = 0; y < m_height; y++) for (int x = 0; x < m_width; x++) m_pixels[y * m_width + x] = r.Pixel(x * r.m_width / Math.Max(1, m_width), y * r.m_height / Math.Max(1, m_height)); }
         }
 
-        public bool Create() { m_created = true; return true; }
         public void Release() { m_created = false; m_pixels = new Color[0]; }
-        public bool IsCreated() => m_created;
 
-        public static RenderTexture GetTemporary(int width, int height) => GetTemporary(width, height, 0, RenderTextureFormat.Default);
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default);
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) => GetTemporary(width, height, depthBuffer, format, RenderTextureReadWrite.Default);
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite) => GetTemporary(width, height, depthBuffer, format, readWrite, 1);
@@ -754,45 +520,19 @@ namespace UnityEngine
 
     public sealed class Cubemap : Texture
     {
-        public TextureFormat format { get; }
-        public Cubemap(int size, TextureFormat format, bool mipmap) { m_width = m_height = size; this.format = format; }
-        public void Apply() { }
     }
 
     // A movie "plays" for its duration on the game clock.
     public sealed class MovieTexture : Texture
     {
-        float m_start = -1f, m_pausedAt = -1f;
-        public float duration;
-        public bool loop;
-        public AudioClip audioClip;
-        public bool isReadyToPlay => true;
-        public bool isPlaying
-        {
-            get
-            {
-                if (m_start < 0f || m_pausedAt >= 0f) return false;
-                if (loop) return true;
-                return Time.time - m_start < duration;
-            }
-        }
-        public void Play() { if (m_pausedAt >= 0f) { m_start += Time.time - m_pausedAt; m_pausedAt = -1f; } else if (!isPlaying) m_start = Time.time; }
-        public void Pause() { if (isPlaying) m_pausedAt = Time.time; }
-        public void Stop() { m_start = -1f; m_pausedAt = -1f; }
     }
 
     // ---------------- Sprite ----------------
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect => rect;
-        public Vector2 textureRectOffset => Vector2.zero;
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
-        public Vector4 border { get; private set; }
-        public bool packed => false;
-        public Texture2D associatedAlphaSplitTexture => null;
         public Bounds bounds
         {
             get
@@ -801,38 +541,6 @@ namespace UnityEngine
                 var center = new Vector3((rect.width * 0.5f - pivot.x) / pixelsPerUnit, (rect.height * 0.5f - pivot.y) / pixelsPerUnit, 0f);
                 return new Bounds(center, size);
             }
-        }
-        public Vector2[] vertices
-        {
-            get
-            {
-                float x0 = -pivot.x / pixelsPerUnit, y0 = -pivot.y / pixelsPerUnit, x1 = x0 + rect.width / pixelsPerUnit, y1 = y0 + rect.height / pixelsPerUnit;
-                return new[] { new Vector2(x0, y0), new Vector2(x0, y1), new Vector2(x1, y1), new Vector2(x1, y0) };
-            }
-        }
-        public ushort[] triangles => new ushort[] { 0, 1, 2, 2, 3, 0 };
-        public Vector2[] uv
-        {
-            get
-            {
-                float w = texture != null && texture.width > 0 ? texture.width : 1, h = texture != null && texture.height > 0 ? texture.height : 1;
-                return new[] { new Vector2(rect.xMin / w, rect.yMin / h), new Vector2(rect.xMin / w, rect.yMax / h), new Vector2(rect.xMax / w, rect.yMax / h), new Vector2(rect.xMax / w, rect.yMin / h) };
-            }
-        }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f, 0, SpriteMeshType.Tight, Vector4.zero);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude) => Create(texture, rect, pivot, pixelsPerUnit, extrude, SpriteMeshType.Tight, Vector4.zero);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType) => Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, Vector4.zero);
-        // pivot is given relative to the rect (0..1) and kept in pixels, as Unity does.
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
-        {
-            if (texture == null) return null;
-            return new Sprite
-            {
-                texture = texture, rect = rect, pixelsPerUnit = pixelsPerUnit <= 0 ? 100f : pixelsPerUnit, border = border,
-                pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), name = texture.name
-            };
         }
     }
 
@@ -849,29 +557,11 @@ namespace UnityEngine
         public Matrix4x4[] bindposes = new Matrix4x4[0];
         public Bounds bounds;
         public int subMeshCount = 1;
-        public bool isReadable => true;
 
         public Mesh() { }
         public Vector3[] vertices { get => (Vector3[])m_vertices.Clone(); set { m_vertices = value != null ? (Vector3[])value.Clone() : new Vector3[0]; RecalculateBounds(); } }
-        public int vertexCount => m_vertices.Length;
         public int[] triangles { get => (int[])m_triangles.Clone(); set { m_triangles = value != null ? (int[])value.Clone() : new int[0]; } }
-        public int[] GetTriangles(int submesh) => triangles;
-        public int[] GetIndices(int submesh) => triangles;
-        public void SetTriangles(int[] tris, int submesh) => triangles = tris;
-        public void SetTriangles(List<int> tris, int submesh) => triangles = tris.ToArray();
-        public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
-        public void SetNormals(List<Vector3> inNormals) => normals = inNormals.ToArray();
-        public void SetUVs(int channel, List<Vector2> uvs) { var a = uvs.ToArray(); if (channel == 0) uv = a; else if (channel == 1) uv2 = a; else if (channel == 2) uv3 = a; else uv4 = a; }
-        public void SetColors(List<Color> inColors) => colors = inColors.ToArray();
-        public void GetVertices(List<Vector3> result) { result.Clear(); result.AddRange(m_vertices); }
 
-        public void Clear() => Clear(true);
-        public void Clear(bool keepVertexLayout)
-        {
-            m_vertices = new Vector3[0]; m_triangles = new int[0]; normals = new Vector3[0]; tangents = new Vector4[0];
-            uv = new Vector2[0]; uv2 = new Vector2[0]; uv3 = new Vector2[0]; uv4 = new Vector2[0]; colors = new Color[0]; colors32 = new Color32[0];
-            bounds = new Bounds();
-        }
         public void RecalculateBounds() { bounds = m_vertices.Length == 0 ? new Bounds() : Geometry.Encapsulating(m_vertices); }
         // Area-weighted vertex normals from the triangles.
         public void RecalculateNormals()
@@ -886,10 +576,6 @@ namespace UnityEngine
             for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
             normals = n;
         }
-        public void RecalculateTangents() { tangents = new Vector4[m_vertices.Length]; }
-        public void MarkDynamic() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
-        public void Optimize() { }
         internal void CopyFrom(Mesh o)
         {
             m_vertices = (Vector3[])o.m_vertices.Clone(); m_triangles = (int[])o.m_triangles.Clone(); normals = (Vector3[])o.normals.Clone();
@@ -902,16 +588,7 @@ namespace UnityEngine
     // ---------------- Lights and scene render settings ----------------
     public sealed class Light : Behaviour
     {
-        public LightType type = LightType.Point;
-        public Color color = Color.white;
-        public float intensity = 1f;
-        public float range = 10f;
-        public float spotAngle = 30f;
         public LightShadows shadows = LightShadows.None;
-        public float shadowStrength = 1f;
-        public int cullingMask = -1;
-        public Texture cookie;
-        public bool useColorTemperature;
     }
 
     public sealed class RenderSettings : Object
@@ -943,44 +620,6 @@ namespace UnityEngine
         // Blit copies the kept pixels of the source into the destination (no shader is run).
         public static void Blit(Texture source, RenderTexture dest) { if (dest != null && source != null) dest.CopyPixels(source); }
         public static void Blit(Texture source, RenderTexture dest, Material mat) => Blit(source, dest);
-        public static void Blit(Texture source, RenderTexture dest, Material mat, int pass) => Blit(source, dest);
-        public static void Blit(Texture source, Material mat) { }
-        public static void Blit(Texture source, Material mat, int pass) { }
-        public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) { }
-        public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { }
-        public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer, Camera camera) { }
-        public static void DrawMeshNow(Mesh mesh, Vector3 position, Quaternion rotation) { }
-        public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix) { }
-        public static void DrawTexture(Rect screenRect, Texture texture) { }
-        public static void DrawTexture(Rect screenRect, Texture texture, Material mat) { }
-        public static void SetRenderTarget(RenderTexture rt) { RenderTexture.active = rt; }
-    }
-
-    public static class GL
-    {
-        public const int TRIANGLES = 4, TRIANGLE_STRIP = 5, QUADS = 7, LINES = 1, LINE_STRIP = 2;
-        static readonly Stack<Matrix4x4> s_stack = new Stack<Matrix4x4>();
-        public static Matrix4x4 modelview = Matrix4x4.identity;
-        public static void PushMatrix() => s_stack.Push(modelview);
-        public static void PopMatrix() { if (s_stack.Count > 0) modelview = s_stack.Pop(); }
-        public static void LoadOrtho() { }
-        public static void LoadIdentity() => modelview = Matrix4x4.identity;
-        public static void LoadPixelMatrix() { }
-        public static void MultMatrix(Matrix4x4 m) => modelview = modelview * m;
-        public static void Begin(int mode) { }
-        public static void End() { }
-        public static void Vertex3(float x, float y, float z) { }
-        public static void Vertex(Vector3 v) { }
-        public static void TexCoord2(float x, float y) { }
-        public static void TexCoord(Vector3 v) { }
-        public static void Color(Color c) { }
-        public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor)
-        {
-            if (clearColor && RenderTexture.active != null) RenderTexture.active.Fill(backgroundColor);
-        }
-        public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor, float depth) => Clear(clearDepth, clearColor, backgroundColor);
-        public static void Viewport(Rect pixelRect) { }
-        public static void Flush() { }
     }
 
     // Shared bounds helpers.
@@ -1009,8 +648,6 @@ namespace UnityEngine.Rendering
 {
     public enum RenderQueue { Background = 1000, Geometry = 2000, AlphaTest = 2450, GeometryLast = 2500, Transparent = 3000, Overlay = 4000 }
     public enum AmbientMode { Skybox = 0, Trilight = 1, Flat = 3, Custom = 4 }
-    public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
-    public enum ReflectionProbeMode { Baked = 0, Realtime = 1, Custom = 2 }
     public enum DefaultReflectionMode { Skybox = 0, Custom = 1 }
     public enum BlendMode { Zero = 0, One = 1, DstColor = 2, SrcColor = 3, OneMinusDstColor = 4, SrcAlpha = 5, OneMinusSrcColor = 6, DstAlpha = 7, OneMinusDstAlpha = 8, SrcAlphaSaturate = 9, OneMinusSrcAlpha = 10 }
     public enum GraphicsDeviceType { OpenGL2 = 0, Direct3D9 = 1, Direct3D11 = 2, PlayStation3 = 3, Null = 4, Xbox360 = 6, OpenGLES2 = 8, OpenGLES3 = 11, PlayStationVita = 12, PlayStation4 = 13, XboxOne = 14, PlayStationMobile = 15, Metal = 16, OpenGLCore = 17, Direct3D12 = 18, N3DS = 19, Vulkan = 21, Switch = 22, XboxOneD3D12 = 23 }

@@ -49,8 +49,6 @@ namespace UnityEngine.UI
 
         /// <summary>Places the children inside this rectangle.</summary>
         internal abstract void SetLayout();
-        public virtual void SetLayoutHorizontal() { SetLayout(); }
-        public virtual void SetLayoutVertical() { SetLayout(); }
 
         protected float GetStartOffset(int axis, float requiredSpaceWithoutPadding)
         {
@@ -74,8 +72,6 @@ namespace UnityEngine.UI
         protected void SetChildAlongAxis(RectTransform rect, int axis, float pos) { if (rect != null) SetChildAlongAxis(rect, axis, pos, rect.sizeDelta[axis]); }
 
         protected override void OnEnable() { base.OnEnable(); SetDirty(); }
-        protected override void OnRectTransformDimensionsChange() { base.OnRectTransformDimensionsChange(); SetDirty(); }
-        protected virtual void OnTransformChildrenChanged() { SetDirty(); }
     }
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
@@ -83,11 +79,6 @@ namespace UnityEngine.UI
         [SerializeField] protected float m_Spacing;
         [SerializeField] protected bool m_ChildForceExpandWidth = true, m_ChildForceExpandHeight = true;
         [SerializeField] protected bool m_ChildControlWidth = true, m_ChildControlHeight = true;
-        public float spacing { get { return m_Spacing; } set { SetProperty(ref m_Spacing, value); } }
-        public bool childForceExpandWidth { get { return m_ChildForceExpandWidth; } set { SetProperty(ref m_ChildForceExpandWidth, value); } }
-        public bool childForceExpandHeight { get { return m_ChildForceExpandHeight; } set { SetProperty(ref m_ChildForceExpandHeight, value); } }
-        public bool childControlWidth { get { return m_ChildControlWidth; } set { SetProperty(ref m_ChildControlWidth, value); } }
-        public bool childControlHeight { get { return m_ChildControlHeight; } set { SetProperty(ref m_ChildControlHeight, value); } }
 
         static float ChildSize(RectTransform child, int axis)
         {
@@ -140,11 +131,6 @@ namespace UnityEngine.UI
         internal override void SetLayout() { SetChildrenAlongAxis(0, false); SetChildrenAlongAxis(1, false); }
     }
 
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
-    {
-        internal override void SetLayout() { SetChildrenAlongAxis(0, true); SetChildrenAlongAxis(1, true); }
-    }
-
     public class GridLayoutGroup : LayoutGroup
     {
         public enum Corner { UpperLeft = 0, UpperRight = 1, LowerLeft = 2, LowerRight = 3 }
@@ -158,11 +144,8 @@ namespace UnityEngine.UI
         [SerializeField] protected Constraint m_Constraint = Constraint.Flexible;
         [SerializeField] protected int m_ConstraintCount = 2;
 
-        public Corner startCorner { get { return m_StartCorner; } set { SetProperty(ref m_StartCorner, value); } }
-        public Axis startAxis { get { return m_StartAxis; } set { SetProperty(ref m_StartAxis, value); } }
         public Vector2 cellSize { get { return m_CellSize; } set { SetProperty(ref m_CellSize, value); } }
         public Vector2 spacing { get { return m_Spacing; } set { SetProperty(ref m_Spacing, value); } }
-        public Constraint constraint { get { return m_Constraint; } set { SetProperty(ref m_Constraint, value); } }
         public int constraintCount { get { return m_ConstraintCount; } set { SetProperty(ref m_ConstraintCount, Mathf.Max(1, value)); } }
 
         /// <summary>Places the children in cells, row or column first from the start corner (Unity's cell arithmetic).</summary>
@@ -215,16 +198,12 @@ namespace UnityEngine.UI
     public class LayoutElement : UIBehaviour
     {
         [SerializeField] bool m_IgnoreLayout;
-        [SerializeField] float m_MinWidth = -1, m_MinHeight = -1, m_PreferredWidth = -1, m_PreferredHeight = -1, m_FlexibleWidth = -1, m_FlexibleHeight = -1;
-        [SerializeField] int m_LayoutPriority = 1;
+        [SerializeField] float m_MinWidth = -1, m_MinHeight = -1, m_PreferredWidth = -1, m_PreferredHeight = -1;
         public virtual bool ignoreLayout { get { return m_IgnoreLayout; } set { m_IgnoreLayout = value; SetDirty(); } }
         public virtual float minWidth { get { return m_MinWidth; } set { m_MinWidth = value; SetDirty(); } }
         public virtual float minHeight { get { return m_MinHeight; } set { m_MinHeight = value; SetDirty(); } }
         public virtual float preferredWidth { get { return m_PreferredWidth; } set { m_PreferredWidth = value; SetDirty(); } }
         public virtual float preferredHeight { get { return m_PreferredHeight; } set { m_PreferredHeight = value; SetDirty(); } }
-        public virtual float flexibleWidth { get { return m_FlexibleWidth; } set { m_FlexibleWidth = value; SetDirty(); } }
-        public virtual float flexibleHeight { get { return m_FlexibleHeight; } set { m_FlexibleHeight = value; SetDirty(); } }
-        public virtual int layoutPriority { get { return m_LayoutPriority; } set { m_LayoutPriority = value; SetDirty(); } }
 
         /// <summary>Re-lays the parent group, as a changed element does in Unity.</summary>
         protected void SetDirty()

@@ -301,7 +301,11 @@ namespace BCDungeon
 				return false;
 			}
 
-			BuildBranches(numBranchRooms);
+			if (!BuildBranches(numBranchRooms))
+			{
+				failStats.noCriticalTiles++;
+				return false;
+			}
 			AddExtraConnections();
 			EvalulateCriticalPathRooms();
 			PopulateTileChildren();
@@ -619,8 +623,9 @@ namespace BCDungeon
 		}
 
 		// Branch rooms either continue the current branch or, with branchingProbability (or when the
-		// branch is stuck), start a new branch from a room that may still branch.
-		private void BuildBranches(int numBranchRooms)
+		// branch is stuck), start a new branch from a room that may still branch. False when no room is left
+		// to branch from before all branch rooms are placed.
+		private bool BuildBranches(int numBranchRooms)
 		{
 			TileData current = null;
 			for (int placed = 0; placed < numBranchRooms; placed++)
@@ -654,7 +659,7 @@ namespace BCDungeon
 					}
 					if (parents.Count == 0)
 					{
-						return;
+						return false;
 					}
 
 					TileData parent = parents[m_random.Next(0, parents.Count)];
@@ -671,6 +676,7 @@ namespace BCDungeon
 
 				current = next;
 			}
+			return true;
 		}
 
 		// Connects further neighbouring rooms (loops) when the params allow it, never shortening the way to the end.
