@@ -67,7 +67,7 @@ namespace BC
             BigBookUI bigBook = UIBehaviourSingleton<BigBookUI>.Instance;
 
             bigBook.ClearBookLabels();
-            bigBook.AddBookLabel(AirshipButtonIconRef.cancel, "BookUI/CloseBook", backCallback, false);
+            bigBook.AddBookLabel(RewiredConsts.Action.Back, "BookUI/CloseBook", backCallback, false);
             bigBook.AddBookLabel(RewiredConsts.Action.Select, "BookUI/Select", null, false);
         }
     }

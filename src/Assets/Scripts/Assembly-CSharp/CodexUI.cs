@@ -28,7 +28,7 @@ namespace BC
 		public void PopulateBookLabels(UnityAction backCallback)
 		{
 			UIBehaviourSingleton<BigBookUI>.Instance.ClearBookLabels();
-			UIBehaviourSingleton<BigBookUI>.Instance.AddBookLabel(AirshipButtonIconRef.cancel, "BookUI/CloseBook", backCallback, false);
+			UIBehaviourSingleton<BigBookUI>.Instance.AddBookLabel(RewiredConsts.Action.Back, "BookUI/CloseBook", backCallback, false);
 		}
 
 		[Header("Properties")]
