@@ -48,7 +48,7 @@ namespace HutongGames.PlayMaker.Actions
 						select node);
 
 			foreach (var node in nodes)
-				node.SpawnEncounter(applyTag, encounterPrefabPath, level, lifespanTurns, useRegionTags: false);
+				node.SpawnEncounter(applyTag, encounterPrefabPath, level, lifespanTurns);
 
 			Finish();
 		}
