@@ -58,7 +58,7 @@ namespace BC
         bool m_isDirty = false;
 
         Dungeon m_currentDungeon = null;
-        BCDungeon.DungeonDifficulty m_currentDifficulty = BCDungeon.DungeonDifficulty.Normal;
+        BCDungeon.DungeonDifficulty m_currentDifficulty = BCDungeon.DungeonDifficulty.Difficulty1;
         
         DungeonInfoState m_state = DungeonInfoState.SelectDifficulty;
         bool m_canInteract = true;
@@ -238,13 +238,13 @@ namespace BC
             if (dungeonToShow != null) {
                 gameObject.SetActive (true);
                 int difficultiesToSkip = (!GlobalVars.Instance.debugUnlockDungeonDifficulties && GameState.Instance.IsNewGamePlus()) ? 1 : 0;
-                int difficultiessToEnable = ((GlobalVars.Instance.debugUnlockDungeonDifficulties || GameState.Instance.IsNewGamePlus()) ? scenarioButtons.Count : (int)BCDungeon.DungeonDifficulty.ChillyWilds);
+                int difficultiessToEnable = ((GlobalVars.Instance.debugUnlockDungeonDifficulties || GameState.Instance.IsNewGamePlus()) ? scenarioButtons.Count : (int)BCDungeon.DungeonDifficulty.Difficulty3);
                 for (var i = 0; i < scenarioButtons.Count; ++i) {
                     scenarioButtons [i].gameObject.SetActive (i >= difficultiesToSkip && i < difficultiessToEnable);
                 }
 
                 m_currentDungeon = dungeonToShow;
-                m_currentDifficulty = GameState.Instance.IsNewGamePlus() ? BCDungeon.DungeonDifficulty.Daunting : BCDungeon.DungeonDifficulty.Normal;
+                m_currentDifficulty = GameState.Instance.IsNewGamePlus() ? BCDungeon.DungeonDifficulty.Difficulty2 : BCDungeon.DungeonDifficulty.Difficulty1;
 
                 // Make sure the focus is in a valid place.
                 uiRoot.ClearLastFocus ();
@@ -358,7 +358,7 @@ namespace BC
                 return;
 
             bool completed = Singleton<GameState>.Instance.GetGameplayStat ("dungeonComplete", m_currentDungeon.dungeonId, string.Empty) > 0;
-            var meetsWarnThreshold = m_currentDifficulty >= BCDungeon.DungeonDifficulty.Omega;
+            var meetsWarnThreshold = m_currentDifficulty >= BCDungeon.DungeonDifficulty.Difficulty3;
             if (!completed && meetsWarnThreshold) {
                 UIBehaviourSingleton<PopUpManager>.Instance.ShowYesNoPopup(
                     "Popup/LegendaryDifficultyHeader",

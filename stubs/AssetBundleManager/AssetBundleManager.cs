@@ -243,7 +243,7 @@ namespace AssetBundles
             Log(LogType.Info, "Loading " + assetName + " from " + assetBundleName + " bundle");
             LoadAssetBundle(assetBundleName);
             var op = new AssetBundleLoadAssetOperationFull(assetBundleName, assetName, type);
-            m_InProgressOperations.Add(op);
+            if (op.Update()) m_InProgressOperations.Add(op); // a loaded bundle's asset is there at once
             return op;
         }
 

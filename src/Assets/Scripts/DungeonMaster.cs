@@ -178,7 +178,7 @@ namespace BCDungeon
                 currentDungeon = GameObject.Instantiate<Dungeon>(dungeonTemplate);
 
 				if(m_dungeonSeedOverrides.ContainsKey(currentDungeon.dungeonId)) {
-					currentDungeon.dungeonLayout.dungeonSeedValue = m_dungeonSeedOverrides[currentDungeon.dungeonId];
+					currentDungeon.m_dungeonLayoutParams.randomSeedValue = m_dungeonSeedOverrides[currentDungeon.dungeonId];
 				}
 
                 // load the dungeon from its saved state

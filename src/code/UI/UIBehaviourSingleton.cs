@@ -20,10 +20,10 @@ public class UIBehaviourSingleton<T> : UIBehaviour where T : UIBehaviour {
         get { return ( mInstance ); }
     }
 
-    // no instance yet (none placed in a loaded scene): make one
+    // no instance yet (none placed in a loaded scene): make one, kept like the persistent global scenes' objects
     public static T Instance {
         get {
-            if ( mInstance == null ) mInstance = new GameObject( typeof( T ).Name ).AddComponent<T>();
+            if ( mInstance == null ) { mInstance = new GameObject( typeof( T ).Name ).AddComponent<T>(); DontDestroyOnLoad( mInstance.gameObject ); }
             return ( mInstance );
         }
     }

@@ -152,7 +152,7 @@ public class MainMenu : UIBehaviourSingleton<MainMenu> {
 
 	private string m_startDungeon = null;
 	private int m_startLoadDungeonStars = 0;
-	private BCDungeon.DungeonDifficulty m_startLoadDungeonDifficulty = BCDungeon.DungeonDifficulty.None;
+	private BCDungeon.DungeonDifficulty m_startLoadDungeonDifficulty = (BCDungeon.DungeonDifficulty)(-1);
 
 	//for background loading
 	private string m_startAssetBundleToLoad = null;

@@ -9,12 +9,7 @@ namespace BCDungeon
         Difficulty1,
         Difficulty2,
         Difficulty3,
-        Difficulty4,
-        None = -1,
-        Normal = Difficulty1,
-        Daunting = Difficulty2,
-        ChillyWilds = Difficulty3,
-        Omega = Difficulty3
+        Difficulty4
     }
     
     [Serializable] public struct SDungeonEntry
@@ -67,8 +62,7 @@ namespace BCDungeon
         Small,
         Medium,
         Large,
-        Minor,
-        NONE = None
+        Minor
     }
     
     public enum EEncounterType

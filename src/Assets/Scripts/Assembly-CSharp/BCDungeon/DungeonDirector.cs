@@ -202,6 +202,7 @@ namespace BCDungeon
 		public void SetActiveDungeon(Dungeon dungeon)
 		{
 			this.ClearDungeon();
+			this.dungeonAssignmentStats = new DirectorAssignmentStats();
 			this.activeDungeon = dungeon;
 			this.directorParams = dungeon.m_dungeonDirectorParams;
 			this.directorParams.encounterParams.encounterList.Sort();
@@ -521,6 +522,7 @@ namespace BCDungeon
 			nodeList[idxToAssign].gold += this.GetGoldForLootType(type);
 			nodeList[idxToAssign].SetLootType(type);
 			nodeList[idxToAssign].directorAssignedLoot = true;
+			DungeonDirector.CountSpawned(this.dungeonAssignmentStats.chestsSpawned, type);
 			nodeList[idxToAssign] = nodeList[nodeList.Count - 1];
 			nodeList.RemoveAt(nodeList.Count - 1);
 		}
@@ -780,6 +782,10 @@ namespace BCDungeon
 			DungeonAI component = gameObject.GetComponent<DungeonAI>();
 			component.SetSpawnParams(node.encounterSpawnParams, encounterLevel);
 			component.encounterType = node.encounterType;
+			foreach (string fighterId in node.encounterSpawnParams.selectedFighterIDs)
+			{
+				DungeonDirector.CountSpawned(this.dungeonAssignmentStats.fightersSpawned, fighterId);
+			}
 			Transform transform = gameObject.transform;
 			transform.SetParent(node.cachedTransform);
 		}
@@ -1142,6 +1148,7 @@ namespace BCDungeon
 								num2++;
 							}
 							tile.numUnclaimedResources++;
+							DungeonDirector.CountSpawned(this.dungeonAssignmentStats.resourceRecordsSpawned, resourceNode.selectionTable.record);
 							list[num4] = list[list.Count - 1];
 							list.RemoveAt(list.Count - 1);
 						}
@@ -1405,6 +1412,7 @@ namespace BCDungeon
 									tile.AddDungeonObjective(dungeonObjectiveIndicator.objectiveId);
 								}
 								this.numShrinesPlaced++;
+								DungeonDirector.CountSpawned(this.dungeonAssignmentStats.shrinesSpawned, nextShrineAssignment.prefab.name);
 								if (nextShrineAssignment.type == DungeonDirectorParams.EShrineType.CraftingStation)
 								{
 									tile.hasCraftingStation = true;
@@ -1523,6 +1531,13 @@ namespace BCDungeon
 				this.dungeonAssignmentStats.lootSpawned.Add(itemId, 0);
 			}
 			this.dungeonAssignmentStats.lootSpawned[itemId] += quantity;
+		}
+
+		private static void CountSpawned<T>(Dictionary<T, int> counts, T key)
+		{
+			int count;
+			counts.TryGetValue(key, out count);
+			counts[key] = count + 1;
 		}
 
 		public void RecordResourceItem(string itemId, int quantity)

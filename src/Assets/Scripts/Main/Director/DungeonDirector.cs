@@ -328,7 +328,7 @@ namespace BCDungeon {
 					foreach(CompanionShrineParams companion in shrineDef.companionShrines)
 					{
 						selectionsInfo.selectionRoomEligibilityCounts.Add(0);
-						SetFlagsFromShrineDefinition(selectionsInfo, localAssignmentFlagsPerSize, shrineDef, dungeonLength, selectionsInfo.shrineSelections.Count);
+						SetFlagsFromShrineDefinition(selectionsInfo, localAssignmentFlagsPerSize, new ShrineDefinition(companion), dungeonLength, selectionsInfo.shrineSelections.Count);
 						selectionsInfo.shrineSelections.Add(new ShrineDefinition(companion));
 					}
 					

@@ -344,6 +344,7 @@ public class Dungeon : MonoBehaviour {
 		currentDungeonSavePoint = null;
 		isProcessingRoom = false;
 		assetRequestCount = 0;
+		Singleton<SimpleEventSystem>.Instance.RegisterEventListener("roomInfoEvent", OnRoomInfoEvent);
 
 		//NOTE: one could argue that we should move all these info safeguards into a GameConfig check instead
 		// (so live data changes can take effect before we build out)
@@ -427,8 +428,16 @@ public class Dungeon : MonoBehaviour {
         }
     }
 
+	// an enemy removed, a chest or resource taken, lore read: the current room's counts follow
+	void OnRoomInfoEvent(GenericContainer data)
+	{
+		if (m_currRoomTile != null)
+			m_currRoomTile.ApplyRoomInfoEvent(data);
+	}
+
 	void OnDestroy()
 	{
+		Singleton<SimpleEventSystem>.Instance.DeregisterEventListener("roomInfoEvent", OnRoomInfoEvent);
         if(DungeonMaster.Instance.dungeonIsComplete == true)
         {
             DungeonMaster.Instance.allowDungeonSave = false;

@@ -118,6 +118,24 @@ namespace BCDungeon
 				}
 			}
 
+			// A roomInfoEvent of this room: an enemy removed ("encounterTypeRemoved"), a chest ("lootType"),
+			// a resource ("resourceLoot") or lore ("lore") taken.
+			public void ApplyRoomInfoEvent(GenericContainer data)
+			{
+				EEncounterType encounterType;
+				ELootType lootType;
+				bool taken;
+				if (data.Get("encounterTypeRemoved", out encounterType))
+				{
+					if (encounterType == EEncounterType.Normal && numActiveNormalEncounters > 0) numActiveNormalEncounters--;
+					if (encounterType == EEncounterType.MiniBoss && numActiveMinibossEncounters > 0) numActiveMinibossEncounters--;
+					if (encounterType == EEncounterType.Boss && numActiveBossEncounters > 0) numActiveBossEncounters--;
+				}
+				if (data.Get("lootType", out lootType) && numUnopenedChests > 0) numUnopenedChests--;
+				if (data.Get("resourceLoot", out taken) && numUnclaimedResources > 0) numUnclaimedResources--;
+				if (data.Get("lore", out taken) && numUnclaimedLore > 0) numUnclaimedLore--;
+			}
+
 			public SRoomInfo GetRoomInfo()
 			{
 				SRoomInfo info = new SRoomInfo();

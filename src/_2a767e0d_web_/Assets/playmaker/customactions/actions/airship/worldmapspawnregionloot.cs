@@ -91,7 +91,7 @@ namespace HutongGames.PlayMaker.Actions
 							remainingChances--;								
 							used[i]++;
 							used[i] = Math.Min(used[i], currentLeft);
-							if (lootType != BCDungeon.ELootType.NONE)
+							if (lootType != BCDungeon.ELootType.None)
 								lootTypeList.Add(lootType);
 							break;
 						}
