@@ -10,10 +10,10 @@ using LayoutTile = BCDungeon.DungeonLayout.TileData;
 [Collection("engine")]
 public class DungeonLayoutTests
 {
-	static readonly ECardinalDirection[] N = { ECardinalDirection.North }, NS = { ECardinalDirection.North, ECardinalDirection.South },
+	internal static readonly ECardinalDirection[] N = { ECardinalDirection.North }, NS = { ECardinalDirection.North, ECardinalDirection.South },
 		All = { ECardinalDirection.North, ECardinalDirection.South, ECardinalDirection.East, ECardinalDirection.West };
 
-	static DungeonRoomParams Room(string name, ECardinalDirection[] exits, bool anyFit = true, int maxUses = 0)
+	internal static DungeonRoomParams Room(string name, ECardinalDirection[] exits, bool anyFit = true, int maxUses = 0)
 	{
 		DungeonRoomParams room = new GameObject(name).AddComponent<DungeonRoomParams>();
 		room.m_roomName = name;
@@ -53,7 +53,7 @@ public class DungeonLayoutTests
 
 	static int CountBits(int flags) => System.Numerics.BitOperations.PopCount((uint)flags);
 
-	static string Describe(DungeonLayout layout) => string.Join(";", layout.GetAllUsedTiles().Select(t =>
+	internal static string Describe(DungeonLayout layout) => string.Join(";", layout.GetAllUsedTiles().Select(t =>
 		$"{t.tileCoord.width},{t.tileCoord.length}:{t.roomName}:{t.requiredExitDirFlags}"));
 
 	[Fact]

@@ -328,6 +328,12 @@ namespace BCDungeon
 			EvalulateCriticalPathRooms();
 			PopulateTileChildren();
 
+			if (!SplitIslandRegions())
+			{
+				failStats.noCriticalTiles++;
+				return false;
+			}
+
 			if (!AssignRooms(rooms))
 			{
 				return false;
@@ -922,10 +928,82 @@ namespace BCDungeon
 			return true;
 		}
 
+		// Island regions (islandParams): the critical path is cut into numberOfIslandRegions + 1 regions numbered
+		// from the start, each room in the region of the path position it hangs off; no exit joins two regions.
+		private bool SplitIslandRegions()
+		{
+			int numRegions = 1 + Mathf.Max(0, m_layoutParams.islandParams.numberOfIslandRegions);
+			if (numRegions > criticalPathLength)
+			{
+				return false;
+			}
+			List<TileData> usedTiles = GetAllUsedTiles();
+			foreach (TileData tile in usedTiles)
+			{
+				tile.regionNumber = (byte)(GetPathIndex(tile) * numRegions / criticalPathLength);
+			}
+			foreach (TileData tile in usedTiles)
+			{
+				foreach (ECardinalDirection dir in s_directions)
+				{
+					TileData neighbor = GetLinkedTile(tile, dir);
+					if (neighbor != null && neighbor.regionNumber != tile.regionNumber)
+					{
+						tile.requiredExitDirFlags &= ~GetFlagForDir(dir);
+						neighbor.requiredExitDirFlags &= ~GetFlagForDir(dir.Flip());
+					}
+				}
+			}
+			PopulateTileChildren();
+			return true;
+		}
+
+		// The portal shrines of the island regions, as shrine selections: a pair joins each region to the next (linked
+		// portals, or unstable ones into a region of at most maxIslandSizeToConvertToUnstablePortalOnlyRegion rooms),
+		// and numberOfUnstablePortals go anywhere. Gives the region each portal selection must be placed in (-1: any).
+		private Dictionary<int, int> AddIslandPortals(DungeonDirectorParams.ShrineParams.ShrineSelectionsInfo info)
+		{
+			DungeonLayoutParams.IslandRegionParams islandParams = m_layoutParams.islandParams;
+			Dictionary<int, int> portalRegions = new Dictionary<int, int>();
+			List<TileData> usedTiles = GetAllUsedTiles();
+			for (int region = 1; region <= islandParams.numberOfIslandRegions; region++)
+			{
+				int regionSize = usedTiles.FindAll((TileData tile) => tile.regionNumber == region).Count;
+				GameObject prefab = (islandParams.unstablePortalPrefab != null && regionSize <= islandParams.maxIslandSizeToConvertToUnstablePortalOnlyRegion)
+					? islandParams.unstablePortalPrefab : islandParams.linkedPortalPrefab;
+				AddPortalSelection(info, portalRegions, prefab, region - 1);
+				AddPortalSelection(info, portalRegions, prefab, region);
+			}
+			for (int i = 0; i < islandParams.numberOfUnstablePortals; i++)
+			{
+				AddPortalSelection(info, portalRegions, islandParams.unstablePortalPrefab, -1);
+			}
+			return portalRegions;
+		}
+
+		private static void AddPortalSelection(DungeonDirectorParams.ShrineParams.ShrineSelectionsInfo info, Dictionary<int, int> portalRegions, GameObject prefab, int region)
+		{
+			if (prefab == null)
+			{
+				return;
+			}
+			portalRegions[info.shrineSelections.Count] = region;
+			info.selectionRoomEligibilityCounts.Add(0);
+			info.shrineSelections.Add(new DungeonDirectorParams.ShrineParams.ShrineDefinition
+			{
+				minPercentageOfCriticalPath = 0,
+				maxPercentageOfCriticalPath = 100,
+				prefab = prefab,
+				type = DungeonDirectorParams.EShrineType.Portal,
+				maxUses = 99
+			});
+		}
+
 		// Reserves, for every selected shrine, a room with a free shrine node of its size at an allowed
-		// position of the critical path; the most constrained selections are placed first.
+		// position of the critical path (a portal: in its region); the most constrained selections are placed first.
 		private bool AssignShrines(DungeonDirectorParams.ShrineParams.ShrineSelectionsInfo info)
 		{
+			Dictionary<int, int> portalRegions = info != null ? AddIslandPortals(info) : new Dictionary<int, int>();
 			if (info == null || info.shrineSelections == null || info.shrineSelections.Count == 0)
 			{
 				return true;
@@ -977,8 +1055,10 @@ namespace BCDungeon
 					{
 						continue;
 					}
-					if (eligibilityFlags != null && eligibilityFlags.Length > 0
-						&& (eligibilityFlags[GetShrineSlot(tile, eligibilityFlags.Length)] & selectionFlag) == 0)
+					int portalRegion;
+					if (portalRegions.TryGetValue(selectionIndex, out portalRegion)
+						? portalRegion >= 0 && tile.regionNumber != portalRegion
+						: eligibilityFlags != null && eligibilityFlags.Length > 0 && (eligibilityFlags[GetShrineSlot(tile, eligibilityFlags.Length)] & selectionFlag) == 0)
 					{
 						continue;
 					}
