@@ -9,10 +9,10 @@ using Xunit;
 [Collection("engine")]
 public class BootTests
 {
-	// runs the player on the shipped data with the given console lines; returns what it printed
-	public static string RunPlayer(string input)
+	// runs the player (or another program built beside it) on the shipped data with the given console lines; returns what it printed
+	public static string RunPlayer(string input, string program = "player", params string[] args)
 	{
-		ProcessStartInfo start = new ProcessStartInfo("dotnet", Path.Combine(System.AppContext.BaseDirectory, "player.dll"));
+		ProcessStartInfo start = new ProcessStartInfo("dotnet", [Path.Combine(System.AppContext.BaseDirectory, program + ".dll"), .. args]);
 		start.RedirectStandardInput = true;
 		start.RedirectStandardOutput = true;
 		start.Environment["UNITY_PERSISTENT_DATA_PATH"] = Directory.CreateTempSubdirectory("bc-save").FullName;

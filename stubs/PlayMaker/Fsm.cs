@@ -85,6 +85,13 @@ namespace HutongGames.PlayMaker
             return this;
         }
 
+        /// <summary>Stand-in helper (transitions are drawn in the editor): when the event arrives in this state, go to toState.</summary>
+        public FsmState AddTransition(string eventName, string toState)
+        {
+            transitions.Add(new FsmTransition(FsmEvent.GetFsmEvent(eventName), toState));
+            return this;
+        }
+
         internal FsmTransition FindTransition(string eventName)
         {
             foreach (FsmTransition t in transitions)
@@ -212,6 +219,17 @@ namespace HutongGames.PlayMaker
         /// <summary>Counts state changes; actions use it to see that an event moved the FSM on.</summary>
         internal int StateChangeCount { get; private set; }
 
+        /// <summary>Called as each state is entered (PlayMaker's editor shows this path in the FSM log).</summary>
+        public event Action<FsmState> StateEntered;
+
+        /// <summary>Stand-in helper (states are authored in the editor): appends a new state of that name.</summary>
+        public FsmState AddState(string stateName)
+        {
+            var state = new FsmState(this) { Name = stateName };
+            states.Add(state);
+            return state;
+        }
+
         public FsmState GetState(string stateName)
         {
             foreach (FsmState s in states)
@@ -335,6 +353,7 @@ namespace HutongGames.PlayMaker
                 activeState = to;
                 Finished = false;
                 StateChangeCount++;
+                if (StateEntered != null) StateEntered(to);
                 to.OnEnter();
             }
             finally
