@@ -158,4 +158,26 @@ public class SessionTests
 			settings.LoadSettings();
 		}
 	}
+
+	[Fact]
+	public void BrokenSlotLoadsFromItsBackupOrIsListedAsNotLoadable()
+	{
+		string folder = Boot();
+		GameState game = GameState.Instance;
+		game.StartNewGame(2);
+		Run("give_gold 50", "save");
+		string slotFile = Path.Combine(folder, "saves", "SaveGame2.sav");
+		File.WriteAllText(slotFile, "broken");
+
+		// the slot's former contents (the new game) are read instead
+		Assert.True(game.GetSaveFileRefs(true)[2].valid);
+		game.Reset();
+		Assert.True(game.LoadSaveAtIndex(2));
+		Assert.Equal(100, game.inventory.gold);
+
+		File.WriteAllText(Path.Combine(folder, "saves", "backup", "SaveGame2.sav"), "broken");
+		Assert.False(game.GetSaveFileRefs(true)[2].valid);
+		Assert.False(game.LoadSaveAtIndex(2));
+		Assert.False(game.IsSaveLoaded());
+	}
 }
