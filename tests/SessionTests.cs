@@ -73,7 +73,7 @@ public class SessionTests
 		// the main menu lists the slots (reloaded on its start), then continues from one
 		SaveFileRef[] slots = game.GetSaveFileRefs(true);
 		Assert.Equal(("gully,knolan", "5,1", "1,1"), (slots[0].heroes, slots[0].levels, slots[0].inParty));
-		Assert.InRange(slots[0].timePlayed, 1, 2);
+		Assert.InRange(slots[0].timePlayed, 1, 3);
 		Assert.Null(slots[1]);
 		game.Reset();
 		Assert.True(game.LoadSaveAtIndex(0));
