@@ -61,6 +61,8 @@ public class SessionTests
 		Assert.Equal("gully:1:True:weapon-gully-gauntlets:", Describe(game).Split('\n')[0]);
 		Assert.StartsWith("100 flask-healx3 test-rod", Describe(game).Split('\n')[1]);
 		Assert.Equal(1, game.GetFlag("newGame"));
+		// the dungeon codex's totals come from Config/BuildSettings/DungeonStats
+		Assert.Equal((3, 4), (game.GetGameplayStat("totalMonsters", "dungeon-crypt"), game.GetGameplayStat("totalItems", "dungeon-crypt")));
 		Assert.True(File.Exists(Path.Combine(folder, "saves", "SaveGame0.sav")));
 
 		Run("add_hero knolan", "set_hero_level gully 5", "activate_perk gully gully_guardian", "equip_hero knolan weapon-knolan-staff",
