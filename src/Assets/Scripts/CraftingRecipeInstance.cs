@@ -57,7 +57,7 @@ namespace BC
                     inventory.RemoveItem(ingredient.getId, numIngredientUsed);
                 }
 
-                float percentCraftingSuccess = CraftingManager.Instance.GetPercentChanceOfCrafting(recipeRecord, ingredientCountsUsed, specialItem);
+                float percentCraftingSuccess = CraftingManager.Instance.GetPercentChanceOfCrafting(recipeRecord, ingredientCountsUsed ?? recipeRecord.ingredientQuantities.ToArray(), specialItem);
 
                 if (percentCraftingSuccess < 1.0f && percentCraftingSuccess < UnityEngine.Random.Range(0.0f, 1.0f))
                 {
