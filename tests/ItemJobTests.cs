@@ -8,7 +8,7 @@ using Xunit;
 public class ItemJobTests
 {
 	// what the console answered to the given (n-th) run of a command line, up to the next command
-	static string Answer(string output, string command, int occurrence = 1)
+	public static string Answer(string output, string command, int occurrence = 1)
 	{
 		int at = -1;
 		for (int i = 0; i < occurrence; i++)
