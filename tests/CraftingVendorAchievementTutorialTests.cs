@@ -121,6 +121,17 @@ public class CraftingVendorAchievementTutorialTests : IClassFixture<NewGameFixtu
 		Tilde.Console.instance.RunCommand("achievement_remove ach-gold-1000");
 		Assert.False(achievements.HasAchievement(gold));
 
+		// a hero's level, an item crafted, a perch caught
+		string[] ids = { "ach-hero-level-5", "ach-crafted-1", "ach-fish-perch" };
+		Assert.DoesNotContain(ids, id => achievements.HasAchievement(AchievementRecord.Find(id)));
+		GameState.Instance.GetFighterStats("gully").AddXP(5000);
+		Inv.CreateItem(ItemRecord.Find("ingredient-herb"), 1, false);
+		Inv.CreateItem(ItemRecord.Find("ingredient-ore"), 2, false);
+		Inv.CreateItem(ItemRecord.Find("ingredient-hide"), 1, false);
+		Tilde.Console.instance.RunCommand("craft_item recipe-gully-crafted");
+		FishRecord.Find("fish-perch").RegisterCaughtFish(1f);
+		Assert.All(ids, id => Assert.True(achievements.HasAchievement(AchievementRecord.Find(id)), id));
+
 		// a manual achievement: only from the story or the console
 		Assert.False(achievements.HasAchievement(manual));
 		Tilde.Console.instance.RunCommand("achievement_unlock ach-manual");
@@ -133,7 +144,7 @@ public class CraftingVendorAchievementTutorialTests : IClassFixture<NewGameFixtu
 	public void AchievementAndTutorialConsoleJobs()
 	{
 		string output = BootTests.RunPlayer("achievements\nachievement_unlock ach-manual\nachievements\nachievement_remove ach-manual\n" +
-			"achievements\nclear_steam_achievements\nadd_tutorial tut-party\nadd_tutorial tut-party\nremove_tutorial tut-party\n" +
+			"achievements\nclear_steam_achievements\nclear_tutorials\nadd_tutorial tut-party\nadd_tutorial tut-party\nremove_tutorial tut-party\n" +
 			"remove_tutorial tut-party\nadd_tutorial tut-fishing\nclear_tutorials\nremove_tutorial tut-fishing\nadd_tutorial nope\n");
 
 		string list = ItemJobTests.Answer(output, "achievements");
@@ -143,7 +154,7 @@ public class CraftingVendorAchievementTutorialTests : IClassFixture<NewGameFixtu
 		Assert.Contains("ach-manual: locked - Storyteller (0%)", ItemJobTests.Answer(output, "achievements", 3));
 		Assert.DoesNotContain("failed", ItemJobTests.Answer(output, "clear_steam_achievements"));
 
-		// the pending tutorials: added, added again, removed, removed again; cleared
+		// the pending tutorials: cleared, added, added again, removed, removed again; cleared
 		Assert.Equal("", ItemJobTests.Answer(output, "add_tutorial tut-party").Trim());
 		Assert.Contains("Tutorial with id tut-party is already in pending tutorials", ItemJobTests.Answer(output, "add_tutorial tut-party", 2));
 		Assert.Equal("", ItemJobTests.Answer(output, "remove_tutorial tut-party").Trim());
