@@ -12,15 +12,16 @@ public class NewGameFixture
 {
 	public NewGameFixture()
 	{
-		EngineLoop.Reset();
-		AssetBundleManager.StandInReset();
-		// as in a new process: no table reference left by the record tests (a boot from MainMenu loads the tables it lacks)
-		foreach (System.Type t in typeof(GameState).Assembly.GetTypes())
-			if (t.BaseType != null && t.BaseType.IsGenericType && t.BaseType.GetGenericTypeDefinition() == typeof(BaseRecord<>))
-				t.BaseType.GetField("resourceRef", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		EngineLoop.Init(".", Directory.CreateTempSubdirectory("bc-newgame").FullName);
-		Player.Start(Player.DefaultScene);
-		Player.RunFrames(Player.SettleFrames);
+		// not booted yet: as in a new process, no bundle folder or table reference left by the record tests
+		// (a boot from MainMenu loads the tables it lacks)
+		if (!RecipeRecord.isLoaded)
+		{
+			AssetBundleManager.StandInReset();
+			foreach (System.Type t in typeof(GameState).Assembly.GetTypes())
+				if (t.BaseType != null && t.BaseType.IsGenericType && t.BaseType.GetGenericTypeDefinition() == typeof(BaseRecord<>))
+					t.BaseType.GetField("resourceRef", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		}
+		SessionTests.Boot();
 		GameState.Instance.StartNewGame(0);
 		// the toast list is in the game's HUD scene from its start (made on first use here, it starts a frame later)
 		_ = UIBehaviourSingleton<ToastManager>.Instance;
