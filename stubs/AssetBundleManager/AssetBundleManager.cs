@@ -46,7 +46,7 @@ namespace AssetBundles
     /// the source directory being Application.dataPath + the relative path given to SetSourceAssetBundleDirectory, or
     /// Application.dataPath/AssetBundles when that folder does not exist. The manifest is the list of bundle folders; a
     /// bundle's dependencies (loaded with it) are listed in its optional "dependencies.txt". Loads finish in the manager's
-    /// Update on a following frame.
+    /// Update on a following frame; an asset of a bundle already loaded is there at once.
     /// </summary>
     public class AssetBundleManager : MonoBehaviour
     {
@@ -243,7 +243,7 @@ namespace AssetBundles
             Log(LogType.Info, "Loading " + assetName + " from " + assetBundleName + " bundle");
             LoadAssetBundle(assetBundleName);
             var op = new AssetBundleLoadAssetOperationFull(assetBundleName, assetName, type);
-            if (op.Update()) m_InProgressOperations.Add(op); // a loaded bundle's asset is there at once
+            if (op.Update()) m_InProgressOperations.Add(op);
             return op;
         }
 
