@@ -66,7 +66,7 @@ public class Inventory : ISaveState
                     break;
             }
 
-            if (showToast)
+            if (showToast && UIBehaviourSingleton<ToastManager>.Exists)
             {
                 var text = string.Format("+{0}", quantity);
 

@@ -25,6 +25,10 @@ namespace BC
                 {
                     LoreManager.Instance.AddObtainedLore(record, showToast: false);
                 }
+                else
+                {
+                    Debug.LogFormat("No LoreRecord found with id {0}", vals[0]);
+                }
             }
             else
             {

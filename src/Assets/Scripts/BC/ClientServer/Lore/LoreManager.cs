@@ -340,6 +340,9 @@ namespace BC
                     fs.AddXP(Mathf.FloorToInt(xpPerHero * fs.xpRate));
                 }
             }
+
+            // give perk points
+            Singleton<PerkPointsManager>.Instance.UnlockPerkPoint(loreChainRecord.perkPointsReward);
         }
 
         #endregion
