@@ -29,4 +29,25 @@ public class LoreBestiaryCodexTests
 		Assert.Contains("|loreRead - 2", output);
 		Assert.DoesNotContain("loreChainsCompleted", output);
 	}
+
+	[Fact]
+	public void UnlockAllBestiaryGivesEveryMonstersKnowledge()
+	{
+		string output = BootTests.RunPlayer("add_hero gully\nunlock_all_bestiary\nprint_flags\n");
+
+		Assert.Contains("|monsterSeen|bandit_chief - 1", output);
+		Assert.Contains("|monsterKilled|wolf - 3", output);
+		// the bestiary counts each monster whose kills reach full knowledge
+		Assert.Contains("|monsterCompleted - 3", output);
+	}
+
+	[Fact]
+	public void UnlockCodexEntersEveryDungeonBesideItsStats()
+	{
+		string output = BootTests.RunPlayer("unlock_codex\nprint_flags\n");
+
+		Assert.Contains("|dungeonEntered|dungeon-crypt - 1", output);
+		Assert.Contains("|totalMonsters|dungeon-crypt - 3", output);
+		Assert.Contains("|totalItems|dungeon-crypt - 4", output);
+	}
 }
