@@ -1,8 +1,11 @@
+using BC;
 using Xunit;
 
 // The lore, bestiary and codex console jobs as the player runs them, on the shipped lore chain lorechain-crypt
 // (lore-crypt-1, lore-crypt-2: 150 gold, 200 XP, ring-test, perkpoint_lorechain_crypt), the monsters bandit, wolf,
-// bandit_chief with their beast perks, and dungeon-crypt (3 monsters, 4 items in Config/BuildSettings/DungeonStats).
+// bandit_chief with their beast perks and the hunt hunt-bandit-chief (300 gold, 5 shadow coin, neck-test), and
+// dungeon-crypt (3 monsters, 4 items in Config/BuildSettings/DungeonStats). The hunt is completed from the
+// beastmaster's UI, so that test calls BestiaryManager after the player's boot, as the UI does.
 [Collection("engine")]
 public class LoreBestiaryCodexTests
 {
@@ -10,8 +13,9 @@ public class LoreBestiaryCodexTests
 	public void LastLorePieceGivesTheChainRewardsOnce()
 	{
 		string output = BootTests.RunPlayer("add_hero gully\nadd_hero knolan\nunlock_lore_piece lore-crypt-1\n" +
-			"unlock_lore_piece lore-crypt-2\nunlock_lore_piece lore-crypt-2\nunlock_all_lore\ninv\nprint_flags\n");
+			"unlock_lore_piece lore-crypt-2\nunlock_lore_piece lore-crypt-2\nunlock_all_lore\nunlock_lore_piece lore-crypt-9\ninv\nprint_flags\n");
 
+		Assert.Contains("No LoreRecord found with id lore-crypt-9", output);
 		Assert.Contains("> inv\n150 gold\n1x Test Ring (ring-test)\n>", output);
 		// 200 XP shared by the party
 		Assert.Contains("|xpEarned|gully - 100", output);
@@ -21,13 +25,21 @@ public class LoreBestiaryCodexTests
 	[Fact]
 	public void LoreChainCompletesOnlyWithAllPieces()
 	{
-		string output = BootTests.RunPlayer("add_hero gully\nunlock_lore_piece lore-crypt-1\nunlock_lore_piece lore-crypt-1\n" +
-			"unlock_lore_piece lore-crypt-9\ninv\nprint_flags\n");
+		SessionTests.Boot();
+		GameState.Instance.StartNewGame(0);
+		Player.RunFrames(1);
+		int gold = GameState.Instance.inventory.gold;
 
-		Assert.Contains("No LoreRecord found with id lore-crypt-9", output);
-		Assert.Contains("> inv\n0 gold\n>", output);
-		Assert.Contains("|loreRead - 2", output);
-		Assert.DoesNotContain("loreChainsCompleted", output);
+		Tilde.Console.instance.RunCommand("unlock_lore_piece lore-crypt-1");
+		Tilde.Console.instance.RunCommand("unlock_lore_piece lore-crypt-1");
+		Assert.Single(LoreManager.Instance.GetLoreChainsWithState(ELoreState.Active));
+		Assert.Equal(gold, GameState.Instance.inventory.gold);
+		Assert.False(PerkPointsManager.Instance.IsPerkPointUnlocked("perkpoint_lorechain_crypt"));
+
+		Tilde.Console.instance.RunCommand("unlock_lore_piece lore-crypt-2");
+		Assert.Single(LoreManager.Instance.GetLoreChainsWithState(ELoreState.Complete));
+		Assert.Equal(gold + 150, GameState.Instance.inventory.gold);
+		Assert.True(PerkPointsManager.Instance.IsPerkPointUnlocked("perkpoint_lorechain_crypt"));
 	}
 
 	[Fact]
@@ -49,5 +61,25 @@ public class LoreBestiaryCodexTests
 		Assert.Contains("|dungeonEntered|dungeon-crypt - 1", output);
 		Assert.Contains("|totalMonsters|dungeon-crypt - 3", output);
 		Assert.Contains("|totalItems|dungeon-crypt - 4", output);
+	}
+
+	[Fact]
+	public void HuntTargetKilledThenCompletedForItsRewards()
+	{
+		SessionTests.Boot();
+		GameState.Instance.StartNewGame(0);
+		BeastmasterQuestRecord hunt = BeastmasterQuestRecord.Find("hunt-bandit-chief");
+		BestiaryManager bestiary = BestiaryManager.Instance;
+		int gold = GameState.Instance.inventory.gold;
+
+		Assert.False(bestiary.CompleteBeastmasterQuest(hunt));
+		Tilde.Console.instance.RunCommand("inc_gameplay_stat monsterKilled bandit_chief 1");
+		Player.RunFrames(1);
+		Assert.Equal(BestiaryManager.BeastmasterQuestState.Killed, bestiary.GetBeastmasterQuestState(hunt));
+		Assert.True(bestiary.CompleteBeastmasterQuest(hunt));
+		Assert.False(bestiary.CompleteBeastmasterQuest(hunt));
+		Assert.Equal(gold + 300, GameState.Instance.inventory.gold);
+		Assert.Equal(5, GameState.Instance.inventory.shadowCoin);
+		Assert.Contains(GameState.Instance.inventory.items, item => item.record.id == "neck-test");
 	}
 }

@@ -14,7 +14,7 @@ public class SessionTests
 	static string dataFolder;
 
 	// the player boots once a process (as the Unity player does); each test then gets its own persistent folder
-	static string Boot()
+	internal static string Boot()
 	{
 		string folder = Directory.CreateTempSubdirectory("bc-session").FullName;
 		if (dataFolder == null)
