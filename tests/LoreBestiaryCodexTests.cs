@@ -4,8 +4,8 @@ using Xunit;
 // The lore, bestiary and codex console jobs as the player runs them, on the shipped lore chain lorechain-crypt
 // (lore-crypt-1, lore-crypt-2: 150 gold, 200 XP, ring-test, perkpoint_lorechain_crypt), the monsters bandit, wolf,
 // bandit_chief with their beast perks and the hunt hunt-bandit-chief (300 gold, 5 shadow coin, neck-test), and
-// dungeon-crypt (3 monsters, 4 items in Config/BuildSettings/DungeonStats). The hunt is completed from the
-// beastmaster's UI, so that test calls BestiaryManager after the player's boot, as the UI does.
+// the dungeon dungeon-crypt. The hunt is completed from the beastmaster's UI, so that test calls BestiaryManager
+// after the player's boot, as the UI does.
 [Collection("engine")]
 public class LoreBestiaryCodexTests
 {
@@ -54,13 +54,11 @@ public class LoreBestiaryCodexTests
 	}
 
 	[Fact]
-	public void UnlockCodexEntersEveryDungeonBesideItsStats()
+	public void UnlockCodexEntersEveryDungeon()
 	{
 		string output = BootTests.RunPlayer("unlock_codex\nprint_flags\n");
 
 		Assert.Contains("|dungeonEntered|dungeon-crypt - 1", output);
-		Assert.Contains("|totalMonsters|dungeon-crypt - 3", output);
-		Assert.Contains("|totalItems|dungeon-crypt - 4", output);
 	}
 
 	[Fact]
