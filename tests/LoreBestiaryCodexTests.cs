@@ -43,10 +43,13 @@ public class LoreBestiaryCodexTests
 	}
 
 	[Fact]
-	public void UnlockAllBestiaryGivesEveryMonstersKnowledge()
+	public void BeastPerkByItsStatisticAndUnlockAllBestiary()
 	{
-		string output = BootTests.RunPlayer("add_hero gully\nunlock_all_bestiary\nprint_flags\n");
+		string output = BootTests.RunPlayer("add_hero gully\ninc_gameplay_stat monsterKilled wolf 3\nunlock_perk_point perkpoint_shrine\n" +
+			"stats gully\nunlock_all_bestiary\nprint_flags\n");
 
+		// beastperk-wolf (3 wolf kills): its buff's +2 crit rating reaches the hero with the next calculation of its perks
+		Assert.Contains("CritRating: 7\n", output);
 		Assert.Contains("|monsterSeen|bandit_chief - 1", output);
 		Assert.Contains("|monsterKilled|wolf - 3", output);
 		// the bestiary counts each monster whose kills reach full knowledge
