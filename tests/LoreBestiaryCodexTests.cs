@@ -27,7 +27,8 @@ public class LoreBestiaryCodexTests
 	{
 		SessionTests.Boot();
 		GameState.Instance.StartNewGame(0);
-		Player.RunFrames(1);
+		// the lore manager loads its chains over the next frames
+		Player.RunFrames(30);
 		int gold = GameState.Instance.inventory.gold;
 
 		Tilde.Console.instance.RunCommand("unlock_lore_piece lore-crypt-1");
