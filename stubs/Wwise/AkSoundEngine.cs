@@ -90,6 +90,7 @@ public static class AkSoundEngine
         if (s_nextPlayingId == AK_INVALID_PLAYING_ID) s_nextPlayingId = 1;
         s_playing[playingId] = new PlayingEvent { playingId = playingId, eventId = eventId, eventName = name, gameObject = go };
         s_postedLog.Add(name ?? eventId.ToString());
+        Debug.Log("[Wwise] Posted event " + (name ?? eventId.ToString()));
         if (s_postedLog.Count > 1000) s_postedLog.RemoveAt(0);
         if (cb != null && (flags & (uint)AkCallbackType.AK_EndOfEvent) != 0) cb(cookie, AkCallbackType.AK_EndOfEvent, null);
         return playingId;
@@ -130,6 +131,7 @@ public static class AkBankManager
         int n;
         s_banks.TryGetValue(name, out n);
         s_banks[name] = n + 1;
+        Debug.Log("[Wwise] Loaded bank " + name);
     }
 
     public static void LoadBankAsync(string name, AkCallbackManager.BankCallback callback = null)

@@ -95,8 +95,10 @@ namespace UnityEngine
 
         // A game component made outside a scene (AddComponent) stands in for one the engine would load from a scene or
         // prefab, which are engine content here: its serialized references to objects, transforms and components that
-        // are still unset get blank placeholders, a child object named after the field (an inactive one holding the
-        // component, for a component reference), two levels deep.
+        // are still unset (or empty arrays of them) get blank placeholders, a child object named after the field (holding the
+        // component, for a component reference; active, as a scene's objects are unless it says otherwise; one for an array),
+        // two levels deep; and it gets the engine components that its own code fetches from its own object (GetComponent<T>()
+        // on itself or its gameObject).
         [ThreadStatic] static int s_FillDepth;
         internal static void FillSceneReferences(Component c)
         {
@@ -105,20 +107,49 @@ namespace UnityEngine
             try
             {
                 for (Type t = c.GetType(); t != null && !s_CoreBases.Contains(t) && !IsEngineType(t); t = t.BaseType)
+                {
+                    foreach (Type ct in FetchedEngineComponents(t)) if (c.gameObject.GetComponent(ct) == null) c.gameObject.AddComponent(ct);
                     foreach (var f in t.GetFields(Fields))
                     {
-                        Type ft = f.FieldType;
-                        bool component = typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract;
-                        if (!IsSerializedField(f) || (ft != typeof(GameObject) && !component) || f.GetValue(c) != null) continue;
+                        Type ft = f.FieldType, et = ft.IsArray ? ft.GetElementType() : ft;
+                        bool component = typeof(Component).IsAssignableFrom(et) && !et.IsAbstract;
+                        if (!IsSerializedField(f) || (et != typeof(GameObject) && !component) || (f.GetValue(c) is Array a ? a.Length > 0 : f.GetValue(c) != null)) continue;
                         var child = new GameObject(f.Name);
                         child.transform.SetParent(c.transform, false);
-                        if (ft == typeof(GameObject)) { f.SetValue(c, child); continue; }
-                        if (typeof(Transform).IsAssignableFrom(ft)) { if (ft == typeof(RectTransform)) child.AddComponent<RectTransform>(); f.SetValue(c, child.transform); continue; }
-                        child.SetActive(false);
-                        f.SetValue(c, child.AddComponent(ft));
+                        object v = et == typeof(GameObject) ? child : et == typeof(RectTransform) ? child.AddComponent<RectTransform>() : et == typeof(Transform) ? child.transform : child.AddComponent(et);
+                        if (ft.IsArray) { var one = Array.CreateInstance(et, 1); one.SetValue(v, 0); v = one; }
+                        f.SetValue(c, v);
                     }
+                }
             }
             finally { s_FillDepth--; }
+        }
+
+        // the engine component types T of the calls `this.GetComponent<T>()` and `this.gameObject.GetComponent<T>()` in the IL of t's own methods
+        static readonly Dictionary<Type, List<Type>> s_Fetched = new Dictionary<Type, List<Type>>();
+        static List<Type> FetchedEngineComponents(Type t)
+        {
+            if (s_Fetched.TryGetValue(t, out var found)) return found;
+            found = new List<Type>();
+            foreach (var m in t.GetMethods(Fields | BindingFlags.Static))
+            {
+                byte[] il = m.GetMethodBody()?.GetILAsByteArray();
+                for (int i = 1; il != null && i + 4 < il.Length; i++)
+                {
+                    var g = Callee(m, il, i);
+                    if (g == null || g.Name != "GetComponent" || !g.IsGenericMethod || g.GetParameters().Length != 0) continue;
+                    Type ct = g.GetGenericArguments()[0];
+                    bool own = il[i - 1] == 0x02 && g.DeclaringType == typeof(Component) || i >= 6 && il[i - 6] == 0x02 && Callee(m, il, i - 5)?.Name == "get_gameObject";
+                    if (own && IsEngineType(ct) && typeof(Component).IsAssignableFrom(ct) && !ct.IsAbstract && !found.Contains(ct)) found.Add(ct);
+                }
+            }
+            return s_Fetched[t] = found;
+        }
+        static MethodBase Callee(MethodInfo m, byte[] il, int i)    // the method called by a call/callvirt at il[i], if it is one
+        {
+            if (il[i] != 0x28 && il[i] != 0x6F) return null;
+            try { return m.Module.ResolveMethod(BitConverter.ToInt32(il, i + 1), m.DeclaringType.IsGenericType ? m.DeclaringType.GetGenericArguments() : null, m.IsGenericMethod ? m.GetGenericArguments() : null); }
+            catch (Exception) { return null; }
         }
 
         static bool IsSerializedField(FieldInfo f)

@@ -197,6 +197,7 @@ namespace UnityEngine.SceneManagement
                 activeSceneChanged?.Invoke(old, new Scene(data.handle));
             }
             var scene = new Scene(data.handle);
+            Debug.Log($"[SceneManager] Loaded scene {name} ({mode})");
             try { sceneLoaded?.Invoke(scene, mode); } catch (Exception e) { Debug.LogException(e); }
             return scene;
         }
