@@ -17,6 +17,6 @@ public class BehaviourSingleton<T> : MonoBehaviour where T : MonoBehaviour
 	}
 
 	public static T InstanceNoCreate { get { return mInstance; } }
-	// no instance yet (none placed in a loaded scene): make one
-	public static T Instance { get { if (mInstance == null) mInstance = new GameObject(typeof(T).Name).AddComponent<T>(); return mInstance; } }
+	// no instance yet (none placed in a loaded scene): make one, started as its scene's object would be by now
+	public static T Instance { get { if (mInstance == null) { mInstance = new GameObject(typeof(T).Name).AddComponent<T>(); mInstance.gameObject.SendMessage("Start", null, SendMessageOptions.DontRequireReceiver); } return mInstance; } }
 }

@@ -87,6 +87,7 @@ namespace RenderHeads.Media.AVProVideo
 
             ResolvedPath = Resolve(location, path);
             media = new SimulatedMedia(this, ReadDurationMs(ResolvedPath));
+            Debug.Log($"[AVProVideo] Opened {path} ({ReadDurationMs(ResolvedPath) / 1000f:0.##} s) at {Time.unscaledTime:0.00} s");
             if (autoPlay) media.Play();
             return true;
         }
@@ -179,6 +180,7 @@ namespace RenderHeads.Media.AVProVideo
                 positionMs = durationMs;
                 playing = false;
                 finished = true;
+                Debug.Log($"[AVProVideo] Finished {owner.m_VideoPath} at {Now:0.00} s");
             }
 
             public void RaiseEvents()

@@ -90,7 +90,7 @@ public static class AkSoundEngine
         if (s_nextPlayingId == AK_INVALID_PLAYING_ID) s_nextPlayingId = 1;
         s_playing[playingId] = new PlayingEvent { playingId = playingId, eventId = eventId, eventName = name, gameObject = go };
         s_postedLog.Add(name ?? eventId.ToString());
-        Debug.Log("[Wwise] Posted event " + (name ?? eventId.ToString()));
+        Debug.Log($"[Wwise] Posted event {name ?? eventId.ToString()} at {Time.unscaledTime:0.00} s");
         if (s_postedLog.Count > 1000) s_postedLog.RemoveAt(0);
         if (cb != null && (flags & (uint)AkCallbackType.AK_EndOfEvent) != 0) cb(cookie, AkCallbackType.AK_EndOfEvent, null);
         return playingId;

@@ -20,10 +20,10 @@ public class UIBehaviourSingleton<T> : UIBehaviour where T : UIBehaviour {
         get { return ( mInstance ); }
     }
 
-    // no instance yet (none placed in a loaded scene): make one
+    // no instance yet (none placed in a loaded scene): make one, started as its scene's object would be by now
     public static T Instance {
         get {
-            if ( mInstance == null ) mInstance = new GameObject( typeof( T ).Name ).AddComponent<T>();
+            if ( mInstance == null ) { mInstance = new GameObject( typeof( T ).Name ).AddComponent<T>(); mInstance.gameObject.SendMessage( "Start", null, SendMessageOptions.DontRequireReceiver ); }
             return ( mInstance );
         }
     }

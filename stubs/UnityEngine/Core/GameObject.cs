@@ -252,6 +252,8 @@ namespace UnityEngine
         public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
+            // a Start sent before the engine's counts as it (a singleton made on first use is started at once, as its scene's object was)
+            if (methodName == "Start") foreach (var c in m_Components) if (c is Behaviour b && b.isActiveAndEnabled) b.m_Started = true;
             if (!Messages.SendToObject(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError($"SendMessage {methodName} has no receiver!");
         }
