@@ -22,7 +22,7 @@ namespace UnityEngine
         internal long m_RootOrder;          // order among the roots of its scene
         static long s_NextRootOrder;
         internal static long NextRootOrder(int count = 1) { long r = s_NextRootOrder; s_NextRootOrder += count; return r; }
-        bool m_ActiveSelf = true;
+        internal bool m_ActiveSelf = true;
         string m_Tag = "Untagged";
         int m_Layer;
 
@@ -140,6 +140,7 @@ namespace UnityEngine
             AttachComponent(c);
             ObjectCloner.FillSceneReferences(c);
             if (c is Behaviour b && activeInHierarchy) b.OnOwnerActivated();
+            if (activeInHierarchy) RunActivation();     // then the engine components and placeholders made for it
             return c;
         }
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));

@@ -104,6 +104,8 @@ namespace UnityEngine
         {
             if (s_FillDepth >= 2) return;
             s_FillDepth++;
+            var go = c.gameObject; bool active = go.m_ActiveSelf;
+            go.m_ActiveSelf = false;    // what is made for it wakes after it, parent first, as a scene's objects do (GameObject.AddComponent)
             try
             {
                 for (Type t = c.GetType(); t != null && !s_CoreBases.Contains(t) && !IsEngineType(t); t = t.BaseType)
@@ -122,7 +124,7 @@ namespace UnityEngine
                     }
                 }
             }
-            finally { s_FillDepth--; }
+            finally { go.m_ActiveSelf = active; s_FillDepth--; }
         }
 
         // the engine component types T of the calls `this.GetComponent<T>()` and `this.gameObject.GetComponent<T>()` in the IL of t's own methods
