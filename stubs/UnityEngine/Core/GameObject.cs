@@ -138,9 +138,9 @@ namespace UnityEngine
                     if (rt != null && GetComponent(rt) == null && !rt.IsAbstract) AddComponent(rt);
             Component c = ObjectCloner.NewComponent(componentType);
             AttachComponent(c);
-            ObjectCloner.FillSceneReferences(c);
+            bool made = ObjectCloner.FillSceneReferences(c);
             if (c is Behaviour b && activeInHierarchy) b.OnOwnerActivated();
-            if (activeInHierarchy) RunActivation();     // then the engine components and placeholders made for it
+            if (made && activeInHierarchy) RunActivation();     // then the engine components and placeholders made for it
             return c;
         }
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));

@@ -100,17 +100,17 @@ namespace UnityEngine
         // two levels deep; and it gets the engine components that its own code fetches from its own object (GetComponent<T>()
         // on itself or its gameObject).
         [ThreadStatic] static int s_FillDepth;
-        internal static void FillSceneReferences(Component c)
+        internal static bool FillSceneReferences(Component c)     // true: it made something
         {
-            if (s_FillDepth >= 2) return;
+            if (s_FillDepth >= 2) return false;
             s_FillDepth++;
-            var go = c.gameObject; bool active = go.m_ActiveSelf;
+            var go = c.gameObject; bool active = go.m_ActiveSelf, made = false;
             go.m_ActiveSelf = false;    // what is made for it wakes after it, parent first, as a scene's objects do (GameObject.AddComponent)
             try
             {
                 for (Type t = c.GetType(); t != null && !s_CoreBases.Contains(t) && !IsEngineType(t); t = t.BaseType)
                 {
-                    foreach (Type ct in FetchedEngineComponents(t)) if (c.gameObject.GetComponent(ct) == null) c.gameObject.AddComponent(ct);
+                    foreach (Type ct in FetchedEngineComponents(t)) if (go.GetComponent(ct) == null) made |= go.AddComponent(ct) != null;
                     foreach (var f in t.GetFields(Fields))
                     {
                         Type ft = f.FieldType, et = ft.IsArray ? ft.GetElementType() : ft;
@@ -118,6 +118,7 @@ namespace UnityEngine
                         if (!IsSerializedField(f) || (et != typeof(GameObject) && !component) || (f.GetValue(c) is Array a ? a.Length > 0 : f.GetValue(c) != null)) continue;
                         var child = new GameObject(f.Name);
                         child.transform.SetParent(c.transform, false);
+                        made = true;
                         object v = et == typeof(GameObject) ? child : et == typeof(RectTransform) ? child.AddComponent<RectTransform>() : et == typeof(Transform) ? child.transform : child.AddComponent(et);
                         if (ft.IsArray) { var one = Array.CreateInstance(et, 1); one.SetValue(v, 0); v = one; }
                         f.SetValue(c, v);
@@ -125,6 +126,7 @@ namespace UnityEngine
                 }
             }
             finally { go.m_ActiveSelf = active; s_FillDepth--; }
+            return made;
         }
 
         // the engine component types T of the calls `this.GetComponent<T>()` and `this.gameObject.GetComponent<T>()` in the IL of t's own methods
