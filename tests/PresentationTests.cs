@@ -14,7 +14,7 @@ public class PresentationTests
 		float.Parse(Regex.Match(output, Regex.Escape(line) + @".* at ([\d.]+) s").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
 
 	[Fact]
-	public void FadeReachesFullBlackAfterItsTimeAndEndFadeClearsIt()
+	public void FadeReachesFullBlackAfterItsTimeEndFadeClearsItAndAFlashGoesBack()
 	{
 		EngineLoop.Reset();
 		EngineLoop.Init(Directory.CreateTempSubdirectory("bc-data").FullName);
@@ -29,6 +29,14 @@ public class PresentationTests
 		Tilde.Console.instance.RunCommand("end_fade");
 		EngineLoop.Frame();
 		Assert.Equal(0.0f, fade.GetComponent<Image>().color.a);
+
+		// a white flash: up in 0.5 s, held 0.5 s, down in 0.5 s
+		ScreenFlash flash = ScreenFlash.Instance;
+		flash.Flash(0.5f, 0.5f, 0.5f);
+		for (int frame = 0; frame < 25; frame++) EngineLoop.Frame();
+		Assert.Equal(1.0f, flash.GetComponent<Image>().color.a, 3);
+		for (int frame = 0; frame < 25; frame++) EngineLoop.Frame();
+		Assert.Equal(0.0f, flash.alpha);
 	}
 
 	[Fact]
