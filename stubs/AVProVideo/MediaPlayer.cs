@@ -2,6 +2,7 @@
 // (IMediaControl, IMediaInfo), MediaPlayerEvent, ErrorCode and DisplayUGUI. Nothing is decoded: an opened movie "plays"
 // on Unity's unscaled clock for its length and then reports that it finished. Its length is read, in seconds, from a text
 // file named like the movie plus ".duration" (e.g. "intro.mp4.duration") when present, else MediaPlayer.DefaultDurationSeconds.
+// Its opening and its end are logged with the time.
 using System;
 using System.Globalization;
 using System.IO;

@@ -1,4 +1,4 @@
-// Stand-in for the Wwise (Audiokinetic) Unity integration: AkSoundEngine, AKRESULT, AkCallbackType, AkCallbackManager, AkBankManager. No audio: calls are accepted and what is set (RTPCs, states, switches, banks, listener positions, playing events) is kept.
+// Stand-in for the Wwise (Audiokinetic) Unity integration: AkSoundEngine, AKRESULT, AkCallbackType, AkCallbackManager, AkBankManager. No audio: calls are accepted and what is set (RTPCs, states, switches, banks, listener positions, playing events) is kept; posted events and loaded banks are logged.
 using System;
 using System.Collections.Generic;
 using System.Text;

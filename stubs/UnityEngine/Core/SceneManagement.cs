@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.SceneManagement (Unity engine core): SceneManager, Scene, LoadSceneMode. A loaded scene is blank: one root object named after it.
+// Stand-in for UnityEngine.SceneManagement (Unity engine core): SceneManager, Scene, LoadSceneMode. A loaded scene is blank: one root object named after it; each load is logged.
 using System;
 using System.Collections.Generic;
 using System.Linq;
