@@ -22,7 +22,7 @@ namespace UnityEngine
         internal long m_RootOrder;          // order among the roots of its scene
         static long s_NextRootOrder;
         internal static long NextRootOrder(int count = 1) { long r = s_NextRootOrder; s_NextRootOrder += count; return r; }
-        bool m_ActiveSelf = true;
+        internal bool m_ActiveSelf = true;
         string m_Tag = "Untagged";
         int m_Layer;
 
@@ -138,8 +138,9 @@ namespace UnityEngine
                     if (rt != null && GetComponent(rt) == null && !rt.IsAbstract) AddComponent(rt);
             Component c = ObjectCloner.NewComponent(componentType);
             AttachComponent(c);
-            ObjectCloner.FillSceneReferences(c);
+            bool made = ObjectCloner.FillSceneReferences(c);
             if (c is Behaviour b && activeInHierarchy) b.OnOwnerActivated();
+            if (made && activeInHierarchy) RunActivation();     // then the engine components and placeholders made for it
             return c;
         }
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -252,6 +253,8 @@ namespace UnityEngine
         public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
+            // a Start sent before the engine's counts as it (a singleton made on first use is started at once, as its scene's object was)
+            if (methodName == "Start") foreach (var c in m_Components) if (c is Behaviour b && b.isActiveAndEnabled) b.m_Started = true;
             if (!Messages.SendToObject(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError($"SendMessage {methodName} has no receiver!");
         }
