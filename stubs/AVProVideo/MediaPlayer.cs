@@ -2,6 +2,7 @@
 // (IMediaControl, IMediaInfo), MediaPlayerEvent, ErrorCode and DisplayUGUI. Nothing is decoded: an opened movie "plays"
 // on Unity's unscaled clock for its length and then reports that it finished. Its length is read, in seconds, from a text
 // file named like the movie plus ".duration" (e.g. "intro.mp4.duration") when present, else MediaPlayer.DefaultDurationSeconds.
+// Its opening and its end are logged with the time.
 using System;
 using System.Globalization;
 using System.IO;
@@ -87,6 +88,7 @@ namespace RenderHeads.Media.AVProVideo
 
             ResolvedPath = Resolve(location, path);
             media = new SimulatedMedia(this, ReadDurationMs(ResolvedPath));
+            Debug.Log($"[AVProVideo] Opened {path} ({ReadDurationMs(ResolvedPath) / 1000f:0.##} s) at {Time.unscaledTime:0.00} s");
             if (autoPlay) media.Play();
             return true;
         }
@@ -179,6 +181,7 @@ namespace RenderHeads.Media.AVProVideo
                 positionMs = durationMs;
                 playing = false;
                 finished = true;
+                Debug.Log($"[AVProVideo] Finished {owner.m_VideoPath} at {Now:0.00} s");
             }
 
             public void RaiseEvents()

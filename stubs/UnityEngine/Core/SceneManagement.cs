@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.SceneManagement (Unity engine core): SceneManager, Scene, LoadSceneMode. A loaded scene is blank: one root object named after it.
+// Stand-in for UnityEngine.SceneManagement (Unity engine core): SceneManager, Scene, LoadSceneMode. A loaded scene is blank: one root object named after it; each load is logged.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -197,6 +197,7 @@ namespace UnityEngine.SceneManagement
                 activeSceneChanged?.Invoke(old, new Scene(data.handle));
             }
             var scene = new Scene(data.handle);
+            Debug.Log($"[SceneManager] Loaded scene {name} ({mode})");
             try { sceneLoaded?.Invoke(scene, mode); } catch (Exception e) { Debug.LogException(e); }
             return scene;
         }
