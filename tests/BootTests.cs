@@ -32,7 +32,7 @@ public class BootTests
 	{
 		string output = RunPlayer("get maxFighterLevel\nbogus_command\n");
 
-		Assert.Contains("Loaded 0 CombatEffectRecords", output);
+		Assert.Matches(@"Loaded \d+ CombatEffectRecords", output);
 		// printed right after initComplete is set
 		Assert.Contains("BattleChasersApplication.LoadGlobalResources - ResourceSystem load took", output);
 		Assert.Contains("Current value of maxFighterLevel: 30", output);

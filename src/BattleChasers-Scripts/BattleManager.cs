@@ -1469,7 +1469,7 @@ public class BattleManager : BehaviourSingleton<BattleManager> {
 				int fighterNum = System.Convert.ToInt32(vals[1]);
 				Team team = BehaviourSingleton<BattleManager>.Instance.GetTeam(fighterSide == 0 ? Team.Faction.RIGHT : Team.Faction.LEFT);
 				foreach(CombatFighter cf in team.fighters) {
-					if(fighterNum < 0 || cf.spawnPointIndex == fighterNum) {
+					if(fighterNum < 0 || cf.spawnPointIndex == fighterNum - 1) {
 						cf.GotHit(null,
 								  cf.stats.health,
 								  CombatFighter.ImpactType.Heavy,
@@ -1491,7 +1491,7 @@ public class BattleManager : BehaviourSingleton<BattleManager> {
 				int fighterNum = System.Convert.ToInt32(vals[1]);
 				Team team = BehaviourSingleton<BattleManager>.Instance.GetTeam(fighterSide == 0 ? Team.Faction.RIGHT : Team.Faction.LEFT);
 				foreach ( CombatFighter cf in team.fighters ) {
-					if(fighterNum < 0 || cf.spawnPointIndex == fighterNum) {
+					if(fighterNum < 0 || cf.spawnPointIndex == fighterNum - 1) {
 						float damageAmount = Mathf.Min (cf.stats.maxHealth * 0.15f, cf.stats.health * 0.5f);
 						damageAmount = Mathf.Max (damageAmount, 1.0f);
 						cf.GotHit ( null,

@@ -744,7 +744,7 @@ public class AbilityInstance
                                 if (phaseId != null)
                                 {
                                     CombatPhaseRecord phaseRecord = BaseRecord<CombatPhaseRecord>.Find(phaseId);
-                                    if (phaseId == null)
+                                    if (phaseRecord == null)
                                     {
                                         throw new Exception(string.Format("Ability '{0}': Invalid phase '{1}'", this.record.id, phaseId));
                                     }

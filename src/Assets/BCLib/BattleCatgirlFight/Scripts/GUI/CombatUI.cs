@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
@@ -10,6 +11,8 @@ using BC;
 /// It selects the hero whose turn it is (the ready fighter of a player-controlled team) and tells listeners when
 /// the selection changes; clicking a fighter casts the ability picked in AbilitiesUI on it.
 /// Holding the buff-info key puts the HUD into buff info mode (the fighters' buff icons become focusable).
+/// Each fighter added to the battle gets a free FighterUI panel of its team's group; when the battle is complete the
+/// result goes through CombatRewardsScreen, then back to BattleManager.OnBattleCompleteSequenceDone.
 /// </summary>
 public class CombatUI : UIBehaviourSingleton<CombatUI>
 {
@@ -86,6 +89,10 @@ public class CombatUI : UIBehaviourSingleton<CombatUI>
             waveComplete.SetActive(false);
         }
 
+        SimpleEventSystem.Instance.RegisterEventListener("combatFighterAdded", OnCombatFighterAdded);
+        SimpleEventSystem.Instance.RegisterEventListener("combatWaveCleared", OnCombatWaveCleared);
+        SimpleEventSystem.Instance.RegisterEventListener("battleComplete", OnBattleComplete);
+
         bonusCallout = gameObject.FindChildByName("BonusCallout", true);
         if (bonusCallout != null)
         {
@@ -97,6 +104,9 @@ public class CombatUI : UIBehaviourSingleton<CombatUI>
 
     protected override void OnDestroy()
     {
+        SimpleEventSystem.Instance.DeregisterEventListener("combatFighterAdded", OnCombatFighterAdded);
+        SimpleEventSystem.Instance.DeregisterEventListener("combatWaveCleared", OnCombatWaveCleared);
+        SimpleEventSystem.Instance.DeregisterEventListener("battleComplete", OnBattleComplete);
         UnhookFighters();
         DeregisterSingletonInstance(this);
 
@@ -138,6 +148,8 @@ public class CombatUI : UIBehaviourSingleton<CombatUI>
         SetBuffInfoMode(false);
         SetSelectedFighter(null);
         UnhookFighters();
+        UnbindFighterUIs(heroes);
+        UnbindFighterUIs(enemies);
 
         m_queuedBonusCallouts.Clear();
         m_bonusCalloutShown = false;
@@ -251,7 +263,15 @@ public class CombatUI : UIBehaviourSingleton<CombatUI>
 
         if (fighter != m_selectedFighter)
         {
+            if (m_selectedFighter != null)
+            {
+                m_selectedFighter.selected = false;
+            }
             m_selectedFighter = fighter;
+            if (m_selectedFighter != null)
+            {
+                m_selectedFighter.selected = true;
+            }
             onSelectedFighterChanged.Invoke();
         }
     }
@@ -315,6 +335,75 @@ public class CombatUI : UIBehaviourSingleton<CombatUI>
             onSkillInvoked.Invoke();
             SetSelectedFighter(null);
         }
+    }
+
+    private void OnCombatFighterAdded(GenericContainer data)
+    {
+        CombatFighter fighter;
+        if (!data.Get<CombatFighter>("combatFighter", out fighter) || fighter == null || fighter.team == null)
+        {
+            return;
+        }
+
+        GameObject group = fighter.team.faction == Team.Faction.LEFT ? heroes : enemies;
+        if (group == null)
+        {
+            return;
+        }
+
+        foreach (FighterUI fighterUI in group.GetComponentsInChildren<FighterUI>(true))
+        {
+            if (fighterUI.fighter == null)
+            {
+                fighterUI.SetFighter(fighter);
+                fighter.ui = fighterUI;
+                return;
+            }
+        }
+    }
+
+    // the wave's enemies leave the battle
+    private void OnCombatWaveCleared(GenericContainer data)
+    {
+        UnbindFighterUIs(enemies);
+    }
+
+    private static void UnbindFighterUIs(GameObject group)
+    {
+        if (group == null)
+        {
+            return;
+        }
+
+        foreach (FighterUI fighterUI in group.GetComponentsInChildren<FighterUI>(true))
+        {
+            if (fighterUI.fighter != null)
+            {
+                fighterUI.fighter.ui = null;
+                fighterUI.SetFighter(null);
+            }
+        }
+    }
+
+    private void OnBattleComplete(GenericContainer data)
+    {
+        StartCoroutine(BattleCompleteSequence());
+    }
+
+    private IEnumerator BattleCompleteSequence()
+    {
+        BattleManager battleManager = BehaviourSingleton<BattleManager>.Instance;
+        bool victory = battleManager.winningFaction == Team.Faction.LEFT && !battleManager.endedInFlee;
+        string text = Singleton<Localization>.Instance.Get(victory ? "CombatUI/Victory" : battleManager.endedInFlee ? "CombatUI/Fled" : "CombatUI/Defeat");
+
+        CombatRewardsScreen rewardsScreen = UIBehaviourSingleton<CombatRewardsScreen>.Instance;
+        rewardsScreen.ShowResult(text, victory, victory);
+        while (!rewardsScreen.isComplete)
+        {
+            yield return null;
+        }
+
+        BattleManager.OnBattleCompleteSequenceDone();
     }
 
     private void UpdateBuffInfoMode()
