@@ -1,0 +1,212 @@
+using System.Collections.Generic;
+using System.Linq;
+using BC;
+using UnityEngine;
+using Xunit;
+
+// Combat after the player's boot: BattleManager.Init with the shipped heroes against the shipped monsters (bandit,
+// wolf, bandit_chief), ability and buff scripts, the battle's end through CombatUI and CombatRewardsScreen.
+// The combat scene (spawn groups, approach nodes, BattleManager's fighter prefab) and the fighters' visual prefabs
+// (an Animator, whose animation events fire the ability triggers) are engine content: they are made here.
+[Collection("engine")]
+public class CombatTests
+{
+	static void Boot(params string[] heroes)
+	{
+		EngineLoop.Reset();
+		Player.Start("MainMenu");
+		Player.RunFrames(Player.SettleFrames);
+		foreach (string hero in heroes)
+			Tilde.Console.instance.RunCommand("add_hero " + hero);
+	}
+
+	static GameObject Asset(string path)
+	{
+		return Resources.Load<GameObject>(path);
+	}
+
+	// the combat scene's objects that BattleManager.Init looks up, and the fighter prefab
+	static BattleManager MakeCombatScene(int heroes, params FighterRecord.BodyType[] enemySpawns)
+	{
+		GameObject spawns = new GameObject("Spawns");
+		AddSpawnGroup(spawns, Team.Faction.LEFT, Enumerable.Repeat(FighterRecord.BodyType.Normal, heroes).ToArray());
+		AddSpawnGroup(spawns, Team.Faction.RIGHT, enemySpawns);
+		new GameObject("Node_Loc_Right_Center");
+		new GameObject("Node_Loc_Left_Center");
+		new GameObject("Node_Loc_World_Center");
+		GameObject camera = new GameObject("CombatCamera");
+		camera.SetActive(false);
+		camera.transform.SetParent(new GameObject("CombatScene").transform);
+		WithChildren(camera, ("Background", typeof(MaterialColor)), ("Background Effect", null));
+		camera.AddComponent<Animator>();
+		camera.AddComponent<Camera>();
+		camera.AddComponent<CombatCamera>();
+		camera.SetActive(true);
+
+		GameObject fighter = Asset("Prefabs/Combat/CombatFighter");
+		WithChildren(fighter, ("SelectionCircle", typeof(SelectionCircle)), ("TargetCircle", typeof(TargetCircle)));
+		fighter.transform.Find("SelectionCircle").gameObject.AddComponent<Animator>();
+		fighter.transform.Find("TargetCircle").gameObject.AddComponent<Animator>();
+		fighter.AddComponent<CombatFighter>();
+		FlyingTextManager flyingText = fighter.AddComponent<FlyingTextManager>();
+		flyingText.flyingTextPrefab = Asset("Prefabs/Combat/FlyingText");
+		WithChildren(flyingText.flyingTextPrefab, ("text", typeof(TMPro.TextMeshProUGUI)), ("anim", typeof(Animator)));
+		flyingText.flyingTextPrefab.AddComponent<FlyingText>();
+
+		BattleManager battleManager = new GameObject("BattleManager").AddComponent<BattleManager>();
+		battleManager.fighterPrefab = fighter;
+		return battleManager;
+	}
+
+	static void AddSpawnGroup(GameObject spawns, Team.Faction faction, FighterRecord.BodyType[] bodyTypes)
+	{
+		GameObject group = new GameObject(faction.ToString());
+		group.SetActive(false);
+		group.transform.SetParent(spawns.transform);
+		for (int i = 0; i < bodyTypes.Length; i++)
+		{
+			GameObject spawn = new GameObject("Spawn" + i);
+			spawn.transform.SetParent(group.transform);
+			spawn.AddComponent<CombatSpawn>().bodyType = bodyTypes[i];
+		}
+		CombatSpawnGroup spawnGroup = group.AddComponent<CombatSpawnGroup>();
+		spawnGroup.faction = faction;
+		spawnGroup.spawns = new List<CombatSpawn>();
+		group.SetActive(true);
+	}
+
+	// a prefab's serialized private field
+	static void SetSerialized(object component, string field, object value)
+	{
+		for (System.Type t = component.GetType(); t != null; t = t.BaseType)
+		{
+			System.Reflection.FieldInfo f = t.GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			if (f != null)
+			{
+				f.SetValue(component, value);
+				return;
+			}
+		}
+	}
+
+	// the fighters' visual prefabs hold their Animator
+	static void AddAnimator(FighterRecord record)
+	{
+		GameObject visual = (GameObject)AssetBundles.AssetBundleManager.LoadAssetSync(record.defaultPrefab.assetBundle, record.defaultPrefab.assetPath, typeof(GameObject));
+		if (visual.GetComponent<Animator>() == null)
+			visual.AddComponent<Animator>();
+	}
+
+	static void Fight(params string[] enemyIds)
+	{
+		foreach (FighterStats hero in GameState.Instance.GetPartyHeroes())
+			AddAnimator(hero.record);
+		FightParams fight = new FightParams();
+		foreach (string id in enemyIds)
+		{
+			AddAnimator(FighterRecord.Find(id));
+			fight.AddFighter(new FighterStats(FighterRecord.Find(id), 1));
+		}
+		Singleton<BattleParams>.Instance.fights = new List<FightParams> { fight };
+	}
+
+	static void RunFrames(int count, System.Func<bool> until = null)
+	{
+		for (int i = 0; i < count && (until == null || !until()); i++)
+			EngineLoop.Frame();
+	}
+
+	// a scene or prefab object with the named children its scripts look up: inactive until its component is added
+	static GameObject WithChildren(GameObject go, params (string name, System.Type component)[] children)
+	{
+		foreach (var (name, component) in children)
+		{
+			GameObject child = new GameObject(name);
+			child.transform.SetParent(go.transform, false);
+			if (component != null)
+				child.AddComponent(component);
+		}
+		return go;
+	}
+
+	static T SceneObject<T>(string name, params (string, System.Type)[] children) where T : Component
+	{
+		GameObject go = new GameObject(name);
+		go.SetActive(false);
+		WithChildren(go, children);
+		T component = go.AddComponent<T>();
+		return component;
+	}
+
+	// the global scene's loading screen and the combat scene's rewards screen, with the children they look up
+	static void MakeScreens()
+	{
+		System.Type text = typeof(TMPro.TextMeshProUGUI);
+		GameObject progress = new GameObject("Progress");
+		WithChildren(progress, ("Bar", typeof(UnityEngine.UI.Image)));
+		progress.transform.Find("Bar").gameObject.AddComponent<ProgressBar>();
+		LoadingScreen loading = SceneObject<LoadingScreen>("LoadingScreen", ("LoadingText", text), ("TimerText", text), ("Spinner", typeof(Animator)));
+		progress.transform.SetParent(loading.transform, false);
+		loading.gameObject.SetActive(true);
+
+		GameObject fade = new GameObject("ScreenFade");
+		fade.SetActive(false);
+		fade.AddComponent<UnityEngine.UI.Image>();
+		fade.AddComponent<ScreenFade>();
+		fade.SetActive(true);
+
+		CombatRewardsScreen rewards = SceneObject<CombatRewardsScreen>("CombatRewardsScreen", ("CombatScoreChartUI", typeof(CombatScoreChartUI)),
+			("Text_Victory", text), ("Text_Defeat", text), ("ContinueLegends", null));
+		rewards.gameObject.AddComponent<Animator>();
+		WithChildren(rewards.transform.Find("m_goldEarnedObj").gameObject, ("GoldLabel", text));
+		WithChildren(rewards.transform.Find("m_shadowCoinEarnedObj").gameObject, ("ShadowCoinLabel", text));
+		rewards.gameObject.SetActive(true);
+	}
+
+	[Fact]
+	public void BattleFromInitEndsWithXpGoldAndLootAndReturns()
+	{
+		Boot("gully", "knolan");
+		MakeScreens();
+		BattleManager battleManager = MakeCombatScene(2, FighterRecord.BodyType.Normal, FighterRecord.BodyType.Large);
+		Fight("bandit", "wolf");
+		// the encounter's reward: its gold and its loot prefab (an ItemLoot naming a flask)
+		Singleton<BattleParams>.Instance.fights[0].goldReward = 25;
+		ItemLoot loot = new GameObject("EncounterLoot").AddComponent<ItemLoot>();
+		SetSerialized(loot, "m_lootIDs", new List<string> { "flask-mana" });
+		SetSerialized(loot, "m_gold", new GoldEntry());
+		Singleton<BattleParams>.Instance.fights[0].victoryLoot.Add(loot);
+		Singleton<BattleParams>.Instance.returnToSceneName = "MainMenu";
+		UIBehaviourSingleton<CombatUI>.Instance.Init();
+		battleManager.Init();
+		RunFrames(300, () => battleManager.state == BattleManager.State.Active);
+		Assert.Equal(BattleManager.State.Active, battleManager.state);
+		Assert.Equal(4, battleManager.GetFighters().Count);
+
+		FighterStats gully = GameState.Instance.GetPartyHeroes()[0];
+		int xpBefore = gully.xp;
+		int goldBefore = GameState.Instance.inventory.gold;
+
+		// slot 1 is the first spawn point: the wolf (Large sorts first)
+		Tilde.Console.instance.RunCommand("combat_kill_fighter 0 1");
+		List<CombatFighter> enemies = battleManager.GetTeam(Team.Faction.RIGHT).fighters.ToList();
+		Assert.False(enemies.Single(f => f.spawnPointIndex == 0).IsAlive());
+		Assert.True(enemies.Single(f => f.spawnPointIndex == 1).IsAlive());
+
+		GlobalVars.Instance.Set("debugAutoWinCombat", "true");
+		try
+		{
+			RunFrames(600, () => Singleton<BattleParams>.Instance.result != BattleParams.Result.None);
+		}
+		finally
+		{
+			GlobalVars.Instance.Set("debugAutoWinCombat", "false");
+		}
+		Assert.Equal(BattleParams.Result.Victory, Singleton<BattleParams>.Instance.result);
+		Assert.Equal(xpBefore + battleManager.awardXpCalculator.GetAllAwardXP(gully), gully.xp);
+		Assert.True(gully.xp > xpBefore);
+		// 25 and the 10% of the flawless bonus (no hero was hurt)
+		Assert.Equal(goldBefore + 27, GameState.Instance.inventory.gold);
+		Assert.Equal(1, GameState.Instance.inventory.GetQuantityContained(ItemRecord.Find("flask-mana")));
+	}
+}
