@@ -97,7 +97,7 @@ public class CombatTests
 			visual.AddComponent<Animator>();
 	}
 
-	static void Fight(params string[] enemyIds)
+	static void Fight(int level, params string[] enemyIds)
 	{
 		foreach (FighterStats hero in GameState.Instance.GetPartyHeroes())
 			AddAnimator(hero.record);
@@ -105,7 +105,7 @@ public class CombatTests
 		foreach (string id in enemyIds)
 		{
 			AddAnimator(FighterRecord.Find(id));
-			fight.AddFighter(new FighterStats(FighterRecord.Find(id), 1));
+			fight.AddFighter(new FighterStats(FighterRecord.Find(id), level));
 		}
 		Singleton<BattleParams>.Instance.fights = new List<FightParams> { fight };
 	}
@@ -155,6 +155,19 @@ public class CombatTests
 		fade.AddComponent<ScreenFade>();
 		fade.SetActive(true);
 
+		// the combat HUD with a panel per fighter slot
+		(string, System.Type)[] panel = { ("ClickableArea", typeof(Clickable)), ("NameText", text), ("HealthText", text),
+			("Com_Selected_Character", typeof(Animator)), ("PortraitFrame", typeof(UnityEngine.UI.Image)) };
+		CombatUI combatUI = SceneObject<CombatUI>("CombatUI", ("Heroes", null), ("Enemies", null));
+		foreach (string group in new[] { "Heroes", "Enemies" })
+			for (int i = 0; i < 3; i++)
+			{
+				GameObject fighterUI = WithChildren(new GameObject("FighterUI" + i), panel);
+				fighterUI.transform.SetParent(combatUI.transform.Find(group), false);
+				fighterUI.AddComponent<FighterUI>();
+			}
+		combatUI.gameObject.SetActive(true);
+
 		CombatRewardsScreen rewards = SceneObject<CombatRewardsScreen>("CombatRewardsScreen", ("CombatScoreChartUI", typeof(CombatScoreChartUI)),
 			("Text_Victory", text), ("Text_Defeat", text), ("ContinueLegends", null));
 		rewards.gameObject.AddComponent<Animator>();
@@ -163,25 +176,81 @@ public class CombatTests
 		rewards.gameObject.SetActive(true);
 	}
 
+	// BattleManager.Init as CombatCommonManager.ActivateCombatCommon starts it, up to the battle's start
+	static BattleManager StartBattle(string[] heroes, int enemyLevel, string[] enemies, FighterRecord.BodyType[] enemySpawns)
+	{
+		Boot(heroes);
+		MakeScreens();
+		BattleManager battleManager = MakeCombatScene(heroes.Length, enemySpawns);
+		Fight(enemyLevel, enemies);
+		Singleton<BattleParams>.Instance.returnToSceneName = "MainMenu";
+		UIBehaviourSingleton<CombatUI>.Instance.Init();
+		battleManager.Init();
+		RunFrames(300, () => battleManager.state == BattleManager.State.Active);
+		Assert.Equal(BattleManager.State.Active, battleManager.state);
+		return battleManager;
+	}
+
+	// the fighters' Animators reach their idle state (their controllers are prefab content): the intro ends
+	static void EndIntros(BattleManager battleManager)
+	{
+		foreach (CombatFighter fighter in battleManager.GetFighters())
+		{
+			Animator animator = fighter.visual.GetComponent<Animator>();
+			System.Collections.IList layers = (System.Collections.IList)typeof(Animator)
+				.GetField("m_layers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(animator);
+			layers[0].GetType().GetField("tag").SetValue(layers[0], Animator.StringToHash("idle"));
+			layers[0].GetType().GetField("has").SetValue(layers[0], true);
+		}
+		RunFrames(2);
+	}
+
+	// runs the battle until the given fighter's turn; other heroes whose turn comes pass (the enemies' AI is off)
+	static void WaitForTurn(BattleManager battleManager, CombatFighter fighter)
+	{
+		for (int turn = 0; turn < 10 && !fighter.IsReady(); turn++)
+		{
+			RunFrames(1000, () => battleManager.GetReadyFighter() != null);
+			CombatFighter ready = battleManager.GetReadyFighter();
+			if (ready != fighter)
+				ready.Pass(0);
+		}
+		RunFrames(1);
+		Assert.True(fighter.IsReady());
+	}
+
+	// casts and performs an ability as the fighter's prefab animation does: the hit event, then the end of the perform
+	static void Perform(CombatFighter fighter, AbilityInstance ability, CombatFighter target)
+	{
+		Assert.True(fighter.Cast(ability, target));
+		fighter.visual.GetComponent<FighterVisual>().OnAbilityTrigger01();
+		fighter.OnPerformEnded();
+	}
+
+	static CombatFighter Fighter(BattleManager battleManager, string id)
+	{
+		return battleManager.GetFighterById(id);
+	}
+
+	static AbilityInstance Ability(CombatFighter fighter, string id)
+	{
+		return fighter.abilityInstances.Single(a => a.record.id == id);
+	}
+
 	[Fact]
 	public void BattleFromInitEndsWithXpGoldAndLootAndReturns()
 	{
-		Boot("gully", "knolan");
-		MakeScreens();
-		BattleManager battleManager = MakeCombatScene(2, FighterRecord.BodyType.Normal, FighterRecord.BodyType.Large);
-		Fight("bandit", "wolf");
+		BattleManager battleManager = StartBattle(new[] { "gully", "knolan" }, 1, new[] { "bandit", "wolf" },
+			new[] { FighterRecord.BodyType.Normal, FighterRecord.BodyType.Large });
+		Assert.Equal(4, battleManager.GetFighters().Count);
+		Assert.All(battleManager.GetFighters(), f => Assert.Same(f, f.ui.fighter));
+
 		// the encounter's reward: its gold and its loot prefab (an ItemLoot naming a flask)
 		Singleton<BattleParams>.Instance.fights[0].goldReward = 25;
 		ItemLoot loot = new GameObject("EncounterLoot").AddComponent<ItemLoot>();
 		SetSerialized(loot, "m_lootIDs", new List<string> { "flask-mana" });
 		SetSerialized(loot, "m_gold", new GoldEntry());
 		Singleton<BattleParams>.Instance.fights[0].victoryLoot.Add(loot);
-		Singleton<BattleParams>.Instance.returnToSceneName = "MainMenu";
-		UIBehaviourSingleton<CombatUI>.Instance.Init();
-		battleManager.Init();
-		RunFrames(300, () => battleManager.state == BattleManager.State.Active);
-		Assert.Equal(BattleManager.State.Active, battleManager.state);
-		Assert.Equal(4, battleManager.GetFighters().Count);
 
 		FighterStats gully = GameState.Instance.GetPartyHeroes()[0];
 		int xpBefore = gully.xp;
