@@ -11,13 +11,17 @@ using Xunit;
 [Collection("engine")]
 public class CombatTests
 {
-	static void Boot(params string[] heroes)
+	static void Boot(string[] heroes, params string[] setup)
 	{
 		EngineLoop.Reset();
+		AssetBundles.AssetBundleManager.StandInReset();
 		Player.Start("MainMenu");
 		Player.RunFrames(Player.SettleFrames);
+		Tilde.Console.instance.RunCommand("reset");
 		foreach (string hero in heroes)
 			Tilde.Console.instance.RunCommand("add_hero " + hero);
+		foreach (string line in setup)
+			Tilde.Console.instance.RunCommand(line);
 	}
 
 	static GameObject Asset(string path)
@@ -47,11 +51,14 @@ public class CombatTests
 		WithChildren(fighter, ("SelectionCircle", typeof(SelectionCircle)), ("TargetCircle", typeof(TargetCircle)));
 		fighter.transform.Find("SelectionCircle").gameObject.AddComponent<Animator>();
 		fighter.transform.Find("TargetCircle").gameObject.AddComponent<Animator>();
-		fighter.AddComponent<CombatFighter>();
+		fighter.AddComponent<CombatFighter>().m_impactSounds = new List<AudioClip>();
 		FlyingTextManager flyingText = fighter.AddComponent<FlyingTextManager>();
 		flyingText.flyingTextPrefab = Asset("Prefabs/Combat/FlyingText");
 		WithChildren(flyingText.flyingTextPrefab, ("text", typeof(TMPro.TextMeshProUGUI)), ("anim", typeof(Animator)));
 		flyingText.flyingTextPrefab.AddComponent<FlyingText>();
+
+		// the initiative bar's buffs (none that changes the action)
+		new GameObject("InitiativeBuffs").AddComponent<InitiativeBuffInfoList>().initiativeBuffs.Add(new InitiativeBuffInfo());
 
 		BattleManager battleManager = new GameObject("BattleManager").AddComponent<BattleManager>();
 		battleManager.fighterPrefab = fighter;
@@ -177,9 +184,9 @@ public class CombatTests
 	}
 
 	// BattleManager.Init as CombatCommonManager.ActivateCombatCommon starts it, up to the battle's start
-	static BattleManager StartBattle(string[] heroes, int enemyLevel, string[] enemies, FighterRecord.BodyType[] enemySpawns)
+	static BattleManager StartBattle(string[] heroes, int enemyLevel, string[] enemies, FighterRecord.BodyType[] enemySpawns, params string[] setup)
 	{
-		Boot(heroes);
+		Boot(heroes, setup);
 		MakeScreens();
 		BattleManager battleManager = MakeCombatScene(heroes.Length, enemySpawns);
 		Fight(enemyLevel, enemies);
@@ -277,5 +284,49 @@ public class CombatTests
 		// 25 and the 10% of the flawless bonus (no hero was hurt)
 		Assert.Equal(goldBefore + 27, GameState.Instance.inventory.gold);
 		Assert.Equal(1, GameState.Instance.inventory.GetQuantityContained(ItemRecord.Find("flask-mana")));
+	}
+
+	[Fact]
+	public void AbilityScriptsDamageAndHealWithMitigationAndTheLevelTable()
+	{
+		BattleManager battleManager = StartBattle(new[] { "gully", "calibretto" }, 3, new[] { "bandit" }, new[] { FighterRecord.BodyType.Normal },
+			"set_hero_level calibretto 3");
+		GlobalVars.Instance.Set("combatDisableAI", "true");
+		UnityEngine.Random.InitState(7);
+		try
+		{
+			CombatFighter gully = Fighter(battleManager, "gully"), calibretto = Fighter(battleManager, "calibretto"), bandit = Fighter(battleManager, "bandit");
+			EndIntros(battleManager);
+
+			// the hero whose turn it is is selected
+			WaitForTurn(battleManager, gully);
+			Assert.Same(gully, UIBehaviourSingleton<CombatUI>.Instance.GetSelectedFighter());
+			Assert.True(gully.selected);
+
+			// AP * 1.2, 80% for a target two levels up, less the bandit's armor
+			float health = bandit.stats.health;
+			float hit = gully.stats.attackPower * 1.2f * 0.8f;
+			Perform(gully, Ability(gully, "gully_bash"), bandit);
+			RunFrames(1);
+			Assert.False(gully.selected);
+			float dealt = health - bandit.stats.health;
+			Assert.Equal(bandit.stats.MitigateDamage(1, hit, false, CombatFighter.DamageType.Physical), dealt, 0.5f);
+			Assert.True(dealt < hit);
+
+			// slot 1 of the heroes is gully: 15% of its health
+			Tilde.Console.instance.RunCommand("combat_hurt_fighter 1 1");
+			Assert.True(gully.stats.health < gully.stats.maxHealth);
+			Assert.Equal(calibretto.stats.maxHealth, calibretto.stats.health);
+
+			WaitForTurn(battleManager, calibretto);
+			health = gully.stats.health;
+			Perform(calibretto, Ability(calibretto, "calibretto_mend"), gully);
+			float heal = FighterStats.RoundHealth(calibretto.stats.magicPower * 1.6f * gully.stats.healingReceivedPercent / 100f * calibretto.stats.healingPercent / 100f);
+			Assert.Equal(Mathf.Min(gully.stats.maxHealth, health + heal), gully.stats.health, 0.5f);
+		}
+		finally
+		{
+			GlobalVars.Instance.Set("combatDisableAI", "false");
+		}
 	}
 }
