@@ -329,4 +329,114 @@ public class CombatTests
 			GlobalVars.Instance.Set("combatDisableAI", "false");
 		}
 	}
+
+	[Fact]
+	public void WolfBiteAppliesBleedThatTicksOnTheHerosTurnsAndExpires()
+	{
+		BattleManager battleManager = StartBattle(new[] { "gully" }, 1, new[] { "wolf" }, new[] { FighterRecord.BodyType.Large });
+		UnityEngine.Random.InitState(3);
+		CombatFighter gully = Fighter(battleManager, "gully"), wolf = Fighter(battleManager, "wolf");
+		EndIntros(battleManager);
+
+		// the wolf's AI bites the only hero (who passes until then); the bite's hit event chains to the bleed
+		for (int turn = 0; turn < 10 && !wolf.IsPerformingAction(); turn++)
+		{
+			RunFrames(1000, () => wolf.IsPerformingAction() || gully.IsReady());
+			if (gully.IsReady())
+				gully.Pass(0);
+		}
+		Assert.Same(gully, wolf.target);
+		GlobalVars.Instance.Set("combatDisableAI", "true");
+		try
+		{
+			float health = gully.stats.health;
+			wolf.visual.GetComponent<FighterVisual>().OnAbilityTrigger01();
+			wolf.OnPerformEnded();
+			Assert.True(gully.stats.health < health);
+			CombatBuffInstance bleed = gully.stats.attachedBuffs.Single(b => b.record.id == "bleed");
+			Assert.Equal(3, bleed.durationLeft);
+			Assert.Equal(wolf.stats.attackPower * 0.3f, bleed.param1, 0.01f);
+
+			// each of gully's turns hurts and ticks; after the third the buff is gone
+			for (int turn = 1; turn <= 3; turn++)
+			{
+				health = gully.stats.health;
+				WaitForTurn(battleManager, gully);
+				Assert.True(gully.stats.health < health);
+				Assert.Equal(3 - turn, bleed.durationLeft);
+				gully.Pass(0);
+			}
+			RunFrames(2);
+			Assert.DoesNotContain(gully.stats.attachedBuffs, b => b.record.id == "bleed");
+		}
+		finally
+		{
+			GlobalVars.Instance.Set("combatDisableAI", "false");
+		}
+	}
+
+	[Fact]
+	public void FlaskCardFromTheInventoryHealsAndIsUsedUp()
+	{
+		BattleManager battleManager = StartBattle(new[] { "gully" }, 1, new[] { "bandit" }, new[] { FighterRecord.BodyType.Normal },
+			"add_item flask-heal 2", "add_item flask-res 1");
+		GlobalVars.Instance.Set("combatDisableAI", "true");
+		try
+		{
+			CombatFighter gully = Fighter(battleManager, "gully");
+			EndIntros(battleManager);
+			Tilde.Console.instance.RunCommand("combat_hurt_fighter 1 1");
+			WaitForTurn(battleManager, gully);
+
+			// the flasks in the inventory that can be used in combat become the hero's item cards
+			List<AbilityInstance> items = new List<AbilityInstance>();
+			GameState.Instance.SpawnAbilityInstancesForItems(items, gully);
+			Assert.Equal(new[] { "item-heal", "item-res" }, items.Select(a => a.record.id).OrderBy(id => id));
+			AbilityInstance flask = items.Single(a => a.record.id == "item-heal");
+			Assert.False(gully.CanCast(items.Single(a => a.record.id == "item-res"), gully));
+
+			float health = gully.stats.health;
+			Perform(gully, flask, gully);
+			Assert.Equal(Mathf.Min(gully.stats.maxHealth, health + 100 * gully.stats.healingReceivedPercent / 100f), gully.stats.health, 0.5f);
+			Assert.Equal(1, GameState.Instance.inventory.GetQuantityContained(ItemRecord.Find("flask-heal")));
+		}
+		finally
+		{
+			GlobalVars.Instance.Set("combatDisableAI", "false");
+		}
+	}
+
+	[Fact]
+	public void ChiefPhasesAndWrongPhaseOrTriggerIdsAreReported()
+	{
+		BattleManager battleManager = StartBattle(new[] { "gully" }, 1, new[] { "bandit_chief" }, new[] { FighterRecord.BodyType.Large });
+		CombatFighter chief = Fighter(battleManager, "bandit_chief");
+		Assert.Equal("chief-calm", chief.phase.id);
+		Assert.False(battleManager.canHeroesFlee);
+
+		// below half health the chief is enraged, where his frenzy is allowed
+		for (int hurt = 0; hurt < 4; hurt++)
+			Tilde.Console.instance.RunCommand("combat_hurt_fighter 0 1");
+		Assert.Equal("chief-enraged", chief.phase.id);
+		Assert.True(chief.DoesCurrentPhaseAllowCast(AbilityRecord.Find("bandit_chief_frenzy")));
+
+		List<string> errors = new List<string>();
+		Application.LogCallback log = (message, stack, type) => { if (type == LogType.Error) errors.Add(message); };
+		Application.logMessageReceived += log;
+		try
+		{
+			AbilityInstance slam = Ability(chief, "bandit_chief_slam");
+			slam.ExecuteAbilityTrigger(new CodeSnippet("setPhase(phase=chief-rage, target=Source)"));
+			Assert.Equal("chief-enraged", chief.phase.id);
+			Assert.Contains(errors, e => e.Contains("Ability 'bandit_chief_slam': Invalid phase 'chief-rage'"));
+
+			slam.ExecuteAbilityTrigger(new CodeSnippet("setPhase(phase=chief-calm, target=Source, chain=abilityTrigger99)"));
+			Assert.Equal("chief-calm", chief.phase.id);
+			Assert.Contains(errors, e => e.Contains("Invalid snippet chain name 'abilityTrigger99'"));
+		}
+		finally
+		{
+			Application.logMessageReceived -= log;
+		}
+	}
 }
