@@ -15,6 +15,10 @@ public class CombatTests
 	{
 		EngineLoop.Reset();
 		AssetBundles.AssetBundleManager.StandInReset();
+		// as in a fresh start, no record table is requested yet (an earlier test in this process may have released one)
+		foreach (System.Type record in typeof(FighterRecord).Assembly.GetTypes().Where(t => !t.IsAbstract && t.BaseType != null && t.BaseType.IsGenericType
+			&& t.BaseType.GetGenericTypeDefinition() == typeof(BaseRecord<>)))
+			record.BaseType.GetField("resourceRef", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 		Player.Start("MainMenu");
 		Player.RunFrames(Player.SettleFrames);
 		Tilde.Console.instance.RunCommand("reset");
