@@ -20,10 +20,11 @@ public class UIBehaviourSingleton<T> : UIBehaviour where T : UIBehaviour {
         get { return ( mInstance ); }
     }
 
-    // no instance yet (none placed in a loaded scene): make one, started as its scene's object would be by now
+    // no instance yet (none placed in a loaded scene): make one, started as its scene's object would be by now,
+    // kept like the persistent global scenes' objects
     public static T Instance {
         get {
-            if ( mInstance == null ) { mInstance = new GameObject( typeof( T ).Name ).AddComponent<T>(); mInstance.gameObject.SendMessage( "Start", null, SendMessageOptions.DontRequireReceiver ); }
+            if ( mInstance == null ) { mInstance = new GameObject( typeof( T ).Name ).AddComponent<T>(); DontDestroyOnLoad( mInstance.gameObject ); mInstance.gameObject.SendMessage( "Start", null, SendMessageOptions.DontRequireReceiver ); }
             return ( mInstance );
         }
     }
