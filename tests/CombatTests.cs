@@ -9,18 +9,68 @@ using Xunit;
 // The combat scene (spawn groups, approach nodes, BattleManager's fighter prefab) and the fighters' visual prefabs
 // (an Animator, whose animation events fire the ability triggers) are engine content: they are made here.
 [Collection("engine")]
-public class CombatTests
+public class CombatTests : System.IDisposable
 {
+	// the scene objects a test makes, removed after it (the boot is shared by the tests of the process)
+	static GameObject s_scene;
+
+	static GameObject SceneRoot(string name)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(s_scene.transform, false);
+		return go;
+	}
+
+	public void Dispose()
+	{
+		if (s_scene != null)
+			Object.Destroy(s_scene);
+		s_scene = null;
+		RunFrames(2);
+		GlobalVars.Instance.Set("enableTutorials", s_tutorials.ToString().ToLower());
+	}
+
+	static bool s_tutorials;
+
+	static IEnumerable<System.Type> RecordTypes()
+	{
+		return typeof(FighterRecord).Assembly.GetTypes().Where(t => !t.IsAbstract && t.BaseType != null && t.BaseType.IsGenericType
+			&& t.BaseType.GetGenericTypeDefinition() == typeof(BaseRecord<>));
+	}
+
+	static void ForgetRecordTables()
+	{
+		AssetBundles.AssetBundleManager.StandInReset();
+		foreach (System.Type record in RecordTypes())
+		{
+			record.BaseType.GetField("resourceRef", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+			record.BaseType.GetMethod("ClearCache").Invoke(null, null);
+		}
+	}
+
 	static void Boot(string[] heroes, params string[] setup)
 	{
-		EngineLoop.Reset();
-		AssetBundles.AssetBundleManager.StandInReset();
-		// as in a fresh start, no record table is requested yet (an earlier test in this process may have released one)
-		foreach (System.Type record in typeof(FighterRecord).Assembly.GetTypes().Where(t => !t.IsAbstract && t.BaseType != null && t.BaseType.IsGenericType
-			&& t.BaseType.GetGenericTypeDefinition() == typeof(BaseRecord<>)))
-			record.BaseType.GetField("resourceRef", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-		Player.Start("MainMenu");
-		Player.RunFrames(Player.SettleFrames);
+		// the process's boot may be gone (a test has reset the engine), not yet made after a record-table test (which leaves
+		// its own bundle and released tables) or left with a table that test cleared: the player then boots as in a fresh
+		// process (no bundle, record table or game singleton left from before)
+		if (BattleChasersApplication.Instance == null)
+			ForgetRecordTables();
+		string folder = SessionTests.Boot();
+		if (BattleChasersApplication.Instance == null || RecordTypes().Any(t => !(bool)t.BaseType.GetProperty("isLoaded").GetValue(null)))
+		{
+			EngineLoop.Reset();
+			ForgetRecordTables();
+			foreach (System.Type singleton in typeof(GameState).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition && t.BaseType != null
+				&& t.BaseType.IsGenericType && t.BaseType.GetGenericTypeDefinition() == typeof(Singleton<>)))
+				singleton.BaseType.GetField("mInstance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+			EngineLoop.Init(".", folder);
+			Player.Start(Player.DefaultScene);
+			Player.RunFrames(Player.SettleFrames);
+		}
+		s_scene = new GameObject("CombatTestScene");
+		// no tutorial: their FSM prefabs are engine content
+		s_tutorials = GlobalVars.Instance.enableTutorials;
+		GlobalVars.Instance.Set("enableTutorials", "false");
 		Tilde.Console.instance.RunCommand("reset");
 		foreach (string hero in heroes)
 			Tilde.Console.instance.RunCommand("add_hero " + hero);
@@ -36,15 +86,15 @@ public class CombatTests
 	// the combat scene's objects that BattleManager.Init looks up, and the fighter prefab
 	static BattleManager MakeCombatScene(int heroes, params FighterRecord.BodyType[] enemySpawns)
 	{
-		GameObject spawns = new GameObject("Spawns");
+		GameObject spawns = SceneRoot("Spawns");
 		AddSpawnGroup(spawns, Team.Faction.LEFT, Enumerable.Repeat(FighterRecord.BodyType.Normal, heroes).ToArray());
 		AddSpawnGroup(spawns, Team.Faction.RIGHT, enemySpawns);
-		new GameObject("Node_Loc_Right_Center");
-		new GameObject("Node_Loc_Left_Center");
-		new GameObject("Node_Loc_World_Center");
+		SceneRoot("Node_Loc_Right_Center");
+		SceneRoot("Node_Loc_Left_Center");
+		SceneRoot("Node_Loc_World_Center");
 		GameObject camera = new GameObject("CombatCamera");
 		camera.SetActive(false);
-		camera.transform.SetParent(new GameObject("CombatScene").transform);
+		camera.transform.SetParent(SceneRoot("CombatScene").transform);
 		WithChildren(camera, ("Background", typeof(MaterialColor)), ("Background Effect", null));
 		camera.AddComponent<Animator>();
 		camera.AddComponent<Camera>();
@@ -52,6 +102,19 @@ public class CombatTests
 		camera.SetActive(true);
 
 		GameObject fighter = Asset("Prefabs/Combat/CombatFighter");
+		if (fighter.GetComponent<CombatFighter>() == null)
+			MakeFighterPrefab(fighter);
+
+		// the initiative bar's buffs (none that changes the action)
+		SceneRoot("InitiativeBuffs").AddComponent<InitiativeBuffInfoList>().initiativeBuffs.Add(new InitiativeBuffInfo());
+
+		BattleManager battleManager = SceneRoot("BattleManager").AddComponent<BattleManager>();
+		battleManager.fighterPrefab = fighter;
+		return battleManager;
+	}
+
+	static void MakeFighterPrefab(GameObject fighter)
+	{
 		WithChildren(fighter, ("SelectionCircle", typeof(SelectionCircle)), ("TargetCircle", typeof(TargetCircle)));
 		fighter.transform.Find("SelectionCircle").gameObject.AddComponent<Animator>();
 		fighter.transform.Find("TargetCircle").gameObject.AddComponent<Animator>();
@@ -59,14 +122,8 @@ public class CombatTests
 		FlyingTextManager flyingText = fighter.AddComponent<FlyingTextManager>();
 		flyingText.flyingTextPrefab = Asset("Prefabs/Combat/FlyingText");
 		WithChildren(flyingText.flyingTextPrefab, ("text", typeof(TMPro.TextMeshProUGUI)), ("anim", typeof(Animator)));
+		flyingText.flyingTextPrefab.AddComponent<Canvas>();
 		flyingText.flyingTextPrefab.AddComponent<FlyingText>();
-
-		// the initiative bar's buffs (none that changes the action)
-		new GameObject("InitiativeBuffs").AddComponent<InitiativeBuffInfoList>().initiativeBuffs.Add(new InitiativeBuffInfo());
-
-		BattleManager battleManager = new GameObject("BattleManager").AddComponent<BattleManager>();
-		battleManager.fighterPrefab = fighter;
-		return battleManager;
 	}
 
 	static void AddSpawnGroup(GameObject spawns, Team.Faction faction, FighterRecord.BodyType[] bodyTypes)
@@ -142,7 +199,7 @@ public class CombatTests
 
 	static T SceneObject<T>(string name, params (string, System.Type)[] children) where T : Component
 	{
-		GameObject go = new GameObject(name);
+		GameObject go = SceneRoot(name);
 		go.SetActive(false);
 		WithChildren(go, children);
 		T component = go.AddComponent<T>();
@@ -160,7 +217,7 @@ public class CombatTests
 		progress.transform.SetParent(loading.transform, false);
 		loading.gameObject.SetActive(true);
 
-		GameObject fade = new GameObject("ScreenFade");
+		GameObject fade = SceneRoot("ScreenFade");
 		fade.SetActive(false);
 		fade.AddComponent<UnityEngine.UI.Image>();
 		fade.AddComponent<ScreenFade>();
@@ -258,7 +315,7 @@ public class CombatTests
 
 		// the encounter's reward: its gold and its loot prefab (an ItemLoot naming a flask)
 		Singleton<BattleParams>.Instance.fights[0].goldReward = 25;
-		ItemLoot loot = new GameObject("EncounterLoot").AddComponent<ItemLoot>();
+		ItemLoot loot = SceneRoot("EncounterLoot").AddComponent<ItemLoot>();
 		SetSerialized(loot, "m_lootIDs", new List<string> { "flask-mana" });
 		SetSerialized(loot, "m_gold", new GoldEntry());
 		Singleton<BattleParams>.Instance.fights[0].victoryLoot.Add(loot);
@@ -296,7 +353,6 @@ public class CombatTests
 		BattleManager battleManager = StartBattle(new[] { "gully", "calibretto" }, 3, new[] { "bandit" }, new[] { FighterRecord.BodyType.Normal },
 			"set_hero_level calibretto 3");
 		GlobalVars.Instance.Set("combatDisableAI", "true");
-		UnityEngine.Random.InitState(7);
 		try
 		{
 			CombatFighter gully = Fighter(battleManager, "gully"), calibretto = Fighter(battleManager, "calibretto"), bandit = Fighter(battleManager, "bandit");
@@ -310,6 +366,7 @@ public class CombatTests
 			// AP * 1.2, 80% for a target two levels up, less the bandit's armor
 			float health = bandit.stats.health;
 			float hit = gully.stats.attackPower * 1.2f * 0.8f;
+			UnityEngine.Random.InitState(7);
 			Perform(gully, Ability(gully, "gully_bash"), bandit);
 			RunFrames(1);
 			Assert.False(gully.selected);
@@ -324,6 +381,7 @@ public class CombatTests
 
 			WaitForTurn(battleManager, calibretto);
 			health = gully.stats.health;
+			UnityEngine.Random.InitState(7);
 			Perform(calibretto, Ability(calibretto, "calibretto_mend"), gully);
 			float heal = FighterStats.RoundHealth(calibretto.stats.magicPower * 1.6f * gully.stats.healingReceivedPercent / 100f * calibretto.stats.healingPercent / 100f);
 			Assert.Equal(Mathf.Min(gully.stats.maxHealth, health + heal), gully.stats.health, 0.5f);
@@ -338,7 +396,6 @@ public class CombatTests
 	public void WolfBiteAppliesBleedThatTicksOnTheHerosTurnsAndExpires()
 	{
 		BattleManager battleManager = StartBattle(new[] { "gully" }, 1, new[] { "wolf" }, new[] { FighterRecord.BodyType.Large });
-		UnityEngine.Random.InitState(3);
 		CombatFighter gully = Fighter(battleManager, "gully"), wolf = Fighter(battleManager, "wolf");
 		EndIntros(battleManager);
 
@@ -353,10 +410,13 @@ public class CombatTests
 		GlobalVars.Instance.Set("combatDisableAI", "true");
 		try
 		{
-			float health = gully.stats.health;
+			// hurt: the health below the maximum (a recalculation that raises the maximum raises the health as much)
+			System.Func<float> hurt = () => gully.stats.maxHealth - gully.stats.health;
+			float before = hurt();
+			UnityEngine.Random.InitState(3);
 			wolf.visual.GetComponent<FighterVisual>().OnAbilityTrigger01();
 			wolf.OnPerformEnded();
-			Assert.True(gully.stats.health < health);
+			Assert.True(hurt() > before);
 			CombatBuffInstance bleed = gully.stats.attachedBuffs.Single(b => b.record.id == "bleed");
 			Assert.Equal(3, bleed.durationLeft);
 			Assert.Equal(wolf.stats.attackPower * 0.3f, bleed.param1, 0.01f);
@@ -364,9 +424,9 @@ public class CombatTests
 			// each of gully's turns hurts and ticks; after the third the buff is gone
 			for (int turn = 1; turn <= 3; turn++)
 			{
-				health = gully.stats.health;
+				before = hurt();
 				WaitForTurn(battleManager, gully);
-				Assert.True(gully.stats.health < health);
+				Assert.True(hurt() > before);
 				Assert.Equal(3 - turn, bleed.durationLeft);
 				gully.Pass(0);
 			}
