@@ -259,17 +259,21 @@ public class CombatTests : System.IDisposable
 		return battleManager;
 	}
 
-	// the fighters' Animators reach their idle state (their controllers are prefab content): the intro ends
+	// the fighter's Animator reaches a state with the given tag (its controller is prefab content)
+	static void AnimatorReaches(CombatFighter fighter, string tag)
+	{
+		Animator animator = fighter.visual.GetComponent<Animator>();
+		System.Collections.IList layers = (System.Collections.IList)typeof(Animator)
+			.GetField("m_layers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(animator);
+		layers[0].GetType().GetField("tag").SetValue(layers[0], Animator.StringToHash(tag));
+		layers[0].GetType().GetField("has").SetValue(layers[0], true);
+	}
+
+	// the fighters' intros end at their idle state
 	static void EndIntros(BattleManager battleManager)
 	{
 		foreach (CombatFighter fighter in battleManager.GetFighters())
-		{
-			Animator animator = fighter.visual.GetComponent<Animator>();
-			System.Collections.IList layers = (System.Collections.IList)typeof(Animator)
-				.GetField("m_layers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(animator);
-			layers[0].GetType().GetField("tag").SetValue(layers[0], Animator.StringToHash("idle"));
-			layers[0].GetType().GetField("has").SetValue(layers[0], true);
-		}
+			AnimatorReaches(fighter, "idle");
 		RunFrames(2);
 	}
 
@@ -467,6 +471,30 @@ public class CombatTests : System.IDisposable
 		finally
 		{
 			GlobalVars.Instance.Set("combatDisableAI", "false");
+		}
+	}
+
+	[Fact]
+	public void FleeCardEndsTheBattleAsFled()
+	{
+		BattleManager battleManager = StartBattle(new[] { "gully" }, 1, new[] { "bandit" }, new[] { FighterRecord.BodyType.Normal });
+		GlobalVars.Instance.Set("combatDisableAI", "true");
+		GlobalVars.Instance.Set("fleePercentChance", "100");
+		try
+		{
+			CombatFighter gully = Fighter(battleManager, "gully");
+			EndIntros(battleManager);
+			WaitForTurn(battleManager, gully);
+			Assert.True(gully.Cast(Ability(gully, "flee"), gully));
+			AnimatorReaches(gully, "flee_complete");
+			RunFrames(600, () => Singleton<BattleParams>.Instance.result != BattleParams.Result.None);
+			Assert.True(battleManager.endedInFlee);
+			Assert.Equal(BattleParams.Result.Flee, Singleton<BattleParams>.Instance.result);
+		}
+		finally
+		{
+			GlobalVars.Instance.Set("combatDisableAI", "false");
+			GlobalVars.Instance.Set("fleePercentChance", "50");
 		}
 	}
 
