@@ -43,7 +43,7 @@ public static class Player
 				break;
 			EngineLoop.Frame();
 		}
-		RunFrames(SettleFrames);
+		RunFrames(SettleFrames, true);
 		EngineLoop.Shutdown();
 		return 0;
 	}
@@ -59,10 +59,16 @@ public static class Player
 		EngineLoop.RunRuntimeInitializeMethods(game, RuntimeInitializeLoadType.AfterSceneLoad);
 	}
 
-	public static void RunFrames(int count)
+	// paced: each frame also takes its time on the system clock, as in the Unity player (some of the game's waits,
+	// e.g. SimpleTimer's, are on the system clock)
+	public static void RunFrames(int count, bool paced = false)
 	{
 		for (int i = 0; i < count && !EngineLoop.QuitRequested; i++)
+		{
 			EngineLoop.Frame();
+			if (paced)
+				Thread.Sleep((int)(EngineLoop.FrameTime * 1000));
+		}
 	}
 
 	// data/ beside the project: from the working folder or the program's own folder upwards
