@@ -30,7 +30,7 @@ public static class FsmExample
 	}
 
 	// the FSM on a new object of the active scene; PlayerHasGold asks for goldNeeded after AddGold gave Gold.
-	// Toasts are off: they need the UI scenes' toast managers (see README)
+	// SetObjectiveState's toast is off: it needs the NarrativeToastsManager prefab's children (see README)
 	public static PlayMakerFSM Build(int goldNeeded)
 	{
 		GameObject go = new GameObject("FsmExample");
@@ -39,12 +39,12 @@ public static class FsmExample
 		Fsm fsm = component.Fsm;
 		fsm.Name = "Messenger reward";
 
-		fsm.AddState("Give gold").AddAction(new AddGold { gold = Gold, showToast = false })
+		fsm.AddState("Give gold").AddAction(new AddGold { gold = Gold, showToast = true })
 			.AddTransition("FINISHED", "Check gold");
 		fsm.AddState("Check gold").AddAction(new PlayerHasGold { goldAmount = goldNeeded, hasGold = Event("HAS_GOLD"), doesNotHaveGold = Event("NO_GOLD") })
 			.AddTransition("HAS_GOLD", "Give item").AddTransition("NO_GOLD", "Not enough gold");
 		fsm.AddState("Not enough gold");
-		fsm.AddState("Give item").AddAction(new AddItemToInventory { itemId = Item, enchantmentId = "", count = 1, showToast = false })
+		fsm.AddState("Give item").AddAction(new AddItemToInventory { itemId = Item, enchantmentId = "", count = 1, showToast = true })
 			.AddTransition("FINISHED", "Check item");
 		fsm.AddState("Check item").AddAction(new IsItemInInventory { itemID = Item, quantity = 1, isInInventory = Event("FOUND"), isNotInInventory = Event("MISSING") })
 			.AddTransition("FOUND", "Join party").AddTransition("MISSING", "Item missing");
