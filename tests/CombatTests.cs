@@ -32,41 +32,9 @@ public class CombatTests : System.IDisposable
 
 	static bool s_tutorials;
 
-	static IEnumerable<System.Type> RecordTypes()
-	{
-		return typeof(FighterRecord).Assembly.GetTypes().Where(t => !t.IsAbstract && t.BaseType != null && t.BaseType.IsGenericType
-			&& t.BaseType.GetGenericTypeDefinition() == typeof(BaseRecord<>));
-	}
-
-	static void ForgetRecordTables()
-	{
-		AssetBundles.AssetBundleManager.StandInReset();
-		foreach (System.Type record in RecordTypes())
-		{
-			record.BaseType.GetField("resourceRef", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-			record.BaseType.GetMethod("ClearCache").Invoke(null, null);
-		}
-	}
-
 	static void Boot(string[] heroes, params string[] setup)
 	{
-		// the process's boot may be gone (a test has reset the engine), not yet made after a record-table test (which leaves
-		// its own bundle and released tables) or left with a table that test cleared: the player then boots as in a fresh
-		// process (no bundle, record table or game singleton left from before)
-		if (BattleChasersApplication.Instance == null)
-			ForgetRecordTables();
-		string folder = SessionTests.Boot();
-		if (BattleChasersApplication.Instance == null || RecordTypes().Any(t => !(bool)t.BaseType.GetProperty("isLoaded").GetValue(null)))
-		{
-			EngineLoop.Reset();
-			ForgetRecordTables();
-			foreach (System.Type singleton in typeof(GameState).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition && t.BaseType != null
-				&& t.BaseType.IsGenericType && t.BaseType.GetGenericTypeDefinition() == typeof(Singleton<>)))
-				singleton.BaseType.GetField("mInstance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-			EngineLoop.Init(".", folder);
-			Player.Start(Player.DefaultScene);
-			Player.RunFrames(Player.SettleFrames);
-		}
+		SessionTests.Boot();
 		s_scene = new GameObject("CombatTestScene");
 		// no tutorial: their FSM prefabs are engine content
 		s_tutorials = GlobalVars.Instance.enableTutorials;

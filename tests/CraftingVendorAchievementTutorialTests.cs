@@ -1,7 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using AssetBundles;
 using BC;
 using UnityEngine;
 using Xunit;
@@ -12,15 +10,6 @@ public class NewGameFixture
 {
 	public NewGameFixture()
 	{
-		// not booted yet: as in a new process, no bundle folder or table reference left by the record tests
-		// (a boot from MainMenu loads the tables it lacks)
-		if (!RecipeRecord.isLoaded)
-		{
-			AssetBundleManager.StandInReset();
-			foreach (System.Type t in typeof(GameState).Assembly.GetTypes())
-				if (t.BaseType != null && t.BaseType.IsGenericType && t.BaseType.GetGenericTypeDefinition() == typeof(BaseRecord<>))
-					t.BaseType.GetField("resourceRef", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		}
 		SessionTests.Boot();
 		GameState.Instance.StartNewGame(0);
 		// the toast list is in the game's HUD scene from its start (made on first use here, it starts a frame later)

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BC;
 using SybeNix.MutliplatformLib;
 using UnityEngine;
@@ -13,13 +14,24 @@ public class SessionTests
 {
 	static string dataFolder;
 
-	// the player boots once a process (as the Unity player does); each test then gets its own persistent folder
+	// the player boots once a process (as the Unity player does), and again when a test has since reset the engine or
+	// cleared a record table, as in a fresh process (no bundle, record table or game singleton left from before); each
+	// test then gets its own persistent folder
 	public static string Boot()
 	{
 		string folder = Directory.CreateTempSubdirectory("bc-session").FullName;
-		if (dataFolder == null)
+		if (BattleChasersApplication.Instance == null || RecordTypes().Any(t => !(bool)t.BaseType.GetProperty("isLoaded").GetValue(null)))
 		{
 			EngineLoop.Reset();
+			AssetBundles.AssetBundleManager.StandInReset();
+			foreach (System.Type t in typeof(GameState).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition && t.BaseType != null
+				&& t.BaseType.IsGenericType && t.BaseType.GetGenericTypeDefinition() == typeof(Singleton<>)))
+				t.BaseType.GetField("mInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			foreach (System.Type t in RecordTypes())
+			{
+				t.BaseType.GetField("resourceRef", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+				t.BaseType.GetMethod("ClearCache").Invoke(null, null);
+			}
 			EngineLoop.Init(".", folder);
 			Player.Start(Player.DefaultScene);
 			Player.RunFrames(Player.SettleFrames);
@@ -28,6 +40,9 @@ public class SessionTests
 		EngineLoop.Init(dataFolder, folder);
 		return folder;
 	}
+
+	static System.Collections.Generic.IEnumerable<System.Type> RecordTypes() => typeof(GameState).Assembly.GetTypes().Where(t => !t.IsAbstract
+		&& t.BaseType != null && t.BaseType.IsGenericType && t.BaseType.GetGenericTypeDefinition() == typeof(BaseRecord<>));
 
 	static void Run(params string[] lines)
 	{
