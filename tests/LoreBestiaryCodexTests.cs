@@ -46,11 +46,14 @@ public class LoreBestiaryCodexTests
 	[Fact]
 	public void BeastPerkByItsStatisticAndUnlockAllBestiary()
 	{
-		string output = BootTests.RunPlayer("add_hero gully\ninc_gameplay_stat monsterKilled wolf 3\nunlock_perk_point perkpoint_shrine\n" +
-			"stats gully\nunlock_all_bestiary\nprint_flags\n");
+		// reload_loc starts the resource system's loads; the lines after it give them frames to finish
+		string output = BootTests.RunPlayer("add_hero gully\nreload_loc\ngc\ngc\ngc\ngc\ngc\ngc\n" +
+			"inc_gameplay_stat monsterKilled wolf 3\nstats gully\nprint_flags\nunlock_all_bestiary\nprint_flags\n");
 
-		// beastperk-wolf (3 wolf kills): its buff's +2 crit rating reaches the hero with the next calculation of its perks
+		// beastperk-wolf (3 wolf kills): the unlock casts its buff's +2 crit rating on the hero at once and counts it
+		Assert.DoesNotContain("Can't reference ResourceRef", output);
 		Assert.Contains("CritRating: 7\n", output);
+		Assert.Contains("|uniqueBeastPerkUnlocked - 1", output);
 		Assert.Contains("|monsterSeen|bandit_chief - 1", output);
 		Assert.Contains("|monsterKilled|wolf - 3", output);
 		// the bestiary counts each monster whose kills reach full knowledge
