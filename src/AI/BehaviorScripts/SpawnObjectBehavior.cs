@@ -356,7 +356,8 @@ namespace BC.AI {
 				    }
 				    break;
 			    case ETarget.SelfRandom:
-                    Vector3 randomXZDirection = Random.insideUnitCircle;
+                    Vector2 randomCircle = Random.insideUnitCircle;
+                    Vector3 randomXZDirection = new Vector3(randomCircle.x, 0f, randomCircle.y);
                     randomXZDirection *= Random.Range(m_selfTargetingParams.minActivationDistance, m_selfTargetingParams.maxActivationDistance);
                     skillPosition = targetPos + randomXZDirection + m_spawnOffset;
                     skillRotation = Quaternion.LookRotation((skillPosition - targetPos).normalized, thisTransform.up);
