@@ -256,13 +256,13 @@ public class MoviePlayer : BehaviourSingleton<MoviePlayer>
       if (m_InternalPlayer != null)
       {
         m_InternalPlayer.Clear();
-        Destroy(m_InternalPlayer);
+        DestroyImmediate(m_InternalPlayer);
         m_InternalPlayer = null;
       }
 
       if (m_Camera != null)
       {
-        Destroy(m_Camera);
+        DestroyImmediate(m_Camera);
         m_Camera = null;
       }
 
