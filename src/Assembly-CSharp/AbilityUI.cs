@@ -77,6 +77,7 @@ public class AbilityUI
 
         nameText       = MyExtensionMethods.FindChildByName(gameObject, "Text_ActionName", true).GetComponent<TMPro.TextMeshProUGUI>();
         manaText       = MyExtensionMethods.FindChildByName(gameObject, "Text_ManaCost",   true).GetComponent<TMPro.TextMeshProUGUI>();
+        m_manaTextColor = manaText.color;
         abilityIcon    = MyExtensionMethods.FindChildByName(gameObject, "icon", true).GetComponent<Image>();
         categoryIcon   = MyExtensionMethods.FindChildByName(gameObject, "CatIcon", true).GetComponent<Image>();
     }
@@ -159,14 +160,17 @@ public class AbilityUI
     }
 
     private bool m_mouseOver = false;
+    private Color m_manaTextColor = Color.white;
 
     void LateUpdate()
     {
+        Color costColor = m_manaTextColor;
         if (button.drawAsDisabled) {
             var cdatUiFighter = UIBehaviourSingleton<CombatUI>.Instance.GetSelectedFighter();
             if (cdatUiFighter != null && !cdatUiFighter.HasResourcesToCast(m_abilityInstance)) {
-                manaText.color = new Color(1f, 0f, 0f);
+                costColor = new Color(1f, 0f, 0f);
             }
         }
+        manaText.color = costColor;
     }
 }
