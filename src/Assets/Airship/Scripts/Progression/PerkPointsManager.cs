@@ -179,7 +179,7 @@ namespace BC
 
 			// point cost to go from old to new level
 			int heroLevel = newLevel + Singleton<GlobalVars>.Instance.selectablePerkUnlockLevelModifier;
-			for (int i = oldLevel+1; i <= heroLevel && i < PerkLevels.Length; ++i)
+			for (int i = Mathf.Max(1, oldLevel + Singleton<GlobalVars>.Instance.selectablePerkUnlockLevelModifier + 1); i <= heroLevel && i < PerkLevels.Length; ++i)
 			{
 				pointCount += PerkLevels[i];
 			}
