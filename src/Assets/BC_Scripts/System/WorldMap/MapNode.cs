@@ -184,7 +184,7 @@ public class MapNode : MonoBehaviour, IComparable<MapNode>, ISaveState {
 		}
 	}
 
-	public bool isLocked { get { return !string.IsNullOrEmpty(m_lockFlag) && Singleton<GameState>.Instance.GetFlag(m_lockFlag) > 0 ; } }
+	public bool isLocked { get { return !string.IsNullOrEmpty(m_lockFlag) && Singleton<GameState>.Instance.GetFlag(m_lockFlag) <= 0 ; } }
 
 	private int immediateNeighborCount { get; set; }
 
@@ -379,16 +379,22 @@ public class MapNode : MonoBehaviour, IComparable<MapNode>, ISaveState {
 	// static
 
 	public static void TraverseCollectNodes(ref List<MapNode> collectedNodes, MapNode node, int depth, int maxDepth) {
-		if (depth >= maxDepth || collectedNodes.Contains(node)) {
-			return;
-		}
-
-		collectedNodes.Add(node);
-		++depth;
-		foreach (MapNodeInfo linkNodeInfo in node.nodeLinks) {
-			if (!collectedNodes.Contains(linkNodeInfo.node)) {
-				TraverseCollectNodes(ref collectedNodes, linkNodeInfo.node, depth, maxDepth);
+		// breadth-first, so that each node is reached at its shortest distance
+		List<MapNode> ring = new List<MapNode> { node };
+		HashSet<MapNode> reached = new HashSet<MapNode> { node };
+		for (; depth < maxDepth && ring.Count > 0; ++depth) {
+			List<MapNode> nextRing = new List<MapNode>();
+			foreach (MapNode ringNode in ring) {
+				if (!collectedNodes.Contains(ringNode)) {
+					collectedNodes.Add(ringNode);
+				}
+				foreach (MapNodeInfo linkNodeInfo in ringNode.nodeLinks) {
+					if (reached.Add(linkNodeInfo.node)) {
+						nextRing.Add(linkNodeInfo.node);
+					}
+				}
 			}
+			ring = nextRing;
 		}
 	}
 	#endregion
@@ -918,8 +924,10 @@ public class MapNode : MonoBehaviour, IComparable<MapNode>, ISaveState {
 
 		this.regionTags.Clear();
 
-		foreach (var tag in this.regionRecord.tags) {
-			this.regionTags.Add(tag);
+		if (this.regionRecord != null) {
+			foreach (var tag in this.regionRecord.tags) {
+				this.regionTags.Add(tag);
+			}
 		}
 
 		foreach (var interactable in this.m_interactables)
@@ -973,8 +981,10 @@ public class MapNode : MonoBehaviour, IComparable<MapNode>, ISaveState {
 		this.tags.AddRange(m_extraTags);
 
 		this.m_regionTags = new List<string>();
-		foreach (var tag in this.regionRecord.tags) {
-			this.regionTags.Add(tag);
+		if (this.regionRecord != null) {
+			foreach (var tag in this.regionRecord.tags) {
+				this.regionTags.Add(tag);
+			}
 		}
 
 		foreach (PlayMakerFSM fsm in GetComponentsInChildren<PlayMakerFSM>()) {
