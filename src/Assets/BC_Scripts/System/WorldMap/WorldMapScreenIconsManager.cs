@@ -146,6 +146,21 @@ public class WorldMapScreenIconsManager : UIBehaviourSingleton<WorldMapScreenIco
 
 		if (!onScreen && tracked.clampToScreenEdges)
 		{
+			if (behind)
+			{
+				// push the point out from the screen centre onto the nearest edge
+				Vector2 center = new Vector2(Screen.width, Screen.height) * 0.5f;
+				Vector2 dir = new Vector2(screenPos.x, screenPos.y) - center;
+				if (dir.sqrMagnitude < 0.0001f)
+				{
+					dir = Vector2.down;
+				}
+				float scaleX = dir.x != 0.0f ? (center.x - m_screenEdgeMargin) / Mathf.Abs(dir.x) : float.MaxValue;
+				float scaleY = dir.y != 0.0f ? (center.y - m_screenEdgeMargin) / Mathf.Abs(dir.y) : float.MaxValue;
+				float scale = Mathf.Min(scaleX, scaleY);
+				screenPos.x = center.x + dir.x * scale;
+				screenPos.y = center.y + dir.y * scale;
+			}
 			screenPos.x = Mathf.Clamp(screenPos.x, m_screenEdgeMargin, Screen.width - m_screenEdgeMargin);
 			screenPos.y = Mathf.Clamp(screenPos.y, m_screenEdgeMargin, Screen.height - m_screenEdgeMargin);
 		}
