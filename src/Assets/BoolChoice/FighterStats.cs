@@ -1572,6 +1572,7 @@ public class FighterStats
         untargetable = false;
         unkillable = false;
         stunImmune = false;
+        splitDamageWithAllies = false;
         taunt = 0;
         physicalDamageTakenMultiplier = 1.0f;
         magicDamageTakenMultiplier = 1.0f;
