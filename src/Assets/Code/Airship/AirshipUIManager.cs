@@ -185,13 +185,13 @@ namespace BC
 
                 if ( obj1 != null )
                 {
-                    y_dist_1 = (t_y - obj1.cachedTransform.position.y) * multiplier;
-                    x_dist_1 = Math.Abs(obj1.cachedTransform.position.x - t_x);
+                    x_dist_1 = (t_y - obj1.cachedTransform.position.y) * multiplier;
+                    y_dist_1 = Math.Abs(obj1.cachedTransform.position.x - t_x);
                 }
                 if ( obj2 != null )
                 {
-                    y_dist_2 = (t_y - obj2.cachedTransform.position.y) * multiplier;
-                    x_dist_2 = Math.Abs(obj2.cachedTransform.position.x - t_x);
+                    x_dist_2 = (t_y - obj2.cachedTransform.position.y) * multiplier;
+                    y_dist_2 = Math.Abs(obj2.cachedTransform.position.x - t_x);
                 }
             }
             else
