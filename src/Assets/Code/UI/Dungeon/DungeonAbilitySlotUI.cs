@@ -128,6 +128,10 @@ namespace BC
 			this.m_currentCharges = charges;
 			this.m_maxCharges = maxCharges;
 			this.m_isDirty = true;
+			if (!base.gameObject.activeSelf)
+			{
+				this.UpdateVisual();
+			}
 		}
 
 		private void LateUpdate()
