@@ -93,7 +93,7 @@ namespace BC
                 }
                 if (tempStats.damageDealtOverMaxLow >= 0f)
                 {
-                    damageDealtOverMaxLow = Mathf.Min(damageDealtOverMaxLow, tempStats.damageDealtOverMaxLow);
+                    damageDealtOverMaxLow = damageDealtOverMaxLow >= 0f ? Mathf.Min(damageDealtOverMaxLow, tempStats.damageDealtOverMaxLow) : tempStats.damageDealtOverMaxLow;
                 }
                 if (tempStats.healthRemDealtHigh >= 0f)
                 {
@@ -101,7 +101,7 @@ namespace BC
                 }
                 if (tempStats.healthRemDealtLow >= 0f)
                 {
-                    healthRemDealtLow = Mathf.Min(healthRemDealtLow, tempStats.healthRemDealtLow);
+                    healthRemDealtLow = healthRemDealtLow >= 0f ? Mathf.Min(healthRemDealtLow, tempStats.healthRemDealtLow) : tempStats.healthRemDealtLow;
                 }
                 if (tempStats.healthDealtHigh >= 0f)
                 {
@@ -109,7 +109,7 @@ namespace BC
                 }
                 if (tempStats.healthDealtLow >= 0f)
                 {
-                    healthDealtLow = Mathf.Min(healthDealtLow, tempStats.healthDealtLow);
+                    healthDealtLow = healthDealtLow >= 0f ? Mathf.Min(healthDealtLow, tempStats.healthDealtLow) : tempStats.healthDealtLow;
                 }
                 if (tempStats.dmgTakenHigh >= 0f)
                 {
@@ -117,7 +117,7 @@ namespace BC
                 }
                 if (tempStats.dmgTakenLow >= 0f)
                 {
-                    dmgTakenLow = Mathf.Min(dmgTakenLow, tempStats.dmgTakenLow);
+                    dmgTakenLow = dmgTakenLow >= 0f ? Mathf.Min(dmgTakenLow, tempStats.dmgTakenLow) : tempStats.dmgTakenLow;
                 }
                 if (tempStats.healthRemHigh >= 0f)
                 {
@@ -148,6 +148,7 @@ namespace BC
         {
             activatedBonuses = new Dictionary<CombatBonusRecord.CombatEventBonusType, List<CombatBonusRecord>>();
             heroActivatedBonuses = new Dictionary<string, Dictionary<CombatBonusRecord.CombatEventBonusType, List<CombatBonusRecord>>>();
+            Reset();
 
             SimpleEventSystem.Instance.RegisterEventListener("heroFighterInfo", OnHeroFighterInfo);
             SimpleEventSystem.Instance.RegisterEventListener("combatFighterDied", OnFighterDied);
@@ -166,6 +167,10 @@ namespace BC
             activatedBonuses.Clear();
             heroActivatedBonuses.Clear();
             currentCombatStats = new CombatEventStats();
+            currentCombatStats.damageDealtOverMaxLow = -1f;
+            currentCombatStats.healthRemDealtLow = -1f;
+            currentCombatStats.healthDealtLow = -1f;
+            currentCombatStats.dmgTakenLow = -1f;
         }
 
         public void ConfirmBonuses(AwardXPCalculator calculator)
@@ -371,6 +376,12 @@ namespace BC
                         currentCombatStats.manaRemLow = Mathf.Min(currentCombatStats.manaRemLow, fighter.stats.blueMana / fighter.stats.maxBlueMana);
                     }
                 }
+
+                // a low that no event set (-1) counts as 0, as the highs do
+                currentCombatStats.damageDealtOverMaxLow = Mathf.Max(0f, currentCombatStats.damageDealtOverMaxLow);
+                currentCombatStats.healthRemDealtLow = Mathf.Max(0f, currentCombatStats.healthRemDealtLow);
+                currentCombatStats.healthDealtLow = Mathf.Max(0f, currentCombatStats.healthDealtLow);
+                currentCombatStats.dmgTakenLow = Mathf.Max(0f, currentCombatStats.dmgTakenLow);
 
                 //End of combat bonuses
                 var endCombatBonuses = CombatBonusRecord.GetBonusesForTrigger(CombatBonusRecord.CombatEventBonusTrigger.EndCombat);
@@ -637,6 +648,7 @@ namespace BC
                                 //new highest priority, add it to the front
                                 if (record.bonusPriority < currentBonusList[0].bonusPriority)
                                 {
+                                    currentBonusList.Clear();
                                     currentBonusList.Insert(0, record);
                                     activated = true;
                                 }
@@ -673,6 +685,7 @@ namespace BC
                         //new highest priority, add it to the front
                         if(record.bonusPriority < currentBonusList[0].bonusPriority)
                         {
+                            currentBonusList.Clear();
                             currentBonusList.Insert(0, record);
                             activated = true;
                         }
