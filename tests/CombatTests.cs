@@ -493,6 +493,10 @@ public class CombatTests : System.IDisposable
 			slam.ExecuteAbilityTrigger(new CodeSnippet("setPhase(phase=chief-calm, target=Source, chain=abilityTrigger99)"));
 			Assert.Equal("chief-calm", chief.phase.id);
 			Assert.Contains(errors, e => e.Contains("Invalid snippet chain name 'abilityTrigger99'"));
+
+			// no phase named: back to the default, no phase
+			slam.ExecuteAbilityTrigger(new CodeSnippet("setPhase(target=Source)"));
+			Assert.Null(chief.phase);
 		}
 		finally
 		{

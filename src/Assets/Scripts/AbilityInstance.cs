@@ -743,8 +743,8 @@ public class AbilityInstance
                                 // Empty string means "switch back to default phase"
                                 if (phaseId != null)
                                 {
-                                    CombatPhaseRecord phaseRecord = BaseRecord<CombatPhaseRecord>.Find(phaseId);
-                                    if (phaseRecord == null)
+                                    CombatPhaseRecord phaseRecord = phaseId.Blank() ? null : BaseRecord<CombatPhaseRecord>.Find(phaseId);
+                                    if (phaseRecord == null && !phaseId.Blank())
                                     {
                                         throw new Exception(string.Format("Ability '{0}': Invalid phase '{1}'", this.record.id, phaseId));
                                     }
