@@ -180,8 +180,8 @@ namespace BC
 			{
 				x = originalRect.x < encapsulateRect.x ? originalRect.x : encapsulateRect.x,
 				y = originalRect.y < encapsulateRect.y ? originalRect.y : encapsulateRect.y,
-				width = originalRect.width > encapsulateRect.width ? originalRect.width : encapsulateRect.width,
-				height = originalRect.height > encapsulateRect.height ? originalRect.height : encapsulateRect.height
+				width = Mathf.Max(originalRect.xMax, encapsulateRect.xMax) - Mathf.Min(originalRect.x, encapsulateRect.x),
+				height = Mathf.Max(originalRect.yMax, encapsulateRect.yMax) - Mathf.Min(originalRect.y, encapsulateRect.y)
 			};
 		}
 
