@@ -206,7 +206,7 @@ namespace BC {
                 CalculateXP();
             }
             int xp = 0;
-            foreach (CombatBonusRecord bonus in bonuses) {
+            foreach (CombatBonusRecord bonus in new HashSet<CombatBonusRecord>(bonuses)) {
                 xp += GetBonusXP(hero, bonus);
             }
             return xp;
