@@ -393,7 +393,7 @@ namespace BCDungeon
 									}
 								}
 							}
-							if ((componentsInParent2 == null || (componentsInParent2.Length > 0 && !flag)) && componentsInParent != null && componentsInParent.Length > 0 && componentsInParent[0].gameObject.activeInHierarchy)
+							if ((componentsInParent2 == null || componentsInParent2.Length == 0 || !flag) && componentsInParent != null && componentsInParent.Length > 0 && componentsInParent[0].gameObject.activeInHierarchy)
 							{
 								GameObject selectedOption = componentsInParent[0].selectedOption;
 								if (selectedOption != null)
@@ -1306,6 +1306,7 @@ namespace BCDungeon
 						if (loreNode2.AssignSelection(loreTable, null))
 						{
 							num3 = 0;
+							k2++;
 							tile.numUnclaimedLore++;
 							list2[num4] = list2[list2.Count - 1];
 							list2.RemoveAt(list2.Count - 1);
