@@ -27,12 +27,14 @@ namespace BC
         
         public void DoUpdate()
         {
-            foreach (var cb in pendingCallbacks)
+            var callbacks = pendingCallbacks;
+            pendingCallbacks = new List<Callback>();
+            foreach (var cb in callbacks)
             {
                 cb();
             }
             
-            pendingCallbacks.Clear();
+            callbacks.Clear();
         }
     }
 }
