@@ -643,7 +643,7 @@ public class DungeonPlayer : BehaviourSingleton<DungeonPlayer>, ICombatBuffObjec
             this.mFrozen = true;
         }
 
-        if (this.stealthSkill != null && this.stealthSkill.skillChargesLeft > 0)
+        if (this.stealthSkill != null)
         {
             this.stealthTimerSeconds += Time.deltaTime;
             while (this.stealthTimerSeconds > 1f)
@@ -878,9 +878,9 @@ public class DungeonPlayer : BehaviourSingleton<DungeonPlayer>, ICombatBuffObjec
         if (this.currentInteractable != null && this.currentInteractable.Interact(this.currentInteractFighter, this.currentInteractSkill))
         {
             AkSoundEngine.PostEvent("interact", base.gameObject);
-            this.isInteracting = true;
             Vector3 position = ((MonoBehaviour)this.currentInteractable).transform.position;
             this.SkillCastSequence((this.currentInteractSkill == null) ? null : this.currentInteractSkill.record, position, 1);
+            this.isInteracting = true;
         }
     }
 
