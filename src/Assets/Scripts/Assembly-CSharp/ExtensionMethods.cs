@@ -57,14 +57,14 @@ public static class MyExtensionMethods {
 			return false;
 		}
 		
-		while(gameObject2) {
+		while(gameObject) {
 			if(gameObject == gameObject2) {
 				return true;
 			}
-			if(gameObject2.transform.parent == null) {
+			if(gameObject.transform.parent == null) {
 				break;
 			}
-			gameObject2 = gameObject2.transform.parent.gameObject;			
+			gameObject = gameObject.transform.parent.gameObject;			
 		}
 		return false;
 	}
