@@ -138,7 +138,7 @@ public class TeamAI {
 			{
 				int i = UnityEngine.Random.Range(0, listItems.Count);
 				// do not use Escape unless this is the last ability AI can cast			
-				while (listItems[i].record.cardType == AbilityRecord.CardType.Flee)
+				while (listItems[i].record.cardType == AbilityRecord.CardType.Flee && listItems.Exists(x => x.record.cardType != AbilityRecord.CardType.Flee))
 					i = UnityEngine.Random.Range(0, listItems.Count);
 				return listItems[i];
 			}
