@@ -167,9 +167,9 @@ public class ArrowTrap : MonoBehaviour
     {
         if (other.gameObject.activeInHierarchy && isValidObj(other))
         {
-            if (m_togglesAnimatorStateOnTrigger) ToggleAnimationActive(false);
+            mNumStandingOn = Mathf.Max(0, mNumStandingOn - 1);
+            if (m_togglesAnimatorStateOnTrigger && mNumStandingOn <= 0) ToggleAnimationActive(false);
             targetObject = null;
-            mNumStandingOn--;
         }
     }
 
@@ -223,7 +223,6 @@ public class ArrowTrap : MonoBehaviour
             animatorActive = isActive;
             trapAnimator.SetBool("Active", isActive);
         }
-        mNumStandingOn = 0;
         mInitialDelay = initialDelay;
         mTimeSinceLaunch = launchInterval;
     }
