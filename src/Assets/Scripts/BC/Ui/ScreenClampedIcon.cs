@@ -235,11 +235,15 @@ public class ScreenClampedIcon : UnityEngine.EventSystems.UIBehaviour
 			// Get Vector2 pos from the lookat point
 			Vector3 viewportPos = viewportCamera.WorldToViewportPoint(m_anchor.transform.position);
 			// adjust for if the camera is facing backwards
-			if(viewportPos.z < 0.0f)
-				viewportPos = new Vector3(x: -viewportPos.x, y: -viewportPos.y, z: 0.0f);
+			bool behind = viewportPos.z < 0.0f;
+			if(behind)
+				viewportPos = new Vector3(x: 1.0f - viewportPos.x, y: 1.0f - viewportPos.y, z: 0.0f);
 			Vector2 screenPos = new Vector2(
 				x: ((viewportPos.x * parentTransform.rect.width) - (parentTransform.rect.width * 0.5f)),
 				y: ((viewportPos.y * parentTransform.rect.height) - (parentTransform.rect.height * 0.5f)));
+			// behind the camera it is off screen: push it out, so that the clamp puts it on the nearest edge
+			if(behind)
+				screenPos = (screenPos.sqrMagnitude > 0.0001f ? screenPos.normalized : Vector2.down) * (parentTransform.rect.width + parentTransform.rect.height);
 
 			// Clamp to the edges of the screen
 			switch (m_clampType)
