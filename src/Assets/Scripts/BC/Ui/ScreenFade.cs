@@ -76,8 +76,11 @@ public class ScreenFade : BehaviourSingleton<ScreenFade>
         float perSecond = fadeTime > 0.0f ? (a2 - a1) / fadeTime : 0.0f;
         alpha = a1;
 
-        if (delayTime > 0.0f)
-            yield return new WaitForSeconds(delayTime);
+        while (delayTime > 0.0f)
+        {
+            delayTime -= Time.timeScale == 0.0f ? Time.unscaledDeltaTime : Time.deltaTime;
+            yield return null;
+        }
 
         while(fadeTime > 0.0f)
         {
