@@ -129,7 +129,7 @@ public class FighterUI : MonoBehaviour
 
         set
         {
-            value = mFighter;
+            SetFighter(value);
         }
     }
 
