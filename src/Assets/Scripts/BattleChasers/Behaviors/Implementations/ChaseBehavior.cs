@@ -113,7 +113,7 @@ namespace BC.AI
 
         void ResetMoveModifierTimer()
         {
-            timeForMoveModification = Time.time + Random.Range(m_movementModificationParams.minTimeDurationSeconds, m_movementModificationParams.maxTimeDurationSeconds);
+            timeForMoveModification = Time.time + Random.Range(m_movementModificationParams.minTimeSecondsIntervalToTrigger, m_movementModificationParams.maxTimeSecondsIntervalToTrigger);
         }
 
         public override bool CanExecuteBehavior()
@@ -319,7 +319,7 @@ namespace BC.AI
                 timeSinceLastSeen += Time.deltaTime;
 
                 // exit if we've passed the target (search) time
-                if (timeSinceLastSeen > seekTargetTime)
+                if (timeSinceLastSeen > seekTargetTime && !returnHomeWhenPlayerNotSeen)
                 {
                     return Finish();
                 }
