@@ -433,7 +433,8 @@ public class ItemInstance : IStatRecord
                     int lootCount = sfr.ReadInt();
                     for (int i = 0; i < lootCount; ++i)
                     {
-                        items.Add(ItemInstance.Read(sfr));
+                        ItemInstance lootItem = ItemInstance.Read(sfr);
+                        if (lootItem != null) { items.Add(lootItem); }
                     }
                     loot.items.AddRange(items);
                 }
