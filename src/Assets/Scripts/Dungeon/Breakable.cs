@@ -45,7 +45,7 @@ public class Breakable : DungeonBehavior, ISaveable
         {
             mSetBrokenFirstFrame = false;
 
-            SetBroken(false);
+            SetBroken(mBroken);
         }
     }
 
