@@ -64,6 +64,10 @@ namespace BCDungeon
                         return;
                     }
                 }
+            }
+
+            if (orConditions.Length > 0 || andConditions.Length > 0)
+            {
                 setChildrenActive(true);
             }
         }
