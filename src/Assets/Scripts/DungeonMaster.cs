@@ -507,6 +507,10 @@ namespace BCDungeon
                 this.SaveCurrentDungeon();
             }
 
+			if (currentDungeon == null || !this.HasSavedDungeon(currentDungeon.dungeonId)) {
+				return;
+			}
+
 			if(value != 0) {
             	m_savedDungeons[currentDungeon.dungeonId].flags[name] = value;
 			} else {
