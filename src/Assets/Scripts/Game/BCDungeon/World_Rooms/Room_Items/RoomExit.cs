@@ -121,6 +121,11 @@ namespace BCDungeon
                     cachedTransform.GetChild(i).gameObject.SetActive(false);
                 }
 
+                if (m_openOptionIndices.Count == 0)
+                {
+                    return;
+                }
+
                 if (m_selectedOptionIndex < 0)
                 {
                     m_selectedOptionIndex = DungeonMaster.Instance.random.Next(0, m_openOptionIndices.Count);
@@ -144,6 +149,11 @@ namespace BCDungeon
                 for (int i = 0; i < m_exitOptions.Length; ++i)
                 {
                     cachedTransform.GetChild(i).gameObject.SetActive(false);
+                }
+
+                if (m_closedOptionIndices.Count == 0)
+                {
+                    return;
                 }
 
                 if (m_selectedOptionIndex < 0)
