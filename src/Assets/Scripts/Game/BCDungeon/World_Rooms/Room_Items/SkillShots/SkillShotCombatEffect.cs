@@ -124,7 +124,7 @@ namespace BC
                 BuffableObjectInTrigger buffableInTrigger = m_objectsInTrigger[i];
 
                 // Remove those that are no longer in the trigger area.
-                if (buffableInTrigger.buffableObj == null || !triggerArea.enabled || !triggerArea.bounds.Contains((buffableInTrigger.buffableObj as MonoBehaviour).transform.position))
+                if (buffableInTrigger.buffableObj == null || (buffableInTrigger.buffableObj as MonoBehaviour) == null || !triggerArea.enabled || !triggerArea.bounds.Contains((buffableInTrigger.buffableObj as MonoBehaviour).transform.position))
                 {
                     // We need to do a swap and pop rather than remove to keep these in order.
                     int lastIndex = m_objectsInTrigger.Count - 1;
