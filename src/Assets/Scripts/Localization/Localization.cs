@@ -268,7 +268,7 @@ namespace BC
 			// Load localization overrides from the file system (and deploy.jar)
 			string stringOverridesPath = Path.Combine(Application.streamingAssetsPath, "Localization");
 			DirectoryInfo dir = new DirectoryInfo(stringOverridesPath);
-			List<FileInfo> stringFiles = new List<FileInfo>(dir.GetFiles("*.txt"));
+			List<FileInfo> stringFiles = dir.Exists ? new List<FileInfo>(dir.GetFiles("*.txt")) : new List<FileInfo>();
 			stringFiles.Sort(
 				(FileInfo fi1, FileInfo fi2) => { return String.Compare(fi1.Name, fi2.Name); }
 				);
