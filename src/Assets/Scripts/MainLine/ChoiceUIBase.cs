@@ -366,7 +366,7 @@ namespace BC
 		public void FocusOnChoiceWithValue(object value)
 		{
 			foreach (var option in choiceOptionUIs) {
-				if (option.gameObject.activeSelf && option.value == value) {
+				if (option.gameObject.activeSelf && object.Equals(option.value, value)) {
 					option.button.TakeFocus();
 					break;
 				}
@@ -380,7 +380,7 @@ namespace BC
 		private ChoiceOptionUI FindChoiceWithCancelValue()
 		{
 			foreach (var option in choiceOptionUIs) {
-				if (option.gameObject.activeSelf && option.value == m_cancelValue) {
+				if (option.gameObject.activeSelf && object.Equals(option.value, m_cancelValue)) {
 					return option;
 				}
 			}
