@@ -420,9 +420,9 @@ public class MainMenu : UIBehaviourSingleton<MainMenu> {
 		extrasButton = RegisterButton( "MenuEntry_Extras", OnExtrasButton );
 		
 		//extras screen
-		creditsButton = RegisterButton( "MenuEntry_Comic", OnComicButton );
+		RegisterButton( "MenuEntry_Comic", OnComicButton );
 		creditsButton = RegisterButton( "MenuEntry_Credits", OnCreditsButton );
-		creditsButton = RegisterButton( "MenuEntry_EnterCode", OnEnterCodeButton );
+		RegisterButton( "MenuEntry_EnterCode", OnEnterCodeButton );
 
 		if( !Singleton<GlobalVars>.Instance.debugForceLanguage.Blank() )
 		{
@@ -1333,7 +1333,7 @@ public class MainMenu : UIBehaviourSingleton<MainMenu> {
 					while( BehaviourSingleton<MoviePlayer>.Instance.IsPlaying() )
 						yield return null;
 
-					BehaviourSingleton<StartDungeonTransition>.Instance.EnterDungeon(dungeon, 1, BCDungeon.DungeonDifficulty.Difficulty1, true );
+					BehaviourSingleton<StartDungeonTransition>.Instance.EnterDungeon(dungeon, m_startLoadDungeonStars, m_startLoadDungeonDifficulty, true );
 					while( BehaviourSingleton<StartDungeonTransition>.Instance.isEnteringDungeon )
 					{
 						yield return null;
