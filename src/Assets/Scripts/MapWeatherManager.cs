@@ -144,7 +144,6 @@ namespace BC
                 for(int i = 0; i < current.Count; ++i)
                 {
                     MapWeatherEntry entry = weatherSlots[i];
-                    targetWeight -= current[i];
                     targetWeight -= (entry.weight - current[i]);
                     if(rand >= targetWeight)
                     {   
