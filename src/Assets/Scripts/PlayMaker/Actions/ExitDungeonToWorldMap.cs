@@ -11,6 +11,7 @@ namespace HutongGames.PlayMaker.Actions
 		{
 			if (!requireDungeonComplete || DungeonMaster.Instance.dungeonIsComplete)
 				DungeonMaster.Instance.ExitToWorldMap(true);
+			Finish();
 		}
 
 		public bool requireDungeonComplete = false;
