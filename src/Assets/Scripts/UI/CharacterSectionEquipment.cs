@@ -566,7 +566,7 @@ namespace BC
 
 
                 float critRating = this.selectedHero.CalculateCritRating();
-                float totalCritRating = (itemDelta != null ? critRating + itemDelta.crit : 0f);
+                float totalCritRating = (itemDelta != null ? critRating + itemDelta.crit : critRating);
                 float critPercent = this.selectedHero.CalculateCritPercentChance(critRating) / 100f;
                 float totalCritPercent = this.selectedHero.CalculateCritPercentChance(totalCritRating) / 100f;
                 float critMultDiff = totalCritPercent - critPercent;
@@ -578,7 +578,7 @@ namespace BC
                     itemDelta != null ? itemDelta.crit : 0);
 
                 float hasteRating = this.selectedHero.hasteRating;
-                float totalHasteRating = (itemDelta != null ? hasteRating + itemDelta.haste : 0f);
+                float totalHasteRating = (itemDelta != null ? hasteRating + itemDelta.haste : hasteRating);
                 float hasteValue = ((1f - this.selectedHero.timeMultiplier) * -1f);
                 float totalHasteValue = ((1f - this.selectedHero.CalculateTimeMultiplier(totalHasteRating)) * -1f);
                 float hasteValueDiff = totalHasteValue - hasteValue;
@@ -590,7 +590,7 @@ namespace BC
                     itemDelta != null ? itemDelta.haste : 0);
 
                 float evadeRating = this.selectedHero.evadeRating;
-                float totalEvadeRating = (itemDelta != null ? evadeRating + itemDelta.evade : 0f);
+                float totalEvadeRating = (itemDelta != null ? evadeRating + itemDelta.evade : evadeRating);
                 float evadePercent = this.selectedHero.CalculateEvadePercentChance(evadeRating) / 100f;
                 float totalEvadePercent = this.selectedHero.CalculateEvadePercentChance(totalEvadeRating) / 100f;
                 float evadePercentDiff = totalEvadePercent - evadePercent;
