@@ -37,7 +37,9 @@ public class SkillUI : MonoBehaviour {
 
     void Start() {
         this.mMouseOver = false;
-        this.Clear();
+        if (mSkillInstance == null) {
+            this.Clear();
+        }
         Clickable button = gameObject.FindChildByName("Button", true).GetComponent<Clickable>();
         button.onPointerDown.AddListener(delegate ()
         {
