@@ -178,7 +178,9 @@ namespace BC
         public virtual void Insert( T _objType, Vector3 pos )
         {
             GridCell cell = GetGridCellAt( pos );
-            
+            if ( cell == null )
+                return;
+
             Insert( _objType, cell );
         }
 
@@ -200,7 +202,7 @@ namespace BC
         public virtual bool Remove( T _objType, Vector3 pos )
         {
             GridCell cell     = GetGridCellAt( pos );
-            if ( cell.objects != null && cell.objects.Contains( _objType ) )
+            if ( cell != null && cell.objects != null && cell.objects.Contains( _objType ) )
             {
                 ClearResults();
                 cell.objects.Remove( _objType );
