@@ -154,6 +154,7 @@ namespace BC
 		{
 			int numSales = sfr.ReadInt();
 			m_itemsOnSale = new List< string >();
+			m_saleEntryIds.Clear();
 			for ( int i = 0; i < numSales; i++ )
 			{
 				m_itemsOnSale.Add( sfr.ReadString() );
