@@ -58,6 +58,7 @@ public class AirshipUICursor : Singleton<AirshipUICursor>
 	public void Deactivate()
 	{
 		m_visible = true;
+		UpdateCursor();
 	}
 }
 
