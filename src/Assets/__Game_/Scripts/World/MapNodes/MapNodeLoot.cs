@@ -22,7 +22,8 @@ namespace BC
             {
                 throw new Exception(string.Format("Can't find ItemLoot prefab {0}", itemLootPrefabPath));
             }
-            ItemLoot lootTemplate = prefabTemplate.GetComponent<ItemLoot>();
+            GameObject lootInstance = UnityEngine.Object.Instantiate(prefabTemplate);
+            ItemLoot lootTemplate = lootInstance.GetComponent<ItemLoot>();
             if (lootTemplate == null)
             {
                 throw new Exception(string.Format("Prefab {0} doesn't have ItemLoot component", itemLootPrefabPath));
@@ -40,6 +41,7 @@ namespace BC
 				lootTemplate.GenerateLoot(itemLootOptionalParams);
 			}
             lootTemplate.TakeAll(Singleton<GameState>.Instance.inventory);
+            UnityEngine.Object.Destroy(lootInstance);
         }
 
         public void Reset()
