@@ -171,9 +171,9 @@ public class DungeonProjectile : MonoBehaviour, IProjectile {
 			var forwardDir= (mTargetPos - cachedTransform.position);
 			forwardDir.Normalize();
 			var dot = Vector3.Dot(targetDir, forwardDir);
-			if (dot < 1.0f) {
+			if (dot > 0.0f && dot < 1.0f) {
 				var d = Mathf.Max(dot, homingMagnitude);
-				var perc = (d / dot) * Time.fixedDeltaTime;
+				var perc = Mathf.Clamp01((d / dot) * Time.fixedDeltaTime);
 				var invPerc = 1.0f - perc;
 				var steer = perc * targetDir + invPerc * forwardDir;
 				mTargetPos = cachedTransform.position + steer * 10.0f;
