@@ -66,6 +66,8 @@ namespace BC
                     trackerIndices.Add(id_index);
                 }
 
+                trackerIndices.Sort();
+                trackerIndices.Reverse();
                 foreach (int trackerIndex in trackerIndices)
                 {
                     SIDTracker tracker = m_fightersToKill[trackerIndex];
@@ -74,6 +76,7 @@ namespace BC
                     if (tracker.IsComplete)
                     {
                         m_fightersToKill.RemoveAt(trackerIndex);
+                        tagBasedRecordList = QuestTrackerUtil.GenerateTagRecordLists<FighterRecord>(m_fightersToKill);
                     }
                 }
             }
@@ -108,6 +111,7 @@ namespace BC
             if (!IsComplete)
             {
                 m_fightersToKill = sfr.ReadList<SIDTracker>();
+                tagBasedRecordList = QuestTrackerUtil.GenerateTagRecordLists<FighterRecord>(m_fightersToKill);
             }
         }
 
