@@ -183,8 +183,11 @@ public class ProjectileEffect : MonoBehaviour {
 
         if (m_lobbedProjectile)
         {
-            m_launchVelocity.y += m_gravity * Time.deltaTime;
-            cachedTransform.position += m_launchVelocity * Time.deltaTime;
+            if (!mImpacted)
+            {
+                m_launchVelocity.y += m_gravity * Time.deltaTime;
+                cachedTransform.position += m_launchVelocity * Time.deltaTime;
+            }
             timeInFlight += Time.deltaTime;
 
             if (!mImpacted &&  timeInFlight >= timeToHit )                
@@ -196,7 +199,7 @@ public class ProjectileEffect : MonoBehaviour {
         else
         {
             // Lerp position
-            cachedTransform.position = MyExtensionMethods.Lerp(mStartPos, GetTargetPos(), mLerpI);
+            cachedTransform.position = MyExtensionMethods.Lerp(mStartPos, GetTargetPos(), Mathf.Min(mLerpI, 1.0f));
 
             if (!mImpacted && mLerpI >= 1.0f)
             {
