@@ -122,6 +122,7 @@ public class RecipeListBoxItem : Toggle
             {
                 info = ingredientIconList[slotCount];
                 info.icon.sprite = itemRecord.icon;
+                info.icon.gameObject.SetActive(true);
                 info.quantity.text = m_recipeRecord.ingredientQuantities[slotCount].ToString();
                 slotCount++;
             }
