@@ -189,7 +189,10 @@ public class CombatRewardsScreenCharacter : UIBehaviour
             leveledUp = true;
             AkSoundEngine.PostEvent("level_up", gameObject);
             levelText.text = m_fighterStats.level.ToString();
-            int num = previousMaxLevel < m_fighterStats.maxLevelAchieved ? m_fighterStats.maxLevelAchieved : -1;
+            int lastLevel = m_fighterStats.maxLevelAchieved;
+            for (int lvl = previousMaxLevel < lastLevel ? previousMaxLevel + 1 : lastLevel; lvl <= lastLevel; lvl++)
+            {
+            int num = previousMaxLevel < lastLevel ? lvl : -1;
             foreach (AbilityRecord card in m_fighterStats.record.cards)
             {
                 if (card.requiredLevel == num && m_fighterStats.HasUnlockedAbility(card))
@@ -210,7 +213,7 @@ public class CombatRewardsScreenCharacter : UIBehaviour
                     QueueReward(text2, Color.green, skill.icon);
                 }
             }
-            int levelAdjustedForModifier = m_fighterStats.level + Singleton<GlobalVars>.Instance.selectablePerkUnlockLevelModifier;
+            int levelAdjustedForModifier = m_fighterStats.level - (lastLevel - lvl) + Singleton<GlobalVars>.Instance.selectablePerkUnlockLevelModifier;
             if (PerkPointsManager.PerkLevels[levelAdjustedForModifier] != 0)
             {
                 if (levelAdjustedForModifier == PerkPointsManager.PerksUnlockedLevel && num > 0)
@@ -244,6 +247,7 @@ public class CombatRewardsScreenCharacter : UIBehaviour
                         QueueReward(text4, Color.blue);
                     }
                 }
+            }
             }
         }
         else
