@@ -125,7 +125,7 @@ namespace BC
                 int killsXP = xpCalculator.GetKillsXP();
                 CreateScoreEntry(enemiesSlainLocStr, count.ToString(), killsXP, xpLocStr);
                 int num3 = 0;
-                foreach (CombatBonusRecord bonus3 in xpCalculator.bonuses)
+                foreach (CombatBonusRecord bonus3 in new HashSet<CombatBonusRecord>(xpCalculator.bonuses))
                 {
                     int xPForBonus = xpCalculator.GetXPForBonus(bonus3);
                     num3 += xPForBonus;
@@ -150,7 +150,7 @@ namespace BC
                         int xpBonus = bonus.GetXPBonus(killsXP);
                         int num5 = xpCalculator.heroSpecificBonuses[key].FindAll((CombatBonusRecord r) => r.id == bonus.id).Count;
                         string num6 = (num5 > 1) ? (" x" + num5) : string.Empty;
-                        num4 += xpBonus;
+                        num4 += xpBonus * num5;
                         CreateHeroScoreEntry(Singleton<Localization>.Instance.Get("FighterRecord/" + key + "/name"), bonus.name, num6, bonus.GetXPBonus(killsXP) * num5, xpLocStr);
                         flag = true;
                     }
