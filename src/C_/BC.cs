@@ -465,7 +465,7 @@ namespace BC
                     AwardablePerkPointRecord foundPerk = BaseRecord<AwardablePerkPointRecord>.Find(entry.data.id);
                     if (foundPerk != null)
                     {
-                        rewardItemDetailsUI = null;
+                        rewardItemDetailsUI.data = null;
                     }
                     break;
             }
