@@ -209,6 +209,11 @@ namespace BC
 		//called by the combat screen animation event.
 		void AnimEventShowRewards()
 		{
+			if (state >= CombatRewardsState.FadingOut)
+			{
+				return;
+			}
+
 			state = CombatRewardsState.CountingUpXp;
 
 			continueLegends.gameObject.SetActive(true);
