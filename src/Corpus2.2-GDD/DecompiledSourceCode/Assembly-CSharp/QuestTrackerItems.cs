@@ -1,6 +1,7 @@
 namespace BC
 {
 	using System.Collections.Generic;
+	using System.Linq;
 	using UnityEngine;
 	using UnityEngine.Events;
 
@@ -48,6 +49,7 @@ namespace BC
 			string itemIdentifier;
 			if (data.Get("itemId", out itemIdentifier))
 			{
+				tagBasedRecordList = QuestTrackerUtil.GenerateTagRecordLists<ItemRecord>(m_itemsToGet);
 				List<int> tagIndices = QuestTrackerUtil.GetIndicesFromTagLists(tagBasedRecordList, itemIdentifier);
 				int idIndex = QuestTrackerUtil.GetIdIndex(m_itemsToGet, itemIdentifier);
 				if (idIndex >= 0)
@@ -55,7 +57,7 @@ namespace BC
 					tagIndices.Add(idIndex);
 				}
 
-				foreach (int index in tagIndices)
+				foreach (int index in tagIndices.Distinct().OrderByDescending(x => x))
 				{
 					// check current inventory quantities - ensure only count once
 					SIDTracker track = m_itemsToGet[index];
