@@ -18,7 +18,7 @@ public class AnimationVariantSetter : MonoBehaviour
 	{
 		if (this.m_minVariant <= this.m_maxVariant)
 		{
-			int integer = UnityEngine.Random.Range(this.m_minVariant, this.m_maxVariant);
+			int integer = UnityEngine.Random.Range(this.m_minVariant, this.m_maxVariant + 1);
 			this.m_animator.SetInteger("Variant", integer);
 		}
 	}
