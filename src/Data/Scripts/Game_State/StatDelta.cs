@@ -397,6 +397,10 @@ namespace BC
                     return (int)healingRecieved;
                 case Stats.StatType.ReqLevel:
                     return 0;
+                case Stats.StatType.Health:
+                    return health;
+                case Stats.StatType.Mana:
+                    return mana;
                 case Stats.StatType.FishLineStr:
                     return lineStrength;
                 case Stats.StatType.FishLureAttract:
