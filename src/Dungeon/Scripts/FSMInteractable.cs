@@ -36,7 +36,7 @@ namespace BC {
 		
 		private void Awake()
 		{
-			isUsable			= true;
+			isUsable			= m_isUsable;
 			cachedTransform		= transform;
 			numUsed				= 0;
 		}
