@@ -198,9 +198,14 @@ namespace BC {
 					lineRenderer.SetPosition(0, laserFirePoint.position);
 
 				RaycastHit endPointHit;
-				if(Physics.Raycast(rotatingLaserSource.position, newLookDir, out endPointHit, m_endAggroRadius*1.5f, m_beamHitMask))
+				bool hitSurface = Physics.Raycast(rotatingLaserSource.position, newLookDir, out endPointHit, m_endAggroRadius*1.5f, m_beamHitMask);
+				if(hitSurface)
 				{
 					lineRenderer.SetPosition(1, endPointHit.point);
+				}
+				else
+				{
+					lineRenderer.SetPosition(1, rotatingLaserSource.position + (newLookDir*(m_endAggroRadius*1.5f)));
 				}
 				
 				// enable line renderer if not enabled
@@ -215,7 +220,7 @@ namespace BC {
 
 				// Visuals for hitting the ground --
 				// play particle effect
-				if(groundImpactTimer <= 0.0f)
+				if(hitSurface && groundImpactTimer <= 0.0f)
 				{
 					groundImpactTimer				= m_timeSecondsPerGroundImpactEffect;
 					Instantiate(m_groundImpactEffect, endPointHit.point, Quaternion.LookRotation(lookDirToPlayer.normalized, Vector3.up), roomTransform);
