@@ -78,7 +78,7 @@ namespace BC
 
         public void SuppressSchemes(InputSchemeType schemes, int priority = 0)
         {
-            if (priority > this.m_allSupressedSchemesPriority)
+            if (priority >= this.m_allSupressedSchemesPriority)
             {
                 this.m_suppressedSchemes |= schemes;
                 this.m_allSupressedSchemesPriority = priority;
