@@ -374,7 +374,7 @@ public class Inventory : ISaveState
             return false;
         }
 
-        foreach (ItemInstance item in items)
+        foreach (ItemInstance item in items.ToList())
         {
             if (quantity == 0)
             {
@@ -383,8 +383,13 @@ public class Inventory : ISaveState
 
             if (item.record.id == itemID)
             {
+                int stackQuantity = item.quantity;
                 RemoveItem(item, quantity);
-                break;
+                if (quantity == -1 || item.unlimited)
+                {
+                    break;
+                }
+                quantity = Mathf.Max(0, quantity - stackQuantity);
             }
         }
         items.RemoveAll(x => x.quantity == 0);
