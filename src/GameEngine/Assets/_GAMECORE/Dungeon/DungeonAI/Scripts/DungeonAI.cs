@@ -682,7 +682,7 @@ public class DungeonAI : DungeonBehavior, ICombatBuffObject
 		
 		if (stunDuration > 0.0f)
 		{
-			behavioralTendencies.StopMovement();
+			if (behavioralTendencies != null) behavioralTendencies.StopMovement();
 			stunDuration -= Time.deltaTime;
 			stunDuration = Mathf.Max(0.0f, stunDuration);
 		}
@@ -902,13 +902,13 @@ public class DungeonAI : DungeonBehavior, ICombatBuffObject
 		mVisualTriggers = visual.GetComponent<DungeonCharacterTriggers>();
 		
 		var dungeonMovementOverride = visual.gameObject.GetComponent<BC.AI.DungeonMovementOverride>();
-		if (dungeonMovementOverride != null)
+		if (dungeonMovementOverride != null && behavioralTendencies != null)
 		{
 			behavioralTendencies.walkSpeed = dungeonMovementOverride.walkSpeed;
 			behavioralTendencies.runSpeed = dungeonMovementOverride.runSpeed;
 			behavioralTendencies.defaultTurnSpeed = dungeonMovementOverride.turnSpeed;
 		}
-		else
+		else if (behavioralTendencies != null)
 		{
 			behavioralTendencies.defaultTurnSpeed = behavioralTendencies.turnSpeed;
 		}	
