@@ -26,6 +26,12 @@ namespace HutongGames.PlayMaker.Actions
 		{
 			MovieTexture texture = movieTexture.Value as MovieTexture;
 
+			if (texture != null)
+			{
+				texture.loop = loop.Value;
+				texture.Play();
+			}
+
 			if (texture == null || !waitUntilComplete.Value)
 			{
 				Finish();
@@ -36,7 +42,9 @@ namespace HutongGames.PlayMaker.Actions
 		{
 			base.OnUpdate ();
 			
-			if (!MoviePlayer.Instance.IsPlaying())
+			MovieTexture texture = movieTexture.Value as MovieTexture;
+			
+			if (texture == null || !texture.isPlaying)
 			{
 				Finish ();
 			}

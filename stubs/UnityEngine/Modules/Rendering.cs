@@ -522,9 +522,14 @@ namespace UnityEngine
     {
     }
 
-    // A movie "plays" for its duration on the game clock.
+    // A movie "plays" for its duration on the game clock; a looping one plays on.
     public sealed class MovieTexture : Texture
     {
+        float m_started = -1f;
+        public bool loop { get; set; }
+        public float duration { get; set; }
+        public bool isPlaying => m_started >= 0f && (loop || Time.time - m_started < duration);
+        public void Play() { m_started = Time.time; }
     }
 
     // ---------------- Sprite ----------------
