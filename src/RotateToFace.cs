@@ -65,7 +65,7 @@ namespace HutongGames.PlayMaker.Actions
 					m_startRotation.x = 0.0f;
 					m_startRotation.z = 0.0f;
 					m_newRotation = Quaternion.FromToRotation (
-						gameObject.transform.forward, target.transform.position - gameObject.transform.position);
+						gameObject.transform.forward, target.transform.position - gameObject.transform.position) * gameObject.transform.rotation;
 					m_newRotation.x = 0.0f;
 					m_newRotation.z = 0.0f;
 					break;
