@@ -33,6 +33,7 @@ namespace BC
 
 		void ClearFreeze()
 		{
+			StopAllCoroutines ();
 			frozen = false;
 			if (s_screenTexture != null) {
 				Destroy (s_screenTexture);
