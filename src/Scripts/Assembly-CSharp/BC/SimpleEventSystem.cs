@@ -142,11 +142,12 @@ namespace BC {
 
 		public void NotifyEvent(EventInfo eventInfo)
 		{
-			if (m_eventListeners.ContainsKey(eventInfo.eventName))
+			string eventNameLower = eventInfo.eventName.ToLower();
+			if (m_eventListeners.ContainsKey(eventNameLower))
             {
-                if (m_eventListeners[eventInfo.eventName].lastEventId < eventInfo.eventId)
+                if (m_eventListeners[eventNameLower].lastEventId < eventInfo.eventId)
 				{
-					m_eventListeners[eventInfo.eventName].Invoke(eventInfo.eventParams);
+					m_eventListeners[eventNameLower].Invoke(eventInfo.eventParams);
 				}
             }
         }
