@@ -34,6 +34,9 @@ public class ParallaxLayer : MonoBehaviour {
         if( CombatCamera.Instance == null )
             return;
 
+        if( combatCameraTransform == null )
+            combatCameraTransform = CombatCamera.Instance.transform;
+
         if( mCameraStartPos == Vector3.zero )
         {
             // It's possible that the camera in CombatCamera.Instance isn't initialized when Start() is
