@@ -205,11 +205,11 @@ namespace BC
                     }
                 }
 
-                if (m_fighterSpawnTags.Count > 1)
+                if (m_fighterIDs.Count + m_fighterSpawnTags.Count > 1)
                 {
                     for (int j = 0; j < entryList.Count; j++)
                     {
-                        if (entryList[j].bodyType != FighterRecord.BodyType.Normal)
+                        if (entryList[j].bodyType == FighterRecord.BodyType.Huge)
                         {
                             entryList.RemoveAt(j);
                             j--;
@@ -354,7 +354,7 @@ namespace BC
                         }
                     }
 
-                    if (selectedFighterRecord != null)
+                    if (validFighterSelected)
                     {
                         selectedFighterIDs.Add(selectedFighterRecord.id);
                         totalFighters += 1;
