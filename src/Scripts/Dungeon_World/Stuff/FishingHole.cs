@@ -206,7 +206,7 @@ namespace BC
         {
             return new FishingHole.SaveState(this)
             {
-                fishQuantityRemaining = (fishingGame != null) ? fishingGame.fishRemaining : m_fishQuantity,
+                fishQuantityRemaining = (fishingGame != null) ? fishingGame.fishRemaining : Mathf.Min(m_fishQuantity, m_fishRemaining),
                 daySpawned = m_daySpawned
             };
         }
