@@ -432,6 +432,9 @@ namespace BC
 
 		private void UpdateModified()
 		{
+			m_scrollSecondsElapsed.x += Time.deltaTime * m_normalMapParams.xScrollSpeed;
+			m_scrollSecondsElapsed.y += Time.deltaTime * m_normalMapParams.yScrollSpeed;
+
 			for (int index = 0; index < renderInfos.Count; index++)
 			{
 				RenderInfo info = renderInfos[index];
@@ -441,9 +444,6 @@ namespace BC
 				{
 					if (materials != null)
 					{
-						m_scrollSecondsElapsed.x += Time.deltaTime * m_normalMapParams.xScrollSpeed;
-						m_scrollSecondsElapsed.y += Time.deltaTime * m_normalMapParams.yScrollSpeed;
-
 						for (int subMaterialIndex = 0; subMaterialIndex < materials.Length; subMaterialIndex++)
 						{
 							materials[subMaterialIndex].SetTextureOffset("_MainTex", m_scrollSecondsElapsed);
@@ -483,7 +483,7 @@ namespace BC
 				}
 				else
 				{
-					ReloadMaterials ();
+					UpdateDefault ();
 					return;
 				}
 			}
@@ -491,6 +491,7 @@ namespace BC
 
 		private void UpdateDefault()
 		{
+			bool reload = false;
 			foreach (RenderInfo info in renderInfos)
 			{
 				if (info.valid)
@@ -506,9 +507,12 @@ namespace BC
 				}
 				else
 				{
-					ReloadMaterials ();
-					return;
+					reload = true;
 				}
+			}
+			if (reload)
+			{
+				ReloadMaterials ();
 			}
 		}
 
