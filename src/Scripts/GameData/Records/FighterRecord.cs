@@ -658,7 +658,7 @@ public class FighterRecord : BaseRecord<FighterRecord>
             else
             {
                 float knowledgeValue = GetCombatKnowledgeProportionValue(knowledgeItem);
-                int threshold = (int)(numToKillForMaxCombatKnowledge * knowledgeValue);
+                int threshold = Mathf.CeilToInt(numToKillForMaxCombatKnowledge * knowledgeValue);
 
                 if (beforeKillCount < threshold && threshold <= afterKillCount)
                 {
