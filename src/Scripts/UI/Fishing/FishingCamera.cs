@@ -31,7 +31,7 @@ public class FishingCamera : MonoBehaviour {
             if( m_cachedTransform == null )
             {
                 m_cachedTransform = transform;
-                mBasePosition = m_cachedTransform.position;
+                mBasePosition = m_cachedTransform.localPosition;
             }
 
             return m_cachedTransform;
@@ -151,7 +151,7 @@ public class FishingCamera : MonoBehaviour {
                 m_shake = 0;
             }
 
-            mPosition += UnityEngine.Random.insideUnitSphere * m_shakeAmount;
+            mPosition = mBasePosition + UnityEngine.Random.insideUnitSphere * m_shakeAmount;
         }
 
         cachedTransform.localPosition = mPosition;
