@@ -84,6 +84,10 @@ namespace HutongGames.PlayMaker.Actions
 				m_selectedItem.rarity = (ItemRarity)Mathf.Min((int)m_selectedItem.rarity + levelsToIncrease, (int)maxRarityToUpgradeTo);
 				GameState.Instance.SetMysteryBoxItem(m_selectedItem);
 				m_selectedItem = null;
+				if (itemSelected != null)
+				{
+					Fsm.Event(itemSelected);
+				}
 			}
 			else
 			{
