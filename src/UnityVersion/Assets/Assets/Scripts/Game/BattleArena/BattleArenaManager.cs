@@ -456,12 +456,16 @@ public class BattleArenaManager {
 
       if (m_currentPhaseFights < m_currentBattleArena.m_fightsPerPhase) {
         BattleArenaWaveParams wave = m_currentBattleArena.GetNextWave((int)m_currentLevelToSpawn, m_currentPhaseFights, m_currentPhase);
-        m_currentBattleArenaWaves.Add(wave);
+        if (wave != null) {
+          m_currentBattleArenaWaves.Add(wave);
+        }
         ++m_currentPhaseFights;
       } else {
         BattleArenaWaveParams wave = m_currentBattleArena.GetNextBossWave((int)m_currentLevelToSpawn, m_currentPhase);
         
-        m_currentBattleArenaWaves.Add(wave);
+        if (wave != null) {
+          m_currentBattleArenaWaves.Add(wave);
+        }
         break;
       }
     }
