@@ -255,7 +255,7 @@ namespace BC
             {
                 Singleton<BattleParams>.Instance.fights = FightParams.BuildFightParamsFromSpawnParams( m_spawnParams );
                 Singleton<BattleParams>.Instance.returnToSceneName = SceneManager.GetActiveScene( ).name;
-                Singleton<BattleParams>.Instance.launchedFromMapNodePath = BehaviourSingleton<WorldMapPlayer>.Instance.currNode.path;
+                Singleton<BattleParams>.Instance.launchedFromMapNodePath = currentNode.path;
 
                 // music targets route to the battle instance
                 AkSoundEngine.PostEvent( "worldmap_pause_audio", gameObject );
