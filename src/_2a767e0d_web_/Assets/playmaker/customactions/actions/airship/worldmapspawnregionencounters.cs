@@ -161,7 +161,7 @@ namespace HutongGames.PlayMaker.Actions
 
 					node.SpawnEncounter(applyTag, region.encounterPrefabPaths[prefabIndex], level, lifespanTurns, useRegionTags: true);
 
-					node.encounterDensity = Mathf.Min(0, Mathf.RoundToInt(node.encounters.Count - 1) / 3);
+					node.encounterDensity = Mathf.Max(0, Mathf.RoundToInt(node.encounters.Count - 1) / 3);
 
 					List<MapNode> adj = new List<MapNode>();
 					foreach (MapNodeInfo info in node.nodeLinks)
