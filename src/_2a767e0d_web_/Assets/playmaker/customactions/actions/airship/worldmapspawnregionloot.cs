@@ -85,12 +85,12 @@ namespace HutongGames.PlayMaker.Actions
 
 						currentLeft += region.lootSpawnChances[lootType] - used[i];
 
-						if (spawnRoll <= currentLeft)
+						if (spawnRoll < currentLeft)
 						{
 							WorldMap.current.RecordRegionLootUsage(region.id, lootType, region.lootSpawnChances[lootType]);
 							remainingChances--;								
 							used[i]++;
-							used[i] = Math.Min(used[i], currentLeft);
+							used[i] = Math.Min(used[i], region.lootSpawnChances[lootType]);
 							if (lootType != BCDungeon.ELootType.None)
 								lootTypeList.Add(lootType);
 							break;
