@@ -24,6 +24,7 @@ namespace BCDungeon
 		private static float prev_collider_radius { get; set; }
 		private static float prev_collider_height { get; set; }
 		private static bool prevValuesSet { get; set; }
+		private static int lastUpdateFrame = -1;
 
 		private void Start()
 		{
@@ -78,7 +79,11 @@ namespace BCDungeon
 				}
 			}
 
-			timeRemaining -= Time.deltaTime;
+			if ( lastUpdateFrame != Time.frameCount )
+			{
+				lastUpdateFrame = Time.frameCount;
+				timeRemaining -= Time.deltaTime;
+			}
 		}
 	}
 }
