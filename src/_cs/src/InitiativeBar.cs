@@ -101,6 +101,7 @@ public class InitiativeBar : MonoBehaviour
 
 	private CombatFighter mHoverFighter = null;
 	private AbilityInstance m_hoverAbilityInstance = null;
+	private Coroutine mCreateSlotsRoutine = null;
 
 	#region Initialization
 	void Start()
@@ -170,6 +171,11 @@ public class InitiativeBar : MonoBehaviour
 	
 	private void RefreshSlots(bool waitBetweenSlots = true)
 	{
+		if (mCreateSlotsRoutine != null)
+		{
+			StopCoroutine(mCreateSlotsRoutine);
+			mCreateSlotsRoutine = null;
+		}
 		foreach (Slot slot in mSlots)
 		{
 			slot.visual.SetActive(false);
@@ -179,7 +185,7 @@ public class InitiativeBar : MonoBehaviour
 
 		if (waitBetweenSlots)
 		{
-			StartCoroutine(createSlotsSequence());
+			mCreateSlotsRoutine = StartCoroutine(createSlotsSequence());
 		}
 		else
 		{

@@ -138,6 +138,7 @@ namespace UnityEngine
             if (routine == null) return;
             foreach (var c in m_Coroutines.ToArray()) if (c.m_Root == routine) c.Stop();
         }
+        public void StopCoroutine(Coroutine routine) => routine?.Stop();
         public void StopAllCoroutines() { foreach (var c in m_Coroutines.ToArray()) c.Stop(); }
 
         // ---------------- Invoke ----------------
