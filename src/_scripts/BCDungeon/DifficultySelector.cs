@@ -103,6 +103,10 @@ namespace BCDungeon
                         selection = m_selectedObj.GetComponent<IDifficultySelection>();
                         m_selectedObj.transform.parent = cachedTransform.parent;
                     }
+                    else
+                    {
+                        selection = m_selectedObj.GetComponent<IDifficultySelection>();
+                    }
                 }
                 
                 // This looks stupid, but I don't trust GameObject.SetActive(false) to really be false at this point
