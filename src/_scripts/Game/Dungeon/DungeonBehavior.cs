@@ -83,7 +83,7 @@ public class DungeonBehavior : MonoBehaviour
 	
 	public bool Contains2D(Vector2 pt)
 	{
-		pt -= center2D;
+		pt -= pivot2D;
 		Vector3 pt3 = pt;
 		pt3.z = GetSprite().bounds.center.z;
 		return GetSprite().bounds.Contains(pt3);
