@@ -37,7 +37,7 @@ namespace BC
             if( move.sqrMagnitude > 0.0f )
             {
                 // add a small amount upwards to ease collision detection
-                Vector3 adjustedMove = move + upwardAdjust;
+                Vector3 adjustedMove = move;
                 Vector3 adjustedColliderPos = colliderPos + upwardAdjust;
                 downwardCastLength += 5.0f;
 
@@ -46,7 +46,7 @@ namespace BC
                     Vector3 xMove = new Vector3();
                     xMove.x = adjustedMove.x;
                     xMove.y = adjustedMove.y;
-                    Vector3 validXMove = getValidMove( ref xMove, colliderPos, colliderRadius, downwardCastLength, mask );
+                    Vector3 validXMove = getValidMove( ref xMove, adjustedColliderPos, colliderRadius, downwardCastLength, mask );
 
                     if (Mathf.Abs( validXMove.x ) < Mathf.Abs( adjustedMove.x ))
                         adjustedMove.x = validXMove.x;
@@ -57,15 +57,15 @@ namespace BC
                     Vector3 zMove = new Vector3();
                     zMove.z = adjustedMove.z;
                     zMove.y = adjustedMove.y;
-                    Vector3 validZMove = getValidMove( ref zMove, colliderPos, colliderRadius, downwardCastLength, mask );
+                    Vector3 validZMove = getValidMove( ref zMove, adjustedColliderPos, colliderRadius, downwardCastLength, mask );
                     
                     if (Mathf.Abs( validZMove.z ) < Mathf.Abs( adjustedMove.z ))
                         adjustedMove.z = validZMove.z;
                 }
 
-                adjustedMove = getValidMove( ref adjustedMove, colliderPos, colliderRadius, downwardCastLength, mask );
+                adjustedMove = getValidMove( ref adjustedMove, adjustedColliderPos, colliderRadius, downwardCastLength, mask );
 
-                move = adjustedMove - upwardAdjust;
+                move = adjustedMove;
             }
         }
 
