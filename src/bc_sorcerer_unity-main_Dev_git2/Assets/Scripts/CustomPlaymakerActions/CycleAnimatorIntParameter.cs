@@ -89,7 +89,8 @@ namespace HutongGames.PlayMaker.Actions
 					{
 						GenericContainer data = new GenericContainer();
 						data.Set("object", animator.gameObject);
-						data.Set("updateDelayTime", animator.GetCurrentAnimatorClipInfo(0)[0].clip.length + 0.5f);
+						AnimatorClipInfo[] clipInfo = animator.GetCurrentAnimatorClipInfo(0);
+						data.Set("updateDelayTime", (clipInfo.Length > 0 ? clipInfo[0].clip.length : 0f) + 0.5f);
 						Singleton<SimpleEventSystem>.Instance.NotifyEvent("UpdatePathfinding", data);
 					}
 				}
