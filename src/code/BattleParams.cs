@@ -82,6 +82,7 @@ public class BattleParams : Singleton<BattleParams>
 		encounterType = BCDungeon.EEncounterType.Normal;
 		activePlayerFighter = null;
 		returnToSceneName = string.Empty;
+        combatSceneOverride = string.Empty;
         launchedFromMapNodePath = string.Empty;
         result = Result.None;
         rewards.Reset();
