@@ -54,7 +54,7 @@ public class Town : BehaviourSingleton<Town> {
 	}
 
 	void OnDisable() {
-		if ( ReInput.controllers.joystickCount > 0 ) {
+		if ( townEventSystem != null && EventSystem.current == townEventSystem ) {
 			EventSystem.current = prevEventSystem;
 		}
 	}
