@@ -53,6 +53,8 @@ public class VisualFocusManager : UIBehaviourSingleton<VisualFocusManager>
 
 	private Dictionary<Canvas, int> previousCanvasDepths { get; set; }
 
+	private Dictionary<Canvas, bool> previousOverrideSorting = new Dictionary<Canvas, bool>();
+
 	protected override void Awake()
 	{
 		base.Awake();
@@ -104,25 +106,23 @@ public class VisualFocusManager : UIBehaviourSingleton<VisualFocusManager>
 		{
 			if (canvasDepth.Key != null)
 			{
-				if (canvasDepth.Value == -1)
+				bool previousOverride;
+				if (!previousOverrideSorting.TryGetValue(canvasDepth.Key, out previousOverride))
 				{
 					// Destroy the canvas component that was added
 					Destroy(canvasDepth.Key);
 				}
-				else if (canvasDepth.Value == 0)
-				{
-					canvasDepth.Key.sortingOrder = 0;
-					canvasDepth.Key.overrideSorting = false;
-				}
 				else
 				{
-					// Reset the sorting order to the previous depth
+					// Reset the sorting order and override to the previous values
 					canvasDepth.Key.sortingOrder = canvasDepth.Value;
+					canvasDepth.Key.overrideSorting = previousOverride;
 				}
 			}
 		}
 
 		previousCanvasDepths.Clear();
+		previousOverrideSorting.Clear();
 	}
 	
 	public void ClearFocus()
@@ -143,10 +143,8 @@ public class VisualFocusManager : UIBehaviourSingleton<VisualFocusManager>
 		else if (!previousCanvasDepths.ContainsKey(objCanvas))
 		{
 			// Existing canvas component, save and restore its value when we're done.
-			if (objCanvas.overrideSorting || objCanvas.sortingOrder > 0)
-				previousCanvasDepths.Add(objCanvas, objCanvas.sortingOrder);
-			else
-				previousCanvasDepths.Add(objCanvas, 0);
+			previousCanvasDepths.Add(objCanvas, objCanvas.sortingOrder);
+			previousOverrideSorting.Add(objCanvas, objCanvas.overrideSorting);
 		}
 		
 		objCanvas.overrideSorting = true;
