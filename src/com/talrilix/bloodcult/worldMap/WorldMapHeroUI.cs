@@ -129,7 +129,6 @@ public class WorldMapHeroUI : UIBehaviour
 			if (mValidTarget && mFighter.IsAlive())
 			{
 				mValidTargetGlow.gameObject.SetActive(true);
-				mValidTargetGlow.gameObject.SetActive(false);
 			}
 			else
 			{
