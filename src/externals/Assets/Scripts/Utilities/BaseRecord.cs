@@ -58,6 +58,8 @@ public abstract class BaseRecord<T> : BaseRecordType where T : BaseRecord<T>
     public static void ClearCache()
     {
         m_cache = null;
+        m_allCached = null;
+        m_recordsWithTag.Clear();
         m_doneLoading = false;
         CreateCache();
     }
@@ -206,7 +208,7 @@ public abstract class BaseRecord<T> : BaseRecordType where T : BaseRecord<T>
 				if (columnsToIgnore.Contains(j))
 					continue;
 				
-				record.PopulateField(objectID, header[j], header[j], cs[j]);
+				record.PopulateField(objectID, header[j].Trim(), header[j].Trim(), cs[j]);
 			}
 			
 			m_cache[ (string)"id" ][objectID] = record;
