@@ -256,6 +256,7 @@ namespace BC
                 if (hasSavedDungeon && DungeonMaster.Instance.GetSavedDungeon(m_currentDungeon.dungeonId).isComplete)
                 {
                     DungeonMaster.Instance.ResetDungeon(m_currentDungeon.dungeonId);
+                    hasSavedDungeon = false;
                 }
 
                 enterButton.gameObject.SetActive(!hasSavedDungeon);
@@ -326,14 +327,27 @@ namespace BC
         }
 
         void SetDifficultyByDelta(int delta) {
+            if (continueButton.gameObject.activeSelf)
+                return;
+
             int index = 0;
             for (; index < difficultyValues.Count; ++index) {
                 if (difficultyValues [index] == m_currentDifficulty) 
                     break;
             }
 
-            int nextIndex = (index + delta + difficultyValues.Count) % difficultyValues.Count;
+            int nextIndex = index;
+            do {
+                nextIndex = (nextIndex + delta + difficultyValues.Count) % difficultyValues.Count;
+            } while (nextIndex != index && !IsDifficultyAvailable (difficultyValues [nextIndex]));
+            if (nextIndex == index || !IsDifficultyAvailable (difficultyValues [nextIndex]))
+                return;
             SetDifficulty (difficultyValues [nextIndex]);
+        }
+
+        bool IsDifficultyAvailable(BCDungeon.DungeonDifficulty difficulty) {
+            int buttonIndex = (int)difficulty;
+            return buttonIndex >= 0 && buttonIndex < scenarioButtons.Count && scenarioButtons [buttonIndex].gameObject.activeSelf;
         }
 
         void UpdateState() {
