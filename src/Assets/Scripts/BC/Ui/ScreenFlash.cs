@@ -43,7 +43,11 @@ public class ScreenFlash : BehaviourSingleton<ScreenFlash>
     IEnumerator PerformFlash(float startTime, float holdTime, float endTime)
     {
         yield return StartCoroutine(PerformFade(a1: 0.0f, a2: 1.0f, fadeTime: startTime));
-        yield return new WaitForSeconds(holdTime);
+        while (holdTime > 0.0f)
+        {
+            holdTime -= Time.timeScale == 0.0f ? Time.unscaledDeltaTime : Time.deltaTime;
+            yield return null;
+        }
         yield return StartCoroutine(PerformFade(a1: 1.0f, a2: 0.0f, fadeTime: endTime));
     }
 
