@@ -100,7 +100,7 @@ public class DungeonHeroUI : MonoBehaviour {
 			return mFighter;
 		}
 		set {
-			value = mFighter;
+			SetFighter(value);
 		}
 	}
 	
