@@ -34,7 +34,8 @@ public class AnimatorStateSetter : MonoBehaviour {
 						parameters.Set("object", gameObject);
 						
 						// Get the length of the animation state we're transition to.
-						parameters.Set("updateDelayTime", animator.GetCurrentAnimatorClipInfo(0)[0].clip.length + 0.5f);
+						AnimatorClipInfo[] clipInfo = animator.GetCurrentAnimatorClipInfo(0);
+						parameters.Set("updateDelayTime", (clipInfo.Length > 0 ? clipInfo[0].clip.length : 0f) + 0.5f);
 						Singleton<SimpleEventSystem>.Instance.NotifyEvent("UpdatePathfinding", parameters);
 					}
 				}

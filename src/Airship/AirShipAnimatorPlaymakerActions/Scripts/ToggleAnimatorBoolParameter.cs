@@ -54,7 +54,8 @@ namespace HutongGames.PlayMaker.Actions
 				{
 					GenericContainer container = new GenericContainer();
 					container.Set("object", animator.gameObject);
-					container.Set("updateDelayTime", animator.GetCurrentAnimatorClipInfo(0)[0].clip.length + 0.5f);
+					AnimatorClipInfo[] clipInfo = animator.GetCurrentAnimatorClipInfo(0);
+					container.Set("updateDelayTime", (clipInfo.Length > 0 ? clipInfo[0].clip.length : 0f) + 0.5f);
 					Singleton<SimpleEventSystem>.Instance.NotifyEvent("UpdatePathfinding", container);
 				}
 			}
