@@ -394,7 +394,7 @@ namespace BC
 						return;
 				}
 
-				if (data.actionId == 3 &&
+				if (data.actionId == RewiredConsts.Action.Back &&
 					state < CombatRewardsState.FadingOut)
 				{
 					ClaimUnclaimedRewards();

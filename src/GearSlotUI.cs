@@ -284,7 +284,7 @@ public class HelpScreenBase<T> : UIBehaviour where T : UIBehaviour
 	{
 		Singleton<AirshipUIManager>.Instance.SuppressUIInput(TargetUI.PauseMenu);
 		BehaviourSingleton<StoryPopupManager>.Instance.SuppressInputForFrame();
-		if (this.playerInput.GetButtonDown(2) || (this.playerInput.GetButtonDown(3) && (Singleton<AirshipUIManager>.Instance.GetCurrentControllerType() == ControllerType.Joystick || Singleton<AirshipUIManager>.Instance.GetCurrentControllerType() == ControllerType.Custom)) || this.playerInput.GetButtonDown(42))
+		if (this.playerInput.GetButtonDown(RewiredConsts.Action.Select) || (this.playerInput.GetButtonDown(RewiredConsts.Action.Back) && (Singleton<AirshipUIManager>.Instance.GetCurrentControllerType() == ControllerType.Joystick || Singleton<AirshipUIManager>.Instance.GetCurrentControllerType() == ControllerType.Custom)) || this.playerInput.GetButtonDown(RewiredConsts.Action.Cursor_Select))
 		{
 			if (Slomo.HasTimePassedUnscaled(this.m_lastShownTime, 0.5f))
 			{

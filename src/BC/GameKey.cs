@@ -27,7 +27,7 @@ namespace BC
 			}
 			else
 			{
-				return playerInput.GetButtonDown(actionId) && playerInput.GetButton(4);
+				return playerInput.GetButtonDown(actionId) && playerInput.GetButton(RewiredConsts.Action.Toggle_Debug);
 			}
 		}
 	}

@@ -144,22 +144,22 @@ public class GameManual : BehaviourSingleton<GameManual>
 		{
 			return;
 		}
-		if (this.playerInput.GetButtonDown(3))
+		if (this.playerInput.GetButtonDown(RewiredConsts.Action.Back))
 		{
 			this.OnBackClicked();
 			return;
 		}
-		if (this.playerInput.GetButtonDown(102))
+		if (this.playerInput.GetButtonDown(RewiredConsts.Action.Game_Manual_Left))
 		{
 			this.OnLeftClicked();
 			return;
 		}
-		if (this.playerInput.GetButtonDown(103))
+		if (this.playerInput.GetButtonDown(RewiredConsts.Action.Game_Manual_Right))
 		{
 			this.OnRightClicked();
 			return;
 		}
-		float axis = this.playerInput.GetAxis(50);
+		float axis = this.playerInput.GetAxis(RewiredConsts.Action.Menu_Vertical);
 		if (axis > 0f)
 		{
 			foreach (Scrollbar scrollbar in this.currentScrollbars)

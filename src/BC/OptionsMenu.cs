@@ -174,7 +174,7 @@ namespace BC
 		{
 			this.m_backCallback = backCallback;
 			this.m_commandBar.Clear();
-			this.m_commandBar.AddOption(3, "Menus/Back", backCallback, false);
+			this.m_commandBar.AddOption(RewiredConsts.Action.Back, "Menus/Back", backCallback, false);
 		}
 
 		public void OnBackPressed()

@@ -757,15 +757,15 @@ namespace BC
                 WorldMapUI.Instance.ShowResetCameraPrompt(true);
             }
 
-            if (m_ableToHearth && playerInput.GetButtonDown(89))
+            if (m_ableToHearth && playerInput.GetButtonDown(RewiredConsts.Action.Hearth))
             {
                 HearthToTown();
             }
             else if ((!InputSchemeManager.Instance.AreSchemesOn(InputSchemeType.Dungeon)) ||
-                playerInput.GetButtonDown(3) ||
-                playerInput.GetButtonDown(2) ||
-                playerInput.GetAxis(0) != 0 ||
-                playerInput.GetAxis(1) != 0)
+                playerInput.GetButtonDown(RewiredConsts.Action.Back) ||
+                playerInput.GetButtonDown(RewiredConsts.Action.Select) ||
+                playerInput.GetAxis(RewiredConsts.Action.Move_Horizontal) != 0 ||
+                playerInput.GetAxis(RewiredConsts.Action.Move_Vertical) != 0)
             {
                 // any of a number of actions should return the player back to where they were
                 ResetMovingCamera();
@@ -854,8 +854,8 @@ namespace BC
             if (playerInput != null && !Singleton<Slomo>.Instance.paused)
             {
                 // check for free camera movement; allowed to do so even if player is frozen / in combat / etc.
-                var cameraPanningX = GlobalVars.Instance.worldMapCameraPanEnabled ? playerInput.GetAxis(82) : 0;
-                var cameraPanningZ = GlobalVars.Instance.worldMapCameraPanEnabled ? playerInput.GetAxis(81) : 0;
+                var cameraPanningX = GlobalVars.Instance.worldMapCameraPanEnabled ? playerInput.GetAxis(RewiredConsts.Action.Camera_Vertical) : 0;
+                var cameraPanningZ = GlobalVars.Instance.worldMapCameraPanEnabled ? playerInput.GetAxis(RewiredConsts.Action.Camera_Horizontal) : 0;
                 var cameraPanningInput = new Vector2(cameraPanningZ, cameraPanningX);
                 if (isMovingCamera || cameraPanningInput.magnitude != 0)
                 {
@@ -892,7 +892,7 @@ namespace BC
                     UpdateMovingCameraControls();
                 }
 
-                if (playerInput.GetButtonDown(12) && !WorldMapMiniMap.Instance.IsShown())
+                if (playerInput.GetButtonDown(RewiredConsts.Action.Toggle_Minimap) && !WorldMapMiniMap.Instance.IsShown())
                 {
                     WorldMapMiniMap.Instance.Show(GlobalVars.Instance.debugWorldMapAlwaysTeleport);
                 }
@@ -958,7 +958,7 @@ namespace BC
                     {
                         if (currNode != null && currNode.playerOnNode && !isMoving)
                         {
-                            if (m_currentInteracts.Count == 1 && playerInput.GetButtonDown(8))
+                            if (m_currentInteracts.Count == 1 && playerInput.GetButtonDown(RewiredConsts.Action.Interact))
                             {
                                 InteractWithNode(m_currentInteracts[0]);
                             }
@@ -1393,8 +1393,8 @@ namespace BC
             {
                 if (playerInput != null)
                 {
-                    v = playerInput.GetAxis(1);
-                    h = playerInput.GetAxis(0);
+                    v = playerInput.GetAxis(RewiredConsts.Action.Move_Vertical);
+                    h = playerInput.GetAxis(RewiredConsts.Action.Move_Horizontal);
                 }
             }
 
@@ -1476,13 +1476,13 @@ namespace BC
             {
                 if (playerInput != null)
                 {
-                    v = playerInput.GetAxis(1);
-                    h = playerInput.GetAxis(0);
+                    v = playerInput.GetAxis(RewiredConsts.Action.Move_Vertical);
+                    h = playerInput.GetAxis(RewiredConsts.Action.Move_Horizontal);
 
                     // check if the cursor is within a certain distance of the player and lets us move if so
                     if (GlobalVars.Instance.clickHoldToMove
                         && !AirshipUIManager.Instance.IsUIActive()
-                        && playerInput.GetButtonTimePressed(42) > 0)
+                        && playerInput.GetButtonTimePressed(RewiredConsts.Action.Cursor_Select) > 0)
                     {
                         Vector2 mousePos = GameKey.GetCursorScreenPos(playerInput);
                         Vector3 playerToCameraPos = worldMap.camera.camera.WorldToScreenPoint(cachedTransform.position);
@@ -1681,7 +1681,7 @@ namespace BC
 
             moveSpeed = Mathf.Lerp(moveSpeed, targetMoveSpeed, Time.deltaTime * speedChangePerSecond);
 
-            if (playerInput != null && playerInput.GetButton(35))
+            if (playerInput != null && playerInput.GetButton(RewiredConsts.Action.Debug_Run))
             {
                 float moveMultiplier = 3;
 

@@ -94,9 +94,9 @@ namespace BC
 				if (!PauseMenu.Instance.IsShown())
 				{
 					//if the user is detected, hide the line
-					if ( playerInput.GetButtonDown( 2 ) ||
-						 playerInput.GetButtonDown( 3 ) ||
-						 playerInput.GetButtonDown( 42 ) )
+					if ( playerInput.GetButtonDown( RewiredConsts.Action.Select ) ||
+						 playerInput.GetButtonDown( RewiredConsts.Action.Back ) ||
+						 playerInput.GetButtonDown( RewiredConsts.Action.Cursor_Select ) )
 					{						
 						//if delay is enabled we want to check if we are currently delaying
 						if (!Singleton<GlobalVars>.Instance.enableDialogueDelay || m_noInputTimeSeconds <= 0.0f)

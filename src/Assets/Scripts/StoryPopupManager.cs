@@ -171,7 +171,7 @@ public class StoryPopupManager : BehaviourSingleton<StoryPopupManager>
 		{
 			bool advance = false;
 
-			if (playerInput.GetButtonDown(2))
+			if (playerInput.GetButtonDown(RewiredConsts.Action.Select))
 			{
 				if (Singleton<GlobalVars>.Instance.debugStoryPopupAdvance)
 				{
@@ -180,10 +180,10 @@ public class StoryPopupManager : BehaviourSingleton<StoryPopupManager>
 
 				advance = true;
 			}
-			else if (playerInput.GetButtonDown(3) && 
+			else if (playerInput.GetButtonDown(RewiredConsts.Action.Back) && 
 				(Singleton<AirshipUIManager>.Instance.GetCurrentControllerType() == ControllerType.Joystick || 
 					Singleton<AirshipUIManager>.Instance.GetCurrentControllerType() == ControllerType.Custom) || 
-				playerInput.GetButtonDown(42))
+				playerInput.GetButtonDown(RewiredConsts.Action.Cursor_Select))
 			{
 				if (Singleton<GlobalVars>.Instance.debugStoryPopupAdvance)
 				{

@@ -706,14 +706,14 @@ public class MainMenu : UIBehaviourSingleton<MainMenu> {
 			return;
 		}
 
-		time = playerInput.GetButtonTimePressed( 2 );
+		time = playerInput.GetButtonTimePressed( RewiredConsts.Action.Select );
 		if( time > 0 )
 		{
 			action = 2;
 			return;
 		}
 
-		time = playerInput.GetButtonTimePressed( 3 );
+		time = playerInput.GetButtonTimePressed( RewiredConsts.Action.Back );
 		if( time > 0 )
 		{
 			action = 3;

@@ -96,7 +96,7 @@ namespace BC
                 m_justToggledActive = false;
             }
 
-            if (playerInput.GetButtonDown(3))
+            if (playerInput.GetButtonDown(RewiredConsts.Action.Back))
             {
                 ToggleActive();
             }

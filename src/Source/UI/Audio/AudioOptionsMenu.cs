@@ -112,7 +112,7 @@ namespace BC
             m_backCallback = backCallback;
 
             m_commandBar.Clear();
-            m_commandBar.AddOption(3, "Menus/Back", OnBack);
+            m_commandBar.AddOption(RewiredConsts.Action.Back, "Menus/Back", OnBack);
         }
 
         private AudioSettings GetSelectedSettings()

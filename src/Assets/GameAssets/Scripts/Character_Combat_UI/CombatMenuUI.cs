@@ -102,7 +102,7 @@ public class CombatMenuUI : UnityEngine.MonoBehaviour
 
 	private void Update()
 	{
-		if (playerInput.GetButtonUp(23))
+		if (playerInput.GetButtonUp(RewiredConsts.Action.Toggle_Menu_Right))
 		{
 			AkSoundEngine.PostEvent("button_sub", gameObject);
 			int newIndex = selectedIndex + 1;
@@ -113,7 +113,7 @@ public class CombatMenuUI : UnityEngine.MonoBehaviour
 			SetChoice(newIndex);
 
 		}
-		else if (playerInput.GetButtonUp(24))
+		else if (playerInput.GetButtonUp(RewiredConsts.Action.Toggle_Menu_Left))
 		{
 			AkSoundEngine.PostEvent("button_sub", gameObject);
 			int newIndex = selectedIndex - 1;

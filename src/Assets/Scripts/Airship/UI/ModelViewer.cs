@@ -318,13 +318,13 @@ namespace BC
 		{
 			if (visual != null && playerInput != null)
 			{
-				float rotate = -playerInput.GetAxis(67) * Time.unscaledDeltaTime * 0.5f;
-				if (m_clickAndDragToRotate && playerInput.GetButtonDown(42))
+				float rotate = -playerInput.GetAxis(RewiredConsts.Action.Rotate_Model_Horizontal) * Time.unscaledDeltaTime * 0.5f;
+				if (m_clickAndDragToRotate && playerInput.GetButtonDown(RewiredConsts.Action.Cursor_Select))
 				{
 					mouseClickHoldPos = GameKey.GetCursorScreenPos(playerInput);
 				}
 
-				if (m_clickAndDragToRotate && playerInput.GetButtonTimePressed(42) > 0.0f)
+				if (m_clickAndDragToRotate && playerInput.GetButtonTimePressed(RewiredConsts.Action.Cursor_Select) > 0.0f)
 				{
 					rotate = (mouseClickHoldPos.x - GameKey.GetCursorScreenPos(playerInput).x) / 100.0f * Time.unscaledDeltaTime * 0.5f;
 				}

@@ -273,8 +273,8 @@ namespace BCDungeon {
 					if( m_holdingMouseMove ) {
 						m_targetPosition = m_mapPositionOnClick + (Vector2)Input.mousePosition - m_mouseClickOrigin;
 					} else {
-						moveX = playerInput.GetAxis(82);
-						moveY = playerInput.GetAxis(81);
+						moveX = playerInput.GetAxis(RewiredConsts.Action.Camera_Vertical);
+						moveY = playerInput.GetAxis(RewiredConsts.Action.Camera_Horizontal);
 					}
 
 					if( (moveY != 0f) || (moveX != 0f) ) {
