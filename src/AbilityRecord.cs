@@ -264,15 +264,15 @@ public class AbilityRecord : BaseRecord<AbilityRecord>
 		description = CreateLocString("description");
 		triggersApplyBuffs.Clear();
 		triggersSpawnEffects.Clear();
-		CodeSnippet[] array = new CodeSnippet[]
+		CodeSnippet[] abilityTriggers = new CodeSnippet[]
 		{
 			abilityTrigger01, abilityTrigger02, abilityTrigger03, abilityTrigger04, abilityTrigger05, abilityTrigger06, abilityTrigger07, abilityTrigger08, abilityTrigger09, abilityTrigger10,
 			abilityTrigger11, abilityTrigger12, abilityTrigger13, abilityTrigger14, abilityTrigger15, abilityTrigger16
 		};
-		string[] obj = new string[4] { "impactEffect", "targetEffect", "absorbEffect", "projectileEffect" };
-		CodeSnippet[] array2 = array;
-		CombatBuffRecord recordArg;
-		foreach (CodeSnippet codeSnippet in array2)
+		string[] effectArgNames = new string[4] { "impactEffect", "targetEffect", "absorbEffect", "projectileEffect" };
+		CodeSnippet[] triggerSnippets = abilityTriggers;
+		CombatBuffRecord buffRecord;
+		foreach (CodeSnippet codeSnippet in triggerSnippets)
 		{
 			if (codeSnippet == null)
 			{
@@ -281,19 +281,19 @@ public class AbilityRecord : BaseRecord<AbilityRecord>
 			codeSnippet.Evaluate(0f, shouldCache: true);
 			if (codeSnippet.functionName == "applyBuff")
 			{
-				recordArg = codeSnippet.GetRecordArg<CombatBuffRecord>("buff", false);
-				if (recordArg != null)
+				buffRecord = codeSnippet.GetRecordArg<CombatBuffRecord>("buff", false);
+				if (buffRecord != null)
 				{
-					triggersApplyBuffs.Add(recordArg);
+					triggersApplyBuffs.Add(buffRecord);
 				}
 			}
-			string[] array3 = obj;
-			foreach (string argName in array3)
+			string[] argNamesToCheck = effectArgNames;
+			foreach (string argName in argNamesToCheck)
 			{
-				CombatEffectRecord recordArg2 = codeSnippet.GetRecordArg<CombatEffectRecord>(argName, false);
-				if (recordArg2 != null)
+				CombatEffectRecord effectRecord = codeSnippet.GetRecordArg<CombatEffectRecord>(argName, false);
+				if (effectRecord != null)
 				{
-					triggersSpawnEffects.Add(recordArg2);
+					triggersSpawnEffects.Add(effectRecord);
 				}
 			}
 		}
