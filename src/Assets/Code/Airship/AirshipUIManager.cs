@@ -811,14 +811,14 @@ namespace BC
             if ( !BattleChasersApplication.Instance.initComplete || !m_enabled )
                 return;
 
-            ControlArtType oldArtType = m_currentArtType;
+            ControlArtType detectedArtType = m_currentArtType;
 
             Controller newController = Rewired.ReInput.isReady ? Rewired.ReInput.controllers.GetLastActiveController() : null;
             if ( newController != null && newController != m_lastController )
             {
                 m_lastController = newController;
 
-                oldArtType = GetControlArtTypeFromController( newController );
+                detectedArtType = GetControlArtTypeFromController( newController );
             }
 
             bool isJoypadMode = !IsMouseMoving() && !IsInputSuppressed();
@@ -861,9 +861,9 @@ namespace BC
             
             m_mouseIsHovering = false;
             
-            if ( m_currentArtType != oldArtType )
+            if ( m_currentArtType != detectedArtType )
             {
-                UpdateControlArtType( oldArtType );
+                UpdateControlArtType( detectedArtType );
             }
 
             if ( m_uiRoots.Count > 0 )
