@@ -121,8 +121,8 @@ namespace BCDungeon
 		{
 			if (this.encounterDB.ContainsKey(type))
 			{
-				List<DungeonDirector.EncounterDBHelper> list = this.encounterDB[type];
-				return list[list.Count - 1].pointValue;
+				List<DungeonDirector.EncounterDBHelper> pointTiers = this.encounterDB[type];
+				return pointTiers[pointTiers.Count - 1].pointValue;
 			}
 			return 0;
 		}
@@ -131,47 +131,47 @@ namespace BCDungeon
 		{
 			if (this.encounterDB.ContainsKey(type))
 			{
-				List<DungeonDirector.EncounterDBHelper> list = this.encounterDB[type];
-				return list[0].pointValue;
+				List<DungeonDirector.EncounterDBHelper> pointTiers = this.encounterDB[type];
+				return pointTiers[0].pointValue;
 			}
 			return 0;
 		}
 
 		public int GetRandomRoomIndex(DungeonRoomParams[] rooms, int minRange, int maxRange)
 		{
-			int num = maxRange - minRange;
-			if (this.roomSelectHelpers == null || this.roomSelectHelpers.Length < num)
+			int roomCount = maxRange - minRange;
+			if (this.roomSelectHelpers == null || this.roomSelectHelpers.Length < roomCount)
 			{
-				this.roomSelectHelpers = new DungeonDirector.RoomSelectHelper[num];
+				this.roomSelectHelpers = new DungeonDirector.RoomSelectHelper[roomCount];
 			}
-			int num2 = 0;
-			int num3 = 0;
+			int helperIdx = 0;
+			int maxUsageCount = 0;
 			for (int i = minRange; i < maxRange; i++)
 			{
 				int roomUsageCount = this.GetRoomUsageCount(rooms[i].roomName);
-				if (roomUsageCount > num3)
+				if (roomUsageCount > maxUsageCount)
 				{
-					num3 = roomUsageCount;
+					maxUsageCount = roomUsageCount;
 				}
-				this.roomSelectHelpers[num2++].weight = -roomUsageCount;
+				this.roomSelectHelpers[helperIdx++].weight = -roomUsageCount;
 			}
-			if (num3 > 0)
+			if (maxUsageCount > 0)
 			{
-				num2 = 0;
-				int num4 = 0;
+				helperIdx = 0;
+				int totalWeight = 0;
 				for (int j = minRange; j < maxRange; j++)
 				{
-					this.roomSelectHelpers[num2].index = j;
-					this.roomSelectHelpers[num2].weight = Mathf.Max(1, this.roomSelectHelpers[num2].weight + num3);
-					num4 += this.roomSelectHelpers[num2].weight;
-					num2++;
+					this.roomSelectHelpers[helperIdx].index = j;
+					this.roomSelectHelpers[helperIdx].weight = Mathf.Max(1, this.roomSelectHelpers[helperIdx].weight + maxUsageCount);
+					totalWeight += this.roomSelectHelpers[helperIdx].weight;
+					helperIdx++;
 				}
-				int num5 = DungeonMaster.Instance.random.Next(0, num4);
-				int num6 = num4;
-				for (int k = 0; k < num; k++)
+				int weightRoll = DungeonMaster.Instance.random.Next(0, totalWeight);
+				int remainingWeight = totalWeight;
+				for (int k = 0; k < roomCount; k++)
 				{
-					num6 -= this.roomSelectHelpers[k].weight;
-					if (num5 >= num6)
+					remainingWeight -= this.roomSelectHelpers[k].weight;
+					if (weightRoll >= remainingWeight)
 					{
 						return this.roomSelectHelpers[k].index;
 					}
@@ -249,33 +249,33 @@ namespace BCDungeon
 			{
 				_encounterDB.Add(encounter.encounterType, new List<DungeonDirector.EncounterDBHelper>());
 			}
-			List<DungeonDirector.EncounterDBHelper> list = _encounterDB[encounter.encounterType];
-			bool flag = false;
+			List<DungeonDirector.EncounterDBHelper> pointTiers = _encounterDB[encounter.encounterType];
+			bool entryPlaced = false;
 			DungeonDirector.EncounterDBHelper encounterDBHelper = null;
 			DungeonDirector.EncounterEntry encounterEntry = new DungeonDirector.EncounterEntry(encounter, quantity);
 			encounterEntry.separationInterval = 1f * (float)Mathf.Max(1, this.activeDungeonLayout.numRoomsGenerated - ((!this.directorParams.encounterParams.endRoomHasEncounterNodes) ? 1 : 2)) / (float)quantity;
 			encounterEntry.nextUse = encounterEntry.separationInterval;
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < pointTiers.Count; i++)
 			{
-				if (list[i].pointValue == encounter.encounterPointValue)
+				if (pointTiers[i].pointValue == encounter.encounterPointValue)
 				{
-					flag = true;
-					list[i].encounters.Add(encounterEntry);
-					encounterDBHelper = list[i];
+					entryPlaced = true;
+					pointTiers[i].encounters.Add(encounterEntry);
+					encounterDBHelper = pointTiers[i];
 					break;
 				}
-				if (list[i].pointValue > encounter.encounterPointValue)
+				if (pointTiers[i].pointValue > encounter.encounterPointValue)
 				{
-					flag = true;
-					list.Insert(i, new DungeonDirector.EncounterDBHelper(encounterEntry));
-					encounterDBHelper = list[i];
+					entryPlaced = true;
+					pointTiers.Insert(i, new DungeonDirector.EncounterDBHelper(encounterEntry));
+					encounterDBHelper = pointTiers[i];
 					break;
 				}
 			}
-			if (!flag)
+			if (!entryPlaced)
 			{
-				list.Add(new DungeonDirector.EncounterDBHelper(encounterEntry));
-				encounterDBHelper = list[list.Count - 1];
+				pointTiers.Add(new DungeonDirector.EncounterDBHelper(encounterEntry));
+				encounterDBHelper = pointTiers[pointTiers.Count - 1];
 			}
 			return encounterDBHelper;
 		}
@@ -302,30 +302,30 @@ namespace BCDungeon
 		{
 			roomNum--;
 			roomNum = Mathf.Max(roomNum, 0);
-			float num = 1f / (float)(DungeonDirector.numLootTypes - 1);
-			float num2 = this.lootTypeInterpFactor * (float)roomNum;
-			this.chestTypeProbabilities[0] = 1f - num2;
+			float probabilityStep = 1f / (float)(DungeonDirector.numLootTypes - 1);
+			float upgradeProbability = this.lootTypeInterpFactor * (float)roomNum;
+			this.chestTypeProbabilities[0] = 1f - upgradeProbability;
 			for (int i = 1; i < DungeonDirector.numLootTypes - 2; i++)
 			{
-				this.chestTypeProbabilities[i] = Mathf.Min(num2, num);
-				num2 -= num;
-				if (num2 <= 0f)
+				this.chestTypeProbabilities[i] = Mathf.Min(upgradeProbability, probabilityStep);
+				upgradeProbability -= probabilityStep;
+				if (upgradeProbability <= 0f)
 				{
-					num2 = 0f;
+					upgradeProbability = 0f;
 					break;
 				}
 			}
-			this.chestTypeProbabilities[DungeonDirector.numLootTypes - 2] = num2;
+			this.chestTypeProbabilities[DungeonDirector.numLootTypes - 2] = upgradeProbability;
 		}
 
 		private ELootType RollLootType()
 		{
-			float num = (float)DungeonMaster.Instance.random.NextDouble();
-			float num2 = 1f;
+			float roll = (float)DungeonMaster.Instance.random.NextDouble();
+			float threshold = 1f;
 			for (int i = 1; i < DungeonDirector.numLootTypes; i++)
 			{
-				num2 -= this.chestTypeProbabilities[i - 1];
-				if (num >= num2)
+				threshold -= this.chestTypeProbabilities[i - 1];
+				if (roll >= threshold)
 				{
 					return (ELootType)i;
 				}
@@ -354,107 +354,107 @@ namespace BCDungeon
 			tile.numUnopenedChests = 0;
 			GameObject gameObject = room.gameObject;
 			LootContainer[] componentsInChildren = gameObject.GetComponentsInChildren<LootContainer>(true);
-			List<LootContainer> list = null;
+			List<LootContainer> validContainers = null;
 			if (componentsInChildren != null)
 			{
-				list = new List<LootContainer>(componentsInChildren);
-				for (int i = 0; i < list.Count; i++)
+				validContainers = new List<LootContainer>(componentsInChildren);
+				for (int i = 0; i < validContainers.Count; i++)
 				{
-					LootContainer lootContainer = list[i];
-					bool flag = false;
+					LootContainer lootContainer = validContainers[i];
+					bool removeContainer = false;
 					if (!lootContainer.gameObject.activeInHierarchy)
 					{
-						flag = true;
+						removeContainer = true;
 						if (lootContainer.priority == ESpawnPriority.Required && !lootContainer.hasLocallyAssignedLoot)
 						{
-							RoomOption[] componentsInParent = lootContainer.cachedTransform.GetComponentsInParent<RoomOption>(true);
-							RoomExit[] componentsInParent2 = lootContainer.cachedTransform.GetComponentsInParent<RoomExit>(true);
-							if (componentsInParent2 != null && componentsInParent2.Length > 0 && componentsInParent2[0].gameObject.activeInHierarchy)
+							RoomOption[] parentOptions = lootContainer.cachedTransform.GetComponentsInParent<RoomOption>(true);
+							RoomExit[] parentExits = lootContainer.cachedTransform.GetComponentsInParent<RoomExit>(true);
+							if (parentExits != null && parentExits.Length > 0 && parentExits[0].gameObject.activeInHierarchy)
 							{
-								int childCount = componentsInParent2[0].cachedTransform.childCount;
+								int childCount = parentExits[0].cachedTransform.childCount;
 								if (childCount <= 0)
 								{
-									flag = false;
+									removeContainer = false;
 								}
 								else
 								{
 									for (int j = 0; j < childCount; j++)
 									{
-										Transform child = componentsInParent2[0].cachedTransform.GetChild(j);
+										Transform child = parentExits[0].cachedTransform.GetChild(j);
 										if (child.gameObject.activeInHierarchy)
 										{
-											GameObject gameObject2 = child.gameObject.FindChildByName(lootContainer.gameObject.name, true);
-											if (gameObject2 == lootContainer.gameObject)
+											GameObject exitChildMatch = child.gameObject.FindChildByName(lootContainer.gameObject.name, true);
+											if (exitChildMatch == lootContainer.gameObject)
 											{
-												flag = false;
+												removeContainer = false;
 												j = childCount;
 											}
 										}
 									}
 								}
 							}
-							if ((componentsInParent2 == null || componentsInParent2.Length == 0 || !flag) && componentsInParent != null && componentsInParent.Length > 0 && componentsInParent[0].gameObject.activeInHierarchy)
+							if ((parentExits == null || parentExits.Length == 0 || !removeContainer) && parentOptions != null && parentOptions.Length > 0 && parentOptions[0].gameObject.activeInHierarchy)
 							{
-								GameObject selectedOption = componentsInParent[0].selectedOption;
+								GameObject selectedOption = parentOptions[0].selectedOption;
 								if (selectedOption != null)
 								{
-									GameObject gameObject3 = selectedOption.gameObject.FindChildByName(lootContainer.gameObject.name, true);
-									flag = (gameObject3 != lootContainer.gameObject);
+									GameObject optionMatch = selectedOption.gameObject.FindChildByName(lootContainer.gameObject.name, true);
+									removeContainer = (optionMatch != lootContainer.gameObject);
 								}
 							}
-							if ((componentsInParent2 == null || componentsInParent2.Length == 0) && (componentsInParent == null || componentsInParent.Length == 0))
+							if ((parentExits == null || parentExits.Length == 0) && (parentOptions == null || parentOptions.Length == 0))
 							{
-								flag = false;
+								removeContainer = false;
 							}
 						}
 					}
 					else if (lootContainer.priority == ESpawnPriority.Required && lootContainer.hasLocallyAssignedLoot)
 					{
-						flag = true;
+						removeContainer = true;
 					}
-					if (flag)
+					if (removeContainer)
 					{
-						int index = list.Count - 1;
-						list[i] = list[index];
-						list.RemoveAt(index);
+						int index = validContainers.Count - 1;
+						validContainers[i] = validContainers[index];
+						validContainers.RemoveAt(index);
 						i--;
 					}
 				}
 			}
-			if (list == null || list.Count <= 0 || componentsInChildren.Length <= 0)
+			if (validContainers == null || validContainers.Count <= 0 || componentsInChildren.Length <= 0)
 			{
 				return;
 			}
-			Dictionary<ESpawnPriority, List<LootContainer>> nodeDB = this.GetNodeDB<LootContainer>(list.ToArray());
-			int num = 0;
+			Dictionary<ESpawnPriority, List<LootContainer>> nodeDB = this.GetNodeDB<LootContainer>(validContainers.ToArray());
+			int roomChestsToSpawn = 0;
 			foreach (KeyValuePair<ESpawnPriority, List<LootContainer>> keyValuePair in nodeDB)
 			{
-				foreach (LootContainer lootContainer2 in keyValuePair.Value)
+				foreach (LootContainer validContainer in keyValuePair.Value)
 				{
-					if (lootContainer2.priority == ESpawnPriority.Required)
+					if (validContainer.priority == ESpawnPriority.Required)
 					{
-						num++;
+						roomChestsToSpawn++;
 					}
-					lootContainer2.SetLoot(null);
-					lootContainer2.directorAssignedLoot = false;
-					lootContainer2.gameObject.SetActive(false);
+					validContainer.SetLoot(null);
+					validContainer.directorAssignedLoot = false;
+					validContainer.gameObject.SetActive(false);
 				}
 			}
 			while (this.currentChestProbability > 1f)
 			{
-				num++;
+				roomChestsToSpawn++;
 				this.currentChestProbability -= 1f;
 			}
 			if (DungeonMaster.Instance.random.NextDouble() <= (double)this.currentChestProbability)
 			{
-				num++;
+				roomChestsToSpawn++;
 				this.currentChestProbability = 0f;
 			}
 			this.UpdateLootTypeProbabilities(tile.distanceFromStartTile);
 			ELootType lootType = this.RollLootType();
-			LootTypeParams lootType2 = this.lootDB[lootType];
+			LootTypeParams rolledLootParams = this.lootDB[lootType];
 			ESpawnPriority esp = ESpawnPriority.Required;
-			int num2 = 0;
+			int roomChestsSpawned = 0;
 			while (esp >= ESpawnPriority.Optional)
 			{
 				if (!nodeDB.ContainsKey(esp))
@@ -463,31 +463,31 @@ namespace BCDungeon
 				}
 				else
 				{
-					List<LootContainer> list2 = nodeDB[esp];
-					for (int k = 0; k < list2.Count; k++)
+					List<LootContainer> priorityContainers = nodeDB[esp];
+					for (int k = 0; k < priorityContainers.Count; k++)
 					{
-						if (list2[k].type == ELootType.Minor)
+						if (priorityContainers[k].type == ELootType.Minor)
 						{
-							this.AssignLootToNode(list2, k, this.lootDB[ELootType.Minor]);
+							this.AssignLootToNode(priorityContainers, k, this.lootDB[ELootType.Minor]);
 							k--;
 						}
 					}
-					while (num2 < num && list2.Count > 0)
+					while (roomChestsSpawned < roomChestsToSpawn && priorityContainers.Count > 0)
 					{
-						int num3 = DungeonMaster.Instance.random.Next(0, list2.Count);
-						this.AssignLootToNode(list2, num3, lootType2);
-						num2++;
+						int randomIdx = DungeonMaster.Instance.random.Next(0, priorityContainers.Count);
+						this.AssignLootToNode(priorityContainers, randomIdx, rolledLootParams);
+						roomChestsSpawned++;
 						tile.numUnopenedChests++;
 					}
-					if (list2.Count > 0 && this.activeDungeon != null && this.activeDungeon.canSpawnMimics)
+					if (priorityContainers.Count > 0 && this.activeDungeon != null && this.activeDungeon.canSpawnMimics)
 					{
-						foreach (LootContainer lootContainer3 in list2)
+						foreach (LootContainer unassignedContainer in priorityContainers)
 						{
-							if (lootContainer3.canBeMimic && DungeonMaster.Instance.random.NextDouble() <= (double)this.activeDungeon.mimicSpawnProbability)
+							if (unassignedContainer.canBeMimic && DungeonMaster.Instance.random.NextDouble() <= (double)this.activeDungeon.mimicSpawnProbability)
 							{
-								Transform cachedTransform = lootContainer3.cachedTransform;
-								GameObject prefab = UnityEngine.Object.Instantiate<GameObject>(this.activeDungeon.mimicPrefab, cachedTransform.position, cachedTransform.rotation);
-								prefab.transform.SetParent(cachedTransform.parent);
+								Transform cachedTransform = unassignedContainer.cachedTransform;
+								GameObject mimicInstance = UnityEngine.Object.Instantiate<GameObject>(this.activeDungeon.mimicPrefab, cachedTransform.position, cachedTransform.rotation);
+								mimicInstance.transform.SetParent(cachedTransform.parent);
 								tile.numUnopenedChests++;
 							}
 						}
@@ -495,10 +495,10 @@ namespace BCDungeon
 					esp--;
 				}
 			}
-			this.currentChestProbability += (float)(num - num2);
-			this.numChestsSpawned += num2;
-			int num4 = (int)((float)this.directorParams.lootParams.chestsPerRoom * ((float)tile.distanceFromStartTile + 1f));
-			if (this.numChestsSpawned <= num4)
+			this.currentChestProbability += (float)(roomChestsToSpawn - roomChestsSpawned);
+			this.numChestsSpawned += roomChestsSpawned;
+			int expectedChestCount = (int)((float)this.directorParams.lootParams.chestsPerRoom * ((float)tile.distanceFromStartTile + 1f));
+			if (this.numChestsSpawned <= expectedChestCount)
 			{
 				this.currentChestProbability += this.directorParams.lootParams.chestsPerRoom;
 			}
@@ -512,9 +512,9 @@ namespace BCDungeon
 				nodeList[idxToAssign].visualReplaced = true;
 				Transform cachedTransform = nodeList[idxToAssign].cachedTransform;
 				GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(lootToAssign.visualPrefab, cachedTransform.position, cachedTransform.rotation, cachedTransform.parent);
-				LootContainer component = gameObject.GetComponent<LootContainer>();
-				component.originalLootNode = nodeList[idxToAssign];
-				nodeList[idxToAssign] = component;
+				LootContainer replacementContainer = gameObject.GetComponent<LootContainer>();
+				replacementContainer.originalLootNode = nodeList[idxToAssign];
+				nodeList[idxToAssign] = replacementContainer;
 				nodeList[idxToAssign].isReplacementVisual = true;
 			}
 			nodeList[idxToAssign].gameObject.SetActive(lootToAssign != null);
@@ -707,54 +707,54 @@ namespace BCDungeon
 
 		private Dictionary<ESpawnPriority, List<NodeType>> GetNodeDB<NodeType>(NodeType[] nodes) where NodeType : IDirectedNode
 		{
-			Dictionary<ESpawnPriority, List<NodeType>> dictionary = new Dictionary<ESpawnPriority, List<NodeType>>();
-			int num = nodes.Length;
-			for (int i = 0; i < num; i++)
+			Dictionary<ESpawnPriority, List<NodeType>> nodesByPriority = new Dictionary<ESpawnPriority, List<NodeType>>();
+			int nodeCount = nodes.Length;
+			for (int i = 0; i < nodeCount; i++)
 			{
-				NodeType item = nodes[i];
-				if (!dictionary.ContainsKey(item.priority))
+				NodeType node = nodes[i];
+				if (!nodesByPriority.ContainsKey(node.priority))
 				{
-					dictionary.Add(item.priority, new List<NodeType>());
+					nodesByPriority.Add(node.priority, new List<NodeType>());
 				}
-				dictionary[item.priority].Add(item);
+				nodesByPriority[node.priority].Add(node);
 			}
-			return dictionary;
+			return nodesByPriority;
 		}
 
 		private int GetMaxPointEncounter()
 		{
-			int num = 0;
+			int maxPoints = 0;
 			foreach (KeyValuePair<EEncounterType, List<DungeonDirector.EncounterDBHelper>> keyValuePair in this.encounterDB)
 			{
 				int maxPointEncounter = this.GetMaxPointEncounter(keyValuePair.Key);
-				if (maxPointEncounter > num)
+				if (maxPointEncounter > maxPoints)
 				{
-					num = maxPointEncounter;
+					maxPoints = maxPointEncounter;
 				}
 			}
-			return num;
+			return maxPoints;
 		}
 
 		private int GetMinPointEncounter()
 		{
-			int num = int.MaxValue;
+			int minPoints = int.MaxValue;
 			foreach (KeyValuePair<EEncounterType, List<DungeonDirector.EncounterDBHelper>> keyValuePair in this.encounterDB)
 			{
 				int minPointEncounter = this.GetMinPointEncounter(keyValuePair.Key);
-				if (minPointEncounter < num)
+				if (minPointEncounter < minPoints)
 				{
-					num = minPointEncounter;
+					minPoints = minPointEncounter;
 				}
 			}
-			return num;
+			return minPoints;
 		}
 
 		private int GetAlmostMinNormalEncounter()
 		{
 			if (this.encounterDB.ContainsKey(EEncounterType.Normal))
 			{
-				List<DungeonDirector.EncounterDBHelper> list = this.encounterDB[EEncounterType.Normal];
-				return (list.Count <= 1) ? list[0].pointValue : list[1].pointValue;
+				List<DungeonDirector.EncounterDBHelper> normalTiers = this.encounterDB[EEncounterType.Normal];
+				return (normalTiers.Count <= 1) ? normalTiers[0].pointValue : normalTiers[1].pointValue;
 			}
 			return this.GetMinPointEncounter();
 		}
@@ -768,20 +768,20 @@ namespace BCDungeon
 				"VisualObstacle",
 				"Default"
 			});
-			Vector3 vector = node.cachedTransform.position;
+			Vector3 spawnPosition = node.cachedTransform.position;
 			RaycastHit raycastHit;
-			if (Physics.Raycast(vector, Vector3.down, out raycastHit, float.PositiveInfinity, groundLayerMask))
+			if (Physics.Raycast(spawnPosition, Vector3.down, out raycastHit, float.PositiveInfinity, groundLayerMask))
 			{
-				vector = raycastHit.point;
-				vector.y += 0.1f;
+				spawnPosition = raycastHit.point;
+				spawnPosition.y += 0.1f;
 			}
 			node.gameObject.SetActive(true);
 			node.isUsed = true;
 			node.encounterSpawnParams = UnityEngine.Object.Instantiate<EncounterSpawnParams>(encounterPrefab);
-			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.dungeonAIPrefab, vector, node.cachedTransform.rotation);
-			DungeonAI component = gameObject.GetComponent<DungeonAI>();
-			component.SetSpawnParams(node.encounterSpawnParams, encounterLevel);
-			component.encounterType = node.encounterType;
+			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.dungeonAIPrefab, spawnPosition, node.cachedTransform.rotation);
+			DungeonAI dungeonAI = gameObject.GetComponent<DungeonAI>();
+			dungeonAI.SetSpawnParams(node.encounterSpawnParams, encounterLevel);
+			dungeonAI.encounterType = node.encounterType;
 			foreach (string fighterId in node.encounterSpawnParams.selectedFighterIDs)
 			{
 				DungeonDirector.CountSpawned(this.dungeonAssignmentStats.fightersSpawned, fighterId);
@@ -792,12 +792,12 @@ namespace BCDungeon
 
 		private int GetEncounterPointBudgetForRoom(DungeonLayout.TileData tile)
 		{
-			int num = (int)((float)this.startingPtValuePerRoom + tile.encounterDifficultyFactor * this.linearDifficultyFactor - (float)this.maxVariancePtValuePerRoom);
+			int pointBudget = (int)((float)this.startingPtValuePerRoom + tile.encounterDifficultyFactor * this.linearDifficultyFactor - (float)this.maxVariancePtValuePerRoom);
 			if (tile.encounterDifficultyFactor > 0)
 			{
-				num = Mathf.Max(num, 1);
+				pointBudget = Mathf.Max(pointBudget, 1);
 			}
-			return num;
+			return pointBudget;
 		}
 
 		private EncounterSpawnParams RequestEncounterPrefab(EEncounterType type, int pointValue, ref byte[] usageLimits, ref byte[] usageCounts)
@@ -805,64 +805,64 @@ namespace BCDungeon
 			EncounterSpawnParams result = null;
 			if (this.requiredEncounterDB.ContainsKey(type))
 			{
-				List<DungeonDirector.EncounterDBHelper> list = this.requiredEncounterDB[type];
-				this.FindInEncounterList(list, pointValue, true, out result);
+				List<DungeonDirector.EncounterDBHelper> requiredTiers = this.requiredEncounterDB[type];
+				this.FindInEncounterList(requiredTiers, pointValue, true, out result);
 			}
 			if (result == null && this.encounterDB.ContainsKey(type))
 			{
-				List<DungeonDirector.EncounterDBHelper> list2 = this.encounterDB[type];
-				int num = this.FindInEncounterList(list2, pointValue, false, out result);
-				if (type == EEncounterType.Normal && num >= 0)
+				List<DungeonDirector.EncounterDBHelper> encounterTiers = this.encounterDB[type];
+				int tierIdx = this.FindInEncounterList(encounterTiers, pointValue, false, out result);
+				if (type == EEncounterType.Normal && tierIdx >= 0)
 				{
-					bool flag = false;
-					while (usageCounts[num] >= usageLimits[num] && num > 0)
+					bool tierDowngraded = false;
+					while (usageCounts[tierIdx] >= usageLimits[tierIdx] && tierIdx > 0)
 					{
-						flag = true;
-						num--;
+						tierDowngraded = true;
+						tierIdx--;
 					}
-					if (flag)
+					if (tierDowngraded)
 					{
-						result = list2[num].encounters[DungeonMaster.Instance.random.Next(0, list2[num].encounters.Count)].encounter;
+						result = encounterTiers[tierIdx].encounters[DungeonMaster.Instance.random.Next(0, encounterTiers[tierIdx].encounters.Count)].encounter;
 					}
-					usageCounts[num] += 1;
+					usageCounts[tierIdx] += 1;
 				}
 			}
 			return result;
 		}
 
-		private int FindInEncounterList(List<DungeonDirector.EncounterDBHelper> list, int pointValue, bool limitedUse, out EncounterSpawnParams selectedEncounter)
+		private int FindInEncounterList(List<DungeonDirector.EncounterDBHelper> pointTiers, int pointValue, bool limitedUse, out EncounterSpawnParams selectedEncounter)
 		{
-			DungeonDirector.EncounterDBHelper encounterDBHelper = null;
-			int num = int.MaxValue;
+			DungeonDirector.EncounterDBHelper closestTier = null;
+			int closestDiff = int.MaxValue;
 			int result = -1;
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < pointTiers.Count; i++)
 			{
-				DungeonDirector.EncounterDBHelper encounterDBHelper2 = list[i];
-				int num2 = Mathf.Abs(encounterDBHelper2.pointValue - pointValue);
-				if (num2 < num)
+				DungeonDirector.EncounterDBHelper candidateTier = pointTiers[i];
+				int pointDiff = Mathf.Abs(candidateTier.pointValue - pointValue);
+				if (pointDiff < closestDiff)
 				{
-					num = num2;
-					encounterDBHelper = encounterDBHelper2;
+					closestDiff = pointDiff;
+					closestTier = candidateTier;
 					result = i;
 				}
 			}
-			if (encounterDBHelper == null)
+			if (closestTier == null)
 			{
 				selectedEncounter = null;
 				return -1;
 			}
-			List<DungeonDirector.EncounterEntry> list2;
+			List<DungeonDirector.EncounterEntry> candidateEntries;
 			if (limitedUse)
 			{
-				list2 = new List<DungeonDirector.EncounterEntry>();
-				foreach (DungeonDirector.EncounterEntry encounterEntry in encounterDBHelper.encounters)
+				candidateEntries = new List<DungeonDirector.EncounterEntry>();
+				foreach (DungeonDirector.EncounterEntry encounterEntry in closestTier.encounters)
 				{
 					if (DungeonMaster.Instance.random.NextDouble() * (double)(encounterEntry.nextUse - (encounterEntry.lastUsed + 1f)) + (double)(encounterEntry.lastUsed + 1f) <= (double)this.roomAssignmentCount)
 					{
-						list2.Add(encounterEntry);
+						candidateEntries.Add(encounterEntry);
 					}
 				}
-				if (list2.Count <= 0)
+				if (candidateEntries.Count <= 0)
 				{
 					selectedEncounter = null;
 					return -1;
@@ -870,126 +870,126 @@ namespace BCDungeon
 			}
 			else
 			{
-				list2 = encounterDBHelper.encounters;
+				candidateEntries = closestTier.encounters;
 			}
-			DungeonDirector.EncounterEntry encounterEntry2 = list2[DungeonMaster.Instance.random.Next(0, list2.Count)];
-			encounterEntry2.lastUsed = encounterEntry2.nextUse;
-			encounterEntry2.nextUse += encounterEntry2.separationInterval;
-			if (++encounterEntry2.numUsed >= encounterEntry2.quantity)
+			DungeonDirector.EncounterEntry chosenEntry = candidateEntries[DungeonMaster.Instance.random.Next(0, candidateEntries.Count)];
+			chosenEntry.lastUsed = chosenEntry.nextUse;
+			chosenEntry.nextUse += chosenEntry.separationInterval;
+			if (++chosenEntry.numUsed >= chosenEntry.quantity)
 			{
-				encounterDBHelper.encounters.Remove(encounterEntry2);
-				if (encounterDBHelper.encounters.Count <= 0)
+				closestTier.encounters.Remove(chosenEntry);
+				if (closestTier.encounters.Count <= 0)
 				{
-					list.Remove(encounterDBHelper);
+					pointTiers.Remove(closestTier);
 				}
 			}
-			selectedEncounter = encounterEntry2.encounter;
+			selectedEncounter = chosenEntry.encounter;
 			return result;
 		}
 
 		public void RegisterItemLootTable<RecordType>(RecordSelectionTable<RecordType> selectionTable) where RecordType : BaseRecord<RecordType>
 		{
-			string text = selectionTable.name;
-			if (text.EndsWith("(Clone)"))
+			string tableName = selectionTable.name;
+			if (tableName.EndsWith("(Clone)"))
 			{
-				text = text.Substring(0, text.LastIndexOf("(Clone)"));
+				tableName = tableName.Substring(0, tableName.LastIndexOf("(Clone)"));
 			}
-			bool flag = false;
-			if (!this.m_lootTableUsageStats.ContainsKey(text))
+			bool resetUsageData = false;
+			if (!this.m_lootTableUsageStats.ContainsKey(tableName))
 			{
-				flag = true;
+				resetUsageData = true;
 			}
 			else
 			{
-				DungeonDirector.TableUsage[] array = this.m_lootTableUsageStats[text];
-				if (array.Length != selectionTable.itemEntries.Length)
+				DungeonDirector.TableUsage[] usageStats = this.m_lootTableUsageStats[tableName];
+				if (usageStats.Length != selectionTable.itemEntries.Length)
 				{
-					flag = true;
+					resetUsageData = true;
 				}
-				if (!flag)
+				if (!resetUsageData)
 				{
 					for (int i = 0; i < selectionTable.itemEntries.Length; i++)
 					{
 						ItemEntry itemEntry = selectionTable.itemEntries[i];
-						if (((itemEntry.probability.chanceModifiers != null && itemEntry.probability.chanceModifiers.Length != 0) || (array[i].modifierUsageCounts != null && array[i].modifierUsageCounts.Length > 0)) && (itemEntry.probability.chanceModifiers == null || (array[i].modifierUsageCounts == null && itemEntry.probability.chanceModifiers.Length > 0) || (array[i].modifierUsageCounts != null && array[i].modifierUsageCounts.Length != itemEntry.probability.chanceModifiers.Length)))
+						if (((itemEntry.probability.chanceModifiers != null && itemEntry.probability.chanceModifiers.Length != 0) || (usageStats[i].modifierUsageCounts != null && usageStats[i].modifierUsageCounts.Length > 0)) && (itemEntry.probability.chanceModifiers == null || (usageStats[i].modifierUsageCounts == null && itemEntry.probability.chanceModifiers.Length > 0) || (usageStats[i].modifierUsageCounts != null && usageStats[i].modifierUsageCounts.Length != itemEntry.probability.chanceModifiers.Length)))
 						{
-							flag = true;
+							resetUsageData = true;
 							break;
 						}
 					}
 				}
-				if (flag)
+				if (resetUsageData)
 				{
-					this.m_lootTableUsageStats.Remove(text);
-					this.m_numberOfLootTableResets.Remove(text);
+					this.m_lootTableUsageStats.Remove(tableName);
+					this.m_numberOfLootTableResets.Remove(tableName);
 				}
 			}
-			if (flag)
+			if (resetUsageData)
 			{
-				this.m_lootTableUsageStats.Add(text, this.GetNewTableUsageData<RecordType>(selectionTable));
-				this.m_numberOfLootTableResets.Add(text, 0);
+				this.m_lootTableUsageStats.Add(tableName, this.GetNewTableUsageData<RecordType>(selectionTable));
+				this.m_numberOfLootTableResets.Add(tableName, 0);
 			}
 		}
 
 		public ReadOnlyCollection<DungeonDirector.TableUsage> GetUsageStats<RecordType>(RecordSelectionTable<RecordType> selectionTable) where RecordType : BaseRecord<RecordType>
 		{
-			string text = selectionTable.name;
-			if (text.EndsWith("(Clone)"))
+			string tableName = selectionTable.name;
+			if (tableName.EndsWith("(Clone)"))
 			{
-				text = text.Substring(0, text.LastIndexOf("(Clone)"));
+				tableName = tableName.Substring(0, tableName.LastIndexOf("(Clone)"));
 			}
-			return new ReadOnlyCollection<DungeonDirector.TableUsage>(this.m_lootTableUsageStats[text]);
+			return new ReadOnlyCollection<DungeonDirector.TableUsage>(this.m_lootTableUsageStats[tableName]);
 		}
 
 		public void RecordLootTableUsage<RecordType>(RecordSelectionTable<RecordType> selectionTable, int idxUsed, int modifierIdxUsed = -1) where RecordType : BaseRecord<RecordType>
 		{
-			string text = selectionTable.name;
-			if (text.EndsWith("(Clone)"))
+			string tableName = selectionTable.name;
+			if (tableName.EndsWith("(Clone)"))
 			{
-				text = text.Substring(0, text.LastIndexOf("(Clone)"));
+				tableName = tableName.Substring(0, tableName.LastIndexOf("(Clone)"));
 			}
-			DungeonDirector.TableUsage[] array = this.m_lootTableUsageStats[text];
-			array[idxUsed].usageCount++;
-			array[idxUsed].usageCount = Mathf.Min(array[idxUsed].usageCount, selectionTable.itemEntries[idxUsed].probability.weight);
-			int num = 0;
-			int num2 = array.Length;
-			for (int i = 0; i < array.Length; i++)
+			DungeonDirector.TableUsage[] usageStats = this.m_lootTableUsageStats[tableName];
+			usageStats[idxUsed].usageCount++;
+			usageStats[idxUsed].usageCount = Mathf.Min(usageStats[idxUsed].usageCount, selectionTable.itemEntries[idxUsed].probability.weight);
+			int exhaustedEntries = 0;
+			int entryCount = usageStats.Length;
+			for (int i = 0; i < usageStats.Length; i++)
 			{
-				if (array[i].usageCount == selectionTable.itemEntries[i].probability.weight)
+				if (usageStats[i].usageCount == selectionTable.itemEntries[i].probability.weight)
 				{
-					num++;
+					exhaustedEntries++;
 				}
 			}
 			if (modifierIdxUsed >= 0)
 			{
-				int num3 = 0;
-				int num4 = array[idxUsed].modifierUsageCounts.Length;
-				array[idxUsed].modifierUsageCounts[modifierIdxUsed]++;
-				for (int j = 0; j < num4; j++)
+				int exhaustedModifiers = 0;
+				int modifierCount = usageStats[idxUsed].modifierUsageCounts.Length;
+				usageStats[idxUsed].modifierUsageCounts[modifierIdxUsed]++;
+				for (int j = 0; j < modifierCount; j++)
 				{
-					if (array[idxUsed].modifierUsageCounts[j] == selectionTable.itemEntries[idxUsed].probability.chanceModifiers[j].weight)
+					if (usageStats[idxUsed].modifierUsageCounts[j] == selectionTable.itemEntries[idxUsed].probability.chanceModifiers[j].weight)
 					{
-						num3++;
+						exhaustedModifiers++;
 					}
 				}
-				if (num3 == num4)
+				if (exhaustedModifiers == modifierCount)
 				{
-					array[idxUsed].modifierUsageCounts = new int[num4];
+					usageStats[idxUsed].modifierUsageCounts = new int[modifierCount];
 				}
 			}
-			if (num == num2)
+			if (exhaustedEntries == entryCount)
 			{
 				Dictionary<string, int> numberOfLootTableResets;
 				Dictionary<string, int> dictionary = numberOfLootTableResets = this.m_numberOfLootTableResets;
 				string key;
-				string key2 = key = text;
-				int num5 = numberOfLootTableResets[key];
-				dictionary[key2] = num5 + 1;
-				if (num5 < selectionTable.maxTableResets || selectionTable.maxTableResets < 0)
+				string key2 = key = tableName;
+				int resetCount = numberOfLootTableResets[key];
+				dictionary[key2] = resetCount + 1;
+				if (resetCount < selectionTable.maxTableResets || selectionTable.maxTableResets < 0)
 				{
-					for (int k = 0; k < array.Length; k++)
+					for (int k = 0; k < usageStats.Length; k++)
 					{
-						array[k].usageCount = 0;
+						usageStats[k].usageCount = 0;
 					}
 				}
 			}
@@ -997,14 +997,14 @@ namespace BCDungeon
 
 		private DungeonDirector.TableUsage[] GetNewTableUsageData<RecordType>(RecordSelectionTable<RecordType> selectionTable) where RecordType : BaseRecord<RecordType>
 		{
-			DungeonDirector.TableUsage[] array = new DungeonDirector.TableUsage[selectionTable.itemEntries.Length];
-			for (int i = 0; i < array.Length; i++)
+			DungeonDirector.TableUsage[] usageData = new DungeonDirector.TableUsage[selectionTable.itemEntries.Length];
+			for (int i = 0; i < usageData.Length; i++)
 			{
-				array[i] = new DungeonDirector.TableUsage();
-				int num = selectionTable.itemEntries[i].probability.chanceModifiers.Length;
-				array[i].modifierUsageCounts = new int[num];
+				usageData[i] = new DungeonDirector.TableUsage();
+				int modifierCount = selectionTable.itemEntries[i].probability.chanceModifiers.Length;
+				usageData[i].modifierUsageCounts = new int[modifierCount];
 			}
-			return array;
+			return usageData;
 		}
 
 		public void RecordTagsResultUsage(List<string> tags, int numTagResults, int idxUsed)
@@ -1012,12 +1012,12 @@ namespace BCDungeon
 			if (tags != null && tags.Count > 0 && idxUsed >= 0 && idxUsed < numTagResults)
 			{
 				tags.Sort();
-				string text = string.Empty;
-				foreach (string str in tags)
+				string joinedTags = string.Empty;
+				foreach (string tag in tags)
 				{
-					text += str;
+					joinedTags += tag;
 				}
-				ulong key = Util.Hash(text);
+				ulong key = Util.Hash(joinedTags);
 				if (!this.m_tagsResultsUsageStats.ContainsKey(key))
 				{
 					this.m_tagsResultsUsageStats.Add(key, new bool[numTagResults]);
@@ -1027,12 +1027,12 @@ namespace BCDungeon
 					this.m_tagsResultsUsageStats[key] = new bool[numTagResults];
 				}
 				this.m_tagsResultsUsageStats[key][idxUsed] = true;
-				int num = 0;
+				int usedResultCount = 0;
 				for (int i = 0; i < this.m_tagsResultsUsageStats[key].Length; i++)
 				{
-					num += ((!this.m_tagsResultsUsageStats[key][i]) ? 0 : 1);
+					usedResultCount += ((!this.m_tagsResultsUsageStats[key][i]) ? 0 : 1);
 				}
-				if (num == this.m_tagsResultsUsageStats[key].Length)
+				if (usedResultCount == this.m_tagsResultsUsageStats[key].Length)
 				{
 					this.m_tagsResultsUsageStats[key] = new bool[numTagResults];
 				}
@@ -1044,12 +1044,12 @@ namespace BCDungeon
 			if (tags != null && tags.Count > 0)
 			{
 				tags.Sort();
-				string text = string.Empty;
-				foreach (string str in tags)
+				string joinedTags = string.Empty;
+				foreach (string tag in tags)
 				{
-					text += str;
+					joinedTags += tag;
 				}
-				ulong key = Util.Hash(text);
+				ulong key = Util.Hash(joinedTags);
 				if (this.m_tagsResultsUsageStats.ContainsKey(key))
 				{
 					return new ReadOnlyCollection<bool>(this.m_tagsResultsUsageStats[key]);
@@ -1063,12 +1063,12 @@ namespace BCDungeon
 			if (tags != null && tags.Count > 0)
 			{
 				tags.Sort();
-				string text = string.Empty;
-				foreach (string str in tags)
+				string joinedTags = string.Empty;
+				foreach (string tag in tags)
 				{
-					text += str;
+					joinedTags += tag;
 				}
-				ulong key = Util.Hash(text);
+				ulong key = Util.Hash(joinedTags);
 				if (this.m_tagsResultsUsageStats.ContainsKey(key))
 				{
 					this.m_tagsResultsUsageStats.Remove(key);
@@ -1092,38 +1092,38 @@ namespace BCDungeon
 			Dictionary<ESpawnPriority, List<ResourceNode>> nodeDB = this.GetNodeDB<ResourceNode>(componentsInChildren);
 			foreach (KeyValuePair<ESpawnPriority, List<ResourceNode>> keyValuePair in nodeDB)
 			{
-				List<ResourceNode> value = keyValuePair.Value;
-				for (int i = 0; i < value.Count; i++)
+				List<ResourceNode> candidateNodes = keyValuePair.Value;
+				for (int i = 0; i < candidateNodes.Count; i++)
 				{
-					bool flag = false;
+					bool canSpawnAny = false;
 					foreach (ItemEntry itemEntry in this.directorParams.resourceSpawningParams.resourceSpawnTable.itemEntries)
 					{
-						if (value[i].CanSpawnTags(itemEntry.tags))
+						if (candidateNodes[i].CanSpawnTags(itemEntry.tags))
 						{
-							flag = true;
+							canSpawnAny = true;
 							break;
 						}
 					}
-					if (!flag)
+					if (!canSpawnAny)
 					{
-						value[i] = value[value.Count - 1];
-						value.RemoveAt(value.Count - 1);
+						candidateNodes[i] = candidateNodes[candidateNodes.Count - 1];
+						candidateNodes.RemoveAt(candidateNodes.Count - 1);
 						i--;
 					}
 				}
 			}
-			int num = 0;
+			int nodesToSpawn = 0;
 			while (this.currentResourceProbability > 1f)
 			{
-				num++;
+				nodesToSpawn++;
 				this.currentResourceProbability -= 1f;
 			}
 			if (DungeonMaster.Instance.random.NextDouble() <= (double)this.currentResourceProbability)
 			{
-				num++;
+				nodesToSpawn++;
 				this.currentResourceProbability = 0f;
 			}
-			int num2 = 0;
+			int nodesSpawned = 0;
 			ESpawnPriority espawnPriority = ESpawnPriority.Required;
 			while (espawnPriority >= ESpawnPriority.Optional)
 			{
@@ -1133,39 +1133,39 @@ namespace BCDungeon
 				}
 				else
 				{
-					List<ResourceNode> list = nodeDB[espawnPriority];
-					int num3 = 0;
-					while (num2 < num && list.Count > 0)
+					List<ResourceNode> priorityNodes = nodeDB[espawnPriority];
+					int failedAttempts = 0;
+					while (nodesSpawned < nodesToSpawn && priorityNodes.Count > 0)
 					{
-						int num4 = DungeonMaster.Instance.random.Next(0, list.Count);
-						ResourceNode resourceNode = list[num4];
+						int randomIdx = DungeonMaster.Instance.random.Next(0, priorityNodes.Count);
+						ResourceNode resourceNode = priorityNodes[randomIdx];
 						resourceNode.gameObject.SetActive(true);
 						if (resourceNode.AssignSelection(this.directorParams.resourceSpawningParams.resourceSpawnTable, null))
 						{
-							num3 = 0;
+							failedAttempts = 0;
 							if (espawnPriority != ESpawnPriority.Required)
 							{
-								num2++;
+								nodesSpawned++;
 							}
 							tile.numUnclaimedResources++;
 							DungeonDirector.CountSpawned(this.dungeonAssignmentStats.resourceRecordsSpawned, resourceNode.selectionTable.record);
-							list[num4] = list[list.Count - 1];
-							list.RemoveAt(list.Count - 1);
+							priorityNodes[randomIdx] = priorityNodes[priorityNodes.Count - 1];
+							priorityNodes.RemoveAt(priorityNodes.Count - 1);
 						}
-						else if (++num3 >= DungeonDirector.MAX_RETRY)
+						else if (++failedAttempts >= DungeonDirector.MAX_RETRY)
 						{
-							list[num4] = list[list.Count - 1];
-							list.RemoveAt(list.Count - 1);
-							num3 = 0;
+							priorityNodes[randomIdx] = priorityNodes[priorityNodes.Count - 1];
+							priorityNodes.RemoveAt(priorityNodes.Count - 1);
+							failedAttempts = 0;
 						}
 					}
 					espawnPriority--;
 				}
 			}
-			this.currentResourceProbability += (float)(num - num2);
-			this.numResourceNodesSpawned += num2;
-			int num5 = (int)(this.directorParams.resourceSpawningParams.resourceNodesPerRoom * ((float)tile.distanceFromStartTile + 1f));
-			if (this.numResourceNodesSpawned <= num5)
+			this.currentResourceProbability += (float)(nodesToSpawn - nodesSpawned);
+			this.numResourceNodesSpawned += nodesSpawned;
+			int expectedNodeCount = (int)(this.directorParams.resourceSpawningParams.resourceNodesPerRoom * ((float)tile.distanceFromStartTile + 1f));
+			if (this.numResourceNodesSpawned <= expectedNodeCount)
 			{
 				this.currentResourceProbability += this.directorParams.resourceSpawningParams.resourceNodesPerRoom;
 			}
@@ -1184,109 +1184,109 @@ namespace BCDungeon
 			{
 				return;
 			}
-			List<LoreNode> list = new List<LoreNode>(componentsInChildren);
-			for (int i = 0; i < list.Count; i++)
+			List<LoreNode> validLoreNodes = new List<LoreNode>(componentsInChildren);
+			for (int i = 0; i < validLoreNodes.Count; i++)
 			{
-				LoreNode loreNode = list[i];
-				bool flag = false;
+				LoreNode loreNode = validLoreNodes[i];
+				bool removeNode = false;
 				if (!loreNode.gameObject.activeInHierarchy)
 				{
-					flag = true;
+					removeNode = true;
 					if (loreNode.priority == ESpawnPriority.Required)
 					{
-						RoomOption[] componentsInParent = loreNode.cachedTransform.GetComponentsInParent<RoomOption>(true);
-						RoomExit[] componentsInParent2 = loreNode.cachedTransform.GetComponentsInParent<RoomExit>(true);
-						if (componentsInParent2 != null && componentsInParent2.Length > 0 && componentsInParent2[0].gameObject.activeInHierarchy)
+						RoomOption[] parentOptions = loreNode.cachedTransform.GetComponentsInParent<RoomOption>(true);
+						RoomExit[] parentExits = loreNode.cachedTransform.GetComponentsInParent<RoomExit>(true);
+						if (parentExits != null && parentExits.Length > 0 && parentExits[0].gameObject.activeInHierarchy)
 						{
-							int childCount = componentsInParent2[0].cachedTransform.childCount;
+							int childCount = parentExits[0].cachedTransform.childCount;
 							if (childCount <= 0)
 							{
-								flag = false;
+								removeNode = false;
 							}
 							else
 							{
 								for (int j = 0; j < childCount; j++)
 								{
-									Transform child = componentsInParent2[0].cachedTransform.GetChild(j);
+									Transform child = parentExits[0].cachedTransform.GetChild(j);
 									if (child.gameObject.activeInHierarchy)
 									{
-										GameObject gameObject2 = child.gameObject.FindChildByName(loreNode.gameObject.name, true);
-										if (gameObject2 == loreNode.gameObject)
+										GameObject exitChildMatch = child.gameObject.FindChildByName(loreNode.gameObject.name, true);
+										if (exitChildMatch == loreNode.gameObject)
 										{
-											flag = false;
+											removeNode = false;
 										}
 									}
 								}
 							}
 						}
-						if (flag && componentsInParent != null && componentsInParent.Length > 0 && componentsInParent[0].gameObject.activeInHierarchy)
+						if (removeNode && parentOptions != null && parentOptions.Length > 0 && parentOptions[0].gameObject.activeInHierarchy)
 						{
-							GameObject selectedOption = componentsInParent[0].selectedOption;
+							GameObject selectedOption = parentOptions[0].selectedOption;
 							if (selectedOption != null)
 							{
-								GameObject gameObject3 = selectedOption.gameObject.FindChildByName(loreNode.gameObject.name, true);
-								flag = (gameObject3 != loreNode.gameObject);
+								GameObject optionMatch = selectedOption.gameObject.FindChildByName(loreNode.gameObject.name, true);
+								removeNode = (optionMatch != loreNode.gameObject);
 							}
 						}
-						if ((componentsInParent2 == null || componentsInParent2.Length == 0) && (componentsInParent == null || componentsInParent.Length == 0))
+						if ((parentExits == null || parentExits.Length == 0) && (parentOptions == null || parentOptions.Length == 0))
 						{
-							flag = false;
+							removeNode = false;
 						}
 					}
 				}
-				if (flag)
+				if (removeNode)
 				{
-					int index = list.Count - 1;
-					list[i] = list[index];
-					list.RemoveAt(index);
+					int index = validLoreNodes.Count - 1;
+					validLoreNodes[i] = validLoreNodes[index];
+					validLoreNodes.RemoveAt(index);
 					i--;
 				}
 			}
-			if (list.Count <= 0)
+			if (validLoreNodes.Count <= 0)
 			{
 				return;
 			}
 			RecordSelectionTable<LoreRecord> loreTable = this.directorParams.loreParams.loreTable.GetComponent<RecordSelectionTable<LoreRecord>>();
-			Dictionary<ESpawnPriority, List<LoreNode>> nodeDB = this.GetNodeDB<LoreNode>(list.ToArray());
-			int num = 0;
+			Dictionary<ESpawnPriority, List<LoreNode>> nodeDB = this.GetNodeDB<LoreNode>(validLoreNodes.ToArray());
+			int requiredLoreCount = 0;
 			foreach (KeyValuePair<ESpawnPriority, List<LoreNode>> keyValuePair in nodeDB)
 			{
-				List<LoreNode> value = keyValuePair.Value;
-				for (int k = 0; k < value.Count; k++)
+				List<LoreNode> candidateNodes = keyValuePair.Value;
+				for (int k = 0; k < candidateNodes.Count; k++)
 				{
-					bool flag2 = false;
+					bool canSpawnAny = false;
 					foreach (ItemEntry itemEntry in loreTable.itemEntries)
 					{
-						if ((!itemEntry.itemId.Blank() && value[k].CanSpawnTags(BaseRecord<LoreRecord>.Find(itemEntry.itemId).tags)) || value[k].CanSpawnTags(itemEntry.tags))
+						if ((!itemEntry.itemId.Blank() && candidateNodes[k].CanSpawnTags(BaseRecord<LoreRecord>.Find(itemEntry.itemId).tags)) || candidateNodes[k].CanSpawnTags(itemEntry.tags))
 						{
-							flag2 = true;
+							canSpawnAny = true;
 							break;
 						}
 					}
-					if (!flag2)
+					if (!canSpawnAny)
 					{
-						value[k] = value[value.Count - 1];
-						value.RemoveAt(value.Count - 1);
+						candidateNodes[k] = candidateNodes[candidateNodes.Count - 1];
+						candidateNodes.RemoveAt(candidateNodes.Count - 1);
 						k--;
 					}
-					else if (value[k].priority == ESpawnPriority.Required)
+					else if (candidateNodes[k].priority == ESpawnPriority.Required)
 					{
-						num++;
+						requiredLoreCount++;
 					}
 				}
 			}
-			int num2 = num;
+			int loreToSpawn = requiredLoreCount;
 			while (this.currentLoreNodeProability > 1f)
 			{
-				num2++;
+				loreToSpawn++;
 				this.currentLoreNodeProability -= 1f;
 			}
 			if (DungeonMaster.Instance.random.NextDouble() <= (double)this.currentLoreNodeProability)
 			{
-				num2++;
+				loreToSpawn++;
 				this.currentLoreNodeProability = 0f;
 			}
-			int k2 = 0;
+			int loreSpawned = 0;
 			ESpawnPriority espawnPriority = ESpawnPriority.Required;
 			while (espawnPriority >= ESpawnPriority.Optional)
 			{
@@ -1296,35 +1296,35 @@ namespace BCDungeon
 				}
 				else
 				{
-					List<LoreNode> list2 = nodeDB[espawnPriority];
-					int num3 = 0;
-					while (k2 < num2 && list2.Count > 0)
+					List<LoreNode> priorityNodes = nodeDB[espawnPriority];
+					int failedAttempts = 0;
+					while (loreSpawned < loreToSpawn && priorityNodes.Count > 0)
 					{
-						int num4 = DungeonMaster.Instance.random.Next(0, list2.Count);
-						LoreNode loreNode2 = list2[num4];
-						loreNode2.gameObject.SetActive(true);
-						if (loreNode2.AssignSelection(loreTable, null))
+						int randomIdx = DungeonMaster.Instance.random.Next(0, priorityNodes.Count);
+						LoreNode candidateNode = priorityNodes[randomIdx];
+						candidateNode.gameObject.SetActive(true);
+						if (candidateNode.AssignSelection(loreTable, null))
 						{
-							num3 = 0;
-							k2++;
+							failedAttempts = 0;
+							loreSpawned++;
 							tile.numUnclaimedLore++;
-							list2[num4] = list2[list2.Count - 1];
-							list2.RemoveAt(list2.Count - 1);
+							priorityNodes[randomIdx] = priorityNodes[priorityNodes.Count - 1];
+							priorityNodes.RemoveAt(priorityNodes.Count - 1);
 						}
-						else if (++num3 >= DungeonDirector.MAX_RETRY)
+						else if (++failedAttempts >= DungeonDirector.MAX_RETRY)
 						{
-							list2[num4] = list2[list2.Count - 1];
-							list2.RemoveAt(list2.Count - 1);
-							num3 = 0;
+							priorityNodes[randomIdx] = priorityNodes[priorityNodes.Count - 1];
+							priorityNodes.RemoveAt(priorityNodes.Count - 1);
+							failedAttempts = 0;
 						}
 					}
 					espawnPriority--;
 				}
 			}
-			this.currentLoreNodeProability += (float)(num2 - k2);
-			this.numLoreNodesSpawned += k2;
-			int num5 = (int)(this.directorParams.loreParams.lorePerRoom * ((float)tile.distanceFromStartTile + 1f));
-			if (this.numLoreNodesSpawned <= num5)
+			this.currentLoreNodeProability += (float)(loreToSpawn - loreSpawned);
+			this.numLoreNodesSpawned += loreSpawned;
+			int expectedLoreCount = (int)(this.directorParams.loreParams.lorePerRoom * ((float)tile.distanceFromStartTile + 1f));
+			if (this.numLoreNodesSpawned <= expectedLoreCount)
 			{
 				this.currentLoreNodeProability += this.directorParams.loreParams.lorePerRoom;
 			}
@@ -1352,9 +1352,9 @@ namespace BCDungeon
 					GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.directorParams.craftingStationParams.craftingStationRandomSpawnTable.gameObject, unusedCraftingStationNode.cachedTransform.position, unusedCraftingStationNode.cachedTransform.rotation);
 					gameObject.SetActive(true);
 					gameObject.transform.SetParent(unusedCraftingStationNode.cachedTransform);
-					ResourceSpawnTable component = gameObject.GetComponent<ResourceSpawnTable>();
-					component.Select();
-					unusedCraftingStationNode.craftingStationRecordId = component.record.id;
+					ResourceSpawnTable stationSpawnTable = gameObject.GetComponent<ResourceSpawnTable>();
+					stationSpawnTable.Select();
+					unusedCraftingStationNode.craftingStationRecordId = stationSpawnTable.record.id;
 					this.hasSpawnedOptionalStation = true;
 					tile.hasCraftingStation = true;
 				}
@@ -1407,8 +1407,8 @@ namespace BCDungeon
 								unusedCraftingStationNode.isUsed = true;
 								unusedCraftingStationNode.DeactivatePlaceholderVisuals();
 								GameObject gameObject = unusedCraftingStationNode.SpawnPrefab(nextShrineAssignment.prefab);
-								DungeonObjectiveIndicator[] componentsInChildren2 = gameObject.GetComponentsInChildren<DungeonObjectiveIndicator>();
-								foreach (DungeonObjectiveIndicator dungeonObjectiveIndicator in componentsInChildren2)
+								DungeonObjectiveIndicator[] objectiveIndicators = gameObject.GetComponentsInChildren<DungeonObjectiveIndicator>();
+								foreach (DungeonObjectiveIndicator dungeonObjectiveIndicator in objectiveIndicators)
 								{
 									tile.AddDungeonObjective(dungeonObjectiveIndicator.objectiveId);
 								}
@@ -1420,19 +1420,19 @@ namespace BCDungeon
 								}
 								else if (nextShrineAssignment.type == DungeonDirectorParams.EShrineType.Portal)
 								{
-									Portal componentInChildren = gameObject.GetComponentInChildren<Portal>();
-									componentInChildren.occupiedRoom = room;
-									if (componentInChildren.portalTargetType == Portal.EPortalTarget.Selection)
+									Portal shrinePortal = gameObject.GetComponentInChildren<Portal>();
+									shrinePortal.occupiedRoom = room;
+									if (shrinePortal.portalTargetType == Portal.EPortalTarget.Selection)
 									{
-										componentInChildren.isUsable = false;
+										shrinePortal.isUsable = false;
 										tile.hasSelectionPortals = true;
 									}
-									else if ((componentInChildren.portalTargetType & Portal.EPortalTarget.Unstable) == Portal.EPortalTarget.Unstable)
+									else if ((shrinePortal.portalTargetType & Portal.EPortalTarget.Unstable) == Portal.EPortalTarget.Unstable)
 									{
 										tile.hasUnstablePortals = true;
 										tile.hasActiveUnstablePortals = true;
 									}
-									else if (componentInChildren.portalTargetType == Portal.EPortalTarget.Linked)
+									else if (shrinePortal.portalTargetType == Portal.EPortalTarget.Linked)
 									{
 										tile.hasLinkedPortals = true;
 										tile.hasActiveLinkedPortals = true;
@@ -1646,58 +1646,58 @@ namespace BCDungeon
 		public void Read(SaveFileReader sfr)
 		{
 			this.m_roomUsageStats = new Dictionary<string, int>();
-			int num = sfr.ReadInt();
-			for (int i = 0; i < num; i++)
+			int roomCount = sfr.ReadInt();
+			for (int i = 0; i < roomCount; i++)
 			{
-				string text = sfr.ReadString();
-				int value = sfr.ReadInt();
-				this.m_roomUsageStats.Add(text, value);
+				string roomName = sfr.ReadString();
+				int roomUsageCount = sfr.ReadInt();
+				this.m_roomUsageStats.Add(roomName, roomUsageCount);
 			}
 			this.m_lootTableUsageStats = new Dictionary<string, DungeonDirector.TableUsage[]>();
-			int num2 = sfr.ReadInt();
-			for (int j = 0; j < num2; j++)
+			int tableCount = sfr.ReadInt();
+			for (int j = 0; j < tableCount; j++)
 			{
-				string key = sfr.ReadString();
-				int num3 = sfr.ReadInt();
-				DungeonDirector.TableUsage[] array = new DungeonDirector.TableUsage[num3];
-				for (int k = 0; k < num3; k++)
+				string tableName = sfr.ReadString();
+				int entryCount = sfr.ReadInt();
+				DungeonDirector.TableUsage[] tableUsages = new DungeonDirector.TableUsage[entryCount];
+				for (int k = 0; k < entryCount; k++)
 				{
-					array[k] = new DungeonDirector.TableUsage();
-					array[k].usageCount = sfr.ReadInt();
-					int num4 = sfr.ReadInt();
-					if (num4 > 0)
+					tableUsages[k] = new DungeonDirector.TableUsage();
+					tableUsages[k].usageCount = sfr.ReadInt();
+					int modifierCount = sfr.ReadInt();
+					if (modifierCount > 0)
 					{
-						array[k].modifierUsageCounts = new int[num4];
-						for (int l = 0; l < num4; l++)
+						tableUsages[k].modifierUsageCounts = new int[modifierCount];
+						for (int l = 0; l < modifierCount; l++)
 						{
-							array[k].modifierUsageCounts[l] = sfr.ReadInt();
+							tableUsages[k].modifierUsageCounts[l] = sfr.ReadInt();
 						}
 					}
 				}
-				this.m_lootTableUsageStats.Add(key, array);
+				this.m_lootTableUsageStats.Add(tableName, tableUsages);
 			}
 			this.m_numberOfLootTableResets = new Dictionary<string, int>();
-			int num5 = sfr.ReadInt();
-			for (int m = 0; m < num5; m++)
+			int resetEntryCount = sfr.ReadInt();
+			for (int m = 0; m < resetEntryCount; m++)
 			{
-				string key2 = sfr.ReadString();
-				int value2 = sfr.ReadInt();
-				this.m_numberOfLootTableResets.Add(key2, value2);
+				string resetTableName = sfr.ReadString();
+				int resetCount = sfr.ReadInt();
+				this.m_numberOfLootTableResets.Add(resetTableName, resetCount);
 			}
 			if (sfr.version >= 69)
 			{
 				this.m_tagsResultsUsageStats = new Dictionary<ulong, bool[]>();
-				int num6 = sfr.ReadInt();
-				for (int n = 0; n < num6; n++)
+				int tagsEntryCount = sfr.ReadInt();
+				for (int n = 0; n < tagsEntryCount; n++)
 				{
-					ulong num7 = sfr.ReadULong();
-					int num8 = sfr.ReadInt();
-					bool[] array2 = new bool[num8];
-					for (int num9 = 0; num9 < num8; num9++)
+					ulong tagsHash = sfr.ReadULong();
+					int resultCount = sfr.ReadInt();
+					bool[] resultsUsed = new bool[resultCount];
+					for (int resultIdx = 0; resultIdx < resultCount; resultIdx++)
 					{
-						array2[num9] = sfr.ReadBool();
+						resultsUsed[resultIdx] = sfr.ReadBool();
 					}
-					this.m_tagsResultsUsageStats.Add(num7, array2);
+					this.m_tagsResultsUsageStats.Add(tagsHash, resultsUsed);
 				}
 			}
 		}
