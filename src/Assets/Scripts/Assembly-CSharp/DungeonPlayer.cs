@@ -211,12 +211,12 @@ public class DungeonPlayer : BehaviourSingleton<DungeonPlayer>, ICombatBuffObjec
         if (this.currFighterStats != null)
         {
             this.currFighterStats.onEquipmentChanged.AddListener(OnFighterEquipmentChanged);
-            GameObject gameObject = MyExtensionMethods.FindChildByName(base.gameObject, "visual");
+            GameObject visualParentObject = MyExtensionMethods.FindChildByName(base.gameObject, "visual");
             this.visual = UnityEngine.Object.Instantiate<GameObject>(this.currFighterStats.record.dungeonPrefab, Vector3.zero, Quaternion.identity);
             this.visualStealth = this.visual.GetComponentInChildren<BC.AI.Stealth>();
             this.visualTransform = this.visual.transform;
-            this.visualTransform.SetParent(gameObject.transform, false);
-            float x = this.visualTransform.localScale.x;
+            this.visualTransform.SetParent(visualParentObject.transform, false);
+            float originalScaleX = this.visualTransform.localScale.x;
             foreach (Renderer renderer in this.visual.GetComponentsInChildren<Renderer>(true))
             {
                 if (renderer.GetComponent<ParticleSystem>() == null)
@@ -224,7 +224,7 @@ public class DungeonPlayer : BehaviourSingleton<DungeonPlayer>, ICombatBuffObjec
                     renderer.gameObject.layer = base.gameObject.layer;
                 }
             }
-            this.visualTransform.localScale = new Vector3(this.visualScale * x, this.visualScale * x, this.visualScale * x);
+            this.visualTransform.localScale = new Vector3(this.visualScale * originalScaleX, this.visualScale * originalScaleX, this.visualScale * originalScaleX);
             this.visualTransform.localRotation = Quaternion.Euler(0f, this.heading, 0f);
             this.visualAnimator = this.visual.GetComponent<Animator>();
             this.visualTriggers = this.visual.GetComponent<DungeonCharacterTriggers>();
@@ -287,20 +287,20 @@ public class DungeonPlayer : BehaviourSingleton<DungeonPlayer>, ICombatBuffObjec
         this.charController = base.GetComponent<CharacterController>();
         this.moveDir = Vector3.zero;
         this.flyingTextManager = base.GetComponentInChildren<FlyingTextManager>();
-        GameObject gameObject = MyExtensionMethods.FindChildByName(base.gameObject, "Dun_Interact_Alert");
-        if (gameObject != null)
+        GameObject interactAlertObject = MyExtensionMethods.FindChildByName(base.gameObject, "Dun_Interact_Alert");
+        if (interactAlertObject != null)
         {
-            gameObject.transform.SetParent(this.cachedTransform.parent);
-            this.mInteractAlert = gameObject.GetComponent<Animator>();
-            gameObject.SetActive(false);
+            interactAlertObject.transform.SetParent(this.cachedTransform.parent);
+            this.mInteractAlert = interactAlertObject.GetComponent<Animator>();
+            interactAlertObject.SetActive(false);
         }
-        GameObject gameObject2 = GameObject.FindGameObjectWithTag("MainCamera");
-        if (gameObject2 != null)
+        GameObject mainCameraObject = GameObject.FindGameObjectWithTag("MainCamera");
+        if (mainCameraObject != null)
         {
-            DungeonCamera component = gameObject2.GetComponent<DungeonCamera>();
-            if (component != null)
+            DungeonCamera dungeonCamera = mainCameraObject.GetComponent<DungeonCamera>();
+            if (dungeonCamera != null)
             {
-                component.AcquirePlayerTransform();
+                dungeonCamera.AcquirePlayerTransform();
             }
         }
 
@@ -480,12 +480,12 @@ public class DungeonPlayer : BehaviourSingleton<DungeonPlayer>, ICombatBuffObjec
 
     private IInteractable FindNearestInteractable(DungeonFighter f, SkillInstance skill)
     {
-        Vector3 vector = this.visualTransform.forward.normalized;
-        float num = -1f;
+        Vector3 facingDir = this.visualTransform.forward.normalized;
+        float bestAlignmentDot = -1f;
         IInteractable result = null;
-        float num2 = this.interactDistance * 0.5f;
-        float num3 = (this.interactDistance + num2) * (this.interactDistance + num2);
-        Vector3 vector2 = this.cachedTransform.position + vector * num2;
+        float halfInteractDistance = this.interactDistance * 0.5f;
+        float maxSqrDistance = (this.interactDistance + halfInteractDistance) * (this.interactDistance + halfInteractDistance);
+        Vector3 probePosition = this.cachedTransform.position + facingDir * halfInteractDistance;
         
         if (this.CanInteract())
         {
@@ -493,59 +493,59 @@ public class DungeonPlayer : BehaviourSingleton<DungeonPlayer>, ICombatBuffObjec
             {
                 if (!(interactable == null))
                 {
-                    MonoBehaviour x = interactable as MonoBehaviour;
+                    MonoBehaviour interactableBehaviour = interactable as MonoBehaviour;
 
-                    if (x == null)
+                    if (interactableBehaviour == null)
                     {
                         continue;
                     }
 
-                    GameObject gameObject = x.gameObject;
-                    if (!(gameObject == null) && gameObject.activeInHierarchy)
+                    GameObject interactableObject = interactableBehaviour.gameObject;
+                    if (!(interactableObject == null) && interactableObject.activeInHierarchy)
                     {
                         if (interactable.CanAttemptInteract(f, skill))
                         {
-                            Transform transform = gameObject.transform;
-                            Vector3 vector3 = vector2 - transform.position;
-                            float sqrMagnitude = vector3.sqrMagnitude;
-                            float num4 = Vector3.Dot(vector3.normalized, vector);
-                            if (sqrMagnitude < num3 && num4 > Singleton<GlobalVars>.Instance.dungeonPlayerInteractTolerance && num4 > num)
+                            Transform interactableTransform = interactableObject.transform;
+                            Vector3 offsetFromInteractable = probePosition - interactableTransform.position;
+                            float sqrMagnitude = offsetFromInteractable.sqrMagnitude;
+                            float alignmentDot = Vector3.Dot(offsetFromInteractable.normalized, facingDir);
+                            if (sqrMagnitude < maxSqrDistance && alignmentDot > Singleton<GlobalVars>.Instance.dungeonPlayerInteractTolerance && alignmentDot > bestAlignmentDot)
                             {
-                                Vector3 origin = this.cachedTransform.position + -vector * num2 + this.cachedTransform.up * this.charController.height * 0.4f;
-                                float maxDistance = (origin - transform.position).magnitude;
+                                Vector3 origin = this.cachedTransform.position + -facingDir * halfInteractDistance + this.cachedTransform.up * this.charController.height * 0.4f;
+                                float maxDistance = (origin - interactableTransform.position).magnitude;
                                 RaycastHit raycastHit;
-                                bool flag = Physics.Raycast(origin, vector, out raycastHit, maxDistance, this.interactableBlockerMask) && raycastHit.collider.gameObject != gameObject;
+                                bool isBlocked = Physics.Raycast(origin, facingDir, out raycastHit, maxDistance, this.interactableBlockerMask) && raycastHit.collider.gameObject != interactableObject;
                                 
-                                if (flag)
+                                if (isBlocked)
                                 {
                                     GameObject otherInteractableObj = raycastHit.collider.gameObject;
                                     IInteractable [] otherInteractable = otherInteractableObj.GetComponentsInChildren<IInteractable>();
                                     foreach (IInteractable otherInterac in otherInteractable)
                                     {
-                                        if (((MonoBehaviour)otherInterac).gameObject == gameObject)
+                                        if (((MonoBehaviour)otherInterac).gameObject == interactableObject)
                                         {
-                                            flag = false;
+                                            isBlocked = false;
                                             break;
                                         }
                                     }
 
-                                    if (flag)
+                                    if (isBlocked)
                                     {
-                                        IInteractable[] haha = otherInteractableObj.GetComponentsInParent<IInteractable>();
-                                        foreach (IInteractable otherInterac in haha)
+                                        IInteractable[] parentInteractables = otherInteractableObj.GetComponentsInParent<IInteractable>();
+                                        foreach (IInteractable otherInterac in parentInteractables)
                                         {
-                                            if (((MonoBehaviour)otherInterac).gameObject == gameObject)
+                                            if (((MonoBehaviour)otherInterac).gameObject == interactableObject)
                                             {
-                                                flag = false;
+                                                isBlocked = false;
                                                 break;
                                             }
                                         }
                                     }
                                 }
 
-                                if (!flag)
+                                if (!isBlocked)
                                 {
-                                    num = num4;
+                                    bestAlignmentDot = alignmentDot;
                                     result = interactable;
                                 }
                             }
@@ -726,21 +726,21 @@ public class DungeonPlayer : BehaviourSingleton<DungeonPlayer>, ICombatBuffObjec
         float gamePadLeftStickVertical = 0f;
         if (!BehaviourSingleton<DungeonCombatUI>.Instance.isSuppressingMovement)
         {
-            gamePadLeftStickHomizontal = playerInput.GetAxis(0);
-            gamePadLeftStickVertical = playerInput.GetAxis(1);
+            gamePadLeftStickHomizontal = playerInput.GetAxis(RewiredConsts.Action.Move_Horizontal);
+            gamePadLeftStickVertical = playerInput.GetAxis(RewiredConsts.Action.Move_Vertical);
             if (Singleton<GlobalVars>.Instance.clickHoldToMove && !Singleton<AirshipUIManager>.Instance.IsUIActive() && playerInput.GetButtonTimePressed(0x2A) > 0f)
             {
                 Vector2 cursorScreenPos = GameKey.GetCursorScreenPos(playerInput);
-                Vector3 vector = DungeonCamera.Instance.camera.WorldToScreenPoint(this.cachedTransform.position);
+                Vector3 playerScreenPos = DungeonCamera.Instance.camera.WorldToScreenPoint(this.cachedTransform.position);
                 if (Singleton<GlobalVars>.Instance.clickToMoveNormValue > 0f)
                 {
-                    gamePadLeftStickHomizontal = (cursorScreenPos.x - vector.x + Singleton<GlobalVars>.Instance.clickToMoveDungeonOffset.x) / Singleton<GlobalVars>.Instance.clickToMoveNormValue;
-                    gamePadLeftStickVertical = (cursorScreenPos.y - vector.y + Singleton<GlobalVars>.Instance.clickToMoveDungeonOffset.y) / Singleton<GlobalVars>.Instance.clickToMoveNormValue;
+                    gamePadLeftStickHomizontal = (cursorScreenPos.x - playerScreenPos.x + Singleton<GlobalVars>.Instance.clickToMoveDungeonOffset.x) / Singleton<GlobalVars>.Instance.clickToMoveNormValue;
+                    gamePadLeftStickVertical = (cursorScreenPos.y - playerScreenPos.y + Singleton<GlobalVars>.Instance.clickToMoveDungeonOffset.y) / Singleton<GlobalVars>.Instance.clickToMoveNormValue;
                 }
                 else
                 {
-                    gamePadLeftStickHomizontal = (cursorScreenPos.x - vector.x + Singleton<GlobalVars>.Instance.clickToMoveDungeonOffset.x);
-                    gamePadLeftStickVertical = (cursorScreenPos.y - vector.y + Singleton<GlobalVars>.Instance.clickToMoveDungeonOffset.y);
+                    gamePadLeftStickHomizontal = (cursorScreenPos.x - playerScreenPos.x + Singleton<GlobalVars>.Instance.clickToMoveDungeonOffset.x);
+                    gamePadLeftStickVertical = (cursorScreenPos.y - playerScreenPos.y + Singleton<GlobalVars>.Instance.clickToMoveDungeonOffset.y);
                 }
             }
         }
@@ -748,7 +748,7 @@ public class DungeonPlayer : BehaviourSingleton<DungeonPlayer>, ICombatBuffObjec
         gamePadLeftStickHomizontal = Mathf.Clamp(gamePadLeftStickHomizontal, -1, 1);
         gamePadLeftStickVertical = Mathf.Clamp(gamePadLeftStickVertical, -1, 1);
 
-        float num = 0f;
+        float targetMoveSpeed = 0f;
         if (!this.isFrozen)
         {
             if (gamePadLeftStickHomizontal != 0f || gamePadLeftStickVertical != 0f)
@@ -761,20 +761,20 @@ public class DungeonPlayer : BehaviourSingleton<DungeonPlayer>, ICombatBuffObjec
                     Vector3 right = Camera.main.transform.right;
                     right.y = 0f;
                     right.Normalize();
-                    Vector3 vector2 = gamePadLeftStickHomizontal * right + gamePadLeftStickVertical * forward;
+                    Vector3 desiredMoveDir = gamePadLeftStickHomizontal * right + gamePadLeftStickVertical * forward;
 
                     //cap length to a max of 1
-                    vector2 = Vector3.ClampMagnitude(vector2, 1f);
+                    desiredMoveDir = Vector3.ClampMagnitude(desiredMoveDir, 1f);
 
                     //get the length, to determine the relative percent of the move speed
-                    float norm = vector2.magnitude;
+                    float norm = desiredMoveDir.magnitude;
 
-                    this.moveDir = Vector3.Lerp(this.moveDir, vector2, Time.deltaTime * Singleton<GlobalVars>.Instance.dungeonPlayerTurnSpeed);
+                    this.moveDir = Vector3.Lerp(this.moveDir, desiredMoveDir, Time.deltaTime * Singleton<GlobalVars>.Instance.dungeonPlayerTurnSpeed);
                     this.heading = Mathf.Atan2(-this.moveDir.x, -this.moveDir.z) * Mathf.Rad2Deg;
-                    num = Singleton<GlobalVars>.Instance.dungeonPlayerMoveSpeedMax * norm;
-                    num = Mathf.Max(num, Singleton<GlobalVars>.Instance.dungeonPlayerMoveSpeedMin);
+                    targetMoveSpeed = Singleton<GlobalVars>.Instance.dungeonPlayerMoveSpeedMax * norm;
+                    targetMoveSpeed = Mathf.Max(targetMoveSpeed, Singleton<GlobalVars>.Instance.dungeonPlayerMoveSpeedMin);
                     Vector3 moveDirNorm = this.moveDir.normalized;
-                    float newHeadingDot = Vector3.Dot(moveDirNorm, vector2.normalized);
+                    float newHeadingDot = Vector3.Dot(moveDirNorm, desiredMoveDir.normalized);
                     if (newHeadingDot > 0.9f)
                     {
                         this.moveDir = moveDirNorm;
@@ -783,19 +783,19 @@ public class DungeonPlayer : BehaviourSingleton<DungeonPlayer>, ICombatBuffObjec
                 }
             }
         }
-        num *= moveSpeedScaling;
-        float num2 = 1f;
-        if (num > moveSpeed)
+        targetMoveSpeed *= moveSpeedScaling;
+        float speedLerpRate = 1f;
+        if (targetMoveSpeed > moveSpeed)
         {
-            num2 = 1f / Singleton<GlobalVars>.Instance.moveSpeedAccelerationTimeSeconds;
+            speedLerpRate = 1f / Singleton<GlobalVars>.Instance.moveSpeedAccelerationTimeSeconds;
         }
         else
         {
-            num2 = 1f / Singleton<GlobalVars>.Instance.moveSpeedDecelerationTimeSeconds;
+            speedLerpRate = 1f / Singleton<GlobalVars>.Instance.moveSpeedDecelerationTimeSeconds;
         }
-        this.moveSpeed = Mathf.Lerp(this.moveSpeed, num, Time.deltaTime * num2);
+        this.moveSpeed = Mathf.Lerp(this.moveSpeed, targetMoveSpeed, Time.deltaTime * speedLerpRate);
 
-        if (playerInput.GetButton(35))
+        if (playerInput.GetButton(RewiredConsts.Action.Debug_Run))
         {
             float fastMoveModifier = 3.0f;
             this.moveSpeed *= fastMoveModifier;
@@ -840,21 +840,21 @@ public class DungeonPlayer : BehaviourSingleton<DungeonPlayer>, ICombatBuffObjec
         }
         if (this.charController != null)
         {
-            Vector3 vector3 = this.moveDir * this.moveSpeed * Time.deltaTime;
-            vector3 += this.mAnimationMovement * Time.deltaTime;
+            Vector3 moveDelta = this.moveDir * this.moveSpeed * Time.deltaTime;
+            moveDelta += this.mAnimationMovement * Time.deltaTime;
 
             // Just make sure that we don't auto-block a legit path.
-            if (m_autoBlockWalls && vector3.sqrMagnitude > 0f)
+            if (m_autoBlockWalls && moveDelta.sqrMagnitude > 0f)
             {
                 PhysicsUtil.ValidateMovePosition(
-                    ref vector3,
+                    ref moveDelta,
                     cachedTransform.position,
                     charController.radius,
                     m_maxFallAndMoveDistance + charController.height * 0.5f);
             }
 
-            vector3.y -= this.gravity * Time.deltaTime;
-            this.charController.Move(vector3);
+            moveDelta.y -= this.gravity * Time.deltaTime;
+            this.charController.Move(moveDelta);
         }
     }
 
@@ -902,8 +902,8 @@ public class DungeonPlayer : BehaviourSingleton<DungeonPlayer>, ICombatBuffObjec
             if (dungeonSkill != null)
             {
                 Vector3 targetPos = this.cachedTransform.position;
-                Vector3 vector = this.cachedTransform.rotation * Vector3.forward;
-                targetPos += vector * 5f;
+                Vector3 forwardDir = this.cachedTransform.rotation * Vector3.forward;
+                targetPos += forwardDir * 5f;
                 flaskItemInstance.charges--;
                 this.SkillCastSequence(dungeonSkill, targetPos, Mathf.FloorToInt(flaskItemInstance.itemPowerLevel));
                 return true;
@@ -1007,8 +1007,8 @@ public class DungeonPlayer : BehaviourSingleton<DungeonPlayer>, ICombatBuffObjec
             DungeonEffectRecord dungeonEffect = this.currentSkill.GetDungeonEffect(this.currFighterStats);
             if (dungeonEffect != null && dungeonEffect.effectPrefab != null)
             {
-                GameObject gameObject = dungeonEffect.SpawnDungeonEffect(base.gameObject);
-                ISkillShot[] componentsInChildren = gameObject.GetComponentsInChildren<ISkillShot>(true);
+                GameObject spawnedEffect = dungeonEffect.SpawnDungeonEffect(base.gameObject);
+                ISkillShot[] componentsInChildren = spawnedEffect.GetComponentsInChildren<ISkillShot>(true);
                 foreach (ISkillShot skillShot in componentsInChildren)
                 {
                     skillShot.caster = base.gameObject;
@@ -1096,16 +1096,16 @@ public class DungeonPlayer : BehaviourSingleton<DungeonPlayer>, ICombatBuffObjec
             data.Set<string>("fighter", fighter.record.id);
             Singleton<SimpleEventSystem>.Instance.NotifyEvent("characterDied", data);
         }
-        int num = 0;
+        int deadFighterCount = 0;
         foreach (DungeonFighter dungeonFighter in BehaviourSingleton<DungeonManager>.Instance.fighters)
         {
             if (dungeonFighter.stats.health <= 0f)
             {
-                num++;
+                deadFighterCount++;
             }
         }
 
-        if (num >= BehaviourSingleton<DungeonManager>.Instance.fighters.Count)
+        if (deadFighterCount >= BehaviourSingleton<DungeonManager>.Instance.fighters.Count)
         {
             this.isDead = true;
         }
@@ -1125,10 +1125,10 @@ public class DungeonPlayer : BehaviourSingleton<DungeonPlayer>, ICombatBuffObjec
                 {
                     this.ResetStealthSettings();
                 }
-                float num = minPercentage * 0.01f;
-                float num2 = maxPercentage * 0.01f;
-                float min = num * this.currFighterStats.maxHealth;
-                float max = num2 * this.currFighterStats.maxHealth;
+                float minFraction = minPercentage * 0.01f;
+                float maxFraction = maxPercentage * 0.01f;
+                float min = minFraction * this.currFighterStats.maxHealth;
+                float max = maxFraction * this.currFighterStats.maxHealth;
                 return this.AttemptApplyDamageFighter(dungeonFighter, min, max, invulnerableTime, playImpact);
             }
         }
@@ -1159,13 +1159,13 @@ public class DungeonPlayer : BehaviourSingleton<DungeonPlayer>, ICombatBuffObjec
             this.visualAnimator.SetTrigger("Impact");
         }
         DungeonCamera.Instance.Shake(0.3f, 0.2f, 1f);
-        int num = 0;
+        int deadFighterCount = 0;
         foreach (DungeonFighter dungeonFighter in BehaviourSingleton<DungeonManager>.Instance.fighters)
         {
-            float num2 = minPercentage * 0.01f;
-            float num3 = maxPercentage * 0.01f;
-            float min = num2 * dungeonFighter.stats.maxHealth;
-            float max = num3 * dungeonFighter.stats.maxHealth;
+            float minFraction = minPercentage * 0.01f;
+            float maxFraction = maxPercentage * 0.01f;
+            float min = minFraction * dungeonFighter.stats.maxHealth;
+            float max = maxFraction * dungeonFighter.stats.maxHealth;
             float amount = Mathf.Min(UnityEngine.Random.Range(min, max), dungeonFighter.stats.health);
 
             if (dungeonFighter.stats == this.currFighterStats)
@@ -1176,13 +1176,13 @@ public class DungeonPlayer : BehaviourSingleton<DungeonPlayer>, ICombatBuffObjec
             dungeonFighter.stats.health = Mathf.Max(dungeonFighter.stats.health - amount, 0f);
             if (dungeonFighter.stats.health <= 0f)
             {
-                num++;
+                deadFighterCount++;
                 GenericContainer data = new GenericContainer();
                 data.Set<string>("fighter", dungeonFighter.record.id);
                 Singleton<SimpleEventSystem>.Instance.NotifyEvent("characterDied", data);
             }
         }
-        if (num >= BehaviourSingleton<DungeonManager>.Instance.fighters.Count)
+        if (deadFighterCount >= BehaviourSingleton<DungeonManager>.Instance.fighters.Count)
         {
             this.isDead = true;
             this.visualAnimator.SetBool("Die", true);
@@ -1228,19 +1228,19 @@ public class DungeonPlayer : BehaviourSingleton<DungeonPlayer>, ICombatBuffObjec
             this.visualAnimator.SetTrigger("Impact");
         }
         DungeonCamera.Instance.Shake(0.3f, 0.2f, 1f);
-        int num = 0;
+        int deadFighterCount = 0;
         foreach (DungeonFighter dungeonFighter in BehaviourSingleton<DungeonManager>.Instance.fighters)
         {
             dungeonFighter.stats.health = Mathf.Max(dungeonFighter.stats.health - UnityEngine.Random.Range(min, max), 0f);
             if (dungeonFighter.stats.health <= 0f)
             {
-                num++;
+                deadFighterCount++;
                 GenericContainer data = new GenericContainer();
                 data.Set<string>("fighter", dungeonFighter.record.id);
                 Singleton<SimpleEventSystem>.Instance.NotifyEvent("characterDied", data);
             }
         }
-        if (num >= BehaviourSingleton<DungeonManager>.Instance.fighters.Count)
+        if (deadFighterCount >= BehaviourSingleton<DungeonManager>.Instance.fighters.Count)
         {
             this.isDead = true;
             this.visualAnimator.SetBool("Die", true);
@@ -1290,11 +1290,11 @@ public class DungeonPlayer : BehaviourSingleton<DungeonPlayer>, ICombatBuffObjec
         }
         foreach (DungeonFighter dungeonFighter in BehaviourSingleton<DungeonManager>.Instance.fighters)
         {
-            float heal1 = minPercentage * 0.01f * dungeonFighter.stats.maxHealth;
-            float heal2 = maxPercentage * 0.01f * dungeonFighter.stats.maxHealth;
+            float minHeal = minPercentage * 0.01f * dungeonFighter.stats.maxHealth;
+            float maxHeal = maxPercentage * 0.01f * dungeonFighter.stats.maxHealth;
             if (!currentHeroOnly || dungeonFighter.selected)
             {
-                dungeonFighter.stats.health += UnityEngine.Random.Range(heal1, heal2);
+                dungeonFighter.stats.health += UnityEngine.Random.Range(minHeal, maxHeal);
             }
         }
     }
