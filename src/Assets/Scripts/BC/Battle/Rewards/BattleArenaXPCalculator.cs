@@ -17,9 +17,9 @@ namespace BC
 			{
 				return 0;
 			}
-			float num = Singleton<BattleParams>.Instance.rewards.xp;
-			int num2 = GetValidHeroes().Count();
-			return Mathf.FloorToInt(num / (float)num2);
+			float totalRewardXP = Singleton<BattleParams>.Instance.rewards.xp;
+			int validHeroCount = GetValidHeroes().Count();
+			return Mathf.FloorToInt(totalRewardXP / (float)validHeroCount);
 		}
 	}
 }
