@@ -186,83 +186,83 @@ namespace BC
 			}
 
 			buttonActionLocStr = VendorUIBase<T>.ButtonBuyLocStr;
-			GameObject gameObject = null;
-			gameObject = base.gameObject.FindChildByName("VendorAnimator", true);
-			if (gameObject != null)
+			GameObject childObject = null;
+			childObject = base.gameObject.FindChildByName("VendorAnimator", true);
+			if (childObject != null)
 			{
-				animator = gameObject.GetComponent<Animator>();
+				animator = childObject.GetComponent<Animator>();
 			}
 
-			gameObject = base.gameObject.FindChildByName("PlayerGoldLabel", true);
-			if (gameObject != null)
+			childObject = base.gameObject.FindChildByName("PlayerGoldLabel", true);
+			if (childObject != null)
 			{
-				currencyText = gameObject.GetComponent<TextMeshProUGUI>();
+				currencyText = childObject.GetComponent<TextMeshProUGUI>();
 			}
 
-			gameObject = base.gameObject.FindChildByName("ItemDetailsUI", true);
-			if (gameObject != null)
+			childObject = base.gameObject.FindChildByName("ItemDetailsUI", true);
+			if (childObject != null)
 			{
-				itemDetails = gameObject.GetComponent<ItemDetailsUI>();
+				itemDetails = childObject.GetComponent<ItemDetailsUI>();
 			}
 
-			gameObject = base.gameObject.FindChildByName("SortLabel", true);
-			if (gameObject != null)
+			childObject = base.gameObject.FindChildByName("SortLabel", true);
+			if (childObject != null)
 			{
-				gameObject = gameObject.FindChildByName("SortLabel_Text", true);
-				if (gameObject != null)
+				childObject = childObject.FindChildByName("SortLabel_Text", true);
+				if (childObject != null)
 				{
-					sortLabelText = gameObject.GetComponent<TextMeshProUGUI>();
+					sortLabelText = childObject.GetComponent<TextMeshProUGUI>();
 				}
 			}
 
-			gameObject = base.gameObject.FindChildByName("ConfirmButton", true);
-			if (gameObject != null)
+			childObject = base.gameObject.FindChildByName("ConfirmButton", true);
+			if (childObject != null)
 			{
-				confirmButton = gameObject.GetComponent<AirshipButton>();
-				GameObject gameObject2 = gameObject.FindChildByName("Text", true);
-				confirmButtonText = gameObject2.GetComponent<TextMeshProUGUI>();
+				confirmButton = childObject.GetComponent<AirshipButton>();
+				GameObject buttonTextObject = childObject.FindChildByName("Text", true);
+				confirmButtonText = buttonTextObject.GetComponent<TextMeshProUGUI>();
 				confirmButton.onSelected.AddListener(ConfirmButtonSelected);
 			}
 
 			quantityConfirmContainer = base.gameObject.FindChildByName("QuantityConfirm", true);
 			if (quantityConfirmContainer != null)
 			{
-				gameObject = quantityConfirmContainer.FindChildByName("ArrowUp", true);
-				if (gameObject != null)
+				childObject = quantityConfirmContainer.FindChildByName("ArrowUp", true);
+				if (childObject != null)
 				{
-					confirmItemUpButton = gameObject.GetComponent<AirshipButton>();
+					confirmItemUpButton = childObject.GetComponent<AirshipButton>();
 					confirmItemUpButton.onSelectedClicked.AddListener(ClickedIncrementPurchase);
 				}
 
-				gameObject = quantityConfirmContainer.FindChildByName("ArrowDown", true);
-				if (gameObject != null)
+				childObject = quantityConfirmContainer.FindChildByName("ArrowDown", true);
+				if (childObject != null)
 				{
-					confirmItemDownButton = gameObject.GetComponent<AirshipButton>();
+					confirmItemDownButton = childObject.GetComponent<AirshipButton>();
 					confirmItemDownButton.onSelectedClicked.AddListener(ClickedDecrementPurchase);
 				}
 
-				gameObject = quantityConfirmContainer.FindChildByName("TextMeshPro_BaseCost", true);
-				if (gameObject != null)
+				childObject = quantityConfirmContainer.FindChildByName("TextMeshPro_BaseCost", true);
+				if (childObject != null)
 				{
-					confirmItemBaseCostText = gameObject.GetComponent<TextMeshProUGUI>();
+					confirmItemBaseCostText = childObject.GetComponent<TextMeshProUGUI>();
 				}
 
-				gameObject = quantityConfirmContainer.FindChildByName("TextMeshPro_Quantity", true);
-				if (gameObject != null)
+				childObject = quantityConfirmContainer.FindChildByName("TextMeshPro_Quantity", true);
+				if (childObject != null)
 				{
-					confirmItemQuantityText = gameObject.GetComponent<TextMeshProUGUI>();
+					confirmItemQuantityText = childObject.GetComponent<TextMeshProUGUI>();
 				}
 
-				gameObject = quantityConfirmContainer.FindChildByName("TextMeshPro_TotalCost", true);
-				if (gameObject != null)
+				childObject = quantityConfirmContainer.FindChildByName("TextMeshPro_TotalCost", true);
+				if (childObject != null)
 				{
-					confirmItemTotalCostText = gameObject.GetComponent<TextMeshProUGUI>();
+					confirmItemTotalCostText = childObject.GetComponent<TextMeshProUGUI>();
 				}
 
-				gameObject = quantityConfirmContainer.FindChildByName("TextMeshPro_YouOwn", true);
-				if (gameObject != null)
+				childObject = quantityConfirmContainer.FindChildByName("TextMeshPro_YouOwn", true);
+				if (childObject != null)
 				{
-					confirmItemOwnedText = gameObject.GetComponent<TextMeshProUGUI>();
+					confirmItemOwnedText = childObject.GetComponent<TextMeshProUGUI>();
 				}
 			}
 
@@ -393,29 +393,29 @@ namespace BC
 
 		private StatItemDeltaUI AddStatDelta(LocString ls = null)
 		{
-			GameObject gameObject = Instantiate(statItemDeltaUITemplate, statItemDeltaUITemplate.transform.parent, false);
-			gameObject.SetActive(true);
-			StatItemDeltaUI component = gameObject.GetComponent<StatItemDeltaUI>();
-			component.ClearStatDeltas();
-			component.SetStatText(ls);
+			GameObject deltaObject = Instantiate(statItemDeltaUITemplate, statItemDeltaUITemplate.transform.parent, false);
+			deltaObject.SetActive(true);
+			StatItemDeltaUI statDelta = deltaObject.GetComponent<StatItemDeltaUI>();
+			statDelta.ClearStatDeltas();
+			statDelta.SetStatText(ls);
 			statItemDeltas.Add(null);
-			return component;
+			return statDelta;
 		}
 
 		private StatItemDeltaUI AddLevelReqStatDelta(LocString ls = null)
 		{
-			GameObject gameObject = Instantiate(levelReqStatItemDeltaUITemplate, levelReqStatItemDeltaUITemplate.transform.parent, false);
-			gameObject.SetActive(true);
-			StatItemDeltaUI component = gameObject.GetComponent<StatItemDeltaUI>();
-			component.ClearStatDeltas();
-			component.SetStatText(ls);
+			GameObject deltaObject = Instantiate(levelReqStatItemDeltaUITemplate, levelReqStatItemDeltaUITemplate.transform.parent, false);
+			deltaObject.SetActive(true);
+			StatItemDeltaUI statDelta = deltaObject.GetComponent<StatItemDeltaUI>();
+			statDelta.ClearStatDeltas();
+			statDelta.SetStatText(ls);
 			statItemDeltas.Add(null);
-			return component;
+			return statDelta;
 		}
 
 		protected virtual void UpdateTransaction()
 		{
-			int value = currencyType switch
+			int currencySpriteIndex = currencyType switch
 			{
 				Inventory.Currency.Gold => 0, 
 				Inventory.Currency.ShadowCoin => 1, 
@@ -426,7 +426,7 @@ namespace BC
 				case VendorMode.Sell:
 					if (confirmItemBaseCostText != null)
 					{
-						confirmItemBaseCostText.text = $"<sprite={value}> {currentBaseItemSellValue}";
+						confirmItemBaseCostText.text = $"<sprite={currencySpriteIndex}> {currentBaseItemSellValue}";
 					}
 					if (confirmItemQuantityText != null)
 					{
@@ -434,7 +434,7 @@ namespace BC
 					}
 					if (confirmItemTotalCostText != null)
 					{
-						confirmItemTotalCostText.text = $"<sprite={value}> +{currentTotalSellValue}";
+						confirmItemTotalCostText.text = $"<sprite={currencySpriteIndex}> +{currentTotalSellValue}";
 						confirmItemTotalCostText.color = BehaviourSingleton<ColorManager>.Instance.GetColor(currencyType.ToString());
 					}
 					break;
@@ -443,7 +443,7 @@ namespace BC
 				{
 					if (confirmItemBaseCostText != null)
 					{
-						confirmItemBaseCostText.text = $"<sprite={value}> {currentBaseItemPurchaseValue}";
+						confirmItemBaseCostText.text = $"<sprite={currencySpriteIndex}> {currentBaseItemPurchaseValue}";
 					}
 					if (confirmItemQuantityText != null)
 					{
@@ -451,10 +451,10 @@ namespace BC
 					}
 					if (confirmItemTotalCostText != null)
 					{
-						int num = currentTotalPurchaseValue;
-						confirmItemTotalCostText.text = $"<sprite={value}> {num}";
+						int totalPurchaseValue = currentTotalPurchaseValue;
+						confirmItemTotalCostText.text = $"<sprite={currencySpriteIndex}> {totalPurchaseValue}";
 						confirmItemTotalCostText.color = ((Singleton<GameState>.Instance.inventory
-							.GetCurrency(currencyType) < num)
+							.GetCurrency(currencyType) < totalPurchaseValue)
 							? BehaviourSingleton<ColorManager>.Instance.GetColor("notenoughcurrency")
 							: BehaviourSingleton<ColorManager>.Instance.GetColor(currencyType.ToString()));
 					}
@@ -512,10 +512,10 @@ namespace BC
 			}
 
 			m_commandBar.Clear();
-			m_commandBar.AddOption(3, "Menus/Back", OnBackPressed);
+			m_commandBar.AddOption(RewiredConsts.Action.Back, "Menus/Back", OnBackPressed);
 			if (state != VendorState.Confirming && m_isGear)
 			{
-				m_commandBar.AddOption(80, "VendorUI/toggleDetailsAndStats", ToggleDetailsOrStats);
+				m_commandBar.AddOption(RewiredConsts.Action.Special_Menu_Option, "VendorUI/toggleDetailsAndStats", ToggleDetailsOrStats);
 			}
 		}
 
@@ -710,43 +710,43 @@ namespace BC
 			VendorItemEntryUI selectedVendorItemUI = GetSelectedVendorItemUI();
 			if (selectedVendorItemUI != null)
 			{
-				int num = quantityForTransaction + delta;
+				int newQuantity = quantityForTransaction + delta;
 				if (loop)
 				{
 					if (selectedVendorItemUI.itemInstance.quantity == -1)
 					{
-						if (num > 99)
+						if (newQuantity > 99)
 						{
-							num = 1;
+							newQuantity = 1;
 						}
 
-						if (num < 1)
+						if (newQuantity < 1)
 						{
-							num = 99;
+							newQuantity = 99;
 						}
 					}
 					else
 					{
-						if (num > selectedVendorItemUI.itemInstance.quantity)
+						if (newQuantity > selectedVendorItemUI.itemInstance.quantity)
 						{
-							num = 1;
+							newQuantity = 1;
 						}
 
-						if (num < 1)
+						if (newQuantity < 1)
 						{
-							num = selectedVendorItemUI.itemInstance.quantity;
+							newQuantity = selectedVendorItemUI.itemInstance.quantity;
 						}
 					}
 				}
 				else
 				{
-					num = Mathf.Clamp(num, 1,
+					newQuantity = Mathf.Clamp(newQuantity, 1,
 						(selectedVendorItemUI.itemInstance.quantity == -1)
 							? 99
 							: selectedVendorItemUI.itemInstance.quantity);
 				}
 
-				quantityForTransaction = num;
+				quantityForTransaction = newQuantity;
 			}
 		}
 
@@ -875,16 +875,16 @@ namespace BC
 
 			if (confirmItemOwnedText != null)
 			{
-				int num =
+				int ownedCount =
 					(itemInstance != null)
 						? Singleton<GameState>.Instance.inventory.GetQuantityContained(itemInstance.record)
 						: 0;
-				confirmItemOwnedText.text = VendorUIBase<T>.OwnedCountLocStr.Format(num);
+				confirmItemOwnedText.text = VendorUIBase<T>.OwnedCountLocStr.Format(ownedCount);
 			}
 
 			VendorItemEntryUI selectedVendorItemUI = GetSelectedVendorItemUI();
-			bool flag = CanGoToTransaction(selectedVendorItemUI);
-			confirmButton.drawAsDisabled = !flag;
+			bool canTransact = CanGoToTransaction(selectedVendorItemUI);
+			confirmButton.drawAsDisabled = !canTransact;
 			m_isGear = (item.itemInstance != null && item.itemInstance.record.IsGear());
 			UpdateCommandBar();
 			if (m_isGear)
@@ -934,7 +934,7 @@ namespace BC
 				}
 			}
 
-			if (flag)
+			if (canTransact)
 			{
 				m_isTransactionDirty = true;
 			}
