@@ -71,9 +71,9 @@ namespace BC
 
         private void Clear()
         {
-            foreach (GameObject item in entries)
+            foreach (GameObject entryObject in entries)
             {
-                Destroy(item);
+                Destroy(entryObject);
             }
             entries.Clear();
         }
@@ -96,71 +96,71 @@ namespace BC
                         enemiesKilledPerDifficulty.Add(fighterDifficultyName, 1);
                     }
                 }
-                int num = 0;
+                int killPoints = 0;
                 {
-                    foreach (string item2 in enemiesKilledPerDifficulty.Keys)
+                    foreach (string difficultyTag in enemiesKilledPerDifficulty.Keys)
                     {
-                        int num2 = enemiesKilledPerDifficulty[item2] * BattleArenaManager.Instance.GetPointValueForTag(item2);
-                        num += num2;
-                        CreateScoreEntry(Singleton<Localization>.Instance.Get("BattleArenaResults/EFighterDifficulty/" + item2), enemiesKilledPerDifficulty[item2].ToString(), num2, pointsLocStr);
+                        int difficultyPoints = enemiesKilledPerDifficulty[difficultyTag] * BattleArenaManager.Instance.GetPointValueForTag(difficultyTag);
+                        killPoints += difficultyPoints;
+                        CreateScoreEntry(Singleton<Localization>.Instance.Get("BattleArenaResults/EFighterDifficulty/" + difficultyTag), enemiesKilledPerDifficulty[difficultyTag].ToString(), difficultyPoints, pointsLocStr);
                     }
                 }
-                CreateSubtotal(num, pointsLocStr);
+                CreateSubtotal(killPoints, pointsLocStr);
                 CreateSeparator();
                 if (BattleArenaManager.Instance.currentEarnedMultiplier > 1)
                 {
                     CreateMultiplier(Singleton<Localization>.Instance.Get("BattleArena/ScoreMultiplier"), BattleArenaManager.Instance.currentEarnedMultiplier);
-                    CreateSubtotal(num * BattleArenaManager.Instance.currentEarnedMultiplier, pointsLocStr);
+                    CreateSubtotal(killPoints * BattleArenaManager.Instance.currentEarnedMultiplier, pointsLocStr);
                     CreateSeparator();
                 }
                 if (Singleton<BattleParams>.Instance.rewards.xp > 0)
                 {
                     CreateScoreEntry(Singleton<Localization>.Instance.Get("CombatUI/xpEarned"), string.Empty, Singleton<BattleParams>.Instance.rewards.xp, xpLocStr);
                 }
-                CreateTotalTally(totalPointsLocStr, num * BattleArenaManager.Instance.currentEarnedMultiplier, pointsLocStr);
+                CreateTotalTally(totalPointsLocStr, killPoints * BattleArenaManager.Instance.currentEarnedMultiplier, pointsLocStr);
             }
             else
             {
                 int count = xpCalculator.kills.Count;
                 int killsXP = xpCalculator.GetKillsXP();
                 CreateScoreEntry(enemiesSlainLocStr, count.ToString(), killsXP, xpLocStr);
-                int num3 = 0;
+                int bonusXP = 0;
                 foreach (CombatBonusRecord bonus3 in new HashSet<CombatBonusRecord>(xpCalculator.bonuses))
                 {
                     int xPForBonus = xpCalculator.GetXPForBonus(bonus3);
-                    num3 += xPForBonus;
+                    bonusXP += xPForBonus;
                     CreateScoreEntry(bonus3.name, string.Empty, xPForBonus, xpLocStr);
                 }
-                CreateSubtotal(killsXP + num3, xpLocStr);
+                CreateSubtotal(killsXP + bonusXP, xpLocStr);
                 CreateSeparator();
-                bool flag = false;
-                int num4 = 0;
+                bool addedHeroBonus = false;
+                int heroBonusXP = 0;
                 foreach (string key in xpCalculator.heroSpecificBonuses.Keys)
                 {
-                    List<CombatBonusRecord> list = new List<CombatBonusRecord>();
-                    foreach (CombatBonusRecord item in xpCalculator.heroSpecificBonuses[key])
+                    List<CombatBonusRecord> uniqueBonuses = new List<CombatBonusRecord>();
+                    foreach (CombatBonusRecord heroBonus in xpCalculator.heroSpecificBonuses[key])
                     {
-                        if (!list.Contains(item))
+                        if (!uniqueBonuses.Contains(heroBonus))
                         {
-                            list.Add(item);
+                            uniqueBonuses.Add(heroBonus);
                         }
                     }
-                    foreach (CombatBonusRecord bonus in list)
+                    foreach (CombatBonusRecord bonus in uniqueBonuses)
                     {
                         int xpBonus = bonus.GetXPBonus(killsXP);
-                        int num5 = xpCalculator.heroSpecificBonuses[key].FindAll((CombatBonusRecord r) => r.id == bonus.id).Count;
-                        string num6 = (num5 > 1) ? (" x" + num5) : string.Empty;
-                        num4 += xpBonus * num5;
-                        CreateHeroScoreEntry(Singleton<Localization>.Instance.Get("FighterRecord/" + key + "/name"), bonus.name, num6, bonus.GetXPBonus(killsXP) * num5, xpLocStr);
-                        flag = true;
+                        int bonusCount = xpCalculator.heroSpecificBonuses[key].FindAll((CombatBonusRecord r) => r.id == bonus.id).Count;
+                        string countSuffix = (bonusCount > 1) ? (" x" + bonusCount) : string.Empty;
+                        heroBonusXP += xpBonus * bonusCount;
+                        CreateHeroScoreEntry(Singleton<Localization>.Instance.Get("FighterRecord/" + key + "/name"), bonus.name, countSuffix, bonus.GetXPBonus(killsXP) * bonusCount, xpLocStr);
+                        addedHeroBonus = true;
                     }
                 }
-                if (flag)
+                if (addedHeroBonus)
                 {
-                    CreateSubtotal(num4, xpLocStr);
+                    CreateSubtotal(heroBonusXP, xpLocStr);
                     CreateSeparator();
                 }
-                CreateTotalTally(totalXPLocStr, killsXP + num3 + num4, xpLocStr);
+                CreateTotalTally(totalXPLocStr, killsXP + bonusXP + heroBonusXP, xpLocStr);
             }
         }
 
