@@ -62,53 +62,53 @@ namespace BC
 			this.button = base.gameObject.GetComponent<AirshipButton>();
 			this.button.onSelectUpdate.AddListener(new UnityAction(this.OnSelectUpdate));
 			this.bottomBarBG = base.gameObject.FindChildByName("BottomBarBG", true);
-			GameObject gameObject = base.gameObject.FindChildByName("MenuEntry_YES", true);
-			if (gameObject != null)
+			GameObject childObject = base.gameObject.FindChildByName("MenuEntry_YES", true);
+			if (childObject != null)
 			{
-				this.confirmDeleteButton = gameObject.GetComponent<AirshipButton>();
+				this.confirmDeleteButton = childObject.GetComponent<AirshipButton>();
 				this.confirmDeleteButton.onSelected.AddListener(new UnityAction(this.OnDeleteConfirm));
 			}
-			gameObject = base.gameObject.FindChildByName("MenuEntry_NO", true);
-			if (gameObject != null)
+			childObject = base.gameObject.FindChildByName("MenuEntry_NO", true);
+			if (childObject != null)
 			{
-				this.cancelDeleteButton = gameObject.GetComponent<AirshipButton>();
+				this.cancelDeleteButton = childObject.GetComponent<AirshipButton>();
 				this.cancelDeleteButton.onSelected.AddListener(new UnityAction(this.OnDeleteCancel));
 			}
-			gameObject = base.gameObject.FindChildByName("TextMeshPro_SlotName", true);
-			if (gameObject != null)
+			childObject = base.gameObject.FindChildByName("TextMeshPro_SlotName", true);
+			if (childObject != null)
 			{
-				this.slotNameText = gameObject.GetComponent<TextMeshProUGUI>();
+				this.slotNameText = childObject.GetComponent<TextMeshProUGUI>();
 			}
-			gameObject = base.gameObject.FindChildByName("TextMeshPro_HrsPlayed", true);
-			if (gameObject != null)
+			childObject = base.gameObject.FindChildByName("TextMeshPro_HrsPlayed", true);
+			if (childObject != null)
 			{
-				this.timestampText = gameObject.GetComponent<TextMeshProUGUI>();
+				this.timestampText = childObject.GetComponent<TextMeshProUGUI>();
 			}
-			gameObject = base.gameObject.FindChildByName("TextMeshPro_Location", true);
-			if (gameObject != null)
+			childObject = base.gameObject.FindChildByName("TextMeshPro_Location", true);
+			if (childObject != null)
 			{
-				this.locationText = gameObject.GetComponent<TextMeshProUGUI>();
+				this.locationText = childObject.GetComponent<TextMeshProUGUI>();
 			}
 			this.storyCompletedObj = base.gameObject.FindChildByName("StoryCompleted", true);
 			this.newGamePlusObj = base.gameObject.FindChildByName("NewGamePlus", true);
 			this.heroPortraits = new List<NewHeroSavePortrait>();
-			int num = 1;
+			int characterBlockIndex = 1;
 			for (;;)
 			{
-				string name = string.Format("CharacterBlock{0}", num++);
-				gameObject = base.gameObject.FindChildByName(name, true);
-				if (!(gameObject != null))
+				string name = string.Format("CharacterBlock{0}", characterBlockIndex++);
+				childObject = base.gameObject.FindChildByName(name, true);
+				if (!(childObject != null))
 				{
 					break;
 				}
-				NewHeroSavePortrait component = gameObject.GetComponent<NewHeroSavePortrait>();
-				component.gameObject.SetActive(true);
-				this.heroPortraits.Add(component);
+				NewHeroSavePortrait heroPortrait = childObject.GetComponent<NewHeroSavePortrait>();
+				heroPortrait.gameObject.SetActive(true);
+				this.heroPortraits.Add(heroPortrait);
 			}
-			gameObject = base.gameObject.FindChildByName("Characters", true);
-			if (gameObject != null)
+			childObject = base.gameObject.FindChildByName("Characters", true);
+			if (childObject != null)
 			{
-				gameObject.SetActive(true);
+				childObject.SetActive(true);
 			}
 		}
 
@@ -124,11 +124,11 @@ namespace BC
 			this.animator.SetBool("hasSave", !this.empty);
 			this.storyCompletedObj.SetActive(false);
 			this.newGamePlusObj.SetActive(false);
-			int num = 0;
-			string[] array = null;
-			string[] array2 = null;
-			string[] array3 = null;
-			Color white = Color.white;
+			int heroCount = 0;
+			string[] heroIds = null;
+			string[] heroLevels = null;
+			string[] heroInPartyFlags = null;
+			Color portraitColor = Color.white;
 			if (this.empty)
 			{
 				this.slotNameText.text = Singleton<Localization>.Instance.Get("SaveLoadUI/EmptySaveSlot");
@@ -139,12 +139,12 @@ namespace BC
 			{
 				if (this.m_saveRef.lastPlayed > 0L)
 				{
-					DateTime d = DateTime.FromFileTimeUtc(this.m_saveRef.lastPlayed);
+					DateTime lastPlayedDate = DateTime.FromFileTimeUtc(this.m_saveRef.lastPlayed);
 					this.slotNameText.text = string.Concat(new string[]
 					{
 						Singleton<Localization>.Instance.Get(string.Format("SaveFile/{0}", this.m_saveRef.saveName)),
 						" - ",
-						Singleton<Localization>.Instance.GetDateStr(d)
+						Singleton<Localization>.Instance.GetDateStr(lastPlayedDate)
 					});
 				}
 				else
@@ -156,26 +156,26 @@ namespace BC
 				this.newGamePlusObj.SetActive(this.m_saveRef.newGamePlus);
 				MapRegionRecord mapRegionRecord = BaseRecord<MapRegionRecord>.Find(this.m_saveRef.mapRegionId);
 				this.locationText.text = ((!(mapRegionRecord != null)) ? string.Empty : mapRegionRecord.name);
-				array = this.m_saveRef.heroes.Split(new char[]
+				heroIds = this.m_saveRef.heroes.Split(new char[]
 				{
 					','
 				});
-				array2 = this.m_saveRef.levels.Split(new char[]
+				heroLevels = this.m_saveRef.levels.Split(new char[]
 				{
 					','
 				});
-				array3 = this.m_saveRef.inParty.Split(new char[]
+				heroInPartyFlags = this.m_saveRef.inParty.Split(new char[]
 				{
 					','
 				});
-				num = array.Length;
+				heroCount = heroIds.Length;
 			}
 			else
 			{
 				if (this.m_saveRef.metaDataValid && this.m_saveRef.lastPlayed > 0L)
 				{
-					DateTime d2 = DateTime.FromFileTimeUtc(this.m_saveRef.lastPlayed);
-					this.slotNameText.text = Singleton<Localization>.Instance.Get("SaveLoadUI/CorruptFileTitle") + " - " + Singleton<Localization>.Instance.GetDateStr(d2);
+					DateTime corruptLastPlayedDate = DateTime.FromFileTimeUtc(this.m_saveRef.lastPlayed);
+					this.slotNameText.text = Singleton<Localization>.Instance.Get("SaveLoadUI/CorruptFileTitle") + " - " + Singleton<Localization>.Instance.GetDateStr(corruptLastPlayedDate);
 				}
 				else
 				{
@@ -184,7 +184,7 @@ namespace BC
 				this.timestampText.text = ((!this.m_saveRef.metaDataValid) ? string.Empty : Singleton<Localization>.Instance.GetTimePlayed(this.m_saveRef.timePlayed));
 				MapRegionRecord mapRegionRecord2 = (!this.m_saveRef.metaDataValid) ? null : BaseRecord<MapRegionRecord>.Find(this.m_saveRef.mapRegionId);
 				this.locationText.text = ((!(mapRegionRecord2 != null)) ? string.Empty : mapRegionRecord2.name);
-				array = ((!this.m_saveRef.metaDataValid) ? new string[]
+				heroIds = ((!this.m_saveRef.metaDataValid) ? new string[]
 				{
 					"calibretto",
 					"gully",
@@ -193,7 +193,7 @@ namespace BC
 				{
 					','
 				}));
-				array2 = ((!this.m_saveRef.metaDataValid) ? new string[]
+				heroLevels = ((!this.m_saveRef.metaDataValid) ? new string[]
 				{
 					string.Empty,
 					string.Empty,
@@ -202,7 +202,7 @@ namespace BC
 				{
 					','
 				}));
-				array3 = ((!this.m_saveRef.metaDataValid) ? new string[]
+				heroInPartyFlags = ((!this.m_saveRef.metaDataValid) ? new string[]
 				{
 					string.Empty,
 					string.Empty,
@@ -211,34 +211,34 @@ namespace BC
 				{
 					','
 				}));
-				num = array.Length;
-				white = new Color(0.2f, 0.2f, 0.2f);
+				heroCount = heroIds.Length;
+				portraitColor = new Color(0.2f, 0.2f, 0.2f);
 			}
-			int num2 = 0;
-			if (array != null && array2 != null && array3 != null)
+			int portraitIndex = 0;
+			if (heroIds != null && heroLevels != null && heroInPartyFlags != null)
 			{
-				while (num2 < num)
+				while (portraitIndex < heroCount)
 				{
-					FighterRecord fighterRecord = BaseRecord<FighterRecord>.Find(array[num2]);
+					FighterRecord fighterRecord = BaseRecord<FighterRecord>.Find(heroIds[portraitIndex]);
 					if (fighterRecord != null)
 					{
-						this.heroPortraits[num2].gameObject.SetActive(true);
-						this.heroPortraits[num2].portrait.sprite = fighterRecord.xpRewardPortrait;
-						this.heroPortraits[num2].portrait.color = white;
-						this.heroPortraits[num2].level.text = array2[num2];
-						this.heroPortraits[num2].portraitSize = ((array3[num2] != "1") ? this.m_notInPartySize : this.m_inPartySize);
+						this.heroPortraits[portraitIndex].gameObject.SetActive(true);
+						this.heroPortraits[portraitIndex].portrait.sprite = fighterRecord.xpRewardPortrait;
+						this.heroPortraits[portraitIndex].portrait.color = portraitColor;
+						this.heroPortraits[portraitIndex].level.text = heroLevels[portraitIndex];
+						this.heroPortraits[portraitIndex].portraitSize = ((heroInPartyFlags[portraitIndex] != "1") ? this.m_notInPartySize : this.m_inPartySize);
 					}
 					else
 					{
-						this.heroPortraits[num2].gameObject.SetActive(false);
+						this.heroPortraits[portraitIndex].gameObject.SetActive(false);
 					}
-					num2++;
+					portraitIndex++;
 				}
 			}
-			while (num2 < this.heroPortraits.Count)
+			while (portraitIndex < this.heroPortraits.Count)
 			{
-				this.heroPortraits[num2].gameObject.SetActive(false);
-				num2++;
+				this.heroPortraits[portraitIndex].gameObject.SetActive(false);
+				portraitIndex++;
 			}
 		}
 
