@@ -80,20 +80,20 @@ public class CombatRewardsScreenCharacter : UIBehaviour
             animator = heroBlock.GetComponent<Animator>();
             rectTransform = heroBlock.GetComponent<RectTransform>();
         }
-        GameObject gameObject = this.gameObject.FindChildByName("TextMeshPro_Name");
-        if (gameObject != null) nameText = gameObject.GetComponent<TMPro.TextMeshProUGUI>();
-        gameObject = this.gameObject.FindChildByName("TextMeshPro_XPIncrease");
-        if (gameObject != null) xpRewardText = gameObject.GetComponent<TMPro.TextMeshProUGUI>();
-        gameObject = this.gameObject.FindChildByName("TextMeshPro_LevelNumber");
-        if (gameObject != null) levelText = gameObject.GetComponent<TMPro.TextMeshProUGUI>();
-        gameObject = this.gameObject.FindChildByName("BarFill");
-        if (gameObject != null) xpProgressBar = gameObject.GetComponent<ProgressBar>();
-        gameObject = this.gameObject.FindChildByName("TextMeshPro_XPValue");
-        if (gameObject != null) xpText = gameObject.GetComponent<TMPro.TextMeshProUGUI>();
-        gameObject = this.gameObject.FindChildByName("HeroPortrait");
-        if (gameObject != null) portraitIcon = gameObject.GetComponent<Image>();
-        gameObject = this.gameObject.FindChildByName("HeroPortrait_LevelUp");
-        if (gameObject != null) levelUpPortraitIcon = gameObject.GetComponent<Image>();
+        GameObject childObject = this.gameObject.FindChildByName("TextMeshPro_Name");
+        if (childObject != null) nameText = childObject.GetComponent<TMPro.TextMeshProUGUI>();
+        childObject = this.gameObject.FindChildByName("TextMeshPro_XPIncrease");
+        if (childObject != null) xpRewardText = childObject.GetComponent<TMPro.TextMeshProUGUI>();
+        childObject = this.gameObject.FindChildByName("TextMeshPro_LevelNumber");
+        if (childObject != null) levelText = childObject.GetComponent<TMPro.TextMeshProUGUI>();
+        childObject = this.gameObject.FindChildByName("BarFill");
+        if (childObject != null) xpProgressBar = childObject.GetComponent<ProgressBar>();
+        childObject = this.gameObject.FindChildByName("TextMeshPro_XPValue");
+        if (childObject != null) xpText = childObject.GetComponent<TMPro.TextMeshProUGUI>();
+        childObject = this.gameObject.FindChildByName("HeroPortrait");
+        if (childObject != null) portraitIcon = childObject.GetComponent<Image>();
+        childObject = this.gameObject.FindChildByName("HeroPortrait_LevelUp");
+        if (childObject != null) levelUpPortraitIcon = childObject.GetComponent<Image>();
         rewardMessageQueue = new Queue<UnlockMsg>();
         rewardsEntries = new List<CombatRewardsScreenHeroUnlock>();
         rewardGrid = this.gameObject.FindChildByName("RewardGrid");
@@ -114,10 +114,10 @@ public class CombatRewardsScreenCharacter : UIBehaviour
         leveledUp = false;
         m_totalXPToAward = m_remainingXPToAward = awardXP;
         float value = Mathf.Max(awardXP * numFightersAlive / 3 / 200f, 1f);
-        float num = Mathf.Log(value, 2f);
-        float num2 = num * num + Singleton<GlobalVars>.Instance.xpAwardTimeSecondsMin;
-        num2 = Mathf.Min(num2, Singleton<GlobalVars>.Instance.xpAwardTimeSecondsMax);
-        m_xpPerSecond = (int)((float)awardXP / num2);
+        float logScaledXP = Mathf.Log(value, 2f);
+        float awardDurationSeconds = logScaledXP * logScaledXP + Singleton<GlobalVars>.Instance.xpAwardTimeSecondsMin;
+        awardDurationSeconds = Mathf.Min(awardDurationSeconds, Singleton<GlobalVars>.Instance.xpAwardTimeSecondsMax);
+        m_xpPerSecond = (int)((float)awardXP / awardDurationSeconds);
         m_fighterStats = fighterStats;
         nameText.text = m_fighterStats.record.name;
         portraitIcon.sprite = m_fighterStats.record.xpRewardPortrait;
@@ -141,12 +141,12 @@ public class CombatRewardsScreenCharacter : UIBehaviour
         }
         if (!m_waitingToStartXP && m_remainingXPToAward > 0 && m_fighterStats != null)
         {
-            float num = skip ? 20f : 1f;
-            int num2 = Mathf.Clamp((int)((float)m_xpPerSecond * num * Time.deltaTime), 1, m_remainingXPToAward);
+            float speedMultiplier = skip ? 20f : 1f;
+            int xpThisFrame = Mathf.Clamp((int)((float)m_xpPerSecond * speedMultiplier * Time.deltaTime), 1, m_remainingXPToAward);
             AkSoundEngine.PostEvent("exp_counter", gameObject);
             int maxLevelAchieved = m_fighterStats.maxLevelAchieved;
-            if (m_fighterStats.AddXP(num2)) UpdateLevel(justLeveled: true, maxLevelAchieved);
-            m_remainingXPToAward -= num2;
+            if (m_fighterStats.AddXP(xpThisFrame)) UpdateLevel(justLeveled: true, maxLevelAchieved);
+            m_remainingXPToAward -= xpThisFrame;
             UpdateXP();
             if (skip) animator.SetTrigger("skip");
         }
@@ -157,11 +157,11 @@ public class CombatRewardsScreenCharacter : UIBehaviour
             UnlockMsg unlockMsg = rewardMessageQueue.Dequeue();
             while (m_unlockIndex >= rewardsEntries.Count)
             {
-                CombatRewardsScreenHeroUnlock combatRewardsScreenHeroUnlock = Instantiate(rewardsEntryTemplate, rewardsEntryTemplate.transform.parent, worldPositionStays: false);
-                rewardsEntries.Add(combatRewardsScreenHeroUnlock);
+                CombatRewardsScreenHeroUnlock newRewardEntry = Instantiate(rewardsEntryTemplate, rewardsEntryTemplate.transform.parent, worldPositionStays: false);
+                rewardsEntries.Add(newRewardEntry);
             }
-            CombatRewardsScreenHeroUnlock combatRewardsScreenHeroUnlock2 = rewardsEntries[m_unlockIndex++];
-            combatRewardsScreenHeroUnlock2.Populate(unlockMsg.text, unlockMsg.color, unlockMsg.sprite);
+            CombatRewardsScreenHeroUnlock rewardEntry = rewardsEntries[m_unlockIndex++];
+            rewardEntry.Populate(unlockMsg.text, unlockMsg.color, unlockMsg.sprite);
         }
     }
 
@@ -192,31 +192,31 @@ public class CombatRewardsScreenCharacter : UIBehaviour
             int lastLevel = m_fighterStats.maxLevelAchieved;
             for (int lvl = previousMaxLevel < lastLevel ? previousMaxLevel + 1 : lastLevel; lvl <= lastLevel; lvl++)
             {
-            int num = previousMaxLevel < lastLevel ? lvl : -1;
+            int unlockLevel = previousMaxLevel < lastLevel ? lvl : -1;
             foreach (AbilityRecord card in m_fighterStats.record.cards)
             {
-                if (card.requiredLevel == num && m_fighterStats.HasUnlockedAbility(card))
+                if (card.requiredLevel == unlockLevel && m_fighterStats.HasUnlockedAbility(card))
                 {
-                    string text = abilityUnlockedLocStr.Format(card.name.ToUpper());
+                    string abilityMsg = abilityUnlockedLocStr.Format(card.name.ToUpper());
                     UIBehaviourSingleton<TutorialManager>.Instance.AddNewTag(TutorialManager.NewItemType.BookSection, "CombatAbilities");
                     UIBehaviourSingleton<TutorialManager>.Instance.AddNewTag(TutorialManager.NewItemType.CombatAbility, card.id);
-                    QueueReward(text, Color.red, card.portrait);
+                    QueueReward(abilityMsg, Color.red, card.portrait);
                 }
             }
             foreach (SkillRecord skill in m_fighterStats.record.skills)
             {
-                if (skill.requiredLevel == num)
+                if (skill.requiredLevel == unlockLevel)
                 {
-                    string text2 = abilityUnlockedLocStr.Format(skill.name.ToUpper());
+                    string skillMsg = abilityUnlockedLocStr.Format(skill.name.ToUpper());
                     UIBehaviourSingleton<TutorialManager>.Instance.AddNewTag(TutorialManager.NewItemType.BookSection, "DungeonAbilities");
                     UIBehaviourSingleton<TutorialManager>.Instance.AddNewTag(TutorialManager.NewItemType.DungeonAbility, skill.id);
-                    QueueReward(text2, Color.green, skill.icon);
+                    QueueReward(skillMsg, Color.green, skill.icon);
                 }
             }
             int levelAdjustedForModifier = m_fighterStats.level - (lastLevel - lvl) + Singleton<GlobalVars>.Instance.selectablePerkUnlockLevelModifier;
             if (PerkPointsManager.PerkLevels[levelAdjustedForModifier] != 0)
             {
-                if (levelAdjustedForModifier == PerkPointsManager.PerksUnlockedLevel && num > 0)
+                if (levelAdjustedForModifier == PerkPointsManager.PerksUnlockedLevel && unlockLevel > 0)
                 {
                     ProgressionRecord.UnlockRecord("perks");
                     UIBehaviourSingleton<TutorialManager>.Instance.AddNewTag(TutorialManager.NewItemType.BookSection, "Perks");
@@ -231,20 +231,20 @@ public class CombatRewardsScreenCharacter : UIBehaviour
                 }
                 else
                 {
-                    int num2 = PerkPointsManager.PerkLevels[levelAdjustedForModifier];
-                    string text3 = (num2 > 1) ? multiplePerkPointsUnlockedLocStr.Format(num2) : (string)perkPointUnlockedLocStr;
-                    QueueReward(text3, Color.blue);
+                    int perkPoints = PerkPointsManager.PerkLevels[levelAdjustedForModifier];
+                    string perkPointsMsg = (perkPoints > 1) ? multiplePerkPointsUnlockedLocStr.Format(perkPoints) : (string)perkPointUnlockedLocStr;
+                    QueueReward(perkPointsMsg, Color.blue);
                 }
             }
-            if (levelAdjustedForModifier != PerkPointsManager.PerksUnlockedLevel && num > 0)
+            if (levelAdjustedForModifier != PerkPointsManager.PerksUnlockedLevel && unlockLevel > 0)
             {
-                foreach (PerkRecord perk2 in m_fighterStats.record.perks)
+                foreach (PerkRecord levelPerk in m_fighterStats.record.perks)
                 {
-                    if (perk2.levelLearned == num + Singleton<GlobalVars>.Instance.selectablePerkUnlockLevelModifier)
+                    if (levelPerk.levelLearned == unlockLevel + Singleton<GlobalVars>.Instance.selectablePerkUnlockLevelModifier)
                     {
-                        string text4 = perkUnlockedLocStr.Format(perk2.name.ToUpper());
-                        UIBehaviourSingleton<TutorialManager>.Instance.AddNewTag(TutorialManager.NewItemType.Perk, perk2.id);
-                        QueueReward(text4, Color.blue);
+                        string perkMsg = perkUnlockedLocStr.Format(levelPerk.name.ToUpper());
+                        UIBehaviourSingleton<TutorialManager>.Instance.AddNewTag(TutorialManager.NewItemType.Perk, levelPerk.id);
+                        QueueReward(perkMsg, Color.blue);
                     }
                 }
             }
@@ -269,10 +269,10 @@ public class CombatRewardsScreenCharacter : UIBehaviour
             xpRewardText.text = $"+{m_totalXPToAward}{xpLocStr}";
             int xp = m_fighterStats.xp;
             int minXPForLevel = Singleton<LevelXP>.Instance.GetMinXPForLevel(m_fighterStats.level);
-            int minXPForLevel2 = Singleton<LevelXP>.Instance.GetMinXPForLevel(m_fighterStats.level + 1);
-            xpProgressBar.max = minXPForLevel2 - minXPForLevel;
+            int minXPForNextLevel = Singleton<LevelXP>.Instance.GetMinXPForLevel(m_fighterStats.level + 1);
+            xpProgressBar.max = minXPForNextLevel - minXPForLevel;
             xpProgressBar.value = xp - minXPForLevel;
-            xpText.text = $"{xp - minXPForLevel}/{minXPForLevel2 - minXPForLevel}";
+            xpText.text = $"{xp - minXPForLevel}/{minXPForNextLevel - minXPForLevel}";
         }
     }
 
