@@ -108,13 +108,13 @@ public class AirshipDebugMenu : UIBehaviourSingleton<AirshipDebugMenu>
 			}
 			return;
 		}
-		bool debugButtonDown = GameKey.GetDebugButtonDown(this.input, 7);
-		if (debugButtonDown && !UIBehaviourSingleton<PopUpManager>.Instance.IsShown())
+		bool testPopupKeyDown = GameKey.GetDebugButtonDown(this.input, 7);
+		if (testPopupKeyDown && !UIBehaviourSingleton<PopUpManager>.Instance.IsShown())
 		{
 			UIBehaviourSingleton<PopUpManager>.Instance.ShowYesNoPopup("Test.", "This is a test popup.", null, null, false);
 		}
-		bool debugButtonDown2 = GameKey.GetDebugButtonDown(this.input, 100);
-		if (debugButtonDown2)
+		bool toggleMenuKeyDown = GameKey.GetDebugButtonDown(this.input, 100);
+		if (toggleMenuKeyDown)
 		{
 			if (this.isVisible)
 			{
@@ -252,39 +252,39 @@ public class AirshipDebugMenu : UIBehaviourSingleton<AirshipDebugMenu>
 			}
 		}
 		this.currentViewButtons.Clear();
-		AirshipButton airshipButton = null;
+		AirshipButton buttonToFocus = null;
 		using (List<AirshipDebugMenu.DebugDataEntry>.Enumerator enumerator = this.currentViewData.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
-				AirshipDebugMenu.DebugDataEntry current = enumerator.Current;
-				AirshipButton airshipButton2 = UnityEngine.Object.Instantiate<AirshipButton>(this.m_buttonTemplate, this.m_buttonTemplate.transform.parent, false);
-				airshipButton2.focusable = true;
-				this.menuViewContainer.AddToChildList(airshipButton2);
-				airshipButton2.gameObject.SetActive(true);
-				this.AddDebugButtonListeners(airshipButton2, current);
-				this.currentViewButtons.Add(airshipButton2);
-				this.UpdateButtonState(airshipButton2, current);
-				if (current.text == this.lastFocusedEntries[this.lastFocusedEntries.Count - 1])
+				AirshipDebugMenu.DebugDataEntry dataEntry = enumerator.Current;
+				AirshipButton entryButton = UnityEngine.Object.Instantiate<AirshipButton>(this.m_buttonTemplate, this.m_buttonTemplate.transform.parent, false);
+				entryButton.focusable = true;
+				this.menuViewContainer.AddToChildList(entryButton);
+				entryButton.gameObject.SetActive(true);
+				this.AddDebugButtonListeners(entryButton, dataEntry);
+				this.currentViewButtons.Add(entryButton);
+				this.UpdateButtonState(entryButton, dataEntry);
+				if (dataEntry.text == this.lastFocusedEntries[this.lastFocusedEntries.Count - 1])
 				{
-					airshipButton = airshipButton2;
+					buttonToFocus = entryButton;
 				}
 			}
 		}
 		if (this.currentViewData.Count == 0)
 		{
-			AirshipButton airshipButton3 = UnityEngine.Object.Instantiate<AirshipButton>(this.m_buttonTemplate, this.m_buttonTemplate.transform.parent, false);
-			airshipButton3.focusable = true;
-			this.menuViewContainer.AddToChildList(airshipButton3);
-			airshipButton3.gameObject.SetActive(true);
-			this.AddDebugButtonListeners(airshipButton3, null);
-			this.currentViewButtons.Add(airshipButton3);
-			this.UpdateButtonState(airshipButton3, null);
+			AirshipButton emptyButton = UnityEngine.Object.Instantiate<AirshipButton>(this.m_buttonTemplate, this.m_buttonTemplate.transform.parent, false);
+			emptyButton.focusable = true;
+			this.menuViewContainer.AddToChildList(emptyButton);
+			emptyButton.gameObject.SetActive(true);
+			this.AddDebugButtonListeners(emptyButton, null);
+			this.currentViewButtons.Add(emptyButton);
+			this.UpdateButtonState(emptyButton, null);
 		}
 		this.menuViewContainer.ResetScroll();
-		if (airshipButton != null)
+		if (buttonToFocus != null)
 		{
-			airshipButton.TakeFocus();
+			buttonToFocus.TakeFocus();
 		}
 		else
 		{
@@ -313,54 +313,54 @@ public class AirshipDebugMenu : UIBehaviourSingleton<AirshipDebugMenu>
 		TextAsset textAsset = Resources.Load<TextAsset>("Config/DebugMenu");
 		if (textAsset != null)
 		{
-			bool flag = false;
-			int num = 0;
+			bool inTargetView = false;
+			int headerStart = 0;
 			this.ClearView();
-			string[] array = textAsset.text.Split(new char[]
+			string[] configLines = textAsset.text.Split(new char[]
 			{
 				'\n'
 			});
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < configLines.Length; i++)
 			{
-				string text = array[i];
-				text = text.TrimStart(" \t".ToCharArray());
-				text = text.TrimEnd(" \t\r".ToCharArray());
-				if (flag)
+				string configLine = configLines[i];
+				configLine = configLine.TrimStart(" \t".ToCharArray());
+				configLine = configLine.TrimEnd(" \t\r".ToCharArray());
+				if (inTargetView)
 				{
-					if (text.IndexOf('[') != -1)
+					if (configLine.IndexOf('[') != -1)
 					{
 						break;
 					}
-					if (!text.Blank())
+					if (!configLine.Blank())
 					{
-						string[] array2 = text.Split(new char[]
+						string[] entryFields = configLine.Split(new char[]
 						{
 							'|'
 						});
-						if (array2.Length != 3)
+						if (entryFields.Length != 3)
 						{
-							UnityEngine.Debug.LogWarning("Line " + text + " has been formatted incorrectly!");
+							UnityEngine.Debug.LogWarning("Line " + configLine + " has been formatted incorrectly!");
 						}
 						else
 						{
 							AirshipDebugMenu.DebugDataEntry debugDataEntry = new AirshipDebugMenu.DebugDataEntry();
-							debugDataEntry.text = array2[0];
-							debugDataEntry.type = (AirshipDebugMenu.OptionType)Enum.Parse(typeof(AirshipDebugMenu.OptionType), array2[1]);
-							debugDataEntry.data = array2[2];
+							debugDataEntry.text = entryFields[0];
+							debugDataEntry.type = (AirshipDebugMenu.OptionType)Enum.Parse(typeof(AirshipDebugMenu.OptionType), entryFields[1]);
+							debugDataEntry.data = entryFields[2];
 							this.currentViewData.Add(debugDataEntry);
 						}
 					}
 				}
 				else
 				{
-					num = text.IndexOf('[');
-					if (num != -1 && viewName == text.Substring(num + 1, num + text.IndexOf(']') - 1))
+					headerStart = configLine.IndexOf('[');
+					if (headerStart != -1 && viewName == configLine.Substring(headerStart + 1, headerStart + configLine.IndexOf(']') - 1))
 					{
-						flag = true;
+						inTargetView = true;
 					}
 				}
 			}
-			if (!flag)
+			if (!inTargetView)
 			{
 				UnityEngine.Debug.LogWarning("No menu found named " + viewName);
 				if (viewName != "MAIN")
@@ -404,23 +404,23 @@ public class AirshipDebugMenu : UIBehaviourSingleton<AirshipDebugMenu>
 			{
 				if (property.PropertyType == typeof(bool))
 				{
-					bool flag = (bool)property.GetValue(Singleton<GlobalVars>.Instance, null);
+					bool boolValue = (bool)property.GetValue(Singleton<GlobalVars>.Instance, null);
 					button.gameObject.FindChildByName("Text", true).GetComponent<TextMeshProUGUI>().text = entry.text;
-					button.gameObject.FindChildByName("ValueText", true).GetComponent<TextMeshProUGUI>().text = (flag ? "X" : string.Empty);
+					button.gameObject.FindChildByName("ValueText", true).GetComponent<TextMeshProUGUI>().text = (boolValue ? "X" : string.Empty);
 					button.selected = false;
 				}
 				else if (property.PropertyType == typeof(int))
 				{
-					int num = (int)property.GetValue(Singleton<GlobalVars>.Instance, null);
+					int intValue = (int)property.GetValue(Singleton<GlobalVars>.Instance, null);
 					button.gameObject.FindChildByName("Text", true).GetComponent<TextMeshProUGUI>().text = entry.text;
-					button.gameObject.FindChildByName("ValueText", true).GetComponent<TextMeshProUGUI>().text = num.ToString();
+					button.gameObject.FindChildByName("ValueText", true).GetComponent<TextMeshProUGUI>().text = intValue.ToString();
 					button.selected = button.IsPressed();
 				}
 				else if (property.PropertyType == typeof(float))
 				{
-					float num2 = (float)property.GetValue(Singleton<GlobalVars>.Instance, null);
+					float floatValue = (float)property.GetValue(Singleton<GlobalVars>.Instance, null);
 					button.gameObject.FindChildByName("Text", true).GetComponent<TextMeshProUGUI>().text = entry.text;
-					button.gameObject.FindChildByName("ValueText", true).GetComponent<TextMeshProUGUI>().text = num2.ToString("0.00");
+					button.gameObject.FindChildByName("ValueText", true).GetComponent<TextMeshProUGUI>().text = floatValue.ToString("0.00");
 					button.selected = button.IsPressed();
 				}
 			}
@@ -502,19 +502,19 @@ public class AirshipDebugMenu : UIBehaviourSingleton<AirshipDebugMenu>
 		{
 			return;
 		}
-		Type type2 = typeof(GlobalVars);
-		PropertyInfo property = type2.GetProperty(entry.data);
+		Type globalVarsType = typeof(GlobalVars);
+		PropertyInfo property = globalVarsType.GetProperty(entry.data);
 		if (property != null)
 		{
 			if (property.PropertyType == typeof(int))
 			{
-				int num = (int)property.GetValue(Singleton<GlobalVars>.Instance, null);
-				property.SetValue(Singleton<GlobalVars>.Instance, num + delta, null);
+				int intValue = (int)property.GetValue(Singleton<GlobalVars>.Instance, null);
+				property.SetValue(Singleton<GlobalVars>.Instance, intValue + delta, null);
 			}
 			else if (property.PropertyType == typeof(float))
 			{
-				float num2 = (float)property.GetValue(Singleton<GlobalVars>.Instance, null);
-				property.SetValue(Singleton<GlobalVars>.Instance, num2 + (float)delta * 0.01f, null);
+				float floatValue = (float)property.GetValue(Singleton<GlobalVars>.Instance, null);
+				property.SetValue(Singleton<GlobalVars>.Instance, floatValue + (float)delta * 0.01f, null);
 			}
 		}
 	}
@@ -532,14 +532,14 @@ public class AirshipDebugMenu : UIBehaviourSingleton<AirshipDebugMenu>
 			{
 				if (type == AirshipDebugMenu.OptionType.GlobalVar)
 				{
-					Type type2 = typeof(GlobalVars);
-					PropertyInfo property = type2.GetProperty(entry.data);
+					Type globalVarsType = typeof(GlobalVars);
+					PropertyInfo property = globalVarsType.GetProperty(entry.data);
 					if (property != null)
 					{
 						if (property.PropertyType == typeof(bool))
 						{
-							bool flag = (bool)property.GetValue(Singleton<GlobalVars>.Instance, null);
-							property.SetValue(Singleton<GlobalVars>.Instance, !flag, null);
+							bool boolValue = (bool)property.GetValue(Singleton<GlobalVars>.Instance, null);
+							property.SetValue(Singleton<GlobalVars>.Instance, !boolValue, null);
 						}
 					}
 				}
