@@ -29,22 +29,22 @@ public class BuildStringUI : MonoBehaviour
 
 	private void Update()
 	{
-		bool flag = true;
+		bool shouldShow = true;
 		if (Singleton<BC.GlobalVars>.Instance.neverShowChangelistNumber)
 		{
-			flag = false;
+			shouldShow = false;
 		}
 		else if (!Singleton<BC.GlobalVars>.Instance.alwaysShowChangelistNumber && Singleton<GameState>.Exists)
 		{
-			bool flag2 = Singleton<GameState>.Instance.currentGameMode == GameState.CurrentGameMode.MainMenu && UIBehaviourSingleton<MainMenu>.Exists && UIBehaviourSingleton<MainMenu>.Instance.gameObject.activeInHierarchy;
-			bool flag3 = BehaviourSingleton<LoadingScreen>.Exists && LoadingScreen.showing;
-			bool flag4 = BehaviourSingleton<ScreenFade>.Exists && BehaviourSingleton<ScreenFade>.Instance.alpha != 0f;
-			flag = (flag2 && !flag4 && !MoviePlayer.isPlaying && !flag3);
+			bool mainMenuVisible = Singleton<GameState>.Instance.currentGameMode == GameState.CurrentGameMode.MainMenu && UIBehaviourSingleton<MainMenu>.Exists && UIBehaviourSingleton<MainMenu>.Instance.gameObject.activeInHierarchy;
+			bool loadingScreenShowing = BehaviourSingleton<LoadingScreen>.Exists && LoadingScreen.showing;
+			bool screenFadeVisible = BehaviourSingleton<ScreenFade>.Exists && BehaviourSingleton<ScreenFade>.Instance.alpha != 0f;
+			shouldShow = (mainMenuVisible && !screenFadeVisible && !MoviePlayer.isPlaying && !loadingScreenShowing);
 		}
-		if (flag != this.lastShown)
+		if (shouldShow != this.lastShown)
 		{
-			this.lastShown = flag;
-			if (flag)
+			this.lastShown = shouldShow;
+			if (shouldShow)
 			{
 				this.changelistText.text = BattleChasersApplication.GetBuildString(true);
 			}
