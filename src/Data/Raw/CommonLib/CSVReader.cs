@@ -13,12 +13,12 @@ public class CSVReader
 	public CSVReader(string filename, char separator = ',')
 	{
 		this.m_separator = separator;
-		object obj = Resources.Load(filename, typeof(TextAsset));
-		if (obj == null)
+		object loadedAsset = Resources.Load(filename, typeof(TextAsset));
+		if (loadedAsset == null)
 		{
 			throw new Exception("Can't load CSV text asset " + filename);
 		}
-		TextAsset textAsset = obj as TextAsset;
+		TextAsset textAsset = loadedAsset as TextAsset;
 		string text = textAsset.text;
 		this.Parse(text);
 	}
@@ -80,14 +80,14 @@ public class CSVReader
 		text = text.Replace("\r", string.Empty);
 		int i = 0;
 		this.m_rows = new List<List<string>>();
-		List<string> list = new List<string>();
+		List<string> currentRow = new List<string>();
 		while (i < text.Length)
 		{
-			string item;
+			string cell;
 			if (text[i] == '"')
 			{
 				i++;
-				int num = i;
+				int quotedStart = i;
 				while (i < text.Length)
 				{
 					if (text[i] == '"')
@@ -106,12 +106,12 @@ public class CSVReader
 					}
 					i++;
 				}
-				item = text.Substring(num, i - num);
-				item = item.Replace("\"\"", "\"");
+				cell = text.Substring(quotedStart, i - quotedStart);
+				cell = cell.Replace("\"\"", "\"");
 			}
 			else
 			{
-				int num2 = i;
+				int cellStart = i;
 				while (i < text.Length && text[i] != this.m_separator)
 				{
 					if (text[i] == '\n')
@@ -120,15 +120,15 @@ public class CSVReader
 					}
 					i++;
 				}
-				item = text.Substring(num2, i - num2);
+				cell = text.Substring(cellStart, i - cellStart);
 			}
-			list.Add(item);
+			currentRow.Add(cell);
 			while (i < text.Length)
 			{
 				if (text[i] == '\n')
 				{
-					this.m_rows.Add(list);
-					list = new List<string>();
+					this.m_rows.Add(currentRow);
+					currentRow = new List<string>();
 					i++;
 					break;
 				}
@@ -140,9 +140,9 @@ public class CSVReader
 				i++;
 			}
 		}
-		if (list.Count > 0)
+		if (currentRow.Count > 0)
 		{
-			this.m_rows.Add(list);
+			this.m_rows.Add(currentRow);
 		}
 	}
 }
