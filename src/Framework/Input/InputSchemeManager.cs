@@ -123,20 +123,20 @@ namespace BC
                 {
                     this.m_suppressedSchemes |= InputSchemeType.Debug;
                 }
-                InputSchemeType type = (InputSchemeType) (((-1 & ~(int) this.m_suppressedSchemes) & ~(int) this.m_disabledSchemes));
-                if ((this.m_currentActiveSchemes != type) || this.m_forceRefresh)
+                InputSchemeType newActiveSchemes = (InputSchemeType) (((-1 & ~(int) this.m_suppressedSchemes) & ~(int) this.m_disabledSchemes));
+                if ((this.m_currentActiveSchemes != newActiveSchemes) || this.m_forceRefresh)
                 {
-                    bool flag = this.playerInput.controllers.GetController(Rewired.ControllerType.Joystick, 0) != null;
-                    foreach (InputSchemeType type2 in inputSchemeTypes)
+                    bool joystickConnected = this.playerInput.controllers.GetController(Rewired.ControllerType.Joystick, 0) != null;
+                    foreach (InputSchemeType schemeType in inputSchemeTypes)
                     {
-                        bool enabled = (type2 & type) != 0;
-                        foreach (Rewired.ControllerMap map in this.playerInput.controllers.maps.GetAllMapsInCategory(type2.ToString()))
+                        bool enabled = (schemeType & newActiveSchemes) != 0;
+                        foreach (Rewired.ControllerMap map in this.playerInput.controllers.maps.GetAllMapsInCategory(schemeType.ToString()))
                         {
-                            bool flag3 = (((Singleton<GlobalVars>.Instance.disableNonDebugKeyboardIfJoypad && (map.controllerType == Rewired.ControllerType.Keyboard)) && flag) && (type2 != InputSchemeType.Debug));
-                            map.enabled = enabled && !flag3;
+                            bool disableKeyboardMap = (((Singleton<GlobalVars>.Instance.disableNonDebugKeyboardIfJoypad && (map.controllerType == Rewired.ControllerType.Keyboard)) && joystickConnected) && (schemeType != InputSchemeType.Debug));
+                            map.enabled = enabled && !disableKeyboardMap;
                         }
                     }
-                    this.m_currentActiveSchemes = type;
+                    this.m_currentActiveSchemes = newActiveSchemes;
                     this.m_forceRefresh = false;
                 }
                 this.m_allSupressedSchemesPriority = -1;
