@@ -1023,9 +1023,9 @@ namespace BC
                 }
                 if (ownedContainer != null)
                 {
-                    int num = Singleton<GameState>.Instance.FindNumInEquipmentAndInventory(m_selectedRecipe.recipeRecord.resultingItemRecord);
+                    int ownedCount = Singleton<GameState>.Instance.FindNumInEquipmentAndInventory(m_selectedRecipe.recipeRecord.resultingItemRecord);
                     ownedContainer.SetActive(true);
-                    ownedLabel.text = ownedLocStr.Format(num);
+                    ownedLabel.text = ownedLocStr.Format(ownedCount);
                 }
             }
             else if (m_selectedRecipe != null && m_selectedRecipe.recipeRecord.resultingEnchantmentRecord != null )
@@ -1048,19 +1048,19 @@ namespace BC
                 craftingStationImage.gameObject.SetActive(true);
                 craftingStationName.gameObject.SetActive(true);
                 craftingStationImage.sprite = CraftingManager.EnabledCraftingStationSprites[Singleton<CraftingManager>.Instance.currentCraftingStationOpen];
-                int num2 = m_selectedRecipe.recipeRecord.requiredCraftingStations.FindIndex(delegate (ECraftingStationType s) { return s == Singleton<CraftingManager>.Instance.currentCraftingStationOpen; });
+                int currentStationIndex = m_selectedRecipe.recipeRecord.requiredCraftingStations.FindIndex(delegate (ECraftingStationType s) { return s == Singleton<CraftingManager>.Instance.currentCraftingStationOpen; });
                 craftingStationName.text = Singleton<CraftingManager>.Instance.currentCraftingStationOpenName;
             }
             else
             {
                 craftingStationName.gameObject.SetActive(true); 
                 craftingStationImage.gameObject.SetActive(true);
-                int num3 = m_selectedRecipe.recipeRecord.requiredCraftingStations.FindIndex(delegate (ECraftingStationType s) { return s == Singleton<CraftingManager>.Instance.currentCraftingStationOpen; });
-                if (num3 == -1)
+                int stationIndex = m_selectedRecipe.recipeRecord.requiredCraftingStations.FindIndex(delegate (ECraftingStationType s) { return s == Singleton<CraftingManager>.Instance.currentCraftingStationOpen; });
+                if (stationIndex == -1)
                 {
-                    num3 = 0;
+                    stationIndex = 0;
                 }
-                craftingStationImage.sprite = CraftingManager.DisabledCraftingStationSprites[m_selectedRecipe.recipeRecord.requiredCraftingStations[num3]];                
+                craftingStationImage.sprite = CraftingManager.DisabledCraftingStationSprites[m_selectedRecipe.recipeRecord.requiredCraftingStations[stationIndex]];                
                 craftingStationName.text = Singleton<CraftingManager>.Instance.currentCraftingStationOpenName;
             }
 
