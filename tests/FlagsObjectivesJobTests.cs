@@ -27,16 +27,20 @@ public class FlagsObjectivesJobTests
 	public void CaughtFishAreCountedAndTurnedInForShadowCoin()
 	{
 		string output = BootTests.RunPlayer(
-			"catch_all_fish\nadd_item fish-perch 99\nadd_item fish-perch 3\nadd_item fish-eel 3\nturn_in_fish\ninv\nprint_flags\n");
+			"catch_all_fish\nadd_item fish-perch 3\nadd_item fish-eel 3\nturn_in_fish\ninv\nprint_flags\n" +
+			"add_item fish-perch 99\nadd_item fish-perch 3\nturn_in_fish\ninv\n");
 
 		// the fish's item reward is resolved from its record id: the catch counts under the item's rarity
 		Assert.Contains("|fishCaught|Rarity1 - 1", output);
 		Assert.Contains("|uniqueFishiaryFishCaught - 2", output);
-		// 102 perch in two stacks (99 a stack) at 1 and 2 of 3 eels at 0.5 (only whole coins): 103 shadow coin, one eel kept
-		Assert.Contains("Turned in 102 fish-perch", output);
+		// 3 perch at 1 and 2 of 3 eels at 0.5 (only whole coins): 4 shadow coin, one eel kept
+		Assert.Contains("Turned in 3 fish-perch", output);
 		Assert.Contains("Turned in 2 fish-eel", output);
-		Assert.Contains("Got 103 Shadow Coin!", output);
+		Assert.Contains("Got 4 Shadow Coin!", output);
 		Assert.Contains("1x Eel (fish-eel)", output);
+		// 102 perch in two stacks (99 a stack) are all turned in
+		Assert.Contains("Turned in 102 fish-perch", output);
+		Assert.Contains("Got 102 Shadow Coin!", output);
 		Assert.DoesNotContain("x Perch", output);
 	}
 
