@@ -192,62 +192,62 @@ public class CombatRewardsScreenCharacter : UIBehaviour
             int lastLevel = m_fighterStats.maxLevelAchieved;
             for (int lvl = previousMaxLevel < lastLevel ? previousMaxLevel + 1 : lastLevel; lvl <= lastLevel; lvl++)
             {
-            int unlockLevel = previousMaxLevel < lastLevel ? lvl : -1;
-            foreach (AbilityRecord card in m_fighterStats.record.cards)
-            {
-                if (card.requiredLevel == unlockLevel && m_fighterStats.HasUnlockedAbility(card))
+                int unlockLevel = previousMaxLevel < lastLevel ? lvl : -1;
+                foreach (AbilityRecord card in m_fighterStats.record.cards)
                 {
-                    string abilityMsg = abilityUnlockedLocStr.Format(card.name.ToUpper());
-                    UIBehaviourSingleton<TutorialManager>.Instance.AddNewTag(TutorialManager.NewItemType.BookSection, "CombatAbilities");
-                    UIBehaviourSingleton<TutorialManager>.Instance.AddNewTag(TutorialManager.NewItemType.CombatAbility, card.id);
-                    QueueReward(abilityMsg, Color.red, card.portrait);
-                }
-            }
-            foreach (SkillRecord skill in m_fighterStats.record.skills)
-            {
-                if (skill.requiredLevel == unlockLevel)
-                {
-                    string skillMsg = abilityUnlockedLocStr.Format(skill.name.ToUpper());
-                    UIBehaviourSingleton<TutorialManager>.Instance.AddNewTag(TutorialManager.NewItemType.BookSection, "DungeonAbilities");
-                    UIBehaviourSingleton<TutorialManager>.Instance.AddNewTag(TutorialManager.NewItemType.DungeonAbility, skill.id);
-                    QueueReward(skillMsg, Color.green, skill.icon);
-                }
-            }
-            int levelAdjustedForModifier = m_fighterStats.level - (lastLevel - lvl) + Singleton<GlobalVars>.Instance.selectablePerkUnlockLevelModifier;
-            if (PerkPointsManager.PerkLevels[levelAdjustedForModifier] != 0)
-            {
-                if (levelAdjustedForModifier == PerkPointsManager.PerksUnlockedLevel && unlockLevel > 0)
-                {
-                    ProgressionRecord.UnlockRecord("perks");
-                    UIBehaviourSingleton<TutorialManager>.Instance.AddNewTag(TutorialManager.NewItemType.BookSection, "Perks");
-                    foreach (PerkRecord perk in m_fighterStats.record.perks)
+                    if (card.requiredLevel == unlockLevel && m_fighterStats.HasUnlockedAbility(card))
                     {
-                        if (perk.levelLearned == levelAdjustedForModifier)
+                        string abilityMsg = abilityUnlockedLocStr.Format(card.name.ToUpper());
+                        UIBehaviourSingleton<TutorialManager>.Instance.AddNewTag(TutorialManager.NewItemType.BookSection, "CombatAbilities");
+                        UIBehaviourSingleton<TutorialManager>.Instance.AddNewTag(TutorialManager.NewItemType.CombatAbility, card.id);
+                        QueueReward(abilityMsg, Color.red, card.portrait);
+                    }
+                }
+                foreach (SkillRecord skill in m_fighterStats.record.skills)
+                {
+                    if (skill.requiredLevel == unlockLevel)
+                    {
+                        string skillMsg = abilityUnlockedLocStr.Format(skill.name.ToUpper());
+                        UIBehaviourSingleton<TutorialManager>.Instance.AddNewTag(TutorialManager.NewItemType.BookSection, "DungeonAbilities");
+                        UIBehaviourSingleton<TutorialManager>.Instance.AddNewTag(TutorialManager.NewItemType.DungeonAbility, skill.id);
+                        QueueReward(skillMsg, Color.green, skill.icon);
+                    }
+                }
+                int levelAdjustedForModifier = m_fighterStats.level - (lastLevel - lvl) + Singleton<GlobalVars>.Instance.selectablePerkUnlockLevelModifier;
+                if (PerkPointsManager.PerkLevels[levelAdjustedForModifier] != 0)
+                {
+                    if (levelAdjustedForModifier == PerkPointsManager.PerksUnlockedLevel && unlockLevel > 0)
+                    {
+                        ProgressionRecord.UnlockRecord("perks");
+                        UIBehaviourSingleton<TutorialManager>.Instance.AddNewTag(TutorialManager.NewItemType.BookSection, "Perks");
+                        foreach (PerkRecord perk in m_fighterStats.record.perks)
                         {
-                            UIBehaviourSingleton<TutorialManager>.Instance.AddNewTag(TutorialManager.NewItemType.Perk, perk.id);
+                            if (perk.levelLearned == levelAdjustedForModifier)
+                            {
+                                UIBehaviourSingleton<TutorialManager>.Instance.AddNewTag(TutorialManager.NewItemType.Perk, perk.id);
+                            }
+                        }
+                        QueueReward(perksFeatureUnlockedLocStr, new Color(1f, 0.4f, 0.1f));
+                    }
+                    else
+                    {
+                        int perkPoints = PerkPointsManager.PerkLevels[levelAdjustedForModifier];
+                        string perkPointsMsg = (perkPoints > 1) ? multiplePerkPointsUnlockedLocStr.Format(perkPoints) : (string)perkPointUnlockedLocStr;
+                        QueueReward(perkPointsMsg, Color.blue);
+                    }
+                }
+                if (levelAdjustedForModifier != PerkPointsManager.PerksUnlockedLevel && unlockLevel > 0)
+                {
+                    foreach (PerkRecord levelPerk in m_fighterStats.record.perks)
+                    {
+                        if (levelPerk.levelLearned == unlockLevel + Singleton<GlobalVars>.Instance.selectablePerkUnlockLevelModifier)
+                        {
+                            string perkMsg = perkUnlockedLocStr.Format(levelPerk.name.ToUpper());
+                            UIBehaviourSingleton<TutorialManager>.Instance.AddNewTag(TutorialManager.NewItemType.Perk, levelPerk.id);
+                            QueueReward(perkMsg, Color.blue);
                         }
                     }
-                    QueueReward(perksFeatureUnlockedLocStr, new Color(1f, 0.4f, 0.1f));
                 }
-                else
-                {
-                    int perkPoints = PerkPointsManager.PerkLevels[levelAdjustedForModifier];
-                    string perkPointsMsg = (perkPoints > 1) ? multiplePerkPointsUnlockedLocStr.Format(perkPoints) : (string)perkPointUnlockedLocStr;
-                    QueueReward(perkPointsMsg, Color.blue);
-                }
-            }
-            if (levelAdjustedForModifier != PerkPointsManager.PerksUnlockedLevel && unlockLevel > 0)
-            {
-                foreach (PerkRecord levelPerk in m_fighterStats.record.perks)
-                {
-                    if (levelPerk.levelLearned == unlockLevel + Singleton<GlobalVars>.Instance.selectablePerkUnlockLevelModifier)
-                    {
-                        string perkMsg = perkUnlockedLocStr.Format(levelPerk.name.ToUpper());
-                        UIBehaviourSingleton<TutorialManager>.Instance.AddNewTag(TutorialManager.NewItemType.Perk, levelPerk.id);
-                        QueueReward(perkMsg, Color.blue);
-                    }
-                }
-            }
             }
         }
         else
