@@ -902,16 +902,19 @@ public class DungeonAI : DungeonBehavior, ICombatBuffObject
 		mVisualTriggers = visual.GetComponent<DungeonCharacterTriggers>();
 		
 		var dungeonMovementOverride = visual.gameObject.GetComponent<BC.AI.DungeonMovementOverride>();
-		if (dungeonMovementOverride != null && behavioralTendencies != null)
+		if (behavioralTendencies != null)
 		{
-			behavioralTendencies.walkSpeed = dungeonMovementOverride.walkSpeed;
-			behavioralTendencies.runSpeed = dungeonMovementOverride.runSpeed;
-			behavioralTendencies.defaultTurnSpeed = dungeonMovementOverride.turnSpeed;
+			if (dungeonMovementOverride != null)
+			{
+				behavioralTendencies.walkSpeed = dungeonMovementOverride.walkSpeed;
+				behavioralTendencies.runSpeed = dungeonMovementOverride.runSpeed;
+				behavioralTendencies.defaultTurnSpeed = dungeonMovementOverride.turnSpeed;
+			}
+			else
+			{
+				behavioralTendencies.defaultTurnSpeed = behavioralTendencies.turnSpeed;
+			}
 		}
-		else if (behavioralTendencies != null)
-		{
-			behavioralTendencies.defaultTurnSpeed = behavioralTendencies.turnSpeed;
-		}	
 		
 		if (materialManager != null)
 		{
