@@ -243,11 +243,11 @@ namespace BC
             if (m_currentPopup != null)
             {
                 UnityAction callback = m_currentPopup.callbacks[buttonIndex];
+                CloseCurrentPopup();
                 if (callback != null)
                 {
                     callback();
                 }
-                CloseCurrentPopup();
             }
         }
 
@@ -427,8 +427,9 @@ namespace BC
         {
             if(m_currentPopup != null && m_currentPopup.onCancel != null)
             {
-                m_currentPopup.onCancel();
+                UnityAction onCancel = m_currentPopup.onCancel;
                 CloseCurrentPopup();
+                onCancel();
             }
         }
     }
