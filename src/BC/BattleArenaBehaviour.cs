@@ -13,9 +13,9 @@ namespace BC
 			if (loadedCombatScene != null) {
 				loadedCombatScene.SetActive(false);
 				UnityEngine.SceneManagement.SceneManager.MergeScenes(loadedCombatScene.scene, UnityEngine.SceneManagement.SceneManager.GetActiveScene());
-			}
 
-			setCombatSceneCallback((GameObject)Instantiate(loadedCombatScene));
+				setCombatSceneCallback((GameObject)Instantiate(loadedCombatScene));
+			}
 		}
 		
 		public void LoadCombatScene(SceneLoadInfo combatSceneInfo) {
