@@ -51,9 +51,9 @@ namespace BC.AI
 				if(wanderBehavior != null)
 				{
 					wanderBehavior.wanderArea = null;
-					this.occupant = null;
-					this.occupantBehavior = null;
 				}
+				this.occupant = null;
+				this.occupantBehavior = null;
 			}
 		}
 		
