@@ -100,6 +100,7 @@ namespace BC
             {
                 float deltaValue = 1f / m_transitionTimeSeconds;
                 effectValue += deltaValue * Time.deltaTime;
+                effectValue = Mathf.Min(effectValue, 1.0f);
                 materialsManager.SetDissolve(effectValue);
             }
             else if (effectValue != 1.0f)
@@ -117,7 +118,7 @@ namespace BC
             {
                 float deltaValue = 1f / m_transitionTimeSeconds;
                 effectValue -= deltaValue * Time.deltaTime;
-                effectValue = Mathf.Min(effectValue, 1.0f);
+                effectValue = Mathf.Max(effectValue, 0.0f);
                 materialsManager.SetDissolve(effectValue);
             }
             else if (effectValue != 0.0f)
