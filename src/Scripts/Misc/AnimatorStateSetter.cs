@@ -52,7 +52,7 @@ public class AnimatorStateSetter : MonoBehaviour {
 	void Start() {
 		if (startingState >= 0)
 		{
-			m_state = startingState;
+			m_state = animator.GetInteger("State");
 			SetStateInt(startingState);
 		}
 		else {
@@ -63,7 +63,7 @@ public class AnimatorStateSetter : MonoBehaviour {
 	void OnEnable() {
 		if (startingState >= 0)
 		{
-			m_state = startingState;
+			m_state = animator.GetInteger("State");
 			SetStateInt(startingState);
 		}
 		else {
