@@ -97,7 +97,7 @@ namespace UnityEngine
         // prefab, which are engine content here: its serialized references to objects, transforms and components that
         // are still unset (or empty arrays of them) get blank placeholders, a child object named after the field (holding the
         // component, for a component reference; active, as a scene's objects are unless it says otherwise; one for an array),
-        // two levels deep; and it gets the engine components that its own code fetches from its own object (GetComponent<T>()
+        // two levels deep; an unset field of a serializable class gets a blank instance, as the engine's serializer makes one; and it gets the engine components that its own code fetches from its own object (GetComponent<T>()
         // on itself or its gameObject).
         [ThreadStatic] static int s_FillDepth;
         internal static bool FillSceneReferences(Component c)     // true: it made something
@@ -115,6 +115,7 @@ namespace UnityEngine
                     {
                         Type ft = f.FieldType, et = ft.IsArray ? ft.GetElementType() : ft;
                         bool component = typeof(Component).IsAssignableFrom(et) && !et.IsAbstract;
+                        if (IsSerializedField(f) && f.GetValue(c) == null && !ft.IsArray && !ft.IsGenericType && ft != typeof(string) && !typeof(Object).IsAssignableFrom(ft) && IsSerializableType(ft)) { f.SetValue(c, Activator.CreateInstance(ft, true)); continue; }
                         if (!IsSerializedField(f) || (et != typeof(GameObject) && !component) || (f.GetValue(c) is Array a ? a.Length > 0 : f.GetValue(c) != null)) continue;
                         var child = new GameObject(f.Name);
                         child.transform.SetParent(c.transform, false);
