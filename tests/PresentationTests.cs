@@ -100,4 +100,75 @@ public class PresentationTests
 			loc.SetLanguage(Localization.Language.English);
 		}
 	}
+
+	[Fact]
+	public void DissolveTurnedBackMidwayGoesOnFromWhereItWas()
+	{
+		EngineLoop.Reset();
+		EngineLoop.Init(Directory.CreateTempSubdirectory("bc-data").FullName);
+		DissolveEffect effect = new GameObject("visual").AddComponent<DissolveEffect>();
+		AirshipRenderMaterialsManager materials = effect.GetComponent<AirshipRenderMaterialsManager>();
+		void Run(System.Action set, int frames) { set(); for (int frame = 0; frame < frames; frame++) EngineLoop.Frame(); }
+
+		// a second each way: half dissolved, then turned visible for longer than it takes to get back
+		Run(() => effect.SetDissolvedInTimeSeconds(1.0f), 15);
+		Run(effect.SetVisible, 24);
+		Run(effect.SetDissolved, 24);
+		Assert.Equal(0.8f, materials.dissolve, 2);
+		// from half dissolved, fully dissolved before its time is up, then turned visible
+		Run(effect.SetVisible, 9);
+		Run(effect.SetDissolved, 24);
+		Run(effect.SetVisible, 9);
+		Assert.Equal(0.7f, materials.dissolve, 2);
+	}
+
+	// the popup prefab's named children: the scrollable label's box and text, the button template with its label
+	static PopUpManager MakePopUps()
+	{
+		GameObject go = new GameObject("PopUpManager");
+		go.SetActive(false);
+		PopUpManager popups = go.AddComponent<PopUpManager>();
+		Transform scrollable = go.transform.Find("m_scrollableLabelObject");
+		new GameObject("ScrollableLabel_Body").AddComponent<AirshipUIScrollableBox>().transform.SetParent(scrollable, false);
+		new GameObject("TextMeshPro_ScrollableLabel").AddComponent<TMPro.TextMeshProUGUI>().transform.SetParent(scrollable, false);
+		GameObject button = new GameObject("PopUpButton");
+		button.AddComponent<AirshipButton>();
+		new GameObject("PopUpButtonText").AddComponent<TMPro.TextMeshProUGUI>().transform.SetParent(button.transform, false);
+		go.transform.Find("m_buttons").GetComponent<AirshipButtonGroup>().m_defaultButtonTemplate = button;
+		go.SetActive(true);
+		return popups;
+	}
+
+	[Fact]
+	public void APopupForcedFromAnAnswerStaysShownAndNoOtherAnswerRuns()
+	{
+		SessionTests.Boot();
+		PopUpManager popups = MakePopUps();
+		try
+		{
+			void Frames(int count) { for (int frame = 0; frame < count; frame++) EngineLoop.Frame(); }
+			Frames(2);
+			int no = 0;
+			popups.ShowYesNoPopup("Menus/Title", "Menus/Body", () => popups.ShowOKPopup("Menus/Next", "Menus/Body", true), () => no++);
+			Frames(2);
+			popups.transform.Find("m_buttons").GetComponent<AirshipButtonGroup>().GetChildByIndex(0).onSelected.Invoke();
+			Frames(30);
+			Assert.Equal(0, no);
+			Assert.True(popups.IsShown());
+
+			// a countdown popup that runs out, whose cancel forces another
+			popups.CloseCurrentPopup();
+			Frames(30);
+			int cancels = 0;
+			popups.ShowCountdownPopup("Menus/Title", "Menus/Body", 0.5f, () => { if (++cancels == 1) popups.ShowOKPopup("Menus/Next", "Menus/Body", true); });
+			Frames(45);
+			Assert.Equal(1, cancels);
+			Assert.True(popups.IsShown());
+		}
+		finally
+		{
+			Object.Destroy(popups.gameObject);
+			EngineLoop.Frame();
+		}
+	}
 }
