@@ -97,8 +97,9 @@ namespace UnityEngine
         // prefab, which are engine content here: its serialized references to objects, transforms and components that
         // are still unset (or empty arrays of them) get blank placeholders, a child object named after the field (holding the
         // component, for a component reference; active, as a scene's objects are unless it says otherwise; one for an array),
-        // two levels deep; an unset field of a serializable class gets a blank instance, as the engine's serializer makes one; and it gets the engine components that its own code fetches from its own object (GetComponent<T>()
-        // on itself or its gameObject).
+        // two levels deep; an unset field of a serializable class gets a blank instance, as the engine's serializer makes
+        // one; and it gets the engine components that its own code fetches from its own object (GetComponent<T>() on itself
+        // or its gameObject).
         [ThreadStatic] static int s_FillDepth;
         internal static bool FillSceneReferences(Component c)     // true: it made something
         {
