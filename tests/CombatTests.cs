@@ -146,7 +146,7 @@ public class CombatTests : System.IDisposable
 		Singleton<BattleParams>.Instance.fights = new List<FightParams> { fight };
 	}
 
-	static void RunFrames(int count, System.Func<bool> until = null)
+	internal static void RunFrames(int count, System.Func<bool> until = null)
 	{
 		for (int i = 0; i < count && (until == null || !until()); i++)
 			EngineLoop.Frame();

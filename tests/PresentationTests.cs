@@ -108,7 +108,7 @@ public class PresentationTests
 		EngineLoop.Init(Directory.CreateTempSubdirectory("bc-data").FullName);
 		DissolveEffect effect = new GameObject("visual").AddComponent<DissolveEffect>();
 		AirshipRenderMaterialsManager materials = effect.GetComponent<AirshipRenderMaterialsManager>();
-		void Run(System.Action set, int frames) { set(); for (int frame = 0; frame < frames; frame++) EngineLoop.Frame(); }
+		void Run(System.Action set, int frames) { set(); CombatTests.RunFrames(frames); }
 
 		// a second each way: half dissolved, then turned visible for longer than it takes to get back
 		Run(() => effect.SetDissolvedInTimeSeconds(1.0f), 15);
@@ -146,22 +146,21 @@ public class PresentationTests
 		PopUpManager popups = MakePopUps();
 		try
 		{
-			void Frames(int count) { for (int frame = 0; frame < count; frame++) EngineLoop.Frame(); }
-			Frames(2);
+			CombatTests.RunFrames(2);
 			int no = 0;
 			popups.ShowYesNoPopup("Menus/Title", "Menus/Body", () => popups.ShowOKPopup("Menus/Next", "Menus/Body", true), () => no++);
-			Frames(2);
+			CombatTests.RunFrames(2);
 			popups.transform.Find("m_buttons").GetComponent<AirshipButtonGroup>().GetChildByIndex(0).onSelected.Invoke();
-			Frames(30);
+			CombatTests.RunFrames(30);
 			Assert.Equal(0, no);
 			Assert.True(popups.IsShown());
 
 			// a countdown popup that runs out, whose cancel forces another
 			popups.CloseCurrentPopup();
-			Frames(30);
+			CombatTests.RunFrames(30);
 			int cancels = 0;
 			popups.ShowCountdownPopup("Menus/Title", "Menus/Body", 0.5f, () => { if (++cancels == 1) popups.ShowOKPopup("Menus/Next", "Menus/Body", true); });
-			Frames(45);
+			CombatTests.RunFrames(45);
 			Assert.Equal(1, cancels);
 			Assert.True(popups.IsShown());
 		}
